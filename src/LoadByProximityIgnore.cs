@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class LoadByProximityIgnore : MonoBehaviour
+{
+	void OnDestroy ()
+	{
+		// Removing the marker re-checks the distance so the formerly ignored child matches the
+		// current state.
+		NGUITools.FindInParents<LoadByProximity>(gameObject).Evaluate();
+	}
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Start and Update have empty bodies, so this component adds no behaviour.
+/// </summary>
+public class Tree : MonoBehaviour
+{
+
+    private void Start()
+    {
+    }
+
+    private void Update()
+    {
+    }
+}
