@@ -5,7 +5,6 @@ using Engine.Messaging;
 
 using System.Collections.Generic;
 using Engine.Utility;
-using Engine.Utility.TimerManager;
 
 [RequireComponent(typeof(AudioSource))]
 public class AudioController : MonoBehaviour, IMessageReceiver {
@@ -18,8 +17,8 @@ public class AudioController : MonoBehaviour, IMessageReceiver {
     public bool setVolumeOnStart = true;
 
     private List<IMessageReceiver> _observers = new List<IMessageReceiver>();
-    private Timer _delayTimer;
-    private Timer _playTimer;
+    private TimerManager.Timer _delayTimer;
+    private TimerManager.Timer _playTimer;
     private bool _isDestroy;
     /// <summary>
     /// Starts true so observers are not told a clip ended when it never played; _PlayClip clears

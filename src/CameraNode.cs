@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 using Engine.Cameras;
-using Engine.Input;
 using Engine.Messaging;
 using Engine.Utility;
 

@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Engine.Audio;
 using Engine.Utility;
-using Engine.Character;
 using Rewired;
-using Pathfinding;
 using Engine.Dialog;
 using Engine.Messaging;
 

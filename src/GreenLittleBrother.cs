@@ -1,7 +1,6 @@
 using UnityEngine;
 using Engine.Utility;
 using Engine.Messaging;
-using Engine.Weapons;
 using Engine.Audio;
 
 /// <summary>

@@ -3,7 +3,6 @@ using UnityEngine;
 using Engine.Messaging;
 using Engine.StateMachine;
 using Engine.Utility;
-using Engine.Utility.TimerManager;
 
 using System.Collections.Generic;
 
@@ -29,7 +28,7 @@ public class JumpPath : BaseAI, IMessageReceiver {
 	public bool recalculatePath = true;
 	public int currentNode = 0;
 	private StateMachine _stateMachine;
-	private Timer _timer;
+	private TimerManager.Timer _timer;
 
 	private ProjectilePath _cachedPath = null;
 	private Vector3 _cachedGroundDirection;

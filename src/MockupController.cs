@@ -1,6 +1,5 @@
 using Engine.Audio;
 using Engine.Dialog;
-using Engine.Events;
 using Engine.Messaging;
 using Engine.Utility;
 using UnityEngine;

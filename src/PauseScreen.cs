@@ -3,7 +3,6 @@ using Engine.Audio;
 using Engine.Cameras;
 using Engine.Messaging;
 using Engine.Utility;
-using Engine.Events;
 
 using UnityEngine;
 using CharacterController = Engine.Utility.CharacterController;

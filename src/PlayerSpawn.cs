@@ -2,7 +2,6 @@ using Engine.Audio;
 using Engine.Cameras;
 using Engine.StateMachine;
 using Engine.Utility;
-using Engine.Utility.ObjectPooling;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -1,13 +1,10 @@
 using UnityEngine;
-using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Engine.StateMachine;
 using Engine.Messaging;
 using Engine.Audio;
 using Engine.Dialog;
-using ProBuilder2.Common;
-using ProBuilder2.MeshOperations;
 using Engine.Utility;
 
 public class Rennomex : Engine.GameManager<Rennomex> {

@@ -3,7 +3,6 @@ namespace Engine.Audio {
 	
 	using System.Collections.Generic;
 	
-	using Engine.Exceptions;
 	using Engine.Messaging;
 	using Engine.Utility;
 	

@@ -2,8 +2,6 @@ namespace Engine.Cameras {
 	using UnityEngine;
 	
 	
-	using Engine.Exceptions;
-	using Engine.Input;
 	using Engine.Messaging;
 	using Engine.Utility;
 

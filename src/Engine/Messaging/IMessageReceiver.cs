@@ -10,7 +10,7 @@ namespace Engine.Messaging {
 		/// Sends to every component on go that implements IMessageReceiver; destroyed components
 		/// are skipped.
 		/// </summary>
-		public static void OnMessage(GameObject go, string message, object data = null) {
+		public static void OnMessage(this GameObject go, string message, object data = null) {
 			MonoBehaviour[] behaviours = go.GetComponents<MonoBehaviour>();
 			foreach(MonoBehaviour mb in behaviours) {
 				if(mb == null)

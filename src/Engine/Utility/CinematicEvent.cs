@@ -4,7 +4,6 @@ using System.Linq;
 using Engine.Dialog;
 using Engine.Audio;
 using Engine.Messaging;
-using Engine.Events;
 using Engine.Utility;
 using Engine.Cameras;
 
@@ -955,7 +954,7 @@ namespace Engine.Utility {
             }
             GameObject lightObj = Engine.Utility.Misc.FindGameObjectExt(name);
             if (lightObj != null) {
-                Engine.Events.TweenLightColor.Begin(lightObj, duration, to, false);
+                TweenLightColor.Begin(lightObj, duration, to, false);
             }
             if (waitTilDone) {
                 _Wait(duration, waitTilDone, true);

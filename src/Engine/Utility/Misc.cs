@@ -4,7 +4,7 @@ using Rewired;
 
 namespace Engine.Utility
 {
-	public class Misc
+	public static class Misc
 	{
 		/// <summary>
 		/// Returns the nearest downward sweep hit within dist, or -1 when nothing is hit in that
@@ -37,7 +37,7 @@ namespace Engine.Utility
 			}
 		}
 
-		public static List<T> GetComponentsInChildrenRecursive<T>(GameObject root) where T : MonoBehaviour
+		public static List<T> GetComponentsInChildrenRecursive<T>(this GameObject root) where T : MonoBehaviour
 		{
 			List<T> list = new List<T>();
 			_StoreComponentsInChildrenRecursive<T>(root.transform, list);
@@ -48,7 +48,7 @@ namespace Engine.Utility
 		/// <summary>
 		/// The tolerance is inclusive: a difference exactly equal to epsilon counts as equal.
 		/// </summary>
-		public static bool FloatEquals(float a, float b, float epsilon = 0.0001f)
+		public static bool FloatEquals(this float a, float b, float epsilon = 0.0001f)
 		{
 			return (Mathf.Abs(a-b) <= epsilon);
 		}
@@ -284,7 +284,7 @@ namespace Engine.Utility
 			return new Vector2(vec.x, vec.y);
 		}
 		
-		public static Vector3 ToVector3(Vector2 vec, float z = 0)
+		public static Vector3 ToVector3(this Vector2 vec, float z = 0)
 		{
 			return new Vector3(vec.x, vec.y, z);
 		}
@@ -294,7 +294,7 @@ namespace Engine.Utility
 			return new Vector2(left.x * right.x, left.y * right.y);
 		}
 
-		public static Vector3 MultiplyVector3Components(Vector3 left, Vector3 right)
+		public static Vector3 MultiplyVector3Components(this Vector3 left, Vector3 right)
 		{
 			return new Vector3(left.x * right.x, left.y * right.y, left.z * right.z);
 		}

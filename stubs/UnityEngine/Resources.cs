@@ -1,0 +1,82 @@
+// Stand-in for Unity's Resources and LayerMask (no Unity code): Resources.Load reads
+// Resources/<path>.* beside the build: text files give a TextAsset, .prefab files a GameObject
+// template (not in the scene), .wav/.ogg files an AudioClip, .png files a Texture2D.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine {
+	public class TextAsset : Object {
+		public string text { get; internal set; }
+		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
+	}
+
+	public static class Resources {
+		static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
+		internal static void Reset() { _cache.Clear(); }
+
+		public static Object Load(string path) {
+			Object found;
+			if (_cache.TryGetValue(path, out found)) return found;
+			string dir = Path.Combine(Host.resourcesFolder, Path.GetDirectoryName(path) ?? "");
+			string name = Path.GetFileName(path);
+			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, name + ".*").OrderBy(f => f).FirstOrDefault() : null;
+			return _cache[path] = file == null ? null : LoadFile(file);
+		}
+		public static T Load<T>(string path) where T : Object {
+			Object o = Load(path);
+			if (o is GameObject go && typeof(Component).IsAssignableFrom(typeof(T))) return go.GetComponent<T>();
+			return o as T;
+		}
+		public static Object Load(string path, Type type) {
+			Object o = Load(path);
+			if (o is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+			return type.IsInstanceOfType(o) ? o : null;
+		}
+		public static Object[] LoadAll(string path) {
+			List<Object> all = new List<Object>();
+			string dir = Path.Combine(Host.resourcesFolder, path);
+			if (Directory.Exists(dir))
+				foreach (string f in Directory.GetFiles(dir).OrderBy(f => f)) all.Add(Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f))));
+			else {
+				Object one = Load(path);
+				if (one != null) {
+					all.Add(one);
+					if (one is GameObject go) all.AddRange(go.GetComponentsInChildren<Component>(true).Where(c => !(c is Transform)));
+				}
+			}
+			return all.Where(o => o != null).ToArray();
+		}
+		public static void UnloadUnusedAssets() {}
+
+		static Object LoadFile(string file) {
+			string name = Path.GetFileNameWithoutExtension(file);
+			switch (Path.GetExtension(file).ToLowerInvariant()) {
+				case ".prefab": return Prefab.Read(File.ReadAllText(file), name);
+				case ".wav": return new AudioClip { name = name, length = WavLength(file) };
+				case ".ogg": case ".mp3": return new AudioClip { name = name };
+				case ".png": case ".jpg": return new Texture2D(1, 1) { name = name };
+				default: return new TextAsset { name = name, text = File.ReadAllText(file) };
+			}
+		}
+		static float WavLength(string file) {
+			byte[] b = File.ReadAllBytes(file);
+			if (b.Length < 44) return 0f;
+			int byteRate = BitConverter.ToInt32(b, 28);
+			int dataSize = BitConverter.ToInt32(b, 40);
+			return byteRate > 0 ? (float)dataSize / byteRate : 0f;
+		}
+	}
+
+	public struct LayerMask {
+		static readonly string[] _names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+			"Dialogs", "PlayerAttack", "Consumables", "Environment", "Player", "Enemies" };
+		public int value;
+		public static implicit operator int(LayerMask m) { return m.value; }
+		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
+		public static int NameToLayer(string layerName) { return Array.IndexOf(_names, layerName); }
+		public static string LayerToName(int layer) { return layer >= 0 && layer < _names.Length ? _names[layer] : ""; }
+		public static int GetMask(params string[] names) { return names.Aggregate(0, (m, n) => m | (1 << NameToLayer(n))); }
+	}
+}
