@@ -2,6 +2,9 @@
 // game's code. The start (example/) and the tests run frames, set keys and pads, name the prefs file
 // and the scenes folder, and reset everything between tests.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine {
 	public static class Host {
@@ -10,6 +13,7 @@ namespace UnityEngine {
 		public static bool quitRequested { get { return Application.quitRequested; } }
 
 		public static void Reset(string prefsFile) {
+			ResetStatics();
 			Scene.Reset();
 			Time.Reset();
 			Input.Reset();
@@ -19,6 +23,26 @@ namespace UnityEngine {
 			Resources.Reset();
 			scenesFolder = null;
 			PlayerPrefs.Open(prefsFile);
+		}
+
+		// A new run of the player starts the game's static fields afresh: they are put back to the
+		// values they held at the first reset.
+		static List<KeyValuePair<FieldInfo, object>> _statics;
+		static void ResetStatics() {
+			if (_statics == null) {
+				_statics = new List<KeyValuePair<FieldInfo, object>>();
+				Assembly game;
+				try { game = Assembly.Load("Game"); } catch (System.IO.IOException) { return; }
+				HashSet<Type> types = new HashSet<Type>();
+				foreach (Type t in game.GetTypes())
+					for (Type b = t; b != null && b != typeof(object); b = b.BaseType)
+						if (!b.ContainsGenericParameters) types.Add(b);
+				foreach (Type t in types)
+					foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (!f.IsLiteral && !f.IsInitOnly) _statics.Add(new KeyValuePair<FieldInfo, object>(f, f.GetValue(null)));
+				return;
+			}
+			foreach (var s in _statics) s.Key.SetValue(null, s.Value);
 		}
 
 		// Unity's first scene: loaded before the first frame.
