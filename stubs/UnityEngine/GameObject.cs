@@ -52,6 +52,7 @@ namespace UnityEngine {
 		public Component AddComponent(Type type) {
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c._gameObject = this;
+			Prefab.Defaults(c);
 			_components.Add(c);
 			if (!_isTemplate) Scene.ComponentAdded(c);
 			return c;

@@ -184,6 +184,19 @@ namespace UnityEngine {
 					if (Serialized(f)) f.SetValue(to, CopyValue(f.GetValue(from), map));
 		}
 
+		// As Unity's serializer does for a new component: serialized strings, lists, arrays and
+		// serializable classes of the game's own code start empty, never null.
+		internal static void Defaults(Component c) {
+			for (Type t = c.GetType(); t != null && t.Assembly != _stubs; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(All))
+					if (f.GetValue(c) == null && Serialized(f) && !typeof(Object).IsAssignableFrom(f.FieldType)) {
+						Type ft = f.FieldType;
+						if (ft == typeof(string)) f.SetValue(c, "");
+						else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+						else if (ft.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(ft));
+					}
+		}
+
 		static bool Serialized(FieldInfo f) {
 			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsDefined(typeof(System.NonSerializedAttribute))) return false;
 			if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Color = 2, Depth = 3, Nothing = 4 }
 	public enum LightType { Spot, Directional, Point, Area }
 	public enum LightShadows { None, Hard, Soft }
 	public enum ShadowProjection { CloseFit, StableFit }

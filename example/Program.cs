@@ -1,0 +1,58 @@
+// The start: plays Unity's part and no more. It names the prefs file, loads the scene "Game Start"
+// (from a folder of scene files when one is given), creates the Rennomex game object, then runs the
+// commands read from standard input, one a line, until `quit` or the end of input.
+using System;
+using System.IO;
+using System.Linq;
+using Engine.Dialog;
+using UnityEngine;
+
+static class Program {
+	static int Main(string[] args) {
+		Host.Reset(Path.Combine(Environment.CurrentDirectory, "PlayerPrefs.txt"));
+		if (args.Length > 0) Host.scenesFolder = args[0];
+		Host.LoadFirstScene("Game Start");
+		new GameObject("Rennomex").AddComponent<Rennomex>();
+		Host.Frame();
+		string line;
+		while (!Host.quitRequested && (line = Console.ReadLine()) != null) {
+			string[] w = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			if (w.Length == 0) continue;
+			try {
+				if (!Run(w)) break;
+			} catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
+				Console.WriteLine("? " + line + " (press KEY, hold KEY, release KEY, pad connect, pad press N, pad axis N VALUE, wait SECONDS, screen, quit)");
+			}
+		}
+		return 0;
+	}
+
+	static bool Run(string[] w) {
+		switch (w[0]) {
+			case "quit": return false;
+			case "press": Host.Press(Key(w[1])); Host.Frame(); break;
+			case "hold": Host.Hold(Key(w[1])); break;
+			case "release": Host.Release(Key(w[1])); break;
+			case "wait": Host.Run(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+			case "screen": Screen(); break;
+			case "pad":
+				if (w[1] == "connect") { Host.ConnectPad(); Host.Frame(); break; }
+				Gamepad pad = Host.Pad() ?? throw new ArgumentException("no pad");
+				if (w[1] == "press") { pad.Press(int.Parse(w[2])); Host.Frame(); }
+				else if (w[1] == "axis") pad.axes[int.Parse(w[2])] = float.Parse(w[3], System.Globalization.CultureInfo.InvariantCulture);
+				else throw new ArgumentException(w[1]);
+				break;
+			default: throw new ArgumentException(w[0]);
+		}
+		return true;
+	}
+
+	static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
+
+	static void Screen() {
+		foreach (DialogBase dialog in UnityEngine.Object.FindObjectsOfType<DialogBase>())
+			Console.WriteLine("[dialog " + dialog.name + "]");
+		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.enabled && !string.IsNullOrEmpty(l.text)))
+			Console.WriteLine("  " + label.text);
+	}
+}
