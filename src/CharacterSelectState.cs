@@ -48,12 +48,12 @@ public class CharacterSelectState : State
 	private void _ShowCharacterSelect()
 	{
 		// close other dialog boxes
-		foreach (DialogBase dialog in Singleton<DialogManager>.GetInstance().GetDialogsById(DialogId.GROW_DIALOG))
+		foreach (DialogBase dialog in Singleton<DialogManager>.GetInstance().GetDialogsById((int)Rennomex.CommonDialogs.GrowDialog))
 		{
 			// Dialog boxes left from other states are removed so they do not show over the picker.
 			Singleton<DialogManager>.GetInstance().DestroyDialog(dialog);
 		}
-		foreach (DialogBase dialog in Singleton<DialogManager>.GetInstance().GetDialogsById(DialogId.CINEMA_FRAME))
+		foreach (DialogBase dialog in Singleton<DialogManager>.GetInstance().GetDialogsById((int)Rennomex.CommonDialogs.CinemaFrame))
 		{
 			Singleton<DialogManager>.GetInstance().DestroyDialog(dialog);
 		}
@@ -62,7 +62,7 @@ public class CharacterSelectState : State
 		ScreenFade.StaticFade(0, 99);
 		
 		this._TemporarilyDisableGame();
-		this._characterSelect = Singleton<DialogManager>.GetInstance().OpenDialog(DialogId.CHARACTER_SELECT_DIALOG, this) as CharacterSelect;
+		this._characterSelect = Singleton<DialogManager>.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.CharacterSelect, this) as CharacterSelect;
 		this._characterSelect.Initialize(this, this._player.GetCurrentCharacterIndex());
 	}
 	

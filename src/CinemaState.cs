@@ -33,7 +33,7 @@ public class CinemaState : State
 		
 		//process cinema event
 		this._event = CinematicEvent.PlayCinematicEvent(this, this._chatKey, this._rawText, this._mapper);
-		this._cinemaFrame = Singleton<DialogManager>.GetInstance().OpenDialog(DialogId.CINEMA_FRAME, this);
+		this._cinemaFrame = Singleton<DialogManager>.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.CinemaFrame, this);
 		
 		// All character inputs are collected and disabled so players cannot move during the
 		// cutscene; Exit turns them back on.
@@ -75,12 +75,12 @@ public class CinemaState : State
 		{
 			this._event.CloseDialogs(this._animateCloseDialogs);
 		}
-		Singleton<DialogManager>.GetInstance().CloseDialog(DialogId.SKIP_TIP);
+		Singleton<DialogManager>.GetInstance().CloseDialog((int)Rennomex.CommonDialogs.SkipTip);
 		
 		// Animated close lets the frame play out; otherwise it is destroyed at once.
 		if (this._animateCloseDialogs)
 		{
-			Singleton<DialogManager>.GetInstance().CloseDialog(DialogId.CINEMA_FRAME);
+			Singleton<DialogManager>.GetInstance().CloseDialog((int)Rennomex.CommonDialogs.CinemaFrame);
 		}
 		else
 		{
@@ -135,7 +135,7 @@ public class CinemaState : State
 		}
 		else if (message == CinemaState.OnCloseSkipTip)
 		{
-			Singleton<DialogManager>.GetInstance().CloseDialog(DialogId.SKIP_TIP);
+			Singleton<DialogManager>.GetInstance().CloseDialog((int)Rennomex.CommonDialogs.SkipTip);
 		}
 		else
 		{
@@ -178,14 +178,14 @@ public class CinemaState : State
 	{
 		if (eventData.tag == "close_cinema_dialog")
 		{
-			Singleton<DialogManager>.GetInstance().CloseDialog(DialogId.CINEMA_FRAME);
+			Singleton<DialogManager>.GetInstance().CloseDialog((int)Rennomex.CommonDialogs.CinemaFrame);
 			this._event.ReadyForNextEvent();
 		}
 		else if (eventData.tag == "skip_tip")
 		{
 			if (this._event.CanSkipEntireEvent)
 			{
-				DialogBase dialog = Singleton<DialogManager>.GetInstance().OpenDialog(DialogId.SKIP_TIP, this);
+				DialogBase dialog = Singleton<DialogManager>.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.SkipTip, this);
 				// Moved toward the camera so the tip draws in front of the cinema frame.
 				dialog.transform.localPosition = Vector3.back * 20f;
 				

@@ -229,7 +229,7 @@ public class DisplayMenu : MonoBehaviour, Engine.Messaging.IMessageReceiver {
       // The graphics-card hint is built once and kept inactive. _SetAntiAlias shows it and
       // OnMessage closes it on the next selection.
       _videoCardPopup = Engine.Utility.Singleton<Engine.Dialog.DialogManager>
-        .GetInstance( ).OpenDialog( (int)Engine.Dialog.DialogManager.DialogTypes.DIALOG_MESSAGE, this ) as SelectionMenu;
+        .GetInstance( ).OpenDialog( (int)Rennomex.CommonDialogs.GenericMenu3, this ) as SelectionMenu;
 
       _videoCardPopup.SetTitle( "CHECK GFX SETTING" );
 
@@ -413,7 +413,7 @@ public class DisplayMenu : MonoBehaviour, Engine.Messaging.IMessageReceiver {
 
   private void _AreYouSureShadows( int option ) {
     if ( option == 1 ) {
-      _shadowNotification = Engine.Utility.Singleton<Engine.Dialog.DialogManager>.GetInstance( ).OpenDialog( (int)Engine.Dialog.DialogManager.DialogTypes.DIALOG_MESSAGE, this ) as SelectionMenu;
+      _shadowNotification = Engine.Utility.Singleton<Engine.Dialog.DialogManager>.GetInstance( ).OpenDialog( (int)Rennomex.CommonDialogs.GenericMenu3, this ) as SelectionMenu;
 
       _shadowNotification.transform.parent = transform.parent;
 			_shadowNotification.transform.localPosition = transform.localPosition + Vector3.back * 10.0f;

@@ -37,6 +37,12 @@ public class GameData
 	public static string CHALLENGE_MODE_UNLOCKED = "CHALLENGE_MODE_UNLOCKED";
 	public static string DEBUG_MODE_UNLOCKED = "DEBUG_MODE_UNLOCKED";
 
+	// The ids of these actions in the Rewired Input Manager.
+	public enum InputAction { HORIZONTAL = 0, VERTICAL = 1, JUMP = 2, START = 3 }
+	// Values stored under SHADOWS_KEY: -1 leaves the lights alone, 0 none, 1 hard, 2 soft.
+	public enum ShadowSettings { ALWAYS_ON = -1, OFF = 0, MEDIUM = 1, ON = 2 }
+	public enum ResolutionType { FULL, NORMAL, PERFORMANCE }
+
 	Database _database;
 	private List<string> _levels = new List<string>();
 	private Dictionary<int, string> _levelIndexToName = new Dictionary<int, string>();

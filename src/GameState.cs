@@ -268,7 +268,7 @@ class GameState : State, ITextReplaceMapper
             // The label is filled once so its printed width can be measured. It is centred with a
             // left offset of half that width, then cleared so the chat dialog can type the text
             // out. For example, a 400-unit-wide label is moved to x = -200.
-            ChatDialog diag = DialogManager.GetInstance().OpenDialog((int)DialogID.levelText, this) as ChatDialog;
+            ChatDialog diag = DialogManager.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.CenteredTransparentDialog, this) as ChatDialog;
             string levelString = 
                 // Level 1
                 "LEVEL 1 - WHO CARES?"
@@ -278,10 +278,10 @@ class GameState : State, ITextReplaceMapper
             componentLabel.ProcessText();
             componentLabel.transform.localPosition = Vector2.right * -componentLabel.printedSize.x * 0.5f;
             componentLabel.text = string.Empty;
-            CinematicEvent.EventData data = new CinematicEvent.EventData();
-            data.tag = CinematicEvent.TagType.chat.ToString();
-            data.attributes.Add(CinematicEvent.ChatAttributes.text.ToString(), levelString);
-            diag.ProcessChatDialog(data);
+            CinematicEvent.EventData chatData = new CinematicEvent.EventData();
+            chatData.tag = CinematicEvent.TagType.chat.ToString();
+            chatData.attributes.Add(CinematicEvent.ChatAttributes.text.ToString(), levelString);
+            diag.ProcessChatDialog(chatData);
 
             // Ends at gameInit through message below
         }
@@ -390,7 +390,7 @@ class GameState : State, ITextReplaceMapper
         }
         else if (message == OnGameInit)
         {
-            DialogManager.GetInstance().CloseDialog((int)DialogID.levelText);
+            DialogManager.GetInstance().CloseDialog((int)Rennomex.CommonDialogs.CenteredTransparentDialog);
             if (UnityEngine.Camera.main != null)
             {
                 UnityEngine.Camera.main.enabled = true;
@@ -1184,7 +1184,7 @@ class GameState : State, ITextReplaceMapper
 
     private void _GoToCredits()
     {
-        DialogManager.GetInstance().OpenDialog((int)DialogID.creditsMenu, this);
+        DialogManager.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.Credits, this);
     }
 
 	private void _HideItems()

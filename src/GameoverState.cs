@@ -36,19 +36,19 @@ public class GameoverState : State
 
         // Checkpoint and new-high-score dialogs are destroyed first so they cannot stay on screen
         // alongside the game-over prompt.
-        var dialogs = DialogManager.GetInstance().GetDialogsById((int)DialogId.Checkpoint);
+        var dialogs = DialogManager.GetInstance().GetDialogsById((int)Rennomex.CommonDialogs.Checkpoint);
         foreach (var dialog in dialogs)
         {
             DialogManager.GetInstance().DestroyDialog(dialog);
         }
 
-        dialogs = DialogManager.GetInstance().GetDialogsById((int)DialogId.NewHighScore);
+        dialogs = DialogManager.GetInstance().GetDialogsById((int)Rennomex.CommonDialogs.NewHighScore);
         foreach (var dialog in dialogs)
         {
             DialogManager.GetInstance().DestroyDialog(dialog);
         }
 
-        _gameoverDialog = DialogManager.GetInstance().OpenDialog((int)DialogId.Gameover, this) as SelectionMenu;
+        _gameoverDialog = DialogManager.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.Gameover, this) as SelectionMenu;
         if (_isChallengeMode)
         {
             // In challenge mode only the first label is rewritten; the option indexes stay the

@@ -13,6 +13,8 @@ public class LoadLevelState : Engine.StateMachine.State {
 		public bool isChallenge;
 		
 		public LoadLevelStateData() {}
+		// Enters the level with no intro animation, outside challenge mode.
+		public LoadLevelStateData(string lvl) : this(lvl, false, false) {}
 		
 		public LoadLevelStateData(string lvl, bool playAnim, bool challenge) {
 			levelName = lvl;

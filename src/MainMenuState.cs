@@ -49,22 +49,22 @@ public class MainMenuState : State
         _dialogStack = new Stack<SelectionMenu>();
 
         _menuSelectionDelegates = new Dictionary<int, ChooseOptionDelegate>();
-        _menuSelectionDelegates.Add((int)DialogId.MainMenu, _OnSelectedMainMenuOption);
-        _menuSelectionDelegates.Add((int)DialogId.GameStart, _OnSelectedGameStartOption);
-        _menuSelectionDelegates.Add((int)DialogId.Jukebox, _OnSelectedJukeboxOption);
-        _menuSelectionDelegates.Add((int)DialogId.DisplaySettings, _OnSelectedDisplayOption);
-        _menuSelectionDelegates.Add((int)DialogId.Options, _OnSelectedOptionsOption);
-        _menuSelectionDelegates.Add((int)DialogId.SelectResolution, _OnSelectedResolutionOption);
-        _menuSelectionDelegates.Add((int)DialogId.DeviceSelect, _OnSelectedDevicesOption);
-        _menuSelectionDelegates.Add((int)DialogId.Sounds, _OnSelectedSoundOption);
-        _menuSelectionDelegates.Add((int)DialogId.PerformanceQuality, _OnSelectedSettingsOption);
-        _menuSelectionDelegates.Add((int)DialogId.ControlConfiguration, _OnSelectedControlConfigOption);
-        _menuSelectionDelegates.Add((int)DialogId.AskNewGame, _OnSelectedNewGameQuestionOption);
-        _menuSelectionDelegates.Add((int)DialogId.GameStartWChallenge, _OnSelectedGameStartOption);
-        _menuSelectionDelegates.Add((int)DialogId.Debug, _OnSelectedDebugOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.MainMenu, _OnSelectedMainMenuOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.GameStartMenu, _OnSelectedGameStartOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.Jukebox, _OnSelectedJukeboxOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.DisplayMenu, _OnSelectedDisplayOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.OptionsMenu, _OnSelectedOptionsOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.ResolutionMenu, _OnSelectedResolutionOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.InputDeviceMenu, _OnSelectedDevicesOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.SoundsMenu, _OnSelectedSoundOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.SettingsMenu, _OnSelectedSettingsOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.ControlConfigMenu, _OnSelectedControlConfigOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.NewGameQuestion, _OnSelectedNewGameQuestionOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.GenericMenu4, _OnSelectedGameStartOption);
+        _menuSelectionDelegates.Add((int)Rennomex.CommonDialogs.DebugMenu, _OnSelectedDebugOption);
 
         _menuHighlightDelegates = new Dictionary<int, ChooseOptionDelegate>();
-        _menuHighlightDelegates.Add((int)DialogId.Sounds, _OnHighlightSoundOption);
+        _menuHighlightDelegates.Add((int)Rennomex.CommonDialogs.SoundsMenu, _OnHighlightSoundOption);
     }
 
     public override void Enter()
@@ -73,17 +73,17 @@ public class MainMenuState : State
 
         if (_isOptionsMenu)
         {
-            SelectionMenu optionsMenu = _OpenMenu((int)DialogId.Options);
+            SelectionMenu optionsMenu = _OpenMenu((int)Rennomex.CommonDialogs.OptionsMenu);
             optionsMenu.SetTitle("OPTIONS");
 			optionsMenu.SetLabels(new string[]{"DISPLAY", "CONTROLS", "SOUND", "BACK"});
         }
         else if (_isDebugMenu)
         {
-            SelectionMenu debugMenu = _OpenMenu((int)DialogId.Debug);
+            SelectionMenu debugMenu = _OpenMenu((int)Rennomex.CommonDialogs.DebugMenu);
         }
         else
         {
-            SelectionMenu mainMenu = _OpenMenu((int)DialogId.MainMenu);
+            SelectionMenu mainMenu = _OpenMenu((int)Rennomex.CommonDialogs.MainMenu);
 
             if (_playMusic)
             {
@@ -243,10 +243,10 @@ public class MainMenuState : State
                 // present, which needs the dialog variant with room for challenge.
                 if (labels.Count < 4)
                 {
-                    menu = _OpenMenu((int)DialogId.GameStart);
+                    menu = _OpenMenu((int)Rennomex.CommonDialogs.GameStartMenu);
                 }
                 else{
-                    menu = _OpenMenu((int)DialogId.GameStartWChallenge);
+                    menu = _OpenMenu((int)Rennomex.CommonDialogs.GenericMenu4);
                 }
                 menu.SetTitle("GAME START");
                 menu.SetLabels(labels.ToArray());
@@ -255,12 +255,12 @@ public class MainMenuState : State
                 menu.cancelOption = labels.Count - 1;
                 break;
             case 1:
-                menu = _OpenMenu((int)DialogId.Options);
+                menu = _OpenMenu((int)Rennomex.CommonDialogs.OptionsMenu);
                 menu.SetTitle("OPTIONS");
                 menu.SetLabels(new string[] { "DISPLAY", "CONTROLS", "SOUND", "BACK" });
                 break;
             case 2:
-                menu = _OpenMenu((int)DialogId.Jukebox);
+                menu = _OpenMenu((int)Rennomex.CommonDialogs.Jukebox);
                 break;
         }
 
@@ -352,7 +352,7 @@ public class MainMenuState : State
             {
                 // With an existing save, a confirmation menu is opened on top instead of starting
                 // at once.
-                _OpenMenu((int)DialogId.AskNewGame);
+                _OpenMenu((int)Rennomex.CommonDialogs.NewGameQuestion);
             }
             else
             {
@@ -394,25 +394,25 @@ public class MainMenuState : State
 		switch (option)
 		{
 			case 0:
-				menu = _OpenMenu((int)DialogId.DisplaySettings);
+				menu = _OpenMenu((int)Rennomex.CommonDialogs.DisplayMenu);
 				break;
 			case 1:
                 if (!Misc.IsMobile)
                 {
-                    menu = _OpenMenu((int)DialogId.ControlConfiguration);
+                    menu = _OpenMenu((int)Rennomex.CommonDialogs.ControlConfigMenu);
                     menu.SetTitle("CONTROLS");
                 }
                 //If on a mobile device, choose which controller to open for the controls. 
                 //This is kind of hacky vs instantly open TouchLayout1_AzBot, but allows players to use other custom layouts
                 else
                 {
-                    menu = _OpenMenu((int)DialogId.DeviceSelect);
+                    menu = _OpenMenu((int)Rennomex.CommonDialogs.InputDeviceMenu);
                     menu.SetTitle("INPUT DEVICE");
                     menu.SetLabels(new string[] { "TOUCH", "OTHER", "BACK" });
                 }
 				break;
 			case 2:
-				menu = _OpenMenu((int)DialogId.Sounds);
+				menu = _OpenMenu((int)Rennomex.CommonDialogs.SoundsMenu);
                 menu.SetTitle("SOUNDS");
                 menu.SetLabels(new string[] { "MUSIC", "SFX", "BACK" });
 				break;
@@ -451,7 +451,7 @@ public class MainMenuState : State
         {
             case 0:
             case 1:
-                SelectionMenu menu = _OpenMenu((int)DialogId.ControlConfiguration);
+                SelectionMenu menu = _OpenMenu((int)Rennomex.CommonDialogs.ControlConfigMenu);
 
                 //We open the PC Control Menu, so switch it to the mobile TouchController configuration
                 if(option == 0)

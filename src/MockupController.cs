@@ -114,7 +114,7 @@ public class MockupController : MonoBehaviour, IMessageReceiver
 
         if (SaveLoad.HasData(GameData.SHADOWS_KEY))
         {
-            SaveLoad.Load<int>(GameData.SHADOWS_KEY, out lighting);
+            SaveLoad.Load(GameData.SHADOWS_KEY, out lighting);
             switch (lighting)
             {
                 case (int)GameData.ShadowSettings.OFF:
@@ -130,7 +130,7 @@ public class MockupController : MonoBehaviour, IMessageReceiver
             }
         }
 
-        Light[] lights = Misc.FindObjectsOfType<Light>();
+        List<Light> lights = Misc.FindObjectsOfType<Light>();
 
         foreach (Light light in lights)
         {

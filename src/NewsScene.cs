@@ -42,7 +42,7 @@ public class NewsScene : MonoBehaviour, IMessageReceiver
             chat.tag = CinematicEvent.TagType.chat.ToString();
             chat.attributes.Add(CinematicEvent.ChatAttributes.text.ToString(), abbyText);
             chat.attributes.Add(CinematicEvent.ChatAttributes.snap_open.ToString(), "true");
-            _chatDialog = DialogManager.GetInstance().OpenDialog(DialogManager.DialogType.chat, this) as ChatDialog;
+            _chatDialog = DialogManager.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.Chat, this) as ChatDialog;
             _chatDialog.ProcessChatDialog(chat);
         }
     }

@@ -30,7 +30,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         TimerManager.GetInstance().DisableAllActiveTimers(new List<string>(){Rennomex.OnHideHorizontalDPad, AudioController.OnClipDone});
         MessageSubscription.GetInstance().Dispatch(OnPaused, null);
         ScreenFade.StaticFade(.5f, ScreenFadeLayer.Pause);
-        AudioManager.GetInstance().SetVolume(AudioType.ALL, .5f);
+        AudioManager.GetInstance().SetVolume(AudioId.ALL, .5f);
         ((BlurEffect)Camera.main.GetComponent<BlurEffect>()).enabled = true;
         AudioManager.GetInstance().PlayClip("pause");
     }
@@ -41,7 +41,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         TimerManager.GetInstance().EnableAllActiveTimers();
         MessageSubscription.GetInstance().Dispatch(OnUnpaused, null);
         ScreenFade.FadeIn(null, .1f, ScreenFadeLayer.Pause);
-        AudioManager.GetInstance().SetVolume(AudioType.ALL, 1f);
+        AudioManager.GetInstance().SetVolume(AudioId.ALL, 1f);
         // Destroying the singleton runs OnDestroy, which re-enables everything that Start
         // disabled.
         PauseScreen.DestroySingleton();

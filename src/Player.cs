@@ -1133,7 +1133,7 @@ public class Player : Actor
 					(_characterController as SimpleCharacterInput2).EnableInput = false;
 					_raycastController.enabled = false;
 					
-					_standingJumpPad.Launch(v > 0 ? JumpPad.JumpDirection.UP : JumpPad.JumpDirection.DOWN, this, transform);
+					_standingJumpPad.Launch(v > 0 ? JumpPad.JumpDirection.Up : JumpPad.JumpDirection.Down, this, transform);
 				}
 			}
 		}

@@ -18,6 +18,7 @@ public class PlayerHUD : MonoBehaviour, IMessageReceiver
     public class UpdateLivesData
     {
         public UpdateLivesData( ){ }
+        public UpdateLivesData(int _lives) : this(_lives, false) { }
         public UpdateLivesData(int _lives, bool _flash)
         {
             lives = _lives;

@@ -54,6 +54,9 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 		DebugMenu,
 		Credits,
 		GamepadDetection,
+		Checkpoint,
+		NewHighScore,
+		GrowDialog,
 	}
 
 	public enum DeviceType {
@@ -240,7 +243,7 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 			if(Misc.IsMobile) {
 				// The notice removes itself after 3 seconds. The touch controls stay hidden until
 				// a disconnect message arrives.
-				DialogBase gamepadDetectedNotice = Singleton<DialogManager>.GetInstance().OpenDialog((int)CommonDialogs.GamepadDetection);
+				DialogBase gamepadDetectedNotice = Singleton<DialogManager>.GetInstance().OpenDialog((int)CommonDialogs.GamepadDetection, null);
 				Destroy(gamepadDetectedNotice.gameObject, 3.0f);
 				TouchInput.gameObject.SetActive(false);
 			}
@@ -395,7 +398,7 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 	}
 
 	private void _GoToMainMenu(bool playBeginningAnimation = true) {
-		_stateMachine.Push(new LoadLevelState(this, "Game Start", playBeginningAnimation));
+		_stateMachine.Push(new LoadLevelState(this, "Game Start", playBeginningAnimation, false));
 	}
 
 	private void _GoToLevel(int level, bool isChallenge = false) {

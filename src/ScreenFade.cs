@@ -193,3 +193,13 @@ public class ScreenFade : Singleton<ScreenFade>
 		return _texture;
 	}
 }
+
+/// <summary>
+/// Camera depths for ScreenFade. The pause fade sits under the dialog camera (depth 90) and the
+/// HUD's pause menu; the mockup fades cover the screen as the usual fade (99) does.
+/// </summary>
+public static class ScreenFadeLayer
+{
+	public const int Pause = 50;
+	public const int Mockups = 99;
+}

@@ -61,7 +61,7 @@ public class TeleportState : Engine.StateMachine.State
             OnMessage(OnFadeOut, null);
         }
 
-        _cinema =  Singleton<DialogManager>.GetInstance().OpenDialog(DialogManager.Dialogs.cinematicHelper, this);
+        _cinema =  Singleton<DialogManager>.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.CinemaFrame, this);
     }
 
     public override void Exit()

@@ -27,7 +27,7 @@ public class TutorialState : Engine.StateMachine.State
         // fades in over 1 second.
         ScreenFade.FadeOut(null, 0f, 99);
         _input = ReInput.players.GetPlayer(0);
-        _dialog = Singleton<DialogManager>.GetInstance().OpenDialog(DialogManager.Dialogs.tutorial, this);
+        _dialog = Singleton<DialogManager>.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.TutorialDialog, this);
         if (Misc.IsMobile)
         {
             UISprite sp = _dialog.transform.FindChild("image").GetComponent<UISprite>();

@@ -6,6 +6,16 @@ using Engine.Messaging;
 using Engine.Utility;
 
 namespace Engine.Audio {
+	/// <summary>
+	/// The audio types of Audio/config; ALL stands for every type.
+	/// </summary>
+	public static class AudioId {
+		public const int MUSIC = 0;
+		public const int EFFECTS = 1;
+		public const int AMBIENCE = 2;
+		public const int ALL = -1;
+	}
+
 	[RequireComponent(typeof(AudioListener))]
 	public class AudioManager : Singleton<AudioManager>, IMessageReceiver {
 		Camera _camera;
@@ -140,6 +150,12 @@ namespace Engine.Audio {
 			}
 		}
 
+		public void StopAudio() {
+			foreach(int type in _typeToPlayingClip.Keys) {
+				StopAudio(type);
+			}
+		}
+
 		public void StopAudio(string audioName) {
 			if(_nameToPlayingClip.ContainsKey(audioName)) {
 				List<AudioController> copy = new List<AudioController>(_nameToPlayingClip[audioName]);
@@ -154,6 +170,12 @@ namespace Engine.Audio {
 		}
 
 		public void SetVolume(int type, float volume) {
+			if(type == AudioId.ALL) {
+				foreach(int eachType in _typeToPlayingClip.Keys) {
+					SetVolume(eachType, volume);
+				}
+				return;
+			}
 			foreach(AudioController controller in _typeToPlayingClip[type]) {
 				SetVolume(_playingClips[controller], volume);
 			}
