@@ -51,7 +51,7 @@ namespace UnityEngine {
 	public class Light : Behaviour {
 		public LightType type = LightType.Point;
 		public Color color = Color.white;
-		public float intensity = 1f, range = 10f, spotAngle = 30f, shadowStrength = 1f;
+		public float intensity = 1f, range = 10f, spotAngle = 30f, shadowStrength = 1f, shadowBias = 0.05f, shadowSoftness = 4f;
 		public LightShadows shadows;
 		public int cullingMask = -1;
 	}
