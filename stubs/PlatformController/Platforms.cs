@@ -1,0 +1,10 @@
+// Stand-in for the platforms and ladders of the bought raycast 2D platform controller asset (written
+// from what src/ calls, no vendor code): plain components that hold nothing; nothing stands on them
+// or climbs them here.
+using UnityEngine;
+
+namespace Platform2DController {
+	public class Platform : MonoBehaviour {}
+}
+
+public class Ladder : Platform2DController.Platform {}
