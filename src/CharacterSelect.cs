@@ -28,7 +28,7 @@ public class CharacterSelect : DialogBase
 	private float _helmDecelerationTime = 0f; // How much time to wait until we slow down the helm animation.
 	private TweenRotation _particleTween;
 	List<TouchButton> _touchButtons = new List<TouchButton>();
-	private Player _input;
+	private Rewired.Player _input;
 	private IMessageReceiver _observer;
 
 	/**

@@ -22,7 +22,7 @@ public class IntroSceneState : State
     private bool _selected = false;
     private bool _skippedEntireEvent = false;
     private bool _canMove = true;
-    private Player _input = null;
+    private Rewired.Player _input = null;
     private InputCodeWatcher _codeWatcher = null;
     private List<Light> _lights = new List<Light>();
 

@@ -20,7 +20,7 @@ namespace Engine.Dialog {
 		public string prependMessage;
 		
 		private int _currentSelection;
-		private Player _input;
+		private Rewired.Player _input;
 		private bool _moveEnabled = true;
 		
 		public void OnMessage(string message, object data) {}
