@@ -15,7 +15,7 @@ namespace UnityEngine {
 		internal static string pendingLevel;
 
 		internal static void Reset() {
-			foreach (GameObject go in objects.ToArray()) go._destroyed = true;
+			foreach (GameObject go in objects.ToArray()) { go._destroyed = true; foreach (Component c in go._components) c._destroyed = true; }
 			objects.Clear(); _pendingDestroys.Clear(); _invokes.Clear(); pendingLevel = null;
 		}
 		internal static void Register(GameObject go) { objects.Add(go); }
