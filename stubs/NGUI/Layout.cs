@@ -8,6 +8,7 @@ public class UIRoot : MonoBehaviour {
 	public Scaling scalingStyle = Scaling.Constrained;
 }
 
+[RequireComponent(typeof(Camera))]
 public class UICamera : MonoBehaviour {
 	public LayerMask eventReceiverMask = -1;
 }

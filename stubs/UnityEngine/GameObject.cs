@@ -50,6 +50,10 @@ namespace UnityEngine {
 		}
 
 		public Component AddComponent(Type type) {
+			// As Unity does, the components a type requires are added first.
+			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+				foreach (Type t in r.types)
+					if (t != null && GetComponent(t) == null) AddComponent(t);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c._gameObject = this;
 			Prefab.Defaults(c);

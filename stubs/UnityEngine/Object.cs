@@ -82,8 +82,11 @@ namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) {} }
 	[AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) {} }
 	[AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) {} }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute {
-		public RequireComponent(Type type) {} public RequireComponent(Type a, Type b) {} public RequireComponent(Type a, Type b, Type c) {}
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)] public class RequireComponent : Attribute {
+		internal readonly Type[] types;
+		public RequireComponent(Type type) { types = new[] { type }; }
+		public RequireComponent(Type a, Type b) { types = new[] { a, b }; }
+		public RequireComponent(Type a, Type b, Type c) { types = new[] { a, b, c }; }
 	}
 	[AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute {}
 	[AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) {} }
