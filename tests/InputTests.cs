@@ -1,0 +1,67 @@
+using Engine.Messaging;
+using Engine.Utility;
+using UnityEngine;
+using Xunit;
+
+// Jobs 10 and 12: pad remaps through JoystickManager and the Rewired stand-in, saved and applied again.
+public class InputTests {
+	const string JumpOnButton3 = "Button,Positive,Positive,3,0,2";
+
+	class Log : IMessageReceiver {
+		public string last;
+		public void OnMessage(string message, object data) { last = message; }
+	}
+
+	static bool JumpsWith(Rennomex game, Gamepad pad, int button) {
+		pad.buttons[button] = true;
+		Host.Frame();
+		bool jump = game.JumpButton;
+		pad.buttons[button] = false;
+		Host.Frame();
+		return jump;
+	}
+
+	[Fact]
+	public void ASavedRemapIsAppliedAtBoot() {
+		TestGame.Reset();
+		SaveLoad.Save(GameData.GAMEPAD_A, JumpOnButton3);
+		Gamepad pad = Host.ConnectPad();
+		Rennomex game = TestGame.Boot();
+		Assert.True(JumpsWith(game, pad, 3));
+		Assert.False(JumpsWith(game, pad, 0));
+	}
+
+	[Fact]
+	public void APadPluggedInAfterBootGetsTheSavedRemaps() {
+		TestGame.Reset();
+		SaveLoad.Save(GameData.GAMEPAD_A, JumpOnButton3);
+		Rennomex game = TestGame.Boot();
+		Gamepad pad = Host.ConnectPad();
+		Host.Frame();
+		Assert.Equal(1, JoystickManager.GetInstance().NumberOfJoystickControllers);
+		Assert.True(JumpsWith(game, pad, 3));
+	}
+
+	[Fact]
+	public void WaitingForInputBindsTheNextButtonAndRefusesAConflict() {
+		TestGame.Reset();
+		Gamepad pad = Host.ConnectPad();
+		Rennomex game = TestGame.Boot();
+		Log log = new Log();
+		MessageSubscription.GetInstance().Subscribe(JoystickManager.OnReassigned, log);
+		MessageSubscription.GetInstance().Subscribe(JoystickManager.OnAssignmentConflict, log);
+
+		JoystickManager.GetInstance().ReassignButtonAndWaitForInput("Jump", true);
+		pad.Press(5);
+		Host.Frames(2);
+		Assert.Equal(JoystickManager.OnReassigned, log.last);
+		Assert.True(JumpsWith(game, pad, 5));
+
+		JoystickManager.GetInstance().ReassignButtonAndWaitForInput("Jump", true);
+		pad.Press(7);
+		Host.Frames(2);
+		Assert.Equal(JoystickManager.OnAssignmentConflict, log.last);
+		Assert.True(JumpsWith(game, pad, 5));
+		Assert.False(JumpsWith(game, pad, 7));
+	}
+}
