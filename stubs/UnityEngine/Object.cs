@@ -45,6 +45,7 @@ namespace UnityEngine {
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static Object Instantiate(Object original) {
+			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			if (original is GameObject go) return Prefab.Clone(go, null);
 			if (original is Component c) {
 				GameObject copy = Prefab.Clone(c.gameObject, null);
