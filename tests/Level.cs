@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 // Level content as the scene "Level 1 - Who Cares" would hold it, built from the game's own
@@ -33,12 +34,46 @@ public static class Level {
 		return level;
 	}
 
+	// Starts the level and plays through the title and character select (the first hero, Jump)
+	// until free play begins: the player has just spawned and walks in.
+	public static Content Play(Action<Content> more = null, params string[] spawns) {
+		Content level = Start(more, spawns);
+		Until(() => TestGame.Dialog<CharacterSelect>() != null);
+		Host.Press(KeyCode.Space);
+		Until(() => Top() == null);
+		return level;
+	}
+
+	// The state on top of GameState's own stack (character select, cinema, death...); null in free play.
+	public static object Top() {
+		object game = TestGame.TopState(Rennomex.GetInstance());
+		FieldInfo machine = game.GetType().GetField("_stateMachine", BindingFlags.NonPublic | BindingFlags.Instance);
+		return ((Engine.StateMachine.StateMachine)machine.GetValue(game)).Peek();
+	}
+
+	// The errors logged, less one the engine stand-in causes: it marks an object's components destroyed
+	// one by one, so AudioController's OnDisable/OnDestroy (destroyed when its clip ends) no longer find
+	// the AudioSource that Unity would still hold then.
+	public static string[] Errors() {
+		return TestGame.errors.Where(e => !(e.StartsWith("NullReferenceException") && e.Contains("at AudioController."))).ToArray();
+	}
+
+	// Runs frames until the condition holds (true) or the seconds run out (false).
+	public static bool Until(Func<bool> condition, float seconds = 15f) {
+		for (float t = 0f; !condition(); t += Time.frameLength) {
+			if (t > seconds) return false;
+			Host.Frame();
+		}
+		return true;
+	}
+
 	// The player, a spawn for each name ("Start" when none is given), the main camera and the HUD.
 	public static Content Build(params string[] spawns) {
 		Content level = new Content();
 		GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
 		level.camera = cam.AddComponent<Camera>();
 		cam.AddComponent<CameraVisitor>();
+		cam.AddComponent<ProximityLoaderCollider>().GetComponent<SphereCollider>().radius = 50f;
 		level.hud = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Player HUD") as GameObject).GetComponent<PlayerHUD>();
 		if (spawns.Length == 0) spawns = new[] { "Start" };
 		for (int i = 0; i < spawns.Length; i++) level.spawns.Add(Spawn(spawns[i], new Vector3(i * 20f, 0f, 0f)));
@@ -89,8 +124,45 @@ public static class Level {
 		return go.AddComponent<T>();
 	}
 
+	// A green little brother on a one-node walk path, in a proximity group as a level holds its enemies.
+	public static GreenLittleBrother GreenLittleBrother(Vector3 at) {
+		GameObject group = new GameObject("Enemies");
+		group.AddComponent<LoadByProximity>();
+		GameObject go = Child(group, "Green Little Brother");
+		go.transform.position = at;
+		GameObject sprite = Child(go, "Sprite");
+		sprite.AddComponent<UISprite>();
+		sprite.AddComponent<UISpriteAnimation>();
+		go.AddComponent<BoxCollider>();
+		go.AddComponent<Animation>();
+		go.AddComponent<WalkPath>().path = new[] { go.transform };
+		return go.AddComponent<GreenLittleBrother>();
+	}
+
+	// A jump pad whose platform launches (by its animation's event) to a node up and back in depth.
+	public static JumpPad JumpPad(Vector3 at, Vector3 up) {
+		GameObject go = new GameObject("Jump Pad");
+		go.transform.position = at;
+		GameObject art = Child(Child(go, "Platform"), "Art");
+		Child(art, "Sprite").AddComponent<UISprite>();
+		Child(art, "Overlay").AddComponent<UISprite>();
+		Child(go, "Up").transform.localPosition = up;
+		go.AddComponent<Animation>().clip = new AnimationClip { name = "Launch" };
+		return go.AddComponent<JumpPad>();
+	}
+
+	// A conveyor that carries what it takes to its end node.
+	public static Engine.Utility.Conveyor Conveyor(Vector3 at, Vector3 end) {
+		GameObject go = new GameObject("Conveyor");
+		go.transform.position = at;
+		Child(go, "End").transform.localPosition = end;
+		go.AddComponent<BoxCollider>();
+		return go.AddComponent<Engine.Utility.Conveyor>();
+	}
+
 	// Delivers the trigger Unity would report when the player touches the object.
 	public static void Touch(Component thing, Player player) { thing.SendMessage("OnTriggerEnter", player.collider); }
+	public static void Leave(Component thing, Player player) { thing.SendMessage("OnTriggerExit", player.collider); }
 
 	static GameObject Child(GameObject parent, string name) {
 		GameObject go = new GameObject(name);

@@ -1,0 +1,303 @@
+using System.IO;
+using System.Linq;
+using Engine.Audio;
+using Engine.Utility;
+using UnityEngine;
+using Xunit;
+
+// The jobs in a level (15-21 and a few more): level content from Level, driven from GameState by
+// messages, key presses and the triggers a collision would deliver.
+public class LevelTests {
+	static UISprite Sprite(Player player) { return player.GetComponentInChildren<UISprite>(); }
+	static string[] Hearts(Level.Content level) { return level.hud.hearts.Select(h => h.spriteName).ToArray(); }
+
+	// 15: no save.
+	[Fact]
+	public void WithoutASaveTheTitleTypesOutThenTheGameInits() {
+		Level.Start();
+		Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null));
+		ChatDialog title = TestGame.Dialog<ChatDialog>();
+		Host.Run(0.5f);
+		Assert.StartsWith("LEV", title.label.text);
+		Assert.NotEqual("LEVEL 1 - WHO CARES?", title.label.text);
+		Assert.True(Level.Until(() => title.label.text == "LEVEL 1 - WHO CARES?"));
+		Assert.True(Level.Until(() => Level.Top() is CharacterSelectState));
+		Assert.Empty(Level.Errors());
+	}
+
+	// 15: a checkpoint's save.
+	[Fact]
+	public void ASaveBringsBackLivesHealthPlanetPointsAndItsSpawn() {
+		TestGame.Reset();
+		SaveLoad.Save(GameData.HAS_SAVE, true);
+		SaveLoad.Save(GameData.CURRENT_LIVES, 4);
+		SaveLoad.Save(GameData.CURRENT_HEALTH, 2);
+		SaveLoad.Save(GameData.CURRENT_PLANETPOINTS, "1");
+		SaveLoad.Save(GameData.CURRENT_SPAWN, 1);
+		PlanetPoint[] points = null;
+		Level.Content level = Level.Boot(l => points = new[] { Level.Pickup<PlanetPoint>(new Vector3(5f, 0f, 0f)), Level.Pickup<PlanetPoint>(new Vector3(6f, 0f, 0f)) }, "Start", "Checkpoint");
+		Assert.True(Level.Until(() => TestGame.Dialog<CharacterSelect>() != null));
+		Assert.Equal("04", level.hud.lives.text);
+		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Hearts(level));
+		Assert.Equal("01", level.hud.ppAmount.text);
+		Assert.True(points[1].IsConsumed && !points[0].IsConsumed);
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Assert.Same(level.Spawn("Checkpoint"), Rennomex.GetInstance().GetLastPlayerSpawn());
+		Assert.Equal(20f, level.player.transform.position.x, 0.5f);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 16
+	[Fact]
+	public void TheControlRoomIntroPlaysThenCharacterSelectOpens() {
+		Level.Start(l => { new GameObject("Control Room Scene"); new GameObject("HUD"); });
+		Assert.True(Level.Until(() => Level.Top() is CinemaState));
+		Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null && TestGame.Dialog<ChatDialog>().label.text == "Systems check complete. Pick a hero and head out."));
+		Assert.True(Level.Until(() => Level.Top() is CharacterSelectState));
+		Assert.Null(GameObject.Find("Control Room Scene"));
+		Assert.Null(GameObject.Find("HUD"));
+		Assert.Empty(Level.Errors());
+	}
+
+	// 17
+	[Fact]
+	public void CharacterSelectPicksAHeroSwapsItsAtlasAndStartsPlay() {
+		Level.Content level = Level.Start();
+		Assert.True(Level.Until(() => TestGame.Dialog<CharacterSelect>() != null));
+		Assert.False(level.player.gameObject.activeSelf);
+		TestGame.Press(KeyCode.RightArrow);
+		TestGame.Press(KeyCode.RightArrow);
+		TestGame.Press(KeyCode.LeftArrow);
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Assert.Equal("Collin", level.player.name);
+		Assert.Same(Resources.Load<UIAtlas>("Atlas/PlayerAtlas_Collin"), Sprite(level.player).atlas.replacement);
+		Assert.True(level.player.gameObject.activeSelf && level.hud.gameObject.activeSelf);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 18: spawn.
+	[Fact]
+	public void ASpawnLightsItsAreaTakesTheCameraPlaysItsMusicAndWalksThePlayerIn() {
+		Light lamp = null;
+		GameObject area = null, gate = null;
+		Level.Content level = Level.Play(l => {
+			PlayerSpawn start = l.Spawn("Start");
+			lamp = new GameObject("Afternoon").AddComponent<Light>();
+			area = new GameObject("Area");
+			area.SetActive(false);
+			gate = new GameObject("Gate");
+			start.lightsToEnable.Add(lamp);
+			start.gameObjectsToEnable.Add(area);
+			start.gameObjectsToDisable.Add(gate);
+			start.musicKey = "whocares_8bit";
+			start.distanceToWalk = 3f;
+		});
+		PlayerSpawn spawn = level.Spawn("Start");
+		SimpleCharacterInput2 input = level.player.GetComponent<SimpleCharacterInput2>();
+		Assert.True(lamp.enabled && area.activeSelf && !gate.activeSelf);
+		Assert.Same(spawn.cameraNode, level.camera.GetComponent<CameraVisitor>().currentNode);
+		Assert.Contains(AudioManager.GetInstance().GetPlayingAudio(0), a => a.name == "whocares_8bit");
+		Host.Hold(KeyCode.LeftArrow);
+		Host.Run(0.5f);
+		Assert.False(input.EnableInput);
+		Assert.True(level.player.transform.position.x > 1f);
+		Host.Release(KeyCode.LeftArrow);
+		Host.Run(1f);
+		Assert.True(input.EnableInput);
+		Assert.Equal(spawn.cameraNode.transform.position.x, level.camera.transform.position.x, 0.1f);
+		Assert.True(level.camera.transform.position.x > 2f);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 18: respawn after a death, at the spawn the last checkpoint named.
+	[Fact]
+	public void AfterADeathThePlayerRespawnsAtTheCheckpointsSpawn() {
+		CheckPoint checkpoint = null;
+		InstaDeath pit = null;
+		Level.Content level = Level.Play(l => {
+			checkpoint = new GameObject("Checkpoint").AddComponent<CheckPoint>();
+			checkpoint.spawn = l.Spawn("Checkpoint");
+			pit = new GameObject("Pit").AddComponent<InstaDeath>();
+		}, "Start", "Checkpoint");
+		Level.Touch(checkpoint, level.player);
+		Level.Touch(pit, level.player);
+		Assert.True(Level.Until(() => Level.Top() is CharacterSelectState && TestGame.Dialog<CharacterSelect>() != null));
+		Assert.Equal("04", level.hud.lives.text);
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Assert.Equal(20f, level.player.transform.position.x, 0.5f);
+		Assert.Equal(3, level.player.GetComponent<Health>().health);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 19
+	[Fact]
+	public void RunningJumpingAndLandingSwitchTheAnimations() {
+		Level.Content level = Level.Play();
+		Player player = level.player;
+		UISpriteAnimation animation = player.GetComponentInChildren<UISpriteAnimation>();
+		Host.Run(1f);
+		Assert.Equal("player_a1_idle", animation.namePrefix);
+		float x = player.transform.position.x;
+		Host.Hold(KeyCode.RightArrow);
+		Host.Run(0.5f);
+		Assert.Equal("player_a1_run", animation.namePrefix);
+		Assert.Equal(x + 3f, player.transform.position.x, 0.2f);
+		Host.Release(KeyCode.RightArrow);
+		Host.Press(KeyCode.Space);
+		Host.Run(0.2f);
+		Assert.Equal("player_a1_fall", animation.namePrefix);
+		Assert.True(player.transform.position.y > 0.5f);
+		Host.Run(1f);
+		Assert.Equal(0f, player.transform.position.y);
+		Assert.Equal("player_a1_idle", animation.namePrefix);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 19
+	[Fact]
+	public void AJumpPadAndAConveyorTakeTheInputAndGiveItBack() {
+		JumpPad pad = null;
+		Conveyor conveyor = null;
+		Level.Content level = Level.Play(l => {
+			pad = Level.JumpPad(new Vector3(3f, 0f, 0f), new Vector3(0f, 4f, 5f));
+			conveyor = Level.Conveyor(new Vector3(3f, 4f, 5f), new Vector3(6f, 0f, 0f));
+		});
+		Player player = level.player;
+		SimpleCharacterInput2 input = player.GetComponent<SimpleCharacterInput2>();
+		Host.Run(1f);
+		Level.Touch(pad, player);
+		Host.Hold(KeyCode.UpArrow);
+		TestGame.Press(KeyCode.Space);
+		Host.Release(KeyCode.UpArrow);
+		Assert.False(input.EnableInput);
+		pad.SendMessage("_OnLaunch");
+		Assert.True(Level.Until(() => input.EnableInput));
+		Assert.Equal(new Vector3(3f, 4f, 5f), player.transform.position);
+		Level.Leave(pad, player);
+		Level.Touch(conveyor, player);
+		Host.Hold(KeyCode.LeftArrow);
+		Host.Run(1.5f);
+		Assert.False(input.EnableInput);
+		Assert.Equal(9f, player.transform.position.x, 0.01f);
+		Host.Release(KeyCode.LeftArrow);
+		Level.Leave(conveyor, player);
+		Assert.True(input.EnableInput);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 20
+	[Fact]
+	public void RightControlSwingsTheGuitarWithTheAttackColliderOnForTheSwing() {
+		Level.Content level = Level.Play();
+		Player player = level.player;
+		Host.Run(1f);
+		TestGame.Press(KeyCode.RightControl);
+		Assert.Equal("guitar_swing01", Sprite(player).spriteName);
+		Assert.True(player.attackCollider.enabled);
+		Host.Run(0.5f);
+		Assert.False(player.attackCollider.enabled);
+		Assert.Equal("player_a1_idle", player.GetComponentInChildren<UISpriteAnimation>().namePrefix);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 20, 39: the swing hits a green little brother.
+	[Fact]
+	public void TheSwingBlowsUpAGreenLittleBrother() {
+		GreenLittleBrother brother = null;
+		Level.Content level = Level.Play(l => brother = Level.GreenLittleBrother(new Vector3(4f, 0f, 0f)));
+		Host.Run(1f);
+		TestGame.Press(KeyCode.RightControl);
+		brother.SendMessage("OnTriggerEnter", level.player.attackCollider);
+		Assert.False(brother.GetComponentInChildren<UISprite>().enabled);
+		Assert.NotNull(GameObject.Find("Spark particles(Clone)"));
+		Assert.Equal(3, level.player.GetComponent<Health>().health);
+		Host.Run(1f);
+		Assert.False(brother.gameObject.activeSelf);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 21
+	[Fact]
+	public void PlanetPointsCountOnTheHudAndTheHundredthGivesALife() {
+		PlanetPoint[] points = null;
+		Level.Content level = Level.Play(l => points = Enumerable.Range(0, 100).Select(i => Level.Pickup<PlanetPoint>(new Vector3(i * 0.1f, 0f, 0f))).ToArray());
+		foreach (PlanetPoint point in points.Take(99)) Level.Touch(point, level.player);
+		Host.Run(0.1f);
+		Assert.Equal("99", level.hud.ppAmount.text);
+		Assert.Equal("05", level.hud.lives.text);
+		Level.Touch(points[99], level.player);
+		Host.Run(0.1f);
+		Assert.Equal("100", level.hud.ppAmount.text);
+		Assert.True(level.hud.ppIcon3digit.gameObject.activeSelf);
+		Assert.Equal("06", level.hud.lives.text);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 21
+	[Fact]
+	public void AHeartHealsAnExtraLifeCountsAndANoteIsSavedForTheLevel() {
+		Heart heart = null;
+		ExtraLife life = null;
+		Note note = null;
+		GreenLittleBrother brother = null;
+		Level.Content level = Level.Play(l => {
+			heart = Level.Pickup<Heart>(new Vector3(3f, 0f, 0f));
+			life = Level.Pickup<ExtraLife>(new Vector3(4f, 0f, 0f));
+			note = Level.Pickup<Note>(new Vector3(5f, 0f, 0f));
+			brother = Level.GreenLittleBrother(new Vector3(6f, 0f, 0f));
+		});
+		Player player = level.player;
+		Level.Touch(brother, player);
+		Host.Run(0.1f);
+		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Hearts(level));
+		Level.Touch(heart, player);
+		Level.Touch(life, player);
+		Level.Touch(note, player);
+		Host.Run(0.1f);
+		Assert.Equal(new[] { "heart", "heart", "heart" }, Hearts(level));
+		Assert.Equal("06", level.hud.lives.text);
+		Assert.Equal("note", level.hud.notes[0].spriteName);
+		Assert.True(Rennomex.GetInstance().MyGameData.HasCollectdNote(Level.Name, "Note1"));
+		Assert.Empty(Level.Errors());
+	}
+
+	// A PlayerSpawnOverride starts play at once at its spawn, as its hero, in god mode.
+	[Fact]
+	public void ASpawnOverrideStartsAtItsSpawnAsItsHeroInGodMode() {
+		GreenLittleBrother brother = null;
+		Level.Content level = Level.Start(l => {
+			PlayerSpawnOverride spawn = l.Spawn("Boss").gameObject.AddComponent<PlayerSpawnOverride>();
+			spawn.enableGodMode = true;
+			spawn.player = PlayerSpawnOverride.Character.Marc;
+			brother = Level.GreenLittleBrother(new Vector3(22f, 0f, 0f));
+		}, "Start", "Boss");
+		Assert.True(Level.Until(() => level.player.gameObject.activeSelf && Level.Top() == null));
+		Assert.Equal("Marc", level.player.name);
+		Assert.Equal(20f, level.player.transform.position.x, 0.5f);
+		Level.Touch(brother, level.player);
+		Assert.Equal(3, level.player.GetComponent<Health>().health);
+		Assert.Empty(Level.Errors());
+	}
+
+	// 29: [map_text:KEY] in a cinema script shows the text map's text, through GameState.
+	[Fact]
+	public void ACinemaLineShowsTheTextTheTextMapGives() {
+		string file = Path.Combine(Host.resourcesFolder, "Cinema Events", "Map text test.txt");
+		File.WriteAllText(file, "[dialog_type:4]\nPress [map_text:JUMP_BUTTON] to jump.\n[wait:1]\n");
+		try {
+			Engine.Utility.CinemaTrigger trigger = null;
+			Level.Content level = Level.Play(l => {
+				trigger = new GameObject("Tip").AddComponent<Engine.Utility.CinemaTrigger>();
+				trigger.cinemaKey = "Map text test";
+			});
+			Level.Touch(trigger, level.player);
+			Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null && TestGame.Dialog<ChatDialog>().label.text == "Press SPACE to jump."));
+			Assert.Empty(Level.Errors());
+		} finally {
+			File.Delete(file);
+		}
+	}
+}
