@@ -10,7 +10,7 @@ namespace UnityEngine {
 	public class Object {
 		static int _nextId = 1;
 		internal int _id = _nextId++;
-		internal bool _destroyed;
+		internal bool _destroyed, _destroying;
 		string _name;
 
 		public virtual string name { get { return _name; } set { _name = value; } }

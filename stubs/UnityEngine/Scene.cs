@@ -98,12 +98,16 @@ namespace UnityEngine {
 		}
 
 		internal static void DestroyNow(Object obj) {
-			if (obj._destroyed) return;
+			if (obj._destroyed || obj._destroying) return;
+			obj._destroying = true;
 			GameObject go = obj as GameObject;
 			if (go != null) {
 				foreach (Transform child in go.transform._children.ToArray()) DestroyNow(child.gameObject);
 				bool active = go.activeInHierarchy;
-				foreach (Component c in go._components.ToArray()) TearDown(c, active);
+				// Every component's OnDisable and OnDestroy run before any of them counts as destroyed.
+				Component[] components = go._components.ToArray();
+				foreach (Component c in components) TearDown(c, active);
+				foreach (Component c in components) c._destroyed = true;
 				go._destroyed = true;
 				if (go.transform._parent != null) go.transform._parent._children.Remove(go.transform);
 				objects.Remove(go);
@@ -113,6 +117,7 @@ namespace UnityEngine {
 			if (comp is Transform) { DestroyNow(comp.gameObject); return; }
 			if (comp != null) {
 				TearDown(comp, comp.gameObject.activeInHierarchy);
+				comp._destroyed = true;
 				comp.gameObject._components.Remove(comp);
 				return;
 			}
@@ -124,7 +129,6 @@ namespace UnityEngine {
 				if (active && b._enabled && b._awoken) Lifecycle(b, "OnDisable");
 				if (b._awoken) Lifecycle(b, "OnDestroy");
 			}
-			c._destroyed = true;
 		}
 
 		internal static void ScheduleInvoke(MonoBehaviour b, string name, float delay) { _invokes.Add(Tuple.Create(b, name, Time.time + delay)); }
