@@ -2,6 +2,7 @@
 // (from a folder of scene files when one is given), creates the Rennomex game object, then runs the
 // commands read from standard input, one a line, until `quit` or the end of input.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Engine.Dialog;
@@ -49,10 +50,22 @@ static class Program {
 
 	static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
 
+	// The open dialogs with their labels (the highlighted option of a menu marked ">"), then the
+	// other visible labels.
 	static void Screen() {
-		foreach (DialogBase dialog in UnityEngine.Object.FindObjectsOfType<DialogBase>())
-			Console.WriteLine("[dialog " + dialog.name + "]");
-		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.enabled && !string.IsNullOrEmpty(l.text)))
+		List<UILabel> shown = new List<UILabel>();
+		foreach (DialogBase dialog in UnityEngine.Object.FindObjectsOfType<DialogBase>()) {
+			Console.WriteLine("[dialog " + dialog.name.Replace("(Clone)", "") + "]");
+			SelectionMenu menu = dialog as SelectionMenu;
+			foreach (UILabel label in Visible(dialog.GetComponentsInChildren<UILabel>())) {
+				bool current = menu != null && menu.labelList.IndexOf(label) == menu.CurrentSelection;
+				Console.WriteLine((current ? "  > " : "    ") + label.text);
+				shown.Add(label);
+			}
+		}
+		foreach (UILabel label in Visible(UnityEngine.Object.FindObjectsOfType<UILabel>()).Except(shown))
 			Console.WriteLine("  " + label.text);
 	}
+
+	static IEnumerable<UILabel> Visible(IEnumerable<UILabel> labels) { return labels.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)); }
 }
