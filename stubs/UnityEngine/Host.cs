@@ -2,6 +2,7 @@
 // game's code. The start (example/) and the tests run frames, set keys and pads, name the prefs file
 // and the scenes folder, and reset everything between tests.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -33,16 +34,31 @@ namespace UnityEngine {
 				_statics = new List<KeyValuePair<FieldInfo, object>>();
 				Assembly game;
 				try { game = Assembly.Load("Game"); } catch (System.IO.IOException) { return; }
-				HashSet<Type> types = new HashSet<Type>();
-				foreach (Type t in game.GetTypes())
-					for (Type b = t; b != null && b != typeof(object); b = b.BaseType)
+				HashSet<System.Type> types = new HashSet<System.Type>();
+				foreach (System.Type t in game.GetTypes())
+					for (System.Type b = t; b != null && b != typeof(object); b = b.BaseType)
 						if (!b.ContainsGenericParameters) types.Add(b);
-				foreach (Type t in types)
+				foreach (System.Type t in types)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsLiteral && !f.IsInitOnly) _statics.Add(new KeyValuePair<FieldInfo, object>(f, f.GetValue(null)));
+						if (!f.IsLiteral && (!f.IsInitOnly || f.GetValue(null) is IList || f.GetValue(null) is IDictionary))
+							_statics.Add(new KeyValuePair<FieldInfo, object>(f, Copy(f.GetValue(null))));
 				return;
 			}
-			foreach (var s in _statics) s.Key.SetValue(null, s.Value);
+			foreach (var s in _statics) {
+				if (!s.Key.IsInitOnly) { s.Key.SetValue(null, Copy(s.Value)); continue; }
+				// A readonly collection gets its first contents back in place.
+				object live = s.Key.GetValue(null);
+				if (live is IList list && !(live is Array)) { list.Clear(); foreach (object x in (IList)s.Value) list.Add(x); }
+				else if (live is IDictionary dict) { dict.Clear(); foreach (DictionaryEntry e in (IDictionary)s.Value) dict.Add(e.Key, e.Value); }
+			}
+		}
+		// Collections are kept as copies, so what a run adds to them is not carried into the next.
+		static object Copy(object value) {
+			if (value is Array || !(value is IList || value is IDictionary) || value.GetType().GetConstructor(System.Type.EmptyTypes) == null) return value;
+			object copy = Activator.CreateInstance(value.GetType());
+			if (value is IList list) foreach (object x in list) ((IList)copy).Add(x);
+			else foreach (DictionaryEntry e in (IDictionary)value) ((IDictionary)copy).Add(e.Key, e.Value);
+			return copy;
 		}
 
 		// Unity's first scene: loaded before the first frame.
