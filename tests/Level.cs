@@ -51,13 +51,6 @@ public static class Level {
 		return ((Engine.StateMachine.StateMachine)machine.GetValue(game)).Peek();
 	}
 
-	// The errors logged, less one the engine stand-in causes: it marks an object's components destroyed
-	// one by one, so AudioController's OnDisable/OnDestroy (destroyed when its clip ends) no longer find
-	// the AudioSource that Unity would still hold then.
-	public static string[] Errors() {
-		return TestGame.errors.Where(e => !(e.StartsWith("NullReferenceException") && e.Contains("at AudioController."))).ToArray();
-	}
-
 	// Runs frames until the condition holds (true) or the seconds run out (false).
 	public static bool Until(Func<bool> condition, float seconds = 15f) {
 		for (float t = 0f; !condition(); t += Time.frameLength) {

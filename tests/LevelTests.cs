@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Engine.Audio;
 using Engine.Utility;
@@ -22,7 +21,7 @@ public class LevelTests {
 		Assert.NotEqual("LEVEL 1 - WHO CARES?", title.label.text);
 		Assert.True(Level.Until(() => title.label.text == "LEVEL 1 - WHO CARES?"));
 		Assert.True(Level.Until(() => Level.Top() is CharacterSelectState));
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 15: a checkpoint's save.
@@ -45,7 +44,7 @@ public class LevelTests {
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.Same(level.Spawn("Checkpoint"), Rennomex.GetInstance().GetLastPlayerSpawn());
 		Assert.Equal(20f, level.player.transform.position.x, 0.5f);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 16
@@ -57,7 +56,7 @@ public class LevelTests {
 		Assert.True(Level.Until(() => Level.Top() is CharacterSelectState));
 		Assert.Null(GameObject.Find("Control Room Scene"));
 		Assert.Null(GameObject.Find("HUD"));
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 17
@@ -74,7 +73,7 @@ public class LevelTests {
 		Assert.Equal("Collin", level.player.name);
 		Assert.Same(Resources.Load<UIAtlas>("Atlas/PlayerAtlas_Collin"), Sprite(level.player).atlas.replacement);
 		Assert.True(level.player.gameObject.activeSelf && level.hud.gameObject.activeSelf);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 18: spawn.
@@ -108,7 +107,7 @@ public class LevelTests {
 		Assert.True(input.EnableInput);
 		Assert.Equal(spawn.cameraNode.transform.position.x, level.camera.transform.position.x, 0.1f);
 		Assert.True(level.camera.transform.position.x > 2f);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 18: respawn after a death, at the spawn the last checkpoint named.
@@ -129,7 +128,7 @@ public class LevelTests {
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.Equal(20f, level.player.transform.position.x, 0.5f);
 		Assert.Equal(3, level.player.GetComponent<Health>().health);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 19
@@ -153,7 +152,7 @@ public class LevelTests {
 		Host.Run(1f);
 		Assert.Equal(0f, player.transform.position.y);
 		Assert.Equal("player_a1_idle", animation.namePrefix);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 19
@@ -185,7 +184,7 @@ public class LevelTests {
 		Host.Release(KeyCode.LeftArrow);
 		Level.Leave(conveyor, player);
 		Assert.True(input.EnableInput);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 20
@@ -200,7 +199,7 @@ public class LevelTests {
 		Host.Run(0.5f);
 		Assert.False(player.attackCollider.enabled);
 		Assert.Equal("player_a1_idle", player.GetComponentInChildren<UISpriteAnimation>().namePrefix);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 20, 39: the swing hits a green little brother.
@@ -216,7 +215,7 @@ public class LevelTests {
 		Assert.Equal(3, level.player.GetComponent<Health>().health);
 		Host.Run(1f);
 		Assert.False(brother.gameObject.activeSelf);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 21
@@ -233,7 +232,7 @@ public class LevelTests {
 		Assert.Equal("100", level.hud.ppAmount.text);
 		Assert.True(level.hud.ppIcon3digit.gameObject.activeSelf);
 		Assert.Equal("06", level.hud.lives.text);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 21
@@ -261,7 +260,7 @@ public class LevelTests {
 		Assert.Equal("06", level.hud.lives.text);
 		Assert.Equal("note", level.hud.notes[0].spriteName);
 		Assert.True(Rennomex.GetInstance().MyGameData.HasCollectdNote(Level.Name, "Note1"));
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
 	// A PlayerSpawnOverride starts play at once at its spawn, as its hero, in god mode.
@@ -279,25 +278,19 @@ public class LevelTests {
 		Assert.Equal(20f, level.player.transform.position.x, 0.5f);
 		Level.Touch(brother, level.player);
 		Assert.Equal(3, level.player.GetComponent<Health>().health);
-		Assert.Empty(Level.Errors());
+		Assert.Empty(TestGame.errors);
 	}
 
-	// 29: [map_text:KEY] in a cinema script shows the text map's text, through GameState.
+	// 29: [map_text:KEY] in a cinema script (test data) shows the text map's text, through GameState.
 	[Fact]
 	public void ACinemaLineShowsTheTextTheTextMapGives() {
-		string file = Path.Combine(Host.resourcesFolder, "Cinema Events", "Map text test.txt");
-		File.WriteAllText(file, "[dialog_type:4]\nPress [map_text:JUMP_BUTTON] to jump.\n[wait:1]\n");
-		try {
-			Engine.Utility.CinemaTrigger trigger = null;
-			Level.Content level = Level.Play(l => {
-				trigger = new GameObject("Tip").AddComponent<Engine.Utility.CinemaTrigger>();
-				trigger.cinemaKey = "Map text test";
-			});
-			Level.Touch(trigger, level.player);
-			Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null && TestGame.Dialog<ChatDialog>().label.text == "Press SPACE to jump."));
-			Assert.Empty(Level.Errors());
-		} finally {
-			File.Delete(file);
-		}
+		Engine.Utility.CinemaTrigger trigger = null;
+		Level.Content level = Level.Play(l => {
+			trigger = new GameObject("Tip").AddComponent<Engine.Utility.CinemaTrigger>();
+			trigger.cinemaKey = "Jump tip";
+		});
+		Level.Touch(trigger, level.player);
+		Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null && TestGame.Dialog<ChatDialog>().label.text == "Press SPACE to jump."));
+		Assert.Empty(TestGame.errors);
 	}
 }
