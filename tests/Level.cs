@@ -60,12 +60,14 @@ public static class Level {
 		return true;
 	}
 
-	// The player, a spawn for each name ("Start" when none is given), the main camera and the HUD.
+	// The player, a spawn for each name ("Start" when none is given), the main camera (its visitor, the
+	// pause blur, the proximity loader) and the HUD.
 	public static Content Build(params string[] spawns) {
 		Content level = new Content();
 		GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
 		level.camera = cam.AddComponent<Camera>();
 		cam.AddComponent<CameraVisitor>();
+		cam.AddComponent<BlurEffect>().enabled = false;
 		cam.AddComponent<ProximityLoaderCollider>().GetComponent<SphereCollider>().radius = 50f;
 		level.hud = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Player HUD") as GameObject).GetComponent<PlayerHUD>();
 		if (spawns.Length == 0) spawns = new[] { "Start" };
