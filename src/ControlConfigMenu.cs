@@ -133,7 +133,7 @@ public class ControlConfigMenu : MonoBehaviour, IMessageReceiver {
 
 	/// <summary>
 	/// option is the menu row index. Rows map onto the JoystickManager.Actions index, and rows 1
-	/// and 2 listen to the gamepad only. This has to match the label order set in
+	/// and 3 (left, down) replace the negative button. This has to match the label order set in
 	/// InitializeForGamepad.
 	/// </summary>
 	public void ReassignButton(int option) {
@@ -144,7 +144,7 @@ public class ControlConfigMenu : MonoBehaviour, IMessageReceiver {
 
 		_menu.enabled = false;
 
-		// Rows with no case, such as 4 and 5, keep their own index and listen with keyboard too.
+		// Passed on as isPositive: false picks the action's negative button.
 		bool withKeyboard = true;
 		switch(option) {
 			case 0:
@@ -156,10 +156,10 @@ public class ControlConfigMenu : MonoBehaviour, IMessageReceiver {
 				break;
 			case 2:
 				option = 0;
-				withKeyboard = false;
 				break;
 			case 3:
 				option = 0;
+				withKeyboard = false;
 				break;
 			case 4:
 				option = 3;
