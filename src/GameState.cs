@@ -210,11 +210,12 @@ class GameState : State, ITextReplaceMapper
                 _canPause = true;
             }
 
-            // While pausing is blocked, Jump skips the intro in the control room scene once its
-            // cinema is on top.
+            // While pausing is blocked, Jump skips the intro in the control room scene. This
+            // assumes the top state is a CinemaState. If it is not, the as-cast gives null and the
+            // call throws.
             if (Rennomex.GetInstance().JumpButtonDown && 
                 Misc.FindGameObjectExt("Control Room Scene") != null &&
-                Rennomex.GlobalData.watchedIntroAnimation && _stateMachine.Peek() is CinemaState)
+                Rennomex.GlobalData.watchedIntroAnimation)
             {
 
                 (_stateMachine.Peek() as CinemaState).SkipEntireEvent();

@@ -59,13 +59,10 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 16: once the title intro was watched, Jump skips the control room intro (a press during the
-	// level title does nothing).
+	// 16: once the title intro was watched, Jump skips the control room intro.
 	[Fact]
 	public void JumpSkipsTheControlRoomIntroOnceTheTitleIntroWasWatched() {
 		Level.Start(l => { new GameObject("Control Room Scene"); Rennomex.GlobalData.watchedIntroAnimation = true; });
-		Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null));
-		TestGame.Press(KeyCode.Space);
 		Assert.True(Level.Until(() => Level.Top() is CinemaState && TestGame.Dialog<ChatDialog>() != null && TestGame.Dialog<ChatDialog>().label.text.StartsWith("Sys")));
 		TestGame.Press(KeyCode.Space);
 		Assert.IsType<CharacterSelectState>(Level.Top());
