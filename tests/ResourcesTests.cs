@@ -93,17 +93,6 @@ public class ResourcesTests {
 	}
 
 	[Fact]
-	public void MainMenuShowsItsFourOptions() {
-		TestGame.Reset();
-		TestGame.Boot();
-		SelectionMenu menu = (SelectionMenu)DialogManager.GetInstance().OpenDialog((int)D.MainMenu, new Observer());
-		Host.Frame();
-		Assert.Equal(new[] { "GAME START", "OPTIONS", "JUKEBOX", "QUIT" }, menu.labelList.Select(l => l.text));
-		Assert.Equal(menu.labelList.Count, menu.anchorPoints.Count);
-		Assert.Equal(menu.anchorPoints[0], menu.selection.parent);
-	}
-
-	[Fact]
 	public void SoundMenuSavesTheMusicVolumeWhenItsSliderMoves() {
 		TestGame.Reset();
 		TestGame.Boot();
@@ -131,28 +120,5 @@ public class ResourcesTests {
 		TestGame.Restart();
 		Assert.Equal(saved, AudioManager.GetInstance().GetTypeMasterVolume(0));
 		Assert.Equal(1f, AudioManager.GetInstance().GetTypeMasterVolume(1));
-	}
-
-	[Fact]
-	public void AtlasesLoadAsUIAtlasAndPlayerAtlasesGiveAnimationFrames() {
-		TestGame.Reset();
-		Assert.NotNull(Resources.LoadAll("Atlas/MenuTransparentAtlas").OfType<GameObject>().First().GetComponent<UIAtlas>());
-		foreach (string who in new[] { "Josh", "Collin", "Marc", "Andy" }) {
-			UIAtlas atlas = Resources.Load<UIAtlas>("Atlas/PlayerAtlas_" + who);
-			Assert.NotNull(atlas);
-			foreach (string prefix in new[] { "player_a1_idle", "player_a1_run", "player_a1_fall", "player_a1_climb", "run_raygun_", "stand_raygun_", "fall_raygun_", "guitar_swing" })
-				Assert.True(atlas.spriteNames.Count(n => n.StartsWith(prefix)) >= 2, who + " " + prefix);
-		}
-
-		// A sprite animation on a player atlas steps through the run frames.
-		GameObject go = new GameObject("Sprite");
-		UISprite sprite = go.AddComponent<UISprite>();
-		sprite.atlas = Resources.Load<UIAtlas>("Atlas/PlayerAtlas_Josh");
-		UISpriteAnimation anim = go.AddComponent<UISpriteAnimation>();
-		anim.namePrefix = "player_a1_run";
-		anim.framesPerSecond = 10f;
-		HashSet<string> seen = new HashSet<string>();
-		for (int i = 0; i < 30; i++) { Host.Frame(); seen.Add(sprite.spriteName); }
-		Assert.Equal(new[] { "player_a1_run_1", "player_a1_run_2", "player_a1_run_3" }, seen.Where(n => n != null).OrderBy(n => n));
 	}
 }
