@@ -46,6 +46,8 @@ namespace UnityEngine {
 
 	public class GUILayer : Behaviour {}
 	public class FlareLayer : Behaviour {}
+	// Unity's halo component, reached by name (GetComponent("Halo")) as the game does.
+	public class Halo : Behaviour {}
 	public class AudioListener : Behaviour { public static float volume = 1f; public static bool pause; }
 
 	public class Light : Behaviour {
