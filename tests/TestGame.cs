@@ -27,6 +27,9 @@ public static class TestGame {
 		return Boot(scene);
 	}
 
+	// A new run of the program on the same prefs file, before its first scene loads.
+	public static void NewRun() { Host.Reset(_prefs); }
+
 	// Loads the scene and creates the Rennomex object, as Unity would start it.
 	public static Rennomex Boot(string scene = "Game Start") {
 		Host.LoadFirstScene(scene);

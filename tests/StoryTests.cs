@@ -1,0 +1,215 @@
+using System.Linq;
+using Engine.Audio;
+using Engine.Cameras;
+using Engine.Dialog;
+using Engine.Utility;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+// The story jobs (29-35): cinema scripts, NPC chat, the wizard, the boss, the ending, the credits
+// and challenge mode, in level content from Level, driven by messages and key presses.
+public class StoryTests {
+	readonly ITestOutputHelper _out;
+	public StoryTests(ITestOutputHelper o) { _out = o; }
+
+	static string Chat() { ChatDialog d = TestGame.Dialog<ChatDialog>(); return d == null ? null : d.label.text; }
+	static bool Playing(string clip) { return new[] { 0, 1, 2 }.Any(t => AudioManager.GetInstance().GetPlayingAudio(t).Any(a => a.name == clip)); }
+
+	// A level with the gate tour: a cinema trigger, the gate it shuts and opens, the lookout node.
+	static Level.Content GateTour(out CinemaTrigger trigger, out GameObject gate) {
+		CinemaTrigger t = null;
+		GameObject g = null;
+		Level.Content level = Level.Play(l => {
+			t = new GameObject("Tour").AddComponent<CinemaTrigger>();
+			t.gameObject.AddComponent<BoxCollider>();
+			t.cinemaKey = "Gate Tour";
+			g = new GameObject("Gate");
+			g.AddComponent<GameObjectBookkeeping>();
+			CameraNode lookout = new GameObject("Lookout").AddComponent<CameraNode>();
+			lookout.transform.position = new Vector3(40f, 5f, -10f);
+			lookout.freezePosX = lookout.freezePosY = lookout.freezePosZ = true;
+		});
+		trigger = t;
+		gate = g;
+		Host.Run(1f);
+		Level.Touch(trigger, level.player);
+		return level;
+	}
+
+	// The player walks right for half a second; true when it moved.
+	static bool Walks(Player player) {
+		float x = player.transform.position.x;
+		Host.Hold(KeyCode.RightArrow);
+		Host.Run(0.5f);
+		Host.Release(KeyCode.RightArrow);
+		return player.transform.position.x > x + 1f;
+	}
+
+	// 29
+	[Fact]
+	public void ACinemaScriptTypesItsLinesSwitchesObjectsPlaysSoundMovesTheCameraThenGivesControlBack() {
+		CinemaTrigger trigger;
+		GameObject gate;
+		Level.Content level = GateTour(out trigger, out gate);
+		Host.Run(0.5f);
+		Assert.IsType<CinemaState>(Level.Top());
+		Assert.StartsWith("The gate", Chat());
+		Assert.NotEqual("The gate is shut for now.", Chat());
+		Assert.Contains("PRESS ESC/START TO SKIP", TestGame.Labels(TestGame.Dialog<StaticDialog>()));
+		Assert.False(gate.activeSelf);
+		Assert.True(Playing("cellphone_ring"));
+		Assert.Equal(new Vector3(40f, 5f, -10f), level.camera.transform.position);
+		Assert.False(Walks(level.player));
+		Assert.True(Level.Until(() => Chat() == "The gate is shut for now."));
+		Host.Run(2f);
+		Assert.Equal("The gate is shut for now.", Chat());
+		TestGame.Press(KeyCode.Space);
+		Assert.True(gate.activeSelf);
+		Assert.Equal("", Chat());
+		TestGame.Press(KeyCode.Space);
+		Host.Run(0.2f);
+		Assert.StartsWith("It", Chat());
+		Assert.True(Level.Until(() => Chat() == "It is open again."));
+		Host.Run(1.5f);
+		TestGame.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Assert.Null(TestGame.Dialog<ChatDialog>());
+		Assert.True(Walks(level.player));
+		Assert.False(trigger.collider.enabled);
+		Assert.Empty(TestGame.errors);
+	}
+
+	// 29
+	[Fact]
+	public void StartSkipsTheRestOfASkippableScript() {
+		CinemaTrigger trigger;
+		GameObject gate;
+		Level.Content level = GateTour(out trigger, out gate);
+		Host.Run(0.5f);
+		TestGame.Press(KeyCode.Return);
+		Assert.True(Level.Until(() => Level.Top() == null, 3f));
+		Assert.Null(TestGame.Dialog<ChatDialog>());
+		Assert.Null(TestGame.Dialog<StaticDialog>());
+		Assert.False(gate.activeSelf);
+		Assert.True(Walks(level.player));
+		Assert.Empty(TestGame.errors);
+	}
+
+	// 30
+	[Fact]
+	public void JumpNearAnNpcWalksToTheChatPointPlaysTheChatThenGivesInputBack() {
+		ChattableNPC npc = null;
+		TriggerMessageDispatcher zone = null;
+		Level.Content level = Level.Play(l => {
+			GameObject go = new GameObject("Neighbour");
+			go.SetActive(false);
+			go.transform.position = new Vector3(8f, 0f, 0f);
+			GameObject sprite = new GameObject("Sprite");
+			sprite.transform.SetParent(go.transform, false);
+			sprite.AddComponent<UISprite>();
+			sprite.AddComponent<UISpriteAnimation>();
+			GameObject alert = new GameObject("Alert");
+			alert.transform.SetParent(go.transform, false);
+			GameObject point = new GameObject("Chat Point");
+			point.transform.position = new Vector3(6f, 0f, 0f);
+			npc = go.AddComponent<ChattableNPC>();
+			npc.sprite = sprite.GetComponent<UISprite>();
+			npc.alertBox = alert.transform;
+			npc.chatPoints = new[] { point.transform };
+			npc.cinemaKey = "Neighbour Chat";
+			go.SetActive(true);
+			zone = new GameObject("Chat Zone").AddComponent<TriggerMessageDispatcher>();
+			zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			zone.actorMsgReceiver = npc;
+			zone.msgOnTriggerEnter = "ChattableNPC.OnEnterTrigger";
+			zone.msgOnTriggerExit = "ChattableNPC.OnExitTrigger";
+		});
+		Player player = level.player;
+		UISpriteAnimation mouth = npc.GetComponentInChildren<UISpriteAnimation>();
+		Host.Run(1f);
+		Assert.False(npc.alertBox.gameObject.activeSelf);
+		Level.Touch(zone, player);
+		Assert.True(npc.alertBox.gameObject.activeSelf);
+		Assert.False(mouth.enabled);
+		TestGame.Press(KeyCode.Space);
+		Assert.IsType<CinemaState>(Level.Top());
+		Assert.Equal(0f, player.transform.position.y);
+		Assert.True(Level.Until(() => Chat() == "Nice day for a walk."));
+		_out.WriteLine("pos " + player.transform.position + " mouth " + mouth.enabled);
+		Assert.Equal(6f, player.transform.position.x, 0.2f);
+		Assert.True(mouth.enabled);
+		Host.Run(1.5f);
+		TestGame.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Assert.False(mouth.enabled);
+		Assert.True(Walks(player));
+		Level.Leave(zone, player);
+		Assert.False(npc.alertBox.gameObject.activeSelf);
+		Assert.Empty(TestGame.errors);
+	}
+
+	// A wizard's landing spot, as a level holds it: the trigger, the sky and ground points, the
+	// wizard prefab (halo animation, halo, sparkles) and the Items parent a heart goes under.
+	static WizardController Wizard(Level.Content l) {
+		l.Spawn("Start").musicKey = "whocares_8bit";
+		new GameObject("Items");
+		GameObject wizard = new GameObject("Wizard Prefab");
+		wizard.SetActive(false);
+		wizard.AddComponent<Animation>().clip = new AnimationClip { name = "Halo", length = 0.5f };
+		wizard.AddComponent<Halo>();
+		GameObject sparkles = new GameObject("Sparkles");
+		sparkles.transform.SetParent(wizard.transform, false);
+		sparkles.AddComponent<ParticleSystem>();
+		GameObject go = new GameObject("Wizard Spot");
+		go.transform.position = new Vector3(10f, 0f, 0f);
+		go.AddComponent<BoxCollider>();
+		WizardController controller = go.AddComponent<WizardController>();
+		controller.wizardPrefab = wizard;
+		controller.cinemaKey = "Wizard Visit";
+		controller.flyTime = 2f;
+		controller.wizardSkyPoint = new GameObject("Sky").transform;
+		controller.wizardSkyPoint.position = new Vector3(12f, 20f, 0f);
+		controller.wizardGroundLocation = new GameObject("Ground").transform;
+		controller.wizardGroundLocation.position = new Vector3(12f, 0f, 0f);
+		return controller;
+	}
+
+	// 31
+	[Fact]
+	public void TheWizardComesDownGivesAHeartOnceAndFliesAway() {
+		WizardController spot = null;
+		GreenLittleBrother brother = null;
+		Level.Content level = Level.Play(l => { spot = Wizard(l); brother = Level.GreenLittleBrother(new Vector3(30f, 0f, 0f)); });
+		Host.Run(1f);
+		Level.Touch(brother, level.player);
+		Level.Touch(spot, level.player);
+		Assert.IsType<WizardState>(Level.Top());
+		Assert.True(Level.Until(() => Chat() == "Take this heart, traveller."));
+		Assert.Equal(new Vector3(12f, 0f, 0f), spot.Wizard.transform.position);
+		Assert.False(((Behaviour)spot.Wizard.GetComponent("Halo")).enabled);
+		Assert.True(PlayerPrefs.HasKey(GameData.VISITED_WIZARD));
+		Host.Run(1.5f);
+		TestGame.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null, 20f));
+		Heart heart = GameObject.Find("Items").GetComponentInChildren<Heart>();
+		Assert.Equal(level.player.transform.position.x + 5f, heart.transform.position.x, 0.5f);
+		Assert.Null(spot.Wizard);
+		Assert.False(spot.gameObject.activeSelf);
+		Assert.Equal(new[] { "heart", "heart", "heart outline" }, level.hud.hearts.Select(h => h.spriteName));
+		Level.Touch(heart, level.player);
+		Host.Run(0.1f);
+		Assert.Equal(new[] { "heart", "heart", "heart" }, level.hud.hearts.Select(h => h.spriteName));
+		Assert.True(Walks(level.player));
+		Assert.Empty(TestGame.errors);
+
+		TestGame.NewRun();
+		level = Level.Boot(l => spot = Wizard(l));
+		Assert.True(Level.Until(() => TestGame.Dialog<CharacterSelect>() != null));
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Assert.False(spot.gameObject.activeSelf);
+		Assert.Null(GameObject.Find("Items").GetComponentInChildren<Heart>());
+		Assert.Empty(TestGame.errors);
+	}
+}
