@@ -14,6 +14,8 @@ public class StoryTests {
 	public StoryTests(ITestOutputHelper o) { _out = o; }
 
 	static string Chat() { ChatDialog d = TestGame.Dialog<ChatDialog>(); return d == null ? null : d.label.text; }
+	// Jump once the line has ended (a line's end takes input after a second).
+	static void Next() { Host.Run(1.5f); TestGame.Press(KeyCode.Space); }
 	static bool Playing(string clip) { return new[] { 0, 1, 2 }.Any(t => AudioManager.GetInstance().GetPlayingAudio(t).Any(a => a.name == clip)); }
 
 	// A level with the gate tour: a cinema trigger, the gate it shuts and opens, the lookout node.
@@ -71,8 +73,7 @@ public class StoryTests {
 		Host.Run(0.2f);
 		Assert.StartsWith("It", Chat());
 		Assert.True(Level.Until(() => Chat() == "It is open again."));
-		Host.Run(1.5f);
-		TestGame.Press(KeyCode.Space);
+		Next();
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.Null(TestGame.Dialog<ChatDialog>());
 		Assert.True(Walks(level.player));
@@ -136,11 +137,9 @@ public class StoryTests {
 		Assert.IsType<CinemaState>(Level.Top());
 		Assert.Equal(0f, player.transform.position.y);
 		Assert.True(Level.Until(() => Chat() == "Nice day for a walk."));
-		_out.WriteLine("pos " + player.transform.position + " mouth " + mouth.enabled);
 		Assert.Equal(6f, player.transform.position.x, 0.2f);
 		Assert.True(mouth.enabled);
-		Host.Run(1.5f);
-		TestGame.Press(KeyCode.Space);
+		Next();
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.False(mouth.enabled);
 		Assert.True(Walks(player));
@@ -189,8 +188,7 @@ public class StoryTests {
 		Assert.Equal(new Vector3(12f, 0f, 0f), spot.Wizard.transform.position);
 		Assert.False(((Behaviour)spot.Wizard.GetComponent("Halo")).enabled);
 		Assert.True(PlayerPrefs.HasKey(GameData.VISITED_WIZARD));
-		Host.Run(1.5f);
-		TestGame.Press(KeyCode.Space);
+		Next();
 		Assert.True(Level.Until(() => Level.Top() == null, 20f));
 		Heart heart = GameObject.Find("Items").GetComponentInChildren<Heart>();
 		Assert.Equal(level.player.transform.position.x + 5f, heart.transform.position.x, 0.5f);
@@ -210,6 +208,128 @@ public class StoryTests {
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.False(spot.gameObject.activeSelf);
 		Assert.Null(GameObject.Find("Items").GetComponentInChildren<Heart>());
+		Assert.Empty(TestGame.errors);
+	}
+
+	class Boss {
+		public Nate nate;
+		public NatesKite kite;
+		public BossTrigger trigger;
+		public TriggerMessageDispatcher pacing;
+		public PowerLines lines;
+	}
+
+	static GameObject Child(GameObject parent, string name, Vector3 at) {
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		go.transform.localPosition = at;
+		return go;
+	}
+
+	// The boss arena as a level holds it: Nate and his kite on a rope in one proximity group, the
+	// zone where he starts pacing, the boss trigger with its camera node, and the power lines.
+	static Boss Arena(int kiteHealth, string postDeathKey) {
+		Boss b = new Boss();
+		GameObject group = new GameObject("Boss");
+		group.SetActive(false);
+		group.AddComponent<LoadByProximity>();
+		GameObject nate = Child(group, "Nate", new Vector3(30f, 0f, 0f));
+		nate.AddComponent<BoxCollider>();
+		nate.AddComponent<BaseRaycastController>();
+		nate.AddComponent<RaycastCharacterController>();
+		b.nate = nate.AddComponent<Nate>();
+		b.nate.sprite = Child(nate, "Sprite", Vector3.zero).AddComponent<UISprite>();
+		b.nate.sprite.gameObject.AddComponent<UISpriteAnimation>();
+		b.nate.hitSprite = Child(nate, "Hit Sprite", Vector3.zero).AddComponent<UISprite>();
+		b.nate.leftBorder = Child(group, "Left Border", new Vector3(10f, 0f, 0f)).transform;
+		b.nate.rightBorder = Child(group, "Right Border", new Vector3(50f, 0f, 0f)).transform;
+		GameObject kite = Child(group, "Kite", new Vector3(30f, 2f, 0f));
+		kite.AddComponent<CapsuleCollider>();
+		kite.AddComponent<Rigidbody>();
+		Health health = kite.AddComponent<Health>();
+		health.health = health.maxHealth = kiteHealth;
+		b.kite = kite.AddComponent<NatesKite>();
+		b.kite.sprite = Child(kite, "Sprite", Vector3.zero).AddComponent<UISprite>();
+		b.kite.sprite.gameObject.AddComponent<UISpriteAnimation>();
+		b.kite.hitSprite = Child(kite, "Hit Sprite", Vector3.zero).AddComponent<UISprite>();
+		b.kite.ropeSprite = Child(Child(group, "Rope Line", Vector3.zero), "Sprite", Vector3.zero).AddComponent<UISprite>();
+		b.kite.rope = Child(group, "Rope", Vector3.zero).AddComponent<UltimateRope>();
+		b.kite.rope.RopeStart = nate;
+		b.kite.rope.RopeNodes.Add(new UltimateRope.RopeNode { goNode = kite, fLength = 2f });
+		group.SetActive(true);
+		b.pacing = new GameObject("Pacing Zone").AddComponent<TriggerMessageDispatcher>();
+		b.pacing.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+		b.pacing.actorMsgReceiver = b.nate;
+		b.pacing.msgOnTriggerEnter = Nate.OnTriggerPacing;
+		b.trigger = new GameObject("Boss Trigger").AddComponent<BossTrigger>();
+		b.trigger.gameObject.AddComponent<BoxCollider>();
+		b.trigger.nate = b.nate;
+		b.trigger.cinemaKey = "Boss Intro";
+		b.trigger.postDeathCinemaKey = postDeathKey;
+		b.trigger.cameraNode = new GameObject("Boss Camera").AddComponent<CameraNode>();
+		b.lines = new GameObject("Power Lines").AddComponent<PowerLines>();
+		b.lines.gameObject.AddComponent<BoxCollider>();
+		b.lines.transform.position = new Vector3(25f, 4f, 0f);
+		return b;
+	}
+
+	// The kite falls as gravity would take it, once its rigidbody lets gravity act.
+	static void Fall(NatesKite kite) {
+		for (float v = 0f; kite.rigidbody.useGravity; Host.Frame()) {
+			v += 9.8f * Time.deltaTime;
+			kite.transform.position += Vector3.down * v * Time.deltaTime;
+		}
+	}
+
+	// Drives the kite into the power lines once it swoops low; it hangs shocked, then falls.
+	static void Shock(Boss boss) {
+		Assert.True(Level.Until(() => boss.kite.transform.position.y < 2f, 20f));
+		boss.lines.SendMessage("OnTriggerEnter", boss.kite.collider);
+		Assert.True(boss.kite.hitSprite.enabled);
+		Assert.True(Playing("electrocute"));
+		Assert.NotNull(GameObject.Find("Spark particles(Clone)"));
+		Host.Run(1.6f);
+		Fall(boss.kite);
+	}
+
+	// 32
+	[Fact]
+	public void NatePacesThenHisKiteSwoopsAndThreeShocksFromThePowerLinesBeatHim() {
+		Boss boss = null;
+		Level.Content level = Level.Play(l => { boss = Arena(3, "Boss Beaten"); Level.Pickup<PlanetPoint>(new Vector3(60f, 0f, 0f)); });
+		Transform nate = boss.nate.transform;
+		Health kite = boss.kite.GetComponent<Health>();
+		Host.Run(1f);
+		Level.Touch(boss.pacing, level.player);
+		Assert.True(Level.Until(() => nate.position.x < level.player.transform.position.x - 10f));
+		float turn = nate.position.x;
+		Host.Run(0.5f);
+		Assert.True(nate.position.x > turn);
+		Assert.Equal("move_1", boss.nate.sprite.spriteName);
+		Level.Touch(boss.trigger, level.player);
+		Assert.IsType<BossState>(Level.Top());
+		Assert.True(Level.Until(() => Chat() == "You made it this far? Meet my kite."));
+		Assert.False(Walks(level.player));
+		Next();
+		Assert.True(Level.Until(() => Playing("Boss Music")));
+		Assert.True(Walks(level.player));
+		Shock(boss);
+		Assert.Equal(2, kite.health);
+		Assert.True(Level.Until(() => boss.kite.transform.position.y > 8f));
+		Shock(boss);
+		Assert.Equal(1, kite.health);
+		Shock(boss);
+		Assert.Equal(0, kite.health);
+		Assert.Equal("tornkite", boss.kite.sprite.spriteName);
+		Assert.Equal("naked_talk_1", boss.nate.sprite.spriteName);
+		Assert.True(Level.Until(() => Chat() == "All right, all right. You win."));
+		float x = nate.position.x;
+		Next();
+		Host.Run(1f);
+		Assert.True(nate.position.x < x - 2f && nate.position.z < -2f);
+		Assert.True(Level.Until(() => TestGame.Dialog<CreditsMenu>() != null));
+		Assert.Null(Level.Top());
+		Assert.False(PlayerPrefs.HasKey(GameData.CHALLENGE_MODE_UNLOCKED));
 		Assert.Empty(TestGame.errors);
 	}
 }
