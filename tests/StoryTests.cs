@@ -332,4 +332,53 @@ public class StoryTests {
 		Assert.False(PlayerPrefs.HasKey(GameData.CHALLENGE_MODE_UNLOCKED));
 		Assert.Empty(TestGame.errors);
 	}
+
+	static bool Saved(string key) { bool v; SaveLoad.Load(key, out v); return v; }
+
+	// Waits out the credits pages until the sign-up form shows.
+	static CreditsMenu Credits() {
+		Assert.True(Level.Until(() => TestGame.Dialog<CreditsMenu>() != null));
+		CreditsMenu credits = TestGame.Dialog<CreditsMenu>();
+		Assert.True(Level.Until(() => credits.labels[0].gameObject.activeSelf, 20f));
+		return credits;
+	}
+
+	// 33
+	[Fact]
+	public void TheEndingRunsTheMockupsUnlocksChallengeModeThenCreditsAndTheLastGameOver() {
+		Boss boss = null;
+		PlanetPoint point = null;
+		Level.Content level = Level.Play(l => { boss = Arena(1, "Boss Ending"); point = Level.Pickup<PlanetPoint>(new Vector3(4f, 0f, 0f)); });
+		Host.scenesFolder = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data", "Scenes");
+		Level.Touch(point, level.player);
+		Host.Run(1f);
+		Level.Touch(boss.trigger, level.player);
+		Assert.True(Level.Until(() => Chat() == "You made it this far? Meet my kite."));
+		Next();
+		Shock(boss);
+		Assert.True(Level.Until(() => Chat() == "That kite was all I had."));
+		Next();
+		Assert.True(Level.Until(() => level.hud.collectedPPrewardText.enabled));
+		Assert.Equal("ALL PLANET POINTS COLLECTED.\nCHALLENGE MODE UNLOCKED!", level.hud.collectedPPrewardText.text);
+		Assert.True(Level.Until(() => Application.loadedLevelName == "Mockups"));
+		Assert.True(Level.Until(() => Chat() == "Good evening. Tonight: a kite lands in the power lines."));
+		Assert.True(Level.Until(() => GameObject.Find("Mockups/Space Shooter") != null));
+		Assert.Null(GameObject.Find("Mockups/News"));
+		Assert.IsType<BossState>(Level.Top());
+		CreditsMenu credits = Credits();
+		Assert.Null(Level.Top());
+		Assert.True(Saved(GameData.CHALLENGE_MODE_UNLOCKED));
+		TestGame.Press(KeyCode.RightArrow);
+		TestGame.Press(KeyCode.RightArrow);
+		TestGame.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => TestGame.Dialog<SelectionMenu>() != null && TestGame.Dialog<SelectionMenu>().name == "Gameover(Clone)"));
+		Assert.Equal(new[] { "GAME OVER", "CONTINUE", "QUIT" }, TestGame.Labels(TestGame.Dialog<SelectionMenu>()));
+		Assert.True(Level.Until(() => credits == null));
+		Assert.Null(TestGame.Dialog<ChatDialog>());
+		Assert.Null(TestGame.Dialog<CinemaFrame>());
+		int lives;
+		SaveLoad.Load(GameData.CURRENT_LIVES, out lives);
+		Assert.Equal(3, lives);
+		Assert.Empty(TestGame.errors);
+	}
 }
