@@ -5,14 +5,10 @@ using Engine.Dialog;
 using Engine.Utility;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 // The story jobs (29-35): cinema scripts, NPC chat, the wizard, the boss, the ending, the credits
 // and challenge mode, in level content from Level, driven by messages and key presses.
 public class StoryTests {
-	readonly ITestOutputHelper _out;
-	public StoryTests(ITestOutputHelper o) { _out = o; }
-
 	static string Chat() { ChatDialog d = TestGame.Dialog<ChatDialog>(); return d == null ? null : d.label.text; }
 	// Jump once the line has ended (a line's end takes input after a second).
 	static void Next() { Host.Run(1.5f); TestGame.Press(KeyCode.Space); }
@@ -292,6 +288,14 @@ public class StoryTests {
 		Fall(boss.kite);
 	}
 
+	// The fight against a one-hit kite: the trigger, the intro line, one shock.
+	static void Defeat(Boss boss, Player player) {
+		Level.Touch(boss.trigger, player);
+		Assert.True(Level.Until(() => Chat() == "You made it this far? Meet my kite."));
+		Next();
+		Shock(boss);
+	}
+
 	// 32
 	[Fact]
 	public void NatePacesThenHisKiteSwoopsAndThreeShocksFromThePowerLinesBeatHim() {
@@ -351,11 +355,7 @@ public class StoryTests {
 		Level.Content level = Level.Play(l => { boss = Arena(1, "Boss Ending"); point = Level.Pickup<PlanetPoint>(new Vector3(4f, 0f, 0f)); });
 		Host.scenesFolder = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data", "Scenes");
 		Level.Touch(point, level.player);
-		Host.Run(1f);
-		Level.Touch(boss.trigger, level.player);
-		Assert.True(Level.Until(() => Chat() == "You made it this far? Meet my kite."));
-		Next();
-		Shock(boss);
+		Defeat(boss, level.player);
 		Assert.True(Level.Until(() => Chat() == "That kite was all I had."));
 		Next();
 		Assert.True(Level.Until(() => level.hud.collectedPPrewardText.enabled));
@@ -379,6 +379,121 @@ public class StoryTests {
 		int lives;
 		SaveLoad.Load(GameData.CURRENT_LIVES, out lives);
 		Assert.Equal(3, lives);
+		Assert.Empty(TestGame.errors);
+	}
+
+	// Types on the keyboard one key a frame, as the credits' form reads it ('@' is Shift+2).
+	static void Type(string text) {
+		foreach (char c in text) {
+			if (c == '@') Host.Hold(KeyCode.LeftShift);
+			Host.Press(c == '@' ? KeyCode.Alpha2 : c == ' ' ? KeyCode.Space : c == '.' ? KeyCode.Period : (KeyCode)char.ToLower(c));
+			Host.Frame();
+			Host.Release(KeyCode.LeftShift);
+		}
+	}
+
+	// 34
+	[Fact]
+	public void TheCreditsPageThreeTimesThenTheSignUpFailsOfflineAndNoThanksCloses() {
+		Boss boss = null;
+		Level.Content level = Level.Play(l => boss = Arena(1, "Boss Tally"));
+		Defeat(boss, level.player);
+		Assert.True(Level.Until(() => Chat() == "Fine. Take the tally."));
+		Next();
+		Assert.True(Level.Until(() => TestGame.Dialog<CreditsMenu>() != null));
+		CreditsMenu credits = TestGame.Dialog<CreditsMenu>();
+		Host.Run(0.1f);
+		Assert.Equal("credits1", credits.background.spriteName);
+		Assert.False(credits.labels[0].gameObject.activeSelf);
+		Assert.True(Playing("bonus_area"));
+		Assert.True(Level.Until(() => credits.background.spriteName == "credits2"));
+		Assert.True(Level.Until(() => credits.background.spriteName == "credits3"));
+		Assert.True(Level.Until(() => credits.labels[0].gameObject.activeSelf));
+		Assert.Equal(new[] { "NAME", "E-MAIL", "SUBMIT", "NO THANKS" }, credits.labels.Select(l => l.text));
+		TestGame.Press(KeyCode.Return);
+		Type("ANN LEE");
+		TestGame.Press(KeyCode.Return);
+		Type("ann@example.com");
+		TestGame.Press(KeyCode.Return);
+		Assert.Equal(new[] { "ANN LEE", "ANN@EXAMPLE.COM" }, credits.labels.Take(2).Select(l => l.text));
+		Assert.Equal(credits.anchors[2].position, credits.selection.position);
+		TestGame.Press(KeyCode.Space);
+		Assert.NotNull(credits.labels[1].GetComponent<FlashingSprite>());
+		Assert.True(Playing("player_damage"));
+		Host.Run(2.5f);
+		Assert.Null(credits.labels[1].GetComponent<FlashingSprite>());
+		Assert.NotNull(credits);
+		TestGame.Press(KeyCode.RightArrow);
+		Assert.Equal(credits.anchors[3].position, credits.selection.position);
+		TestGame.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => credits == null, 3f));
+		Assert.False(Playing("bonus_area"));
+		Assert.True(Level.Until(() => TestGame.Dialog<SelectionMenu>() != null && TestGame.Dialog<SelectionMenu>().name == "Gameover(Clone)"));
+		Assert.Empty(TestGame.errors);
+	}
+
+	// A challenge run as a player starts one: the title (challenge unlocked), GAME START,
+	// CHALLENGE; the level content is built once its scene has loaded. Stops at character select.
+	static Level.Content Challenge(System.Action<Level.Content> more = null) {
+		TestGame.Reset();
+		SaveLoad.Save(GameData.CHALLENGE_MODE_UNLOCKED, true);
+		TestGame.Boot();
+		Host.Run(1.1f);
+		TestGame.Press(KeyCode.Space, 2f);
+		TestGame.Press(KeyCode.Space, 1.5f);
+		TestGame.Press(KeyCode.DownArrow);
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Application.loadedLevelName == Level.Name));
+		Level.Content level = Level.Build("Start", "Checkpoint");
+		if (more != null) more(level);
+		Assert.True(Level.Until(() => TestGame.Dialog<CharacterSelect>() != null));
+		return level;
+	}
+
+	// 35: the countdown, its end, no saves.
+	[Fact]
+	public void TheChallengeCountdownRunsInFreePlayAndItsEndIsGameOverWithTryAgainAndNoSave() {
+		CheckPoint checkpoint = null;
+		Level.Content level = Challenge(l => { checkpoint = new GameObject("Checkpoint").AddComponent<CheckPoint>(); checkpoint.spawn = l.Spawn("Checkpoint"); });
+		UILabel countdown = level.hud.challengeCountdownText;
+		Host.Run(2f);
+		Assert.Equal("600", countdown.text);
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Host.Run(2.5f);
+		Assert.Equal("597", countdown.text);
+		TestGame.Press(KeyCode.Return);
+		Host.Run(3f);
+		Assert.Equal("597", countdown.text);
+		TestGame.Press(KeyCode.Return);
+		Host.Run(1f);
+		Assert.Equal("596", countdown.text);
+		Level.Touch(checkpoint, level.player);
+		Assert.False(PlayerPrefs.HasKey(GameData.CURRENT_SPAWN));
+		Assert.True(Level.Until(() => countdown.text == "0", 600f));
+		Assert.True(Level.Until(() => Level.Top() is DeathState, 1f));
+		Assert.True(Level.Until(() => TestGame.Dialog<SelectionMenu>() != null && TestGame.Dialog<SelectionMenu>().name == "Gameover(Clone)"));
+		Assert.Equal(new[] { "GAME OVER", "TRY AGAIN", "QUIT" }, TestGame.Labels(TestGame.Dialog<SelectionMenu>()));
+		Assert.False(PlayerPrefs.HasKey(GameData.HAS_SAVE) || PlayerPrefs.HasKey(GameData.CURRENT_LIVES));
+		Assert.Empty(TestGame.errors);
+	}
+
+	// 35: finishing.
+	[Fact]
+	public void FinishingTheChallengeUnlocksTheDebugMenu() {
+		Boss boss = null;
+		Level.Content level = Challenge(l => boss = Arena(1, "Boss Tally"));
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Defeat(boss, level.player);
+		Assert.True(Level.Until(() => Chat() == "Fine. Take the tally."));
+		Assert.False(PlayerPrefs.HasKey(GameData.DEBUG_MODE_UNLOCKED));
+		Next();
+		Assert.True(Level.Until(() => level.hud.collectedPPrewardText.enabled));
+		Assert.Equal("CHALLENGE MODE FINISHED.\nTHANKS FOR PLAYING!", level.hud.collectedPPrewardText.text);
+		Assert.True(Saved(GameData.DEBUG_MODE_UNLOCKED));
+		Assert.True(Level.Until(() => TestGame.Dialog<CreditsMenu>() != null));
+		Assert.False(PlayerPrefs.HasKey(GameData.HAS_SAVE));
 		Assert.Empty(TestGame.errors);
 	}
 }
