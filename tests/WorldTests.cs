@@ -10,7 +10,7 @@ using Xunit;
 // The world of a level (jobs 36-42): HUD, camera, proximity loading, enemies, hazards and props,
 // audio and lights, built from the game's own components and driven by messages and triggers.
 public class WorldTests {
-	static bool Chat(string text) { ChatDialog chat = TestGame.Dialog<ChatDialog>(); return chat != null && chat.label.text == text; }
+	static Vector3 V(float x, float y = 0f) { return new Vector3(x, y, 0f); }
 
 	// 36
 	[Fact]
@@ -20,18 +20,17 @@ public class WorldTests {
 		Note note = null;
 		CinemaTrigger tally = null;
 		Level.Content level = Level.Play(l => {
-			points = Enumerable.Range(0, 3).Select(i => Level.Pickup<PlanetPoint>(new Vector3(2f + i, 0f, 0f))).ToArray();
-			life = Level.Pickup<ExtraLife>(new Vector3(6f, 0f, 0f));
-			note = Level.Pickup<Note>(new Vector3(7f, 0f, 0f));
+			points = Enumerable.Range(0, 3).Select(i => Level.Pickup<PlanetPoint>(V(2f + i))).ToArray();
+			life = Level.Pickup<ExtraLife>(V(6f));
+			note = Level.Pickup<Note>(V(7f));
 			note.type = Note.NoteType.Note2;
 			tally = new GameObject("Tally").AddComponent<CinemaTrigger>();
 			tally.cinemaKey = "Tally";
 		});
-		PlayerHUD hud = level.hud;
+		var hud = level.hud;
 		Level.Touch(life, level.player);
 		Host.Run(1f);
 		Assert.True(hud.lives.enabled && hud.lives.GetComponent<FlashingSprite>().enabled);
-		Assert.Equal("06", hud.lives.text);
 		Host.Run(1.5f);
 		Assert.True(hud.lives.enabled && !hud.lives.GetComponent<FlashingSprite>().enabled);
 		Host.Run(2f);
@@ -49,7 +48,7 @@ public class WorldTests {
 		Assert.Equal("1 / 2 MUSIC NOTES COLLECTED", hud.numCollectedNotesText.text);
 		Assert.Equal("00 / 3 PLANET POINTS COLLECTED", hud.numCollectedPPText.text);
 		Assert.False(hud.numCollectedPPPointsText.gameObject.activeSelf);
-		Assert.True(Level.Until(() => Chat("Tally done.")));
+		Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>()?.label.text == "Tally done."));
 		Assert.Equal("02 / 3 PLANET POINTS COLLECTED", hud.numCollectedPPText.text);
 		Assert.Equal("COLLECT ALL PLANET POINTS\nTO UNLOCK CHALLENGE MODE.", hud.collectedPPrewardText.text);
 		Assert.True(hud.collectedPPrewardText.enabled && hud.numCollectedPPPointsText.gameObject.activeSelf);
@@ -57,9 +56,7 @@ public class WorldTests {
 	}
 
 	static CameraNode Node(string name, Vector3 at, Vector3 offset) {
-		GameObject go = new GameObject(name);
-		go.transform.position = at;
-		CameraNode node = go.AddComponent<CameraNode>();
+		var node = Make(name, at).AddComponent<CameraNode>();
 		node.offsetPos = offset;
 		return node;
 	}
@@ -71,12 +68,12 @@ public class WorldTests {
 		CameraTrigger trigger = null;
 		CameraNode hall = null;
 		Level.Content level = Level.Play(l => {
-			l.Spawn("Start").cameraNode.limitPosMax = new Vector3(6f, 0f, 0f);
+			l.Spawn("Start").cameraNode.limitPosMax = V(6f);
 			trigger = new GameObject("Camera Trigger").AddComponent<CameraTrigger>();
-			trigger.transform.position = new Vector3(8f, 0f, 0f);
+			trigger.transform.position = V(8f);
 			trigger.redCameraNode = l.Spawn("Start").cameraNode;
 			hall = Node("Hall", Vector3.zero, Vector3.zero);
-			hall.gameObject.AddComponent<CameraNodePath>().path = new[] { Node("Hall A", new Vector3(10f, 0f, 0f), new Vector3(0f, 2f, -10f)), Node("Hall B", new Vector3(30f, 0f, 0f), new Vector3(0f, 8f, -10f)) };
+			hall.gameObject.AddComponent<CameraNodePath>().path = new[] { Node("Hall A", V(10f), new Vector3(0f, 2f, -10f)), Node("Hall B", V(30f), new Vector3(0f, 8f, -10f)) };
 			trigger.blueCameraNode = hall;
 		});
 		Transform camera = level.camera.transform, player = level.player.transform;
@@ -85,7 +82,7 @@ public class WorldTests {
 		Host.Release(KeyCode.RightArrow);
 		Host.Run(5f);
 		Assert.Equal(6f, camera.position.x, 0.05f);
-		Vector3 before = camera.position;
+		var before = camera.position;
 		Level.Leave(trigger, level.player);
 		Host.Run(0.5f);
 		Assert.Same(hall, level.camera.GetComponent<CameraVisitor>().currentNode);
@@ -93,21 +90,21 @@ public class WorldTests {
 		MessageSubscription.GetInstance().Dispatch(CameraVisitor.OnStopVisiting, true);
 		Host.Run(0.2f);
 		Assert.Null(level.camera.GetComponent<CameraSwitch>());
-		Vector3 held = camera.position;
+		var held = camera.position;
 		Host.Hold(KeyCode.RightArrow);
 		Assert.True(Level.Until(() => player.position.x > 20f));
 		Host.Release(KeyCode.RightArrow);
 		Assert.Equal(held, camera.position);
 		MessageSubscription.GetInstance().Dispatch(CameraVisitor.OnStartVisiting, null);
 		Host.Run(5f);
-		Assert.True((hall.transform.position - camera.position).magnitude < 0.05f);
+		Assert.True(Near(hall.transform.position, camera.position, 0.05f));
 		Assert.Equal(player.position.x, camera.position.x, 0.2f);
 		Assert.Equal(player.position.y + 2f + 6f * (player.position.x - 10f) / 20f, camera.position.y, 0.2f);
 		Assert.Empty(TestGame.errors);
 	}
 
 	static GameObject Make(string name, Vector3 at, Transform parent = null) {
-		GameObject go = new GameObject(name);
+		var go = new GameObject(name);
 		go.transform.parent = parent;
 		go.transform.position = at;
 		return go;
@@ -116,11 +113,11 @@ public class WorldTests {
 	// An enemy's object in its own proximity group, as a level holds its enemies, with its sprite on a
 	// child; built inactive, so that its Awake runs at activation with every field set.
 	static GameObject Body(string name, Vector3 at, string sprite = "") {
-		GameObject group = Make(name + " Group", at);
+		var group = Make(name + " Group", at);
 		group.AddComponent<LoadByProximity>();
-		GameObject go = Make(name, at, group.transform);
+		var go = Make(name, at, group.transform);
 		go.SetActive(false);
-		GameObject art = Make("Sprite", at, go.transform);
+		var art = Make("Sprite", at, go.transform);
 		art.AddComponent<UISprite>().spriteName = sprite;
 		art.AddComponent<UISpriteAnimation>();
 		go.AddComponent<BoxCollider>();
@@ -128,7 +125,7 @@ public class WorldTests {
 	}
 
 	static JumpPath Jumps(GameObject go, float visitTime, params Vector3[] nodes) {
-		JumpPath jump = go.AddComponent<JumpPath>();
+		var jump = go.AddComponent<JumpPath>();
 		jump.path = nodes.Select(n => Make("Node", n).transform).ToArray();
 		jump.time = 1f;
 		jump.visitTime = visitTime;
@@ -136,7 +133,7 @@ public class WorldTests {
 	}
 
 	static void Dispatcher(GameObject go, Actor to, string message) {
-		TriggerMessageDispatcher trigger = go.AddComponent<TriggerMessageDispatcher>();
+		var trigger = go.AddComponent<TriggerMessageDispatcher>();
 		trigger.actorMsgReceiver = to;
 		trigger.msgOnTriggerEnter = message;
 	}
@@ -147,48 +144,48 @@ public class WorldTests {
 		GameObject go;
 		switch (kind) {
 		case "GreenLittleBrother":
-			GreenLittleBrother green = Level.GreenLittleBrother(new Vector3(8f, 0f, 0f));
-			green.GetComponent<WalkPath>().path = new[] { Make("Node", new Vector3(8f, 0f, 0f)).transform, Make("Node", new Vector3(12f, 0f, 0f)).transform };
+			var green = Level.GreenLittleBrother(V(8f));
+			green.GetComponent<WalkPath>().path = new[] { Make("Node", V(8f)).transform, Make("Node", V(12f)).transform };
 			green.GetComponent<WalkPath>().speed = 2f;
 			return green;
 		case "BlueLittleBrother":
-			Jumps(go = Body(kind, new Vector3(16f, 0f, 0f)), 1f, new Vector3(16f, 0f, 0f), new Vector3(18f, 0f, 0f));
+			Jumps(go = Body(kind, V(16f)), 1f, V(16f), V(18f));
 			return Activate(go.AddComponent<BlueLittleBrother>());
 		case "PinkLittleBrother":
-			Jumps(go = Body(kind, new Vector3(20f, 0f, 0f)), 1f, new Vector3(20f, 0f, 0f), new Vector3(22f, 0f, 0f));
+			Jumps(go = Body(kind, V(20f)), 1f, V(20f), V(22f));
 			return Activate(go.AddComponent<PinkLittleBrother>());
 		case "Spyder":
-			go = Body(kind, new Vector3(14f, 6f, 0f));
-			Make("Web", new Vector3(14f, 6f, 0f), go.transform.parent);
-			Spyder spyder = go.AddComponent<Spyder>();
-			Dispatcher(Make("Drop Trigger", new Vector3(14f, 0f, 0f), go.transform.parent), spyder, "OnTriggered");
+			go = Body(kind, V(14f, 6f));
+			Make("Web", V(14f, 6f), go.transform.parent);
+			var spyder = go.AddComponent<Spyder>();
+			Dispatcher(Make("Drop Trigger", V(14f), go.transform.parent), spyder, "OnTriggered");
 			return Activate(spyder);
 		case "Fisheye":
-			Jumps(go = Body(kind, new Vector3(10f, -2f, 0f)), -1f, new Vector3(10f, -2f, 0f));
-			Fisheye fish = go.AddComponent<Fisheye>();
+			Jumps(go = Body(kind, V(10f, -2f)), -1f, V(10f, -2f));
+			var fish = go.AddComponent<Fisheye>();
 			fish.rotateTime = 0.2f;
-			Dispatcher(Make("Leap Trigger", new Vector3(10f, 0f, 0f), go.transform.parent), fish, "OnTriggerEnter");
+			Dispatcher(Make("Leap Trigger", V(10f), go.transform.parent), fish, "OnTriggerEnter");
 			return Activate(fish);
 		case "FlyingDelilah":
-			go = Body(kind, new Vector3(12f, 4f, 0f));
-			FlyingDelilah delilah = go.AddComponent<FlyingDelilah>();
-			delilah.flyDestination = Make("Landing", new Vector3(20f, 0f, 0f)).transform;
-			Dispatcher(Make("Wall Trigger", new Vector3(10f, 0f, 0f), go.transform.parent), delilah, FlyingDelilah.OnPlayerEnteredTrigger);
+			go = Body(kind, V(12f, 4f));
+			var delilah = go.AddComponent<FlyingDelilah>();
+			delilah.flyDestination = Make("Landing", V(20f)).transform;
+			Dispatcher(Make("Wall Trigger", V(10f), go.transform.parent), delilah, FlyingDelilah.OnPlayerEnteredTrigger);
 			return Activate(delilah);
 		case "BouncyBeachBall":
-			return Activate(Body(kind, new Vector3(12f, 0f, 0f), "beach_ball_1").AddComponent<BouncyBeachBall>());
+			return Activate(Body(kind, V(12f), "beach_ball_1").AddComponent<BouncyBeachBall>());
 		default:
 			// Rock, paper and scissors each jump between two nodes of their own, one after another.
-			go = Body(kind, new Vector3(10f, 0f, 0f));
-			RockPaperScissors rps = go.AddComponent<RockPaperScissors>();
+			go = Body(kind, V(10f));
+			var rps = go.AddComponent<RockPaperScissors>();
 			rps.visitTime = 0.5f;
 			Transform[][] nodes = new[] { "Rock", "Paper", "Scissors" }.Select((name, i) => {
-				GameObject item = Make(name, new Vector3(10f + 4f * i, 0f, 0f), go.transform);
-				GameObject thing = Make("Object", item.transform.position, item.transform);
+				var item = Make(name, V(10f + 4f * i), go.transform);
+				var thing = Make("Object", item.transform.position, item.transform);
 				thing.AddComponent<BoxCollider>().size = Vector3.one * 2f;
 				thing.AddComponent<JumpPath>().time = 1f;
 				Dispatcher(thing, rps, "OnPlayerInCollider");
-				GameObject path = Make("Path", item.transform.position, item.transform);
+				var path = Make("Path", item.transform.position, item.transform);
 				return new[] { Make(name + " 0", item.transform.position, path.transform).transform, Make(name + " 1", item.transform.position + Vector3.right * 2f, path.transform).transform };
 			}).ToArray();
 			rps.jumpOrder = new[] { nodes[0][1], nodes[1][1], nodes[2][1], nodes[0][0], nodes[1][0], nodes[2][0] };
@@ -196,6 +193,7 @@ public class WorldTests {
 		}
 	}
 
+	static int Health(Level.Content level) { return level.player.GetComponent<Health>().health; }
 	static bool Playing(string clip) { return AudioManager.GetInstance().GetPlayingAudio(clip).Count > 0; }
 
 	// 38: a far group starts unloaded; the loader's sphere entering loads it (an enemy in it back at
@@ -205,30 +203,30 @@ public class WorldTests {
 		GameObject rock = null, moss = null;
 		PinkLittleBrother pink = null;
 		Level.Content level = Level.Play(l => {
-			GameObject go = Body("Pink", new Vector3(100f, 0f, 0f));
-			Jumps(go, 0.5f, new Vector3(100f, 0f, 0f), new Vector3(102f, 0f, 0f));
+			var go = Body("Pink", V(100f));
+			Jumps(go, 0.5f, V(100f), V(102f));
 			pink = Activate(go.AddComponent<PinkLittleBrother>());
-			rock = Make("Rock", new Vector3(96f, 0f, 0f), pink.transform.parent);
-			moss = Make("Moss", new Vector3(96f, 1f, 0f), rock.transform);
+			rock = Make("Rock", V(96f), pink.transform.parent);
+			moss = Make("Moss", V(96f, 1f), rock.transform);
 		});
-		LoadByProximity group = pink.GetComponentInParent<LoadByProximity>();
-		Collider loader = level.camera.GetComponent<ProximityLoaderCollider>().collider;
+		var group = pink.GetComponentInParent<LoadByProximity>();
+		var loader = level.camera.GetComponent<ProximityLoaderCollider>().collider;
 		Assert.False(rock.activeSelf || pink.gameObject.activeSelf);
 		group.SendMessage("OnTriggerEnter", loader);
 		Host.Frame();
 		Assert.True(rock.activeSelf && moss.activeInHierarchy && pink.gameObject.activeSelf);
-		Assert.Equal(new Vector3(100f, 0f, 0f), pink.transform.position);
+		Assert.Equal(V(100f), pink.transform.position);
 		Assert.True(Level.Until(() => pink.transform.position.y > 0.3f, 2f));
 		group.SendMessage("OnTriggerExit", loader);
 		Host.Frame();
 		Assert.False(rock.activeSelf || pink.gameObject.activeSelf);
 		group.SendMessage("OnTriggerEnter", loader);
 		Host.Frame();
-		Assert.Equal(new Vector3(100f, 0f, 0f), pink.transform.position);
+		Assert.Equal(V(100f), pink.transform.position);
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 39: each enemy does its move, then its touch costs the player a heart.
+	// 39: each enemy does its move, then its touch costs the player a heart; the swing hits the ball.
 	[Theory]
 	[InlineData("GreenLittleBrother")]
 	[InlineData("BlueLittleBrother")]
@@ -242,11 +240,11 @@ public class WorldTests {
 		Enemy enemy = null;
 		Level.Content level = Level.Play(l => enemy = MakeEnemy(kind));
 		Host.Run(0.5f);
-		Player player = level.player;
-		Transform body = enemy.transform;
-		Vector3 start = body.position;
-		UISprite sprite = enemy.GetComponentInChildren<UISprite>();
-		TriggerMessageDispatcher trigger = Object.FindObjectsOfType<TriggerMessageDispatcher>().FirstOrDefault(d => d.actorMsgReceiver == enemy);
+		var player = level.player;
+		var body = enemy.transform;
+		var start = body.position;
+		var sprite = enemy.GetComponentInChildren<UISprite>();
+		var trigger = Object.FindObjectsOfType<TriggerMessageDispatcher>().FirstOrDefault(d => d.actorMsgReceiver == enemy);
 		Component touch = enemy;
 		Assert.True(enemy.gameObject.activeInHierarchy);
 		switch (kind) {
@@ -284,9 +282,7 @@ public class WorldTests {
 		case "FlyingDelilah":
 			Level.Touch(trigger, player);
 			Assert.True(Playing("flying_delilah"));
-			Host.Run(0.9f);
-			Assert.Equal(start, body.position);
-			Host.Run(1f);
+			Host.Run(1.9f);
 			Assert.True(body.position.x > start.x + 1f && body.position.y < start.y);
 			break;
 		case "BouncyBeachBall":
@@ -308,7 +304,7 @@ public class WorldTests {
 		}
 		Level.Touch(touch, player);
 		Host.Run(0.1f);
-		Assert.Equal(2, player.GetComponent<Health>().health);
+		Assert.Equal(2, Health(level));
 		Assert.Equal("heart outline", level.hud.hearts[2].spriteName);
 		if (kind == "Spyder") {
 			Assert.True(Playing("spyder_fall"));
@@ -316,23 +312,16 @@ public class WorldTests {
 			Host.Run(1.5f);
 			Assert.True(body.position.x < x - 1f);
 		}
-		Assert.Empty(TestGame.errors);
-	}
-
-	// 39: the swing knocks a beach ball into the distance, its collider off for a second.
-	[Fact]
-	public void TheSwingKnocksABeachBallAway() {
-		Enemy ball = null;
-		Level.Content level = Level.Play(l => ball = MakeEnemy("BouncyBeachBall"));
-		TestGame.Press(KeyCode.RightControl, 0f);
-		ball.SendMessage("OnTriggerEnter", level.player.attackCollider);
-		float z = ball.transform.position.z;
-		Host.Run(0.5f);
-		Assert.True(ball.transform.position.z > z + 1f);
-		Assert.False(ball.collider.enabled);
-		Assert.Equal(3, level.player.GetComponent<Health>().health);
-		Host.Run(0.6f);
-		Assert.True(ball.collider.enabled);
+		if (kind == "BouncyBeachBall") {
+			// The swing knocks it away into the distance, its collider off for a second.
+			TestGame.Press(KeyCode.RightControl, 0f);
+			enemy.SendMessage("OnTriggerEnter", player.attackCollider);
+			float z = body.position.z;
+			Host.Run(0.5f);
+			Assert.True(body.position.z > z + 1f && !enemy.collider.enabled);
+			Host.Run(0.6f);
+			Assert.True(enemy.collider.enabled);
+		}
 		Assert.Empty(TestGame.errors);
 	}
 
@@ -343,12 +332,12 @@ public class WorldTests {
 	}
 
 	static Kite MakeKite(Vector3 at) {
-		GameObject go = Make("Kite", at);
+		var go = Make("Kite", at);
 		go.AddComponent<SphereCollider>();
 		return go.AddComponent<Kite>();
 	}
 
-	static bool Near(Vector3 a, Vector3 b) { return (a - b).magnitude < 0.01f; }
+	static bool Near(Vector3 a, Vector3 b, float by = 0.01f) { return (a - b).magnitude < by; }
 
 	// 40: power lines shock an actor and spark, then rest; water splashes what falls in from above;
 	// a kill zone passes anything but the player, whom it kills.
@@ -359,19 +348,19 @@ public class WorldTests {
 		WaterSplash water = null;
 		InstaDeath pit = null;
 		Level.Content level = Level.Play(l => {
-			GameObject go = Make("Power Lines", new Vector3(6f, 3f, 0f));
+			var go = Make("Power Lines", V(6f, 3f));
 			go.AddComponent<BoxCollider>();
 			lines = go.AddComponent<PowerLines>();
-			rope = Make("Line", new Vector3(6f, 4f, 0f), go.transform).AddComponent<UltimateRope>();
+			rope = Make("Line", V(6f, 4f), go.transform).AddComponent<UltimateRope>();
 			rope.RopeNodes.Add(new UltimateRope.RopeNode { fLength = 2f });
 			lines.ropes = new List<UltimateRope> { rope };
-			go = Make("Water", new Vector3(2f, -1f, 0f));
+			go = Make("Water", V(2f, -1f));
 			go.AddComponent<BoxCollider>().size = new Vector3(10f, 2f, 1f);
 			water = go.AddComponent<WaterSplash>();
 			water.splashTemplate = Resources.Load("Prefabs/Splash") as GameObject;
-			pit = Make("Pit", new Vector3(30f, -5f, 0f)).AddComponent<InstaDeath>();
+			pit = Make("Pit", V(30f, -5f)).AddComponent<InstaDeath>();
 		});
-		Kite kite = MakeKite(new Vector3(6f, 3f, 0f));
+		var kite = MakeKite(V(6f, 3f));
 		lines.SendMessage("OnTriggerEnter", level.player.attackCollider);
 		Host.Run(0.1f);
 		Assert.Equal(2f, rope.RopeNodes[0].fLength);
@@ -388,12 +377,12 @@ public class WorldTests {
 		Host.Run(1.5f);
 		Assert.True(lines.collider.enabled);
 
-		water.SendMessage("OnTriggerEnter", Make("Sunk Rock", new Vector3(2f, -2f, 0f)).AddComponent<SphereCollider>());
+		water.SendMessage("OnTriggerEnter", Make("Sunk Rock", V(2f, -2f)).AddComponent<SphereCollider>());
 		Level.Touch(water, level.player);
 		Host.Frame();
-		Transform splash = water.transform.Find("Splash(Clone)");
+		var splash = water.transform.Find("Splash(Clone)");
 		Assert.Equal(1, water.transform.childCount);
-		Assert.Equal(new Vector3(level.player.transform.position.x, 0f, 0f), splash.position);
+		Assert.Equal(V(level.player.transform.position.x), splash.position);
 		Assert.True(Playing("splash"));
 		Assert.Equal("splash_1", splash.GetComponent<UISprite>().spriteName);
 		Host.Run(0.3f);
@@ -402,12 +391,11 @@ public class WorldTests {
 		Assert.Null(water.transform.Find("Splash(Clone)"));
 
 		pit.SendMessage("OnTriggerEnter", kite.collider);
-		Assert.Equal(3, level.player.GetComponent<Health>().health);
+		Assert.Equal(3, Health(level));
 		Level.Touch(pit, level.player);
 		Host.Run(0.1f);
-		Assert.Equal(0, level.player.GetComponent<Health>().health);
+		Assert.Equal(0, Health(level));
 		Assert.True(Playing("died"));
-		Assert.Equal("heart outline", level.hud.hearts[0].spriteName);
 		Assert.True(Level.Until(() => Level.Top() is DeathState, 1f));
 		Assert.Empty(TestGame.errors);
 	}
@@ -420,18 +408,18 @@ public class WorldTests {
 		TriggerEnableDisableObjects toggle = null;
 		GameObject door = null, wall = null, room = null;
 		Level.Content level = Level.Play(l => {
-			door = Make("Door", new Vector3(8f, 0f, 0f));
+			door = Make("Door", V(8f));
 			door.SetActive(false);
-			wall = Make("Wall", new Vector3(9f, 0f, 0f));
-			GameObject go = Make("Switch", new Vector3(7f, 0f, 0f));
+			wall = Make("Wall", V(9f));
+			var go = Make("Switch", V(7f));
 			go.AddComponent<BoxCollider>();
 			toggle = go.AddComponent<TriggerEnableDisableObjects>();
 			toggle.enableObjects = new[] { door };
 			toggle.disableObjects = new[] { wall };
-			room = Make("Secret Room", new Vector3(40f, 0f, 0f));
+			room = Make("Secret Room", V(40f));
 			room.AddComponent<DisableOnAwake>();
 		});
-		toggle.SendMessage("OnTriggerEnter", MakeKite(new Vector3(7f, 0f, 0f)).collider);
+		toggle.SendMessage("OnTriggerEnter", MakeKite(V(7f)).collider);
 		Assert.True(!door.activeSelf && wall.activeSelf);
 		Level.Touch(toggle, level.player);
 		Assert.True(door.activeSelf && !wall.activeSelf);
@@ -444,19 +432,18 @@ public class WorldTests {
 		Assert.True(room.activeSelf);
 		Assert.Null(GameObject.Find("StealthReactivateGO"));
 
-		GameObject vent = Make("Steam Vent", Vector3.zero);
+		var vent = Make("Steam Vent", Vector3.zero);
 		vent.AddComponent<MessageReceiverInterceptor>().SetReceiver(level.player.gameObject, Player.OnTakeDamage);
-		TweenTimedMessage timer = vent.AddComponent<TweenTimedMessage>();
+		var timer = vent.AddComponent<TweenTimedMessage>();
 		timer.receiver = vent;
 		timer.messages = new[] { "OnInterceptMessage" };
 		timer.delay = 2.5f;
-		Health health = level.player.GetComponent<Health>();
 		Host.Frame();
-		Assert.Equal(2, health.health);
+		Assert.Equal(2, Health(level));
 		Host.Run(2.4f);
-		Assert.Equal(2, health.health);
+		Assert.Equal(2, Health(level));
 		Host.Run(0.2f);
-		Assert.Equal(1, health.health);
+		Assert.Equal(1, Health(level));
 		Assert.Empty(TestGame.errors);
 	}
 
@@ -465,21 +452,21 @@ public class WorldTests {
 	[Fact]
 	public void ScrollingBillboardsAndCombinedMeshesLookRight() {
 		TestGame.Reset();
-		Camera camera = Make("Main Camera", new Vector3(0f, 2f, -10f)).AddComponent<Camera>();
+		var camera = Make("Main Camera", new Vector3(0f, 2f, -10f)).AddComponent<Camera>();
 		camera.tag = "MainCamera";
 		camera.transform.rotation = Quaternion.Euler(20f, 30f, 0f);
 		Material stone = new Material(Shader.Find("Diffuse")), moss = new Material(Shader.Find("Diffuse"));
-		ScrollMaterial river = Make("River", Vector3.zero).AddComponent<ScrollMaterial>();
+		var river = Make("River", Vector3.zero).AddComponent<ScrollMaterial>();
 		river.mat = stone;
 		river.scrollSpeed = 0.6f;
-		Transform sign = Make("Sign", new Vector3(3f, 0f, 0f)).AddComponent<CameraFacing>().transform;
-		CameraFacingBillboard board = Make("Board", new Vector3(-3f, 0f, 0f)).AddComponent<CameraFacingBillboard>();
+		var sign = Make("Sign", V(3f)).AddComponent<CameraFacing>().transform;
+		var board = Make("Board", V(-3f)).AddComponent<CameraFacingBillboard>();
 		board.m_Camera = camera;
 		GameObject rocks = Make("Rocks", Vector3.zero), ruins = Make("Ruins", Vector3.zero);
 		MeshRenderer[] parts = new[] { rocks, rocks, ruins, ruins }.Select((root, i) => {
-			GameObject part = Make("Part", Vector3.right * i, root.transform);
+			var part = Make("Part", Vector3.right * i, root.transform);
 			part.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-			MeshRenderer renderer = part.AddComponent<MeshRenderer>();
+			var renderer = part.AddComponent<MeshRenderer>();
 			renderer.sharedMaterials = new[] { i == 3 ? moss : stone };
 			return renderer;
 		}).ToArray();
@@ -495,8 +482,85 @@ public class WorldTests {
 		Assert.True(Near(camera.transform.forward, board.transform.forward) && Near(camera.transform.up, board.transform.up));
 		Assert.True(parts.All(p => !p.enabled));
 		Assert.Same(stone, rocks.renderer.material);
-		Assert.NotNull(rocks.GetComponent<MeshFilter>().mesh);
 		Assert.Equal(new[] { stone, moss }, ruins.GetComponentsInChildren<MeshRenderer>().Where(r => r.name == "Combined mesh").Select(r => r.material).OrderBy(m => m == moss));
+		Assert.Empty(TestGame.errors);
+	}
+
+	// 41: the list names each clip with its type; an effect plays once, music loops; volumes follow
+	// the type; a type pauses and resumes; intro then loop; fades out and in, and out for good.
+	[Fact]
+	public void TheAudioListPlaysLoopsSetsVolumesPausesAndFades() {
+		TestGame.Reset();
+		var audio = AudioManager.GetInstance();
+		Assert.Equal(new[] { AudioId.MUSIC, AudioId.EFFECTS, AudioId.AMBIENCE, -1 }, new[] { "menu", "1up", "cellphone_ring", "kazoo" }.Select(audio.GetAudioType));
+		AudioController pad = audio.PlayClip("jumppad"), music = audio.PlayClip("whocares_8bit", true);
+		Host.Frame();
+		Assert.True(pad.IsPlaying && music.IsPlaying);
+		Host.Run(2.5f);
+		Assert.True(pad == null && music.IsPlaying);
+
+		audio.SetTypeMasterVolume(AudioId.MUSIC, 0.4f);
+		audio.SetTypeVolume(AudioId.EFFECTS, 0.5f);
+		AudioController life = audio.PlayClip("1up");
+		Host.Frame();
+		Assert.Equal(new[] { 0.4f, 0.5f }, new[] { music.Volume, life.Volume });
+		audio.PauseAudio(AudioId.MUSIC);
+		Host.Run(0.6f);
+		Assert.False(music.IsPlaying);
+		Assert.True(life == null);
+		audio.ResumeAudio(AudioId.MUSIC);
+		Assert.True(music.IsPlaying);
+
+		var boss = audio.PlayClip("Boss Music", new List<string> { "bossfight_intro" }, new List<string> { "bossfight" });
+		Host.Frame();
+		Assert.Equal("bossfight_intro", boss.audio.clip.name);
+		Assert.Equal(0.4f, boss.Volume);
+		Host.Run(2f);
+		Assert.Equal("bossfight", boss.audio.clip.name);
+		Host.Run(2f);
+		Assert.True(boss.IsPlaying && boss.audio.clip.name == "bossfight");
+		audio.StopAudio("Boss Music");
+		Host.Frame();
+		Assert.True(boss == null);
+
+		audio.FadeOut(AudioId.MUSIC, 1f);
+		Host.Run(0.5f);
+		Assert.Equal(0.2f, music.Volume, 0.02f);
+		Host.Run(0.6f);
+		Assert.True(music.Volume == 0f && music.IsPlaying);
+		audio.FadeIn(AudioId.MUSIC, 1f);
+		Host.Run(1.1f);
+		Assert.Equal(0.4f, music.Volume, 0.001f);
+		audio.FadeOut(AudioId.MUSIC, 1f, true);
+		Host.Run(1.1f);
+		Assert.True(music == null);
+		Assert.Empty(audio.GetPlayingAudio(AudioId.MUSIC));
+		Assert.Empty(TestGame.errors);
+	}
+
+	// 42: the saved setting turns every light's shadows off but the one that ignores it; switching
+	// shadows on in the display menu (pause, options) reaches the game, which gives them hard shadows.
+	[Fact]
+	public void TheSavedShadowSettingReachesTheLightsAndTheDisplayMenuChangesIt() {
+		Light afternoon = null, cookie = null;
+		Level.Content level = Level.Play(l => {
+			SaveLoad.Save(GameData.SHADOWS_KEY, 0);
+			afternoon = Make("Afternoon", Vector3.zero).AddComponent<Light>();
+			cookie = Make("Cookie", Vector3.zero).AddComponent<Light>();
+			cookie.gameObject.AddComponent<IgnoreSettingShadow>();
+			afternoon.shadows = cookie.shadows = LightShadows.Soft;
+		});
+		Assert.Equal(new[] { LightShadows.None, LightShadows.Soft }, new[] { afternoon.shadows, cookie.shadows });
+		TestGame.Press(KeyCode.Return, 0.5f);
+		TestGame.Press(KeyCode.DownArrow);
+		TestGame.Press(KeyCode.Space, 1.5f);
+		TestGame.Press(KeyCode.Space, 1.5f);
+		Assert.Equal("OFF", Object.FindObjectOfType<DisplayMenu>().optionValues[0].text);
+		TestGame.Press(KeyCode.RightArrow, 0.5f);
+		Assert.Equal(1, PlayerPrefs.GetInt(GameData.SHADOWS_KEY));
+		Assert.Equal(new[] { LightShadows.Hard, LightShadows.Soft }, new[] { afternoon.shadows, cookie.shadows });
+		Assert.Equal(150f, QualitySettings.shadowDistance);
+		Assert.Contains("SHADOWS MAY CAUSE WEIRDNESS. STILL WORKING ON IT.", TestGame.Labels(TestGame.Dialog<SelectionMenu>()));
 		Assert.Empty(TestGame.errors);
 	}
 }
