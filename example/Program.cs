@@ -1,6 +1,7 @@
 // The start: plays Unity's part and no more. It names the prefs file, loads the scene "Game Start"
 // (from a folder of scene files when one is given), creates the Rennomex game object, then runs the
-// commands read from standard input, one a line, until `quit` or the end of input.
+// commands read from standard input, one a line, until `quit` or the end of input. A press is down
+// for one frame and up for the next, so presses in a row each count.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,7 +32,7 @@ static class Program {
 	static bool Run(string[] w) {
 		switch (w[0]) {
 			case "quit": return false;
-			case "press": Host.Press(Key(w[1])); Host.Frame(); break;
+			case "press": Host.Press(Key(w[1])); Host.Frames(2); break;
 			case "hold": Host.Hold(Key(w[1])); break;
 			case "release": Host.Release(Key(w[1])); break;
 			case "wait": Host.Run(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
@@ -39,7 +40,7 @@ static class Program {
 			case "pad":
 				if (w[1] == "connect") { Host.ConnectPad(); Host.Frame(); break; }
 				Gamepad pad = Host.Pad() ?? throw new ArgumentException("no pad");
-				if (w[1] == "press") { pad.Press(int.Parse(w[2])); Host.Frame(); }
+				if (w[1] == "press") { pad.Press(int.Parse(w[2])); Host.Frames(2); }
 				else if (w[1] == "axis") pad.axes[int.Parse(w[2])] = float.Parse(w[3], System.Globalization.CultureInfo.InvariantCulture);
 				else throw new ArgumentException(w[1]);
 				break;
