@@ -197,6 +197,42 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
+	// 19: a ladder (LadderRB over its rungs) is climbed with Up, snaps the player to its depth, and
+	// climbing past its top lets go.
+	[Fact]
+	public void UpClimbsALadderAtItsDepthAndTheTopLetsGo() {
+		LadderRB ladder = null;
+		Level.Content level = Level.Play(l => {
+			GameObject go = new GameObject("Ladder");
+			go.transform.position = new Vector3(2f, 3f, 1f);
+			ladder = go.AddComponent<LadderRB>();
+			ladder.snapZDistance = 0.5f;
+			GameObject rungs = new GameObject("Rungs");
+			rungs.transform.SetParent(go.transform, false);
+			GameObject step = new GameObject("Step1");
+			step.transform.SetParent(rungs.transform, false);
+			step.AddComponent<BoxCollider>().size = new Vector3(1f, 6f, 1f);
+			step.AddComponent<Ladder>();
+		});
+		Player player = level.player;
+		UISpriteAnimation animation = player.GetComponentInChildren<UISpriteAnimation>();
+		Host.Run(1f);
+		player.transform.position = new Vector3(2f, 0.5f, 0f);
+		Level.Touch(ladder, player);
+		Host.Hold(KeyCode.UpArrow);
+		Host.Run(0.5f);
+		Assert.Equal("player_a1_climb", animation.namePrefix);
+		Assert.True(player.IsClimbing);
+		Assert.Equal(0.5f, player.transform.position.z, 0.01f);
+		Assert.True(Level.Until(() => !player.IsClimbing, 3f));
+		Host.Release(KeyCode.UpArrow);
+		Host.Run(0.5f);
+		Assert.Equal(6f, player.transform.position.y, 0.1f);
+		Assert.Equal(0f, player.transform.position.z, 0.01f);
+		Level.Leave(ladder, player);
+		Assert.Empty(TestGame.errors);
+	}
+
 	// 20
 	[Fact]
 	public void RightControlSwingsTheGuitarWithTheAttackColliderOnForTheSwing() {

@@ -1,6 +1,6 @@
 // Stand-in for the platforms and ladders of the bought raycast 2D platform controller asset (written
-// from what src/ calls, no vendor code): plain components that hold nothing; nothing stands on them
-// or climbs them here.
+// from what src/ calls, no vendor code): plain components that hold nothing. Nothing stands on a
+// platform here; the controller climbs a Ladder through its collider.
 using UnityEngine;
 
 namespace Platform2DController {

@@ -4,8 +4,9 @@
 // characterInput.x * movement.runSpeed, and a jump rises and falls back to the height it started
 // from. It raises CharacterAnimationEvent when its state changes: IDLE or RUNNING on the ground,
 // JUMPING while a jump rises, AIRBORNE while it comes down (so landing reports previous state
-// AIRBORNE). WALKING, FALLING, CLIMBING and HOLDING are never raised; slopes and climbing only hold
-// their settings; GrabLadder finds no ladder and MyParent stays null.
+// AIRBORNE). Up or down inside a Ladder's collider (x and y only) grabs it: CLIMBING while moving,
+// HOLDING while still, MyParent the ladder; climbing past its ends stands there, Jump jumps off.
+// WALKING and FALLING are never raised; slopes only hold their settings.
 using System;
 using UnityEngine;
 
@@ -38,6 +39,7 @@ public class ClimbDetails {
 
 public class RaycastCharacterController : MonoBehaviour {
 	// A message name the real asset used when it put the character on a ladder; this stand-in never sends it.
+	const float ClimbSpeed = 4f;
 	public const string OnSetClimbingLadder = "RaycastCharacterController.OnSetClimbingLadder";
 
 	const float JumpSpeed = 10f;
@@ -65,7 +67,8 @@ public class RaycastCharacterController : MonoBehaviour {
 	// -1 moving left, 1 moving right, 0 standing still (this frame's input).
 	public int CurrentDirection { get { return _direction; } }
 	public int GroundedFeetCount { get { return _grounded ? 1 : 0; } }
-	public Platform2DController.Platform MyParent { get { return null; } }
+	Ladder _ladder;
+	public Platform2DController.Platform MyParent { get { return _ladder; } }
 
 	public bool IsGrounded() { return _grounded; }
 	public bool IsGrounded(float offset, bool includeClimables = true) {
@@ -89,8 +92,23 @@ public class RaycastCharacterController : MonoBehaviour {
 		_state = Velocity.x != 0f ? CharacterState.RUNNING : CharacterState.IDLE;
 	}
 
-	// There are no ladders to find.
-	public Ladder GrabLadder() { return null; }
+	// Holds on to the ladder the character stands in, if any.
+	public Ladder GrabLadder() {
+		_ladder = LadderHere();
+		if (_ladder != null) { _grounded = true; Velocity = Vector2.zero; _state = CharacterState.HOLDING; }
+		return _ladder;
+	}
+
+	Ladder LadderHere() {
+		Vector3 p = transform.position;
+		foreach (Ladder ladder in FindObjectsOfType<Ladder>()) {
+			Collider c = ladder.GetComponent<Collider>();
+			if (c == null) continue;
+			Bounds b = c.bounds;
+			if (p.x >= b.min.x && p.x <= b.max.x && p.y >= b.min.y && p.y <= b.max.y) return ladder;
+		}
+		return null;
+	}
 
 	void LateUpdate() {
 		if (characterInput == null) characterInput = GetComponent<RaycastCharacterInput>();
@@ -99,6 +117,22 @@ public class RaycastCharacterController : MonoBehaviour {
 		_lastVelocity = Velocity;
 
 		float x = input != null ? input.x : 0f;
+		float y = input != null ? input.y : 0f;
+		if (_ladder == null && climbing.allowClimbing && Mathf.Abs(y) > 0.5f) {
+			_ladder = LadderHere();
+			if (_ladder != null) { _grounded = true; _jumpHeld = false; }
+		}
+		if (_ladder != null) {
+			if (input != null && input.jumpButtonDown && jump.canJump) _ladder = null;
+			else {
+				_direction = 0;
+				Velocity = new Vector2(0f, y * ClimbSpeed);
+				transform.position += new Vector3(0f, Velocity.y * dt, 0f);
+				if (LadderHere() == null) { _ladder = null; Velocity.y = 0f; }
+				Raise(_ladder == null ? CharacterState.IDLE : y != 0f ? CharacterState.CLIMBING : CharacterState.HOLDING);
+				return;
+			}
+		}
 		_direction = x > 0f ? 1 : x < 0f ? -1 : 0;
 		Velocity.x = x * movement.runSpeed;
 
@@ -130,8 +164,11 @@ public class RaycastCharacterController : MonoBehaviour {
 		p.x += Velocity.x * dt;
 		transform.position = p;
 
-		CharacterState state = !_grounded ? (Velocity.y > 0f ? CharacterState.JUMPING : CharacterState.AIRBORNE)
-			: _direction != 0 ? CharacterState.RUNNING : CharacterState.IDLE;
+		Raise(!_grounded ? (Velocity.y > 0f ? CharacterState.JUMPING : CharacterState.AIRBORNE)
+			: _direction != 0 ? CharacterState.RUNNING : CharacterState.IDLE);
+	}
+
+	void Raise(CharacterState state) {
 		if (state != _state) {
 			CharacterState previous = _state;
 			_state = state;
