@@ -104,12 +104,10 @@ namespace Rewired {
 	// A binding to make: which element drives which action, and which element map it replaces
 	// (elementMapId, -1 for a new one).
 	public struct ElementAssignment {
-		internal ControllerType type;
 		internal ControllerElementType elementType;
 		internal int elementIdentifierId;
 		public AxisRange axisRange;
 		internal KeyCode keyboardKey;
-		internal ModifierKeyFlags modifierKeyFlags;
 		internal int actionId;
 		internal Pole axisContribution;
 		internal bool invert;
@@ -117,12 +115,10 @@ namespace Rewired {
 
 		public ElementAssignment(ControllerType type, ControllerElementType elementType, int elementIdentifierId, AxisRange axisRange, KeyCode keyboardKey,
 		                         ModifierKeyFlags modifierKeyFlags, int actionId, Pole axisContribution, bool invert, int elementMapId) {
-			this.type = type;
 			this.elementType = elementType;
 			this.elementIdentifierId = elementIdentifierId;
 			this.axisRange = axisRange;
 			this.keyboardKey = keyboardKey;
-			this.modifierKeyFlags = modifierKeyFlags;
 			this.actionId = actionId;
 			this.axisContribution = axisContribution;
 			this.invert = invert;
@@ -141,34 +137,22 @@ namespace Rewired {
 
 	// The binding to test with ControllerMap.DoesElementAssignmentConflict.
 	public struct ElementAssignmentConflictCheck {
-		internal int playerId;
-		internal ControllerType controllerType;
-		internal int controllerId;
-		internal int controllerMapId;
 		internal ControllerElementType elementType;
 		internal int elementIdentifierId;
 		internal AxisRange axisRange;
 		internal KeyCode keyboardKey;
-		internal ModifierKeyFlags modifierKeyFlags;
 		internal int actionId;
 		internal Pole axisContribution;
-		internal bool invert;
 
 		public ElementAssignmentConflictCheck(int playerId, ControllerType controllerType, int controllerId, int controllerMapId, ControllerElementType elementType,
 		                                      int elementIdentifierId, AxisRange axisRange, KeyCode keyboardKey, ModifierKeyFlags modifierKeyFlags,
 		                                      int actionId, Pole axisContribution, bool invert) {
-			this.playerId = playerId;
-			this.controllerType = controllerType;
-			this.controllerId = controllerId;
-			this.controllerMapId = controllerMapId;
 			this.elementType = elementType;
 			this.elementIdentifierId = elementIdentifierId;
 			this.axisRange = axisRange;
 			this.keyboardKey = keyboardKey;
-			this.modifierKeyFlags = modifierKeyFlags;
 			this.actionId = actionId;
 			this.axisContribution = axisContribution;
-			this.invert = invert;
 		}
 	}
 
