@@ -13,39 +13,28 @@ namespace UnityEngine {
 		public static float timeScale = 1f;
 		public static float time { get; internal set; }
 		public static float unscaledTime { get; internal set; }
-		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static int frameCount { get; internal set; }
 		public static float deltaTime { get { return frameLength * timeScale; } }
 		public static float unscaledDeltaTime { get { return frameLength; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float fixedDeltaTime = 0.02f;
-		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
-		internal static float levelLoadTime;
-		internal static void Reset() { timeScale = 1f; time = 0f; unscaledTime = 0f; frameCount = 0; levelLoadTime = 0f; }
+		internal static void Reset() { timeScale = 1f; time = 0f; unscaledTime = 0f; frameCount = 0; }
 	}
 
 	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor = 7, IPhonePlayer, Android = 11, LinuxPlayer = 13 }
 
-	public class AsyncOperation { public bool isDone { get; internal set; } public float progress { get { return isDone ? 1f : 0f; } } public bool allowSceneActivation = true; }
+	public class AsyncOperation { public bool isDone { get; internal set; } public float progress { get { return isDone ? 1f : 0f; } } }
 
 	public static class Application {
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isWebPlayer { get { return platform == RuntimePlatform.WindowsWebPlayer || platform == RuntimePlatform.OSXWebPlayer; } }
-		public static bool isMobilePlatform { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static string loadedLevelName { get; private set; } = "";
 		public static int loadedLevel { get; private set; }
 		public static bool isLoadingLevel { get { return Scene.pendingLevel != null; } }
-		public static string persistentDataPath { get { return Path.GetTempPath(); } }
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
-		public static int targetFrameRate = -1;
-		public static bool runInBackground;
 		internal static bool quitRequested;
 
 		// Loads at the end of the current frame, as Unity does.
 		public static void LoadLevel(string name) { Scene.pendingLevel = name; }
-		public static AsyncOperation LoadLevelAsync(string name) { LoadLevel(name); return new AsyncOperation { isDone = false }; }
 		internal static void FinishLoad() {
 			string name = Scene.pendingLevel;
 			Scene.pendingLevel = null;
@@ -53,7 +42,6 @@ namespace UnityEngine {
 				if (go.transform.parent == null && !go._keepOnLoad) Scene.DestroyNow(go);
 			loadedLevelName = name;
 			loadedLevel++;
-			Time.levelLoadTime = Time.time;
 			if (Host.scenesFolder != null) {
 				string file = Path.Combine(Host.scenesFolder, name + ".json");
 				if (File.Exists(file)) Prefab.BuildScene(File.ReadAllText(file));
@@ -89,9 +77,6 @@ namespace UnityEngine {
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception e) { Write(LogType.Error, e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) {}
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) {}
-		public static void Break() {}
-		public static bool isDebugBuild { get { return true; } }
 	}
 
 	public static class PlayerPrefs {
@@ -133,22 +118,16 @@ namespace UnityEngine {
 		public Vector2 position;
 		public Vector2 deltaPosition;
 		public float deltaTime;
-		public int tapCount;
 		public TouchPhase phase;
 	}
 
 	public static class Input {
 		internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), previous = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> pressedOnce = new HashSet<KeyCode>();
-		internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		public static Vector3 mousePosition;
 		public static int touchCount { get { return 0; } }
 		public static Touch[] touches { get { return new Touch[0]; } }
 		public static Touch GetTouch(int index) { throw new IndexOutOfRangeException(); }
-		public static bool multiTouchEnabled;
-		public static bool anyKey { get { return held.Count > 0; } }
-		public static bool anyKeyDown { get { return held.Any(k => !previous.Contains(k)); } }
-		public static string inputString { get; internal set; } = "";
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return held.Contains(key) && !previous.Contains(key); }
@@ -162,19 +141,16 @@ namespace UnityEngine {
 
 		// The default axes of a new Unity project: arrows and WASD, the first pad's stick.
 		public static float GetAxis(string axisName) {
-			float v;
 			switch (axisName) {
 				case "Horizontal": return Key(KeyCode.RightArrow, KeyCode.D) - Key(KeyCode.LeftArrow, KeyCode.A) + Joy(0);
 				case "Vertical": return Key(KeyCode.UpArrow, KeyCode.W) - Key(KeyCode.DownArrow, KeyCode.S) - Joy(1);
 			}
-			return axes.TryGetValue(axisName, out v) ? v : 0f;
+			return 0f;
 		}
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 		static float Key(KeyCode a, KeyCode b) { return GetKey(a) || GetKey(b) ? 1f : 0f; }
 		static float Joy(int axis) { Gamepad j = Gamepad.all.FirstOrDefault(); return j == null ? 0f : j.axes[axis]; }
 		public static bool GetButton(string name) { return name == "Jump" ? GetKey(KeyCode.Space) || GetKey(KeyCode.JoystickButton0) : name == "Fire1" && GetKey(KeyCode.LeftControl); }
 		public static bool GetButtonDown(string name) { return name == "Jump" ? GetKeyDown(KeyCode.Space) || GetKeyDown(KeyCode.JoystickButton0) : name == "Fire1" && GetKeyDown(KeyCode.LeftControl); }
-		public static string[] GetJoystickNames() { return Gamepad.all.Select(j => j.name).ToArray(); }
 
 		internal static void BeginFrame() {
 			foreach (KeyCode k in pressedOnce) held.Add(k);
@@ -185,9 +161,8 @@ namespace UnityEngine {
 			previous.Clear();
 			foreach (KeyCode k in held) previous.Add(k);
 			foreach (Gamepad j in Gamepad.all) j.EndFrame();
-			inputString = "";
 		}
-		internal static void Reset() { held.Clear(); previous.Clear(); pressedOnce.Clear(); axes.Clear(); Gamepad.all.Clear(); inputString = ""; }
+		internal static void Reset() { held.Clear(); previous.Clear(); pressedOnce.Clear(); Gamepad.all.Clear(); }
 	}
 
 	// A game pad as the host plugs it in: buttons and axes set by the host, read by Input and Rewired.

@@ -36,9 +36,6 @@ namespace UnityEngine {
 			get { return _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}
 		[Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-		public void SetActiveRecursively(bool state) {
-			foreach (Transform t in transform.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(state);
-		}
 
 		public void SetActive(bool value) {
 			if (_activeSelf == value) return;
@@ -127,7 +124,6 @@ namespace UnityEngine {
 			}
 			return Scene.Live().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Scene.Live().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 	}
@@ -184,10 +180,8 @@ namespace UnityEngine {
 
 	public class MonoBehaviour : Behaviour {
 		internal bool _awoken, _started;
-		public bool useGUILayout = true;
 		public void Invoke(string methodName, float time) { Scene.ScheduleInvoke(this, methodName, time); }
 		public void CancelInvoke() { Scene.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Scene.CancelInvoke(this, methodName); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

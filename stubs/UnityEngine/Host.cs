@@ -84,8 +84,6 @@ namespace UnityEngine {
 		public static void Release(KeyCode key) { Input.held.Remove(key); }
 		// Down for the next frame only.
 		public static void Press(KeyCode key) { Input.pressedOnce.Add(key); }
-		public static void Type(string text) { Input.inputString += text; }
-		public static void PressAndRun(KeyCode key, float seconds = 0.1f) { Press(key); Run(seconds); }
 
 		public static Gamepad ConnectPad(string name = "Generic Gamepad") { return Gamepad.Connect(name); }
 		public static Gamepad Pad(int index = 0) { return Gamepad.all.Count > index ? Gamepad.all[index] : null; }

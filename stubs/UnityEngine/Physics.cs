@@ -11,7 +11,6 @@ namespace UnityEngine {
 	[Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
 	public enum ForceMode { Force, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-	public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic }
 
 	public class Collider : Component {
 		bool _enabled = true;
@@ -21,7 +20,6 @@ namespace UnityEngine {
 		public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 		public PhysicMaterial material, sharedMaterial;
 		public bool Raycast(Ray ray, out RaycastHit hit, float distance) { hit = new RaycastHit(); return false; }
-		public Vector3 ClosestPointOnBounds(Vector3 p) { Bounds b = bounds; return Vector3.Max(b.min, Vector3.Min(b.max, p)); }
 	}
 	public class BoxCollider : Collider {
 		public Vector3 center, size = Vector3.one;
@@ -33,30 +31,20 @@ namespace UnityEngine {
 		public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.one * 2f * radius * transform.lossyScale.x); } }
 	}
 	public class CapsuleCollider : Collider { public Vector3 center; public float radius = 0.5f, height = 2f; public int direction = 1; }
-	public class MeshCollider : Collider { public Mesh sharedMesh; public bool convex; }
 	public class PhysicMaterial : Object {}
 
 	public class Rigidbody : Component {
-		public Vector3 velocity, angularVelocity, centerOfMass;
+		public Vector3 velocity;
 		public float mass = 1f, drag, angularDrag = 0.05f;
 		public bool useGravity = true, isKinematic, freezeRotation, detectCollisions = true;
 		public RigidbodyConstraints constraints;
 		public RigidbodyInterpolation interpolation;
-		public CollisionDetectionMode collisionDetectionMode;
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-		public void MovePosition(Vector3 p) { transform.position = p; }
-		public void MoveRotation(Quaternion r) { transform.rotation = r; }
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { velocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? force / (mode == ForceMode.Impulse ? mass : 1f) : force * Time.deltaTime / mass; }
 		public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z)); }
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) {}
-		public void AddExplosionForce(float force, Vector3 position, float radius) {}
-		public void Sleep() {}
-		public void WakeUp() {}
-		public bool IsSleeping() { return false; }
 		public RaycastHit[] SweepTestAll(Vector3 direction) { return new RaycastHit[0]; }
 		public RaycastHit[] SweepTestAll(Vector3 direction, float distance) { return new RaycastHit[0]; }
-		public bool SweepTest(Vector3 direction, out RaycastHit hit, float distance = Mathf.Infinity) { hit = new RaycastHit(); return false; }
 	}
 
 	public struct RaycastHit {
@@ -67,11 +55,8 @@ namespace UnityEngine {
 		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 	}
 
-	public class ContactPoint { public Vector3 point, normal; public Collider thisCollider, otherCollider; }
 	public class Collision {
 		public Collider collider;
-		public Vector3 relativeVelocity;
-		public ContactPoint[] contacts = new ContactPoint[0];
 		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
 		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
@@ -83,17 +68,12 @@ namespace UnityEngine {
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask = -1) { hit = new RaycastHit(); return false; }
 		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = -1) { return false; }
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance = Mathf.Infinity, int layerMask = -1) { hit = new RaycastHit(); return false; }
-		public static RaycastHit[] RaycastAll(Ray ray, float distance = Mathf.Infinity, int layerMask = -1) { return new RaycastHit[0]; }
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) { return new Collider[0]; }
-		public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) {}
-		public static void IgnoreLayerCollision(int a, int b, bool ignore = true) {}
 	}
 
 	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
 	public class AudioClip : Object {
 		public float length;
-		public int samples, channels = 1, frequency = 44100;
 	}
 
 	public class AudioSource : Behaviour {
@@ -116,12 +96,8 @@ namespace UnityEngine {
 		}
 		public void Play() { _startedAt = Time.unscaledTime; _pausedTime = -1f; }
 		public void Play(ulong delay) { Play(); }
-		public void PlayDelayed(float delay) { Play(); }
 		public void Stop() { _startedAt = -1f; _pausedTime = -1f; }
 		public void Pause() { if (isPlaying) _pausedTime = time; }
-		public void UnPause() { if (_pausedTime >= 0f) { _startedAt = Time.unscaledTime - _pausedTime; _pausedTime = -1f; } }
-		public void PlayOneShot(AudioClip c, float volumeScale = 1f) {}
-		public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume = 1f) {}
 	}
 
 	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
@@ -146,7 +122,6 @@ namespace UnityEngine {
 	public class Animation : Behaviour, IEnumerable {
 		public AnimationClip clip;
 		public AnimationClip[] clips = new AnimationClip[0];
-		public bool playAutomatically = true, animatePhysics;
 		public WrapMode wrapMode;
 		readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
 		string _playing;
@@ -165,14 +140,11 @@ namespace UnityEngine {
 		public bool Play() { return clip != null && Play(clip.name); }
 		public bool Play(string name) { AnimationState s = State(name); if (s == null) return false; _playing = name; s.enabled = true; return true; }
 		public bool Play(string name, PlayMode mode) { return Play(name); }
-		public void CrossFade(string name, float fadeLength = 0.3f) { Play(name); }
 		public void Stop() { _playing = null; }
 		public void Stop(string name) { if (_playing == name) _playing = null; }
 		public void Rewind() { foreach (AnimationState s in _states.Values) s.time = 0f; }
 		public void Rewind(string name) { AnimationState s = State(name); if (s != null) s.time = 0f; }
 		public void Sample() {}
-		public void AddClip(AnimationClip c, string name) { c.name = name; clips = clips.Concat(new[] { c }).ToArray(); }
-		public int GetClipCount() { return clips.Length; }
 		public IEnumerator GetEnumerator() { return clips.Where(c => c != null).Select(c => State(c.name)).ToArray().GetEnumerator(); }
 	}
 
@@ -180,23 +152,18 @@ namespace UnityEngine {
 		public struct Particle { public Vector3 position, velocity; public float lifetime, startLifetime, size, rotation; public Color32 color; }
 		public bool loop = true, playOnAwake = true;
 		public float duration = 5f, startDelay, startLifetime = 5f, startSpeed = 5f, startSize = 1f, playbackSpeed = 1f, emissionRate = 10f, time;
-		public Color startColor = Color.white;
 		public bool enableEmission = true;
 		bool _playing;
 		Particle[] _particles = new Particle[0];
 		public int particleCount { get { return _particles.Length; } }
 		public bool isPlaying { get { return _playing; } }
-		public bool isStopped { get { return !_playing; } }
 		public void Play() { _playing = true; }
 		public void Play(bool withChildren) { _playing = true; }
 		public void Stop() { _playing = false; }
 		public void Stop(bool withChildren) { _playing = false; }
 		public void Pause() { _playing = false; }
 		public void Clear() { _particles = new Particle[0]; }
-		public void Emit(int count) { _particles = _particles.Concat(Enumerable.Repeat(new Particle { startLifetime = startLifetime, lifetime = startLifetime, size = startSize }, count)).ToArray(); }
 		public int GetParticles(Particle[] particles) { int n = Math.Min(particles.Length, _particles.Length); Array.Copy(_particles, particles, n); return n; }
 		public void SetParticles(Particle[] particles, int size) { _particles = particles.Take(size).ToArray(); }
 	}
-	public class ParticleEmitter : Component { public bool emit = true; public float minSize, maxSize; }
-	public class ParticleRenderer : Renderer {}
 }

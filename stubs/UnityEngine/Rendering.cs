@@ -10,7 +10,6 @@ namespace UnityEngine {
 	public enum LightShadows { None, Hard, Soft }
 	public enum ShadowProjection { CloseFit, StableFit }
 	public enum AnisotropicFiltering { Disable, Enable, ForceEnable }
-	public enum FilterMode { Point, Bilinear, Trilinear }
 	public enum TextureWrapMode { Repeat, Clamp }
 	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
@@ -26,22 +25,12 @@ namespace UnityEngine {
 		public float pixelWidth { get { return pixelRect.width; } }
 		public float pixelHeight { get { return pixelRect.height; } }
 		public static Camera main { get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); } }
-		public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
 		public static Camera current { get { return main; } }
-		public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 v = WorldToViewportPoint(p); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
 		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z)); }
-		public Vector3 WorldToViewportPoint(Vector3 p) {
-			Vector3 local = transform.InverseTransformPoint(p);
-			float h = orthographic ? orthographicSize : Mathf.Max(0.0001f, local.z) * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-			return new Vector3(0.5f + local.x / (2f * h * aspect), 0.5f + local.y / (2f * h), local.z);
-		}
 		public Vector3 ViewportToWorldPoint(Vector3 p) {
 			float h = orthographic ? orthographicSize : p.z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			return transform.TransformPoint(new Vector3((p.x - 0.5f) * 2f * h * aspect, (p.y - 0.5f) * 2f * h, p.z));
 		}
-		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z); }
-		public Ray ScreenPointToRay(Vector3 p) { Vector3 o = ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)); return new Ray(o, o - transform.position); }
-		public void Render() {}
 	}
 
 	public class GUILayer : Behaviour {}
@@ -53,7 +42,7 @@ namespace UnityEngine {
 	public class Light : Behaviour {
 		public LightType type = LightType.Point;
 		public Color color = Color.white;
-		public float intensity = 1f, range = 10f, spotAngle = 30f, shadowStrength = 1f, shadowBias = 0.05f, shadowSoftness = 4f;
+		public float shadowBias = 0.05f;
 		public LightShadows shadows;
 		public int cullingMask = -1;
 	}
@@ -64,14 +53,12 @@ namespace UnityEngine {
 
 	public class Texture : Object {
 		public int width, height;
-		public FilterMode filterMode;
 		public TextureWrapMode wrapMode;
 	}
 	public class Texture2D : Texture {
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) {}
 		public void SetPixel(int x, int y, Color c) {}
-		public Color GetPixel(int x, int y) { return Color.clear; }
 		public void Apply() {}
 	}
 
@@ -80,16 +67,11 @@ namespace UnityEngine {
 		public Color color = Color.white;
 		public Texture mainTexture;
 		public Vector2 mainTextureOffset, mainTextureScale = Vector2.one;
-		public int renderQueue;
 		readonly Dictionary<string, object> _props = new Dictionary<string, object>();
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; mainTextureOffset = source.mainTextureOffset; mainTextureScale = source.mainTextureScale; }
-		public void SetColor(string name, Color c) { if (name == "_Color") color = c; else _props[name] = c; }
-		public Color GetColor(string name) { object v; return name == "_Color" ? color : _props.TryGetValue(name, out v) ? (Color)v : Color.clear; }
 		public void SetFloat(string name, float f) { _props[name] = f; }
 		public float GetFloat(string name) { object v; return _props.TryGetValue(name, out v) ? (float)v : 0f; }
-		public bool HasProperty(string name) { return name == "_Color" || name == "_MainTex" || _props.ContainsKey(name); }
-		public void SetTexture(string name, Texture t) { if (name == "_MainTex") mainTexture = t; else _props[name] = t; }
 		public void SetTextureOffset(string name, Vector2 offset) { if (name == "_MainTex") mainTextureOffset = offset; else _props[name + "_ST"] = offset; }
 		public Vector2 GetTextureOffset(string name) { object v; return name == "_MainTex" ? mainTextureOffset : _props.TryGetValue(name + "_ST", out v) ? (Vector2)v : Vector2.zero; }
 	}
@@ -97,19 +79,11 @@ namespace UnityEngine {
 	public class Mesh : Object {
 		public Vector3[] vertices = new Vector3[0];
 		public Vector3[] normals = new Vector3[0];
-		public Vector2[] uv = new Vector2[0], uv1 = new Vector2[0], uv2 = new Vector2[0];
 		public Color[] colors = new Color[0];
-		public Vector4[] tangents = new Vector4[0];
 		public int[] triangles = new int[0];
 		public int subMeshCount = 1;
 		public Bounds bounds;
-		public int vertexCount { get { return vertices.Length; } }
-		public int[] GetTriangles(int submesh) { return triangles; }
-		public void SetTriangles(int[] t, int submesh) { triangles = t; }
 		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
-		public void RecalculateBounds() {}
-		public void RecalculateNormals() {}
-		public void Optimize() {}
 	}
 	public class MeshFilter : Component { public Mesh mesh, sharedMesh; }
 
@@ -120,15 +94,10 @@ namespace UnityEngine {
 		public Material[] materials = new Material[0], sharedMaterials = new Material[0];
 		public bool castShadows = true, receiveShadows = true;
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-		public bool isVisible { get { return _enabled && gameObject.activeInHierarchy; } }
-		public int sortingOrder;
 	}
 	public class MeshRenderer : Renderer {}
 	public class SkinnedMeshRenderer : Renderer {}
 	public class LineRenderer : Renderer {
-		public void SetPosition(int index, Vector3 position) {}
-		public void SetVertexCount(int count) {}
-		public void SetWidth(float start, float end) {}
 	}
 
 	public class GUITexture : Behaviour { public Texture texture; public Color color = Color.gray; public Rect pixelInset; }
@@ -138,7 +107,6 @@ namespace UnityEngine {
 		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
 	}
 
-	public static class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
 
 	public static class Screen {
 		public static int width { get; private set; }
@@ -146,7 +114,6 @@ namespace UnityEngine {
 		public static bool fullScreen;
 		public static bool showCursor = true;
 		public static int sleepTimeout;
-		public static float dpi { get { return 96f; } }
 		public static Resolution[] resolutions { get; private set; }
 		public static Resolution currentResolution { get; private set; }
 		internal static void Reset() {
@@ -168,10 +135,7 @@ namespace UnityEngine {
 		public static float shadowDistance;
 		public static ShadowProjection shadowProjection;
 		public static AnisotropicFiltering anisotropicFiltering;
-		public static int vSyncCount, pixelLightCount = 4;
 		internal static void Reset() { antiAliasing = 0; shadowDistance = 150f; shadowProjection = ShadowProjection.StableFit; anisotropicFiltering = AnisotropicFiltering.Enable; }
-		public static int GetQualityLevel() { return 0; }
-		public static void SetQualityLevel(int index) {}
 		public static string[] names { get { return new[] { "Default" }; } }
 	}
 
@@ -193,17 +157,13 @@ namespace UnityEngine {
 		public static Color color = Color.white;
 		public static Matrix4x4 matrix = Matrix4x4.identity;
 		public static void DrawCube(Vector3 center, Vector3 size) {}
-		public static void DrawWireCube(Vector3 center, Vector3 size) {}
 		public static void DrawSphere(Vector3 center, float radius) {}
-		public static void DrawWireSphere(Vector3 center, float radius) {}
 		public static void DrawLine(Vector3 from, Vector3 to) {}
-		public static void DrawIcon(Vector3 center, string name) {}
 	}
 
 	public class TouchScreenKeyboard {
+		public bool active;
 		public string text = "";
-		public bool active, done, wasCanceled;
-		public static bool hideInput;
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string placeholder = "") {
 			return new TouchScreenKeyboard { text = text, active = true };
 		}

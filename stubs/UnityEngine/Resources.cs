@@ -9,7 +9,6 @@ using System.Linq;
 namespace UnityEngine {
 	public class TextAsset : Object {
 		public string text { get; internal set; }
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
 	}
 
 	public static class Resources {
@@ -48,7 +47,6 @@ namespace UnityEngine {
 			}
 			return all.Where(o => o != null).ToArray();
 		}
-		public static void UnloadUnusedAssets() {}
 
 		static Object LoadFile(string file) {
 			string name = Path.GetFileNameWithoutExtension(file);
@@ -76,7 +74,5 @@ namespace UnityEngine {
 		public static implicit operator int(LayerMask m) { return m.value; }
 		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
 		public static int NameToLayer(string layerName) { return Array.IndexOf(_names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < _names.Length ? _names[layer] : ""; }
-		public static int GetMask(params string[] names) { return names.Aggregate(0, (m, n) => m | (1 << NameToLayer(n))); }
 	}
 }

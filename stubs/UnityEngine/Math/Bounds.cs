@@ -10,7 +10,6 @@ namespace UnityEngine {
 
 		public Vector3 center { get { return _center; } set { _center = value; } }
 		public Vector3 size { get { return _extents * 2f; } set { _extents = value * 0.5f; } }
-		public Vector3 extents { get { return _extents; } set { _extents = value; } }
 		public Vector3 min { get { return _center - _extents; } set { SetMinMax(value, max); } }
 		public Vector3 max { get { return _center + _extents; } set { SetMinMax(min, value); } }
 
@@ -33,8 +32,6 @@ namespace UnityEngine {
 			Vector3 lo = min, hi = max, blo = bounds.min, bhi = bounds.max;
 			return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
 		}
-		public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-		public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
 		public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
 		public bool IntersectRay(Ray ray, out float distance) {
 			Vector3 lo = min, hi = max, o = ray.origin, dir = ray.direction;

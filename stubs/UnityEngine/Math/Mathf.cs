@@ -53,11 +53,8 @@ namespace UnityEngine {
 		public static float Log(float f, float p) => (float)Math.Log(f, p);
 		public static float Log(float f) => (float)Math.Log(f);
 		public static float Log10(float f) => (float)Math.Log10(f);
-		public static float Ceil(float f) => (float)Math.Ceiling(f);
 		public static float Floor(float f) => (float)Math.Floor(f);
 		public static float Round(float f) => (float)Math.Round(f);
-		public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-		public static int FloorToInt(float f) => (int)Math.Floor(f);
 		public static int RoundToInt(float f) => (int)Math.Round(f);
 		public static float Sign(float f) => f >= 0f ? 1f : -1f;
 
@@ -66,12 +63,6 @@ namespace UnityEngine {
 		public static float Clamp01(float value) => value < 0f ? 0f : (value > 1f ? 1f : value);
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-		public static float LerpAngle(float a, float b, float t) {
-			float delta = Repeat(b - a, 360f);
-			if (delta > 180f) delta -= 360f;
-			return a + delta * Clamp01(t);
-		}
-		public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 		public static float MoveTowards(float current, float target, float maxDelta) {
 			if (Abs(target - current) <= maxDelta) return target;
 			return current + Sign(target - current) * maxDelta;
@@ -80,23 +71,6 @@ namespace UnityEngine {
 			float delta = Repeat(target - current, 360f);
 			if (delta > 180f) delta -= 360f;
 			return delta;
-		}
-		public static float MoveTowardsAngle(float current, float target, float maxDelta) {
-			float delta = DeltaAngle(current, target);
-			if (-maxDelta < delta && delta < maxDelta) return target;
-			return MoveTowards(current, current + delta, maxDelta);
-		}
-		public static float SmoothStep(float from, float to, float t) {
-			t = Clamp01(t);
-			t = -2f * t * t * t + 3f * t * t;
-			return to * t + from * (1f - t);
-		}
-		public static float Gamma(float value, float absmax, float gamma) {
-			bool negative = value < 0f;
-			float abs = Abs(value);
-			if (abs > absmax) return negative ? -abs : abs;
-			float r = Pow(abs / absmax, gamma) * absmax;
-			return negative ? -r : r;
 		}
 
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
@@ -138,58 +112,5 @@ namespace UnityEngine {
 			return length - Abs(t - length);
 		}
 		public static bool Approximately(float a, float b) => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-
-		public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
-		public static int NextPowerOfTwo(int value) {
-			if (value <= 0) return 0;
-			value--;
-			value |= value >> 1; value |= value >> 2; value |= value >> 4; value |= value >> 8; value |= value >> 16;
-			return value + 1;
-		}
-		public static int ClosestPowerOfTwo(int value) {
-			if (value <= 0) return 0;
-			int next = NextPowerOfTwo(value);
-			int prev = next >> 1;
-			if (prev == 0) return next;
-			return (value - prev) < (next - value) ? prev : next;
-		}
-
-		// Deterministic 2D gradient (Perlin) noise mapped into 0..1.
-		static readonly int[] _perm = BuildPermutation();
-		static int[] BuildPermutation() {
-			var rng = new System.Random(1234567);
-			int[] p = new int[256];
-			for (int i = 0; i < 256; i++) p[i] = i;
-			for (int i = 255; i > 0; i--) { int j = rng.Next(i + 1); int t = p[i]; p[i] = p[j]; p[j] = t; }
-			int[] perm = new int[512];
-			for (int i = 0; i < 512; i++) perm[i] = p[i & 255];
-			return perm;
-		}
-		static double Fade(double t) => t * t * t * (t * (t * 6 - 15) + 10);
-		static double Grad(int hash, double x, double y) {
-			switch (hash & 7) {
-				case 0: return x + y;
-				case 1: return -x + y;
-				case 2: return x - y;
-				case 3: return -x - y;
-				case 4: return x;
-				case 5: return -x;
-				case 6: return y;
-				default: return -y;
-			}
-		}
-		public static float PerlinNoise(float x, float y) {
-			double fx = Math.Floor((double)x), fy = Math.Floor((double)y);
-			int xi = (int)((long)fx & 255), yi = (int)((long)fy & 255);
-			double xf = x - fx, yf = y - fy;
-			double u = Fade(xf), v = Fade(yf);
-			int aa = _perm[_perm[xi] + yi], ab = _perm[_perm[xi] + yi + 1];
-			int ba = _perm[_perm[xi + 1] + yi], bb = _perm[_perm[xi + 1] + yi + 1];
-			double x1 = LerpD(Grad(aa, xf, yf), Grad(ba, xf - 1, yf), u);
-			double x2 = LerpD(Grad(ab, xf, yf - 1), Grad(bb, xf - 1, yf - 1), u);
-			double n = LerpD(x1, x2, v);
-			return Clamp01((float)((n + 1.0) * 0.5));
-		}
-		static double LerpD(double a, double b, double t) => a + (b - a) * t;
 	}
 }

@@ -17,31 +17,6 @@ namespace UnityEngine {
 			if (min == max) return min;
 			return max + 1 + _rng.Next(0, min - max);
 		}
-		public static Vector2 insideUnitCircle {
-			get {
-				while (true) {
-					Vector2 v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-					if (v.sqrMagnitude <= 1f) return v;
-				}
-			}
-		}
-		public static Vector3 insideUnitSphere {
-			get {
-				while (true) {
-					Vector3 v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-					if (v.sqrMagnitude <= 1f) return v;
-				}
-			}
-		}
-		public static Vector3 onUnitSphere {
-			get {
-				while (true) {
-					Vector3 v = insideUnitSphere;
-					float sqr = v.sqrMagnitude;
-					if (sqr > 1e-6f) return v / (float)Math.Sqrt(sqr);
-				}
-			}
-		}
 		public static Quaternion rotation => rotationUniform;
 		public static Quaternion rotationUniform {
 			get {

@@ -11,7 +11,6 @@ namespace UnityEngine {
 
 		public Vector3 origin { get { return _origin; } set { _origin = value; } }
 		public Vector3 direction { get { return _direction; } set { _direction = value.normalized; } }
-		public Vector3 GetPoint(float distance) => _origin + _direction * distance;
 		public override string ToString() => "Origin: " + _origin + ", Dir: " + _direction;
 		public string ToString(string format) => "Origin: " + _origin.ToString(format) + ", Dir: " + _direction.ToString(format);
 	}
@@ -28,17 +27,8 @@ namespace UnityEngine {
 		public float distance { get { return _distance; } set { _distance = value; } }
 		public Plane flipped => new Plane(-_normal, -_distance);
 
-		public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) { this = new Plane(inNormal, inPoint); }
-		public void Set3Points(Vector3 a, Vector3 b, Vector3 c) { this = new Plane(a, b, c); }
 		public void Flip() { _normal = -_normal; _distance = -_distance; }
 		public void Translate(Vector3 translation) { _distance += Vector3.Dot(_normal, translation); }
-		public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(_normal, point) + _distance;
-		public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
-		public bool SameSide(Vector3 inPt0, Vector3 inPt1) {
-			float d0 = GetDistanceToPoint(inPt0), d1 = GetDistanceToPoint(inPt1);
-			return (d0 > 0f && d1 > 0f) || (d0 <= 0f && d1 <= 0f);
-		}
-		public Vector3 ClosestPointOnPlane(Vector3 point) => point - _normal * GetDistanceToPoint(point);
 		public bool Raycast(Ray ray, out float enter) {
 			float vdot = Vector3.Dot(ray.direction, _normal);
 			float ndot = -Vector3.Dot(ray.origin, _normal) - _distance;

@@ -11,7 +11,6 @@ namespace UnityEngine {
 		public Rect(Rect source) { _x = source._x; _y = source._y; _width = source._width; _height = source._height; }
 
 		public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 		public void Set(float x, float y, float width, float height) { _x = x; _y = y; _width = width; _height = height; }
 
 		public float x { get { return _x; } set { _x = value; } }
@@ -41,10 +40,6 @@ namespace UnityEngine {
 			if (r.yMin > r.yMax) { float t = r.yMin; r.yMin = r.yMax; r.yMax = t; }
 			return r;
 		}
-		public static Vector2 NormalizedToPoint(Rect rect, Vector2 normalized) =>
-			new Vector2(Mathf.LerpUnclamped(rect.xMin, rect.xMax, normalized.x), Mathf.LerpUnclamped(rect.yMin, rect.yMax, normalized.y));
-		public static Vector2 PointToNormalized(Rect rect, Vector2 point) =>
-			new Vector2(Mathf.InverseLerp(rect.xMin, rect.xMax, point.x), Mathf.InverseLerp(rect.yMin, rect.yMax, point.y));
 
 		public static bool operator ==(Rect lhs, Rect rhs) => lhs._x == rhs._x && lhs._y == rhs._y && lhs._width == rhs._width && lhs._height == rhs._height;
 		public static bool operator !=(Rect lhs, Rect rhs) => !(lhs == rhs);

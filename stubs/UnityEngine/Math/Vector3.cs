@@ -40,8 +40,6 @@ namespace UnityEngine {
 		public static Vector3 right => new Vector3(1f, 0f, 0f);
 		public static Vector3 forward => new Vector3(0f, 0f, 1f);
 		public static Vector3 back => new Vector3(0f, 0f, -1f);
-		public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-		public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
 		public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
 		public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
@@ -121,7 +119,6 @@ namespace UnityEngine {
 			if (sqr < Mathf.Epsilon) return zero;
 			return onNormal * (Dot(vector, onNormal) / sqr);
 		}
-		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) => vector - Project(vector, planeNormal);
 		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
 		public static float Angle(Vector3 from, Vector3 to) {
 			float denom = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
@@ -133,12 +130,6 @@ namespace UnityEngine {
 			vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
 		public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
 		public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-		public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent) {
-			normal = normal.normalized;
-			if (normal == zero) normal = forward;
-			tangent = ProjectOnPlane(tangent, normal).normalized;
-			if (tangent == zero) tangent = Cross(normal, Math.Abs(normal.x) < 0.9f ? right : up).normalized;
-		}
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
