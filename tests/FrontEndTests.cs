@@ -9,10 +9,7 @@ using Xunit;
 public class FrontEndTests {
 	static Rennomex ToTitle() {
 		TestGame.Reset();
-		Rennomex game = TestGame.Boot();
-		Host.Run(1.1f);
-		TestGame.Press(KeyCode.Space, 2f);
-		return game;
+		return TestGame.ToTitle(TestGame.Boot());
 	}
 
 	static Rennomex ToIntro() {
@@ -24,8 +21,6 @@ public class FrontEndTests {
 		Host.Run(0.5f);
 		return game;
 	}
-
-	static string[] Menu() { return TestGame.Labels(TestGame.Dialog<SelectionMenu>()); }
 
 	[Fact]
 	public void BootLoadsTheListsAndOpensTheTutorialWhenNothingIsSaved() {
@@ -45,7 +40,7 @@ public class FrontEndTests {
 		Assert.IsType<TutorialState>(TestGame.TopState(game));
 		TestGame.Press(KeyCode.Space, 2f);
 		Assert.IsType<MainMenuState>(TestGame.TopState(game));
-		Assert.Equal(new[] { "GAME START", "OPTIONS", "JUKEBOX", "QUIT" }, Menu());
+		Assert.Equal(new[] { "GAME START", "OPTIONS", "JUKEBOX", "QUIT" }, TestGame.Menu());
 
 		TestGame.Reset();
 		game = TestGame.Boot();
@@ -81,9 +76,9 @@ public class FrontEndTests {
 		TestGame.Press(KeyCode.DownArrow);
 		Assert.Equal(1, TestGame.Dialog<SelectionMenu>().CurrentSelection);
 		TestGame.Press(KeyCode.Space, 1.5f);
-		Assert.Equal(new[] { "OPTIONS", "DISPLAY", "CONTROLS", "SOUND", "BACK" }, Menu());
+		Assert.Equal(new[] { "OPTIONS", "DISPLAY", "CONTROLS", "SOUND", "BACK" }, TestGame.Menu());
 		TestGame.Press(KeyCode.Return, 1.5f);
-		Assert.Equal(new[] { "GAME START", "OPTIONS", "JUKEBOX", "QUIT" }, Menu());
+		Assert.Equal(new[] { "GAME START", "OPTIONS", "JUKEBOX", "QUIT" }, TestGame.Menu());
 		Assert.Empty(TestGame.errors);
 	}
 
@@ -91,7 +86,7 @@ public class FrontEndTests {
 	public void GameStartOffersTheRunsAndNewGameLoadsTheLevel() {
 		ToTitle();
 		TestGame.Press(KeyCode.Space, 1.5f);
-		Assert.Equal(new[] { "GAME START", "NEW GAME", "BACK" }, Menu());
+		Assert.Equal(new[] { "GAME START", "NEW GAME", "BACK" }, TestGame.Menu());
 		TestGame.Press(KeyCode.Space, 1.5f);
 		Assert.Equal(Rennomex.GlobalData.level1WhoCares, Application.loadedLevelName);
 		Assert.IsType<GameState>(TestGame.TopState(Rennomex.GetInstance()));
@@ -102,10 +97,10 @@ public class FrontEndTests {
 		Host.Run(1f);
 		Assert.IsType<MainMenuState>(TestGame.TopState(game));
 		TestGame.Press(KeyCode.Space, 1.5f);
-		Assert.Equal(new[] { "GAME START", "CONTINUE", "NEW GAME", "CHALLENGE", "BACK" }, Menu());
+		Assert.Equal(new[] { "GAME START", "CONTINUE", "NEW GAME", "CHALLENGE", "BACK" }, TestGame.Menu());
 		TestGame.Press(KeyCode.DownArrow);
 		TestGame.Press(KeyCode.Space, 0.5f);
-		Assert.Equal(new[] { "YES", "NO" }, Menu().Skip(Menu().Length - 2));
+		Assert.Equal(new[] { "YES", "NO" }, TestGame.Menu().Skip(TestGame.Menu().Length - 2));
 	}
 
 	[Fact]

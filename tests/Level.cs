@@ -155,6 +155,9 @@ public static class Level {
 		return go.AddComponent<Engine.Utility.Conveyor>();
 	}
 
+	// The HUD's heart sprites, as the player sees them.
+	public static string[] Hearts(Content level) { return level.hud.hearts.Select(h => h.spriteName).ToArray(); }
+
 	// Delivers the trigger Unity would report when the player touches the object.
 	public static void Touch(Component thing, Player player) { thing.SendMessage("OnTriggerEnter", player.collider); }
 	public static void Leave(Component thing, Player player) { thing.SendMessage("OnTriggerExit", player.collider); }

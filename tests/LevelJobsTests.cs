@@ -10,7 +10,6 @@ using Xunit;
 // The jobs in a level 22 to 28 (damage, death, checkpoint, teleport, pause, quit, debug menu), on
 // level content from Level, driven by key presses and the triggers a collision would deliver.
 public class LevelJobsTests {
-	static string[] Hearts(Level.Content level) { return level.hud.hearts.Select(h => h.spriteName).ToArray(); }
 	static Health Health(Level.Content level) { return level.player.GetComponent<Health>(); }
 	// The shade the screen fade lays over the picture (0 when there is none).
 	static float Shade() { return ScreenFade.DoesSingletonExist() ? ScreenFade.GetInstance().guiTexture.color.a : 0f; }
@@ -51,7 +50,7 @@ public class LevelJobsTests {
 		Level.Touch(brother, level.player);
 		Host.Run(0.1f);
 		Assert.Equal(2, Health(level).health);
-		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Hearts(level));
+		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Level.Hearts(level));
 		Assert.Contains(AudioManager.GetInstance().GetPlayingAudio("player_damage"), a => a.IsPlaying);
 		bool blinked = false;
 		for (int i = 0; i < 60; i++) {
@@ -69,7 +68,7 @@ public class LevelJobsTests {
 		Level.Touch(pit, level.player);
 		Assert.Equal(0, Health(level).health);
 		Assert.IsType<DeathState>(Level.Top());
-		Assert.Equal(new[] { "heart outline", "heart outline", "heart outline" }, Hearts(level));
+		Assert.Equal(new[] { "heart outline", "heart outline", "heart outline" }, Level.Hearts(level));
 		Assert.NotEmpty(AudioManager.GetInstance().GetPlayingAudio("died"));
 		Assert.Empty(TestGame.errors);
 	}
@@ -89,7 +88,7 @@ public class LevelJobsTests {
 		Host.Press(KeyCode.Space);
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.True(level.player.gameObject.activeSelf);
-		Assert.Equal(new[] { "heart", "heart", "heart" }, Hearts(level));
+		Assert.Equal(new[] { "heart", "heart", "heart" }, Level.Hearts(level));
 		Assert.Empty(TestGame.errors);
 	}
 
@@ -171,7 +170,7 @@ public class LevelJobsTests {
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.Equal(20f, level.player.transform.position.x, 0.5f);
 		Assert.Equal("06", level.hud.lives.text);
-		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Hearts(level));
+		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Level.Hearts(level));
 		Assert.Equal("02", level.hud.ppAmount.text);
 		Assert.Equal(new[] { true, false, true }, UnityEngine.Object.FindObjectsOfType<PlanetPoint>().Select(p => p.IsConsumed));
 		Assert.Empty(TestGame.errors);

@@ -8,7 +8,6 @@ using Xunit;
 // messages, key presses and the triggers a collision would deliver.
 public class LevelTests {
 	static UISprite Sprite(Player player) { return player.GetComponentInChildren<UISprite>(); }
-	static string[] Hearts(Level.Content level) { return level.hud.hearts.Select(h => h.spriteName).ToArray(); }
 
 	// 15: no save.
 	[Fact]
@@ -37,7 +36,7 @@ public class LevelTests {
 		Level.Content level = Level.Boot(l => points = new[] { Level.Pickup<PlanetPoint>(new Vector3(5f, 0f, 0f)), Level.Pickup<PlanetPoint>(new Vector3(6f, 0f, 0f)) }, "Start", "Checkpoint");
 		Assert.True(Level.Until(() => TestGame.Dialog<CharacterSelect>() != null));
 		Assert.Equal("04", level.hud.lives.text);
-		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Hearts(level));
+		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Level.Hearts(level));
 		Assert.Equal("01", level.hud.ppAmount.text);
 		Assert.True(points[1].IsConsumed && !points[0].IsConsumed);
 		Host.Press(KeyCode.Space);
@@ -297,12 +296,12 @@ public class LevelTests {
 		Player player = level.player;
 		Level.Touch(brother, player);
 		Host.Run(0.1f);
-		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Hearts(level));
+		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Level.Hearts(level));
 		Level.Touch(heart, player);
 		Level.Touch(life, player);
 		Level.Touch(note, player);
 		Host.Run(0.1f);
-		Assert.Equal(new[] { "heart", "heart", "heart" }, Hearts(level));
+		Assert.Equal(new[] { "heart", "heart", "heart" }, Level.Hearts(level));
 		Assert.Equal("06", level.hud.lives.text);
 		Assert.Equal("note", level.hud.notes[0].spriteName);
 		Assert.True(Rennomex.GetInstance().MyGameData.HasCollectdNote(Level.Name, "Note1"));

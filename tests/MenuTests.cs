@@ -6,13 +6,6 @@ using Xunit;
 
 // Jobs 9 to 11: the display, controls and jukebox menus, reached from the title menu by key presses.
 public class MenuTests {
-	// From boot (no save: the tutorial first) to the title menu.
-	static Rennomex ToTitle(Rennomex game) {
-		Host.Run(1.1f);
-		TestGame.Press(KeyCode.Space, 2f);
-		return game;
-	}
-
 	// Moves down the open menu by rows, selects, and waits for what opens (sub-menus open after 1 s).
 	static void Choose(int rows, float wait = 1.5f) {
 		for (int i = 0; i < rows; i++) TestGame.Press(KeyCode.DownArrow, 0.2f);
@@ -24,24 +17,20 @@ public class MenuTests {
 		TestGame.Press(key, 0.3f);
 	}
 
-	// The newest open (active) object holding a T: what the player sees on top.
-	static T Open<T>() where T : Component { return Object.FindObjectsOfType<T>().LastOrDefault(); }
 	static int SavedInt(string key) { int v; SaveLoad.Load(key, out v); return v; }
 	static string SavedString(string key) { string v; SaveLoad.Load(key, out v); return v; }
-	static bool Playing(string clip) { return AudioManager.GetInstance().GetPlayingAudio(clip).Count > 0; }
-	static string[] Shown() { return TestGame.Labels(Open<SelectionMenu>()); }
 
 	[Fact]
 	public void DisplayMenuChangesAndSavesShadowsResolutionAndAntiAliasing() {
 		TestGame.Reset();
-		ToTitle(TestGame.Boot());
+		TestGame.ToTitle(TestGame.Boot());
 		Choose(1);                              // OPTIONS
 		Choose(0, 0.5f);                        // DISPLAY
-		Assert.Equal(new[] { "OFF", "1920x1080", "OFF" }, Open<DisplayMenu>().optionValues.Select(l => l.text));
+		Assert.Equal(new[] { "OFF", "1920x1080", "OFF" }, TestGame.Dialog<DisplayMenu>().optionValues.Select(l => l.text));
 
 		Step(KeyCode.RightArrow);               // shadows ON: the warning box covers the menu
-		Assert.Null(Open<DisplayMenu>());
-		SelectionMenu box = Open<SelectionMenu>();
+		Assert.Null(TestGame.Dialog<DisplayMenu>());
+		SelectionMenu box = TestGame.Dialog<SelectionMenu>();
 		Assert.Equal("SHADOWS", box.title.text);
 		Assert.Equal("SHADOWS MAY CAUSE WEIRDNESS. STILL WORKING ON IT.", box.transform.FindChild("text").GetComponent<UILabel>().text);
 		Step(KeyCode.Space);
@@ -55,16 +44,16 @@ public class MenuTests {
 		Step(KeyCode.RightArrow, 1);            // anti-aliasing 2X: the graphics-card hint until OK
 		Assert.Equal(2, QualitySettings.antiAliasing);
 		Assert.Equal(1, SavedInt(GameData.ANTIALIAS_KEY));
-		Assert.Contains("CHECK GFX SETTING", Shown());
+		Assert.Contains("CHECK GFX SETTING", TestGame.Menu());
 		Step(KeyCode.Space);
-		Assert.Equal(new[] { "ON", "1600x900", "2X" }, Open<DisplayMenu>().optionValues.Select(l => l.text));
+		Assert.Equal(new[] { "ON", "1600x900", "2X" }, TestGame.Dialog<DisplayMenu>().optionValues.Select(l => l.text));
 		Assert.Empty(TestGame.errors);
 
 		// The next run's display menu starts from the saved values.
-		ToTitle(TestGame.Restart());
+		TestGame.ToTitle(TestGame.Restart());
 		Choose(1);
 		Choose(0, 0.5f);
-		Assert.Equal(new[] { "ON", "1600x900", "2X" }, Open<DisplayMenu>().optionValues.Select(l => l.text));
+		Assert.Equal(new[] { "ON", "1600x900", "2X" }, TestGame.Dialog<DisplayMenu>().optionValues.Select(l => l.text));
 		Assert.Equal(1600, Screen.width);
 		Assert.Empty(TestGame.errors);
 	}
@@ -73,16 +62,16 @@ public class MenuTests {
 	public void ControlsMenuBindsTheNextPadButtonSavesItAndItIsAppliedAgainOnTheNextRun() {
 		TestGame.Reset();
 		Gamepad pad = Host.ConnectPad();
-		ToTitle(TestGame.Boot());
+		TestGame.ToTitle(TestGame.Boot());
 		Choose(1);                              // OPTIONS
 		Choose(1, 0.5f);                        // CONTROLS
-		Assert.Equal(new[] { "BUTTON 10", "BUTTON 0" }, new[] { 2, 4 }.Select(i => Open<ControlConfigMenu>().buttonLables[i].text));
+		Assert.Equal(new[] { "BUTTON 10", "BUTTON 0" }, new[] { 2, 4 }.Select(i => TestGame.Dialog<ControlConfigMenu>().buttonLables[i].text));
 
 		Choose(4, 0.5f);                        // JUMP: waits for a pad button
-		Assert.Contains("WAITING...", Shown());
+		Assert.Contains("WAITING...", TestGame.Menu());
 		pad.Press(5);
 		Host.Run(1f);
-		Assert.Contains("BUTTON 5", Shown());
+		Assert.Contains("BUTTON 5", TestGame.Menu());
 		Assert.Equal("Button,Positive,Positive,5,0,2", SavedString(GameData.GAMEPAD_A));
 
 		TestGame.Press(KeyCode.UpArrow, 0.2f);
@@ -90,7 +79,7 @@ public class MenuTests {
 		TestGame.Press(KeyCode.Space, 0.5f);
 		pad.Press(4);
 		Host.Run(1f);
-		Assert.Equal("BUTTON 4", Open<ControlConfigMenu>().buttonLables[2].text);
+		Assert.Equal("BUTTON 4", TestGame.Dialog<ControlConfigMenu>().buttonLables[2].text);
 		Assert.Equal("Button,Positive,Positive,4,0,1", SavedString(GameData.GAMEPAD_UP));
 		Assert.False(SaveLoad.HasData(GameData.GAMEPAD_DOWN));
 		Assert.Empty(TestGame.errors);
@@ -108,11 +97,11 @@ public class MenuTests {
 	[Fact]
 	public void JukeboxPlaysOnlyWhenCollectedNotesUnlockedTheTracks() {
 		TestGame.Reset();
-		ToTitle(TestGame.Boot());
+		TestGame.ToTitle(TestGame.Boot());
 		Choose(2);                              // JUKEBOX
 		Choose(1, 0.2f);                        // PLAY, no notes: only the refusal sound
-		Assert.False(Playing("whocares_8bit") || Playing("whocares_album"));
-		Assert.True(Playing("player_damage"));
+		Assert.False(TestGame.Playing("whocares_8bit") || TestGame.Playing("whocares_album"));
+		Assert.True(TestGame.Playing("player_damage"));
 		TestGame.Press(KeyCode.UpArrow, 0.2f);
 		TestGame.Press(KeyCode.Space, 1.5f);    // BACK
 
@@ -120,7 +109,7 @@ public class MenuTests {
 		SaveLoad.Save(Rennomex.GlobalData.level1WhoCares + GameData.NOTE2, true);
 		Choose(0);                              // JUKEBOX again (the title keeps its row)
 		Choose(1, 0.2f);                        // PLAY: both tracks run, the first one heard
-		Assert.Contains("PAUSE", Shown());
+		Assert.Contains("PAUSE", TestGame.Menu());
 		Assert.Equal(1f, AudioManager.GetInstance().GetPlayingAudio("whocares_8bit").Single().Volume);
 		Assert.Equal(0f, AudioManager.GetInstance().GetPlayingAudio("whocares_album").Single().Volume);
 		TestGame.Press(KeyCode.DownArrow, 0.2f); // the second track

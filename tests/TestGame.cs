@@ -40,7 +40,20 @@ public static class TestGame {
 
 	public static void Press(KeyCode key, float thenSeconds = 0.1f) { Host.Press(key); Host.Run(thenSeconds); }
 
-	public static T Dialog<T>() where T : DialogBase { return UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(); }
+	// From boot (no save: the tutorial first) to the title menu.
+	public static Rennomex ToTitle(Rennomex game) {
+		Host.Run(1.1f);
+		Press(KeyCode.Space, 2f);
+		return game;
+	}
+
+	// The newest open (active) object holding a T: what the player sees on top.
+	public static T Dialog<T>() where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault(); }
+
+	// The labels of the menu on top.
+	public static string[] Menu() { return Labels(Dialog<SelectionMenu>()); }
+
+	public static bool Playing(string clip) { return Engine.Audio.AudioManager.GetInstance().GetPlayingAudio(clip).Count > 0; }
 
 	public static string[] Labels(Component root) {
 		return root.GetComponentsInChildren<UILabel>().Select(l => l.text).Where(t => !string.IsNullOrEmpty(t)).ToArray();

@@ -194,7 +194,6 @@ public class WorldTests {
 	}
 
 	static int Health(Level.Content level) { return level.player.GetComponent<Health>().health; }
-	static bool Playing(string clip) { return AudioManager.GetInstance().GetPlayingAudio(clip).Count > 0; }
 
 	// 38: a far group starts unloaded; the loader's sphere entering loads it (an enemy in it back at
 	// its start), leaving unloads it.
@@ -281,7 +280,7 @@ public class WorldTests {
 			break;
 		case "FlyingDelilah":
 			Level.Touch(trigger, player);
-			Assert.True(Playing("flying_delilah"));
+			Assert.True(TestGame.Playing("flying_delilah"));
 			Host.Run(1.9f);
 			Assert.True(body.position.x > start.x + 1f && body.position.y < start.y);
 			break;
@@ -296,7 +295,7 @@ public class WorldTests {
 			Transform rock = body.Find("Rock/Object"), paper = body.Find("Paper/Object");
 			Assert.True(Level.Until(() => rock.position.y > 0.3f) && Level.Until(() => rock.position.y == 0f));
 			Assert.Equal(12f, rock.position.x, 0.01f);
-			Assert.True(Playing("rock"));
+			Assert.True(TestGame.Playing("rock"));
 			Assert.Equal(14f, paper.position.x);
 			Assert.True(Level.Until(() => paper.position.y > 0.3f));
 			touch = paper.GetComponent<TriggerMessageDispatcher>();
@@ -307,7 +306,7 @@ public class WorldTests {
 		Assert.Equal(2, Health(level));
 		Assert.Equal("heart outline", level.hud.hearts[2].spriteName);
 		if (kind == "Spyder") {
-			Assert.True(Playing("spyder_fall"));
+			Assert.True(TestGame.Playing("spyder_fall"));
 			float x = body.position.x;
 			Host.Run(1.5f);
 			Assert.True(body.position.x < x - 1f);
@@ -383,7 +382,7 @@ public class WorldTests {
 		var splash = water.transform.Find("Splash(Clone)");
 		Assert.Equal(1, water.transform.childCount);
 		Assert.Equal(V(level.player.transform.position.x), splash.position);
-		Assert.True(Playing("splash"));
+		Assert.True(TestGame.Playing("splash"));
 		Assert.Equal("splash_1", splash.GetComponent<UISprite>().spriteName);
 		Host.Run(0.3f);
 		Assert.Equal("splash_4", splash.GetComponent<UISprite>().spriteName);
@@ -395,7 +394,7 @@ public class WorldTests {
 		Level.Touch(pit, level.player);
 		Host.Run(0.1f);
 		Assert.Equal(0, Health(level));
-		Assert.True(Playing("died"));
+		Assert.True(TestGame.Playing("died"));
 		Assert.True(Level.Until(() => Level.Top() is DeathState, 1f));
 		Assert.Empty(TestGame.errors);
 	}
