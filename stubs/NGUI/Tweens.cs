@@ -39,6 +39,11 @@ public abstract class UITweener : MonoBehaviour {
 		Sample(mFactor, false);
 	}
 
+	// A tween of no duration takes its end value at once, without calling onFinished.
+	protected void EndIfInstant() {
+		if (duration <= 0f) { Sample(1f, true); enabled = false; }
+	}
+
 	// Finds the tweener on the object (or adds one; always a fresh one when makeNew), sets it to
 	// run once over duration from the start, and enables it. onFinished is kept.
 	public static T Begin<T>(GameObject go, float duration) where T : UITweener { return Begin<T>(go, duration, false); }
@@ -62,7 +67,7 @@ public class TweenPosition : UITweener {
 		TweenPosition comp = Begin<TweenPosition>(go, duration);
 		comp.from = go.transform.localPosition;
 		comp.to = pos;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
+		comp.EndIfInstant();
 		return comp;
 	}
 }
@@ -75,7 +80,7 @@ public class TweenScale : UITweener {
 		TweenScale comp = Begin<TweenScale>(go, duration);
 		comp.from = go.transform.localScale;
 		comp.to = scale;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
+		comp.EndIfInstant();
 		return comp;
 	}
 }
@@ -92,7 +97,7 @@ public class TweenColor : UITweener {
 		UIWidget w = go.GetComponent<UIWidget>();
 		comp.from = w != null ? w.color : Color.white;
 		comp.to = color;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
+		comp.EndIfInstant();
 		return comp;
 	}
 }
@@ -111,7 +116,7 @@ public class TweenRotation : UITweener {
 		TweenRotation comp = Begin<TweenRotation>(go, duration);
 		comp.from = go.transform.localEulerAngles;
 		comp.to = rot.eulerAngles;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
+		comp.EndIfInstant();
 		return comp;
 	}
 }
@@ -128,7 +133,7 @@ public class TweenVolume : UITweener {
 		AudioSource source = go.GetComponent<AudioSource>();
 		comp.from = source != null ? source.volume : 1f;
 		comp.to = targetVolume;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
+		comp.EndIfInstant();
 		return comp;
 	}
 }
