@@ -75,6 +75,7 @@ public class SelectionMenu : DialogBase {
 					// ends instead of looping forever.
 					if(++numchecks > labelList.Count) {
 						Debug.LogError("SelectionMenu: Safe exit while searching for non-empty text.");
+						_currSelection = currediff;
 						break;
 					}
 					
@@ -86,7 +87,7 @@ public class SelectionMenu : DialogBase {
 					}
 					else {
 						// Without looping, the index stops at either end; a blank label at an end
-						// can then be re-checked until the cap is reached.
+						// is re-checked until the cap is reached, and the selection then goes back.
 						_currSelection = Mathf.Clamp(_currSelection + dir, 0, anchorPoints.Count - 1);
 					}
 

@@ -262,7 +262,7 @@ public class LevelJobsTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 27
+	// 27: with the debug menu locked, Down past QUIT stays on QUIT (not on the blank DEBUG row)
 	[Fact]
 	public void QuitFromThePauseMenuSavesAndTheTitleOffersContinue() {
 		GreenLittleBrother brother = null;
@@ -270,17 +270,18 @@ public class LevelJobsTests {
 		Level.Touch(brother, level.player);
 		Host.Run(0.5f);
 		TestGame.Press(KeyCode.Return);
-		TestGame.Press(KeyCode.DownArrow);
-		TestGame.Press(KeyCode.DownArrow);
+		for (int i = 0; i < 3; i++) TestGame.Press(KeyCode.DownArrow);
+		Assert.Equal(2, level.hud.menu.CurrentSelection);
 		Host.Press(KeyCode.Space);
 		List<Type> states = Follow(() => Title() is MainMenuState && Shade() == 0f);
 		Assert.Equal(new[] { typeof(GameState), typeof(LoadLevelState), typeof(MainMenuState) }, states);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<DebugMenu>());
 		Assert.Equal("Game Start", Application.loadedLevelName);
 		GameData saved = Rennomex.GetInstance().MyGameData;
 		Assert.Equal(new[] { 5, 2 }, new[] { saved.SavedLives(), saved.SavedHealth() });
 		TestGame.Press(KeyCode.Space, 1.5f);
 		Assert.Equal(new[] { "GAME START", "CONTINUE", "NEW GAME", "BACK" }, TestGame.Labels(Menu("GAME START")));
-		Assert.Empty(TestGame.errors);
+		Assert.Equal(new[] { "SelectionMenu: Safe exit while searching for non-empty text." }, TestGame.errors);
 	}
 
 	// 28
