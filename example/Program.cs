@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Engine.Audio;
 using Engine.Dialog;
 using UnityEngine;
 
@@ -23,7 +24,7 @@ static class Program {
 			try {
 				if (!Run(w)) break;
 			} catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
-				Console.WriteLine("? " + line + " (press KEY, hold KEY, release KEY, pad connect, pad press N, pad axis N VALUE, wait SECONDS, screen, quit)");
+				Console.WriteLine("? " + line + " (press KEY, hold KEY, release KEY, pad connect, pad press N, pad axis N VALUE, pad disconnect, wait SECONDS, screen, quit)");
 			}
 		}
 		return 0;
@@ -40,7 +41,8 @@ static class Program {
 			case "pad":
 				if (w[1] == "connect") { Host.ConnectPad(); Host.Frame(); break; }
 				Gamepad pad = Host.Pad() ?? throw new ArgumentException("no pad");
-				if (w[1] == "press") { pad.Press(int.Parse(w[2])); Host.Frames(2); }
+				if (w[1] == "disconnect") { pad.Disconnect(); Host.Frame(); }
+				else if (w[1] == "press") { pad.Press(int.Parse(w[2])); Host.Frames(2); }
 				else if (w[1] == "axis") pad.axes[int.Parse(w[2])] = float.Parse(w[3], System.Globalization.CultureInfo.InvariantCulture);
 				else throw new ArgumentException(w[1]);
 				break;
@@ -51,11 +53,12 @@ static class Program {
 
 	static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
 
-	// The open dialogs with their labels (the highlighted option of a menu marked ">"), then the
-	// other visible labels.
+	// The open dialogs with their labels (the highlighted option of a menu marked ">") and sprites, the
+	// other visible labels, the HUD's sprites, the player, the camera and the clips playing: only what
+	// NGUI would draw.
 	static void Screen() {
 		List<UILabel> shown = new List<UILabel>();
-		foreach (DialogBase dialog in UnityEngine.Object.FindObjectsOfType<DialogBase>()) {
+		foreach (DialogBase dialog in UnityEngine.Object.FindObjectsOfType<DialogBase>().Where(d => Visible(d.GetComponentsInChildren<UIWidget>()).Any())) {
 			Console.WriteLine("[dialog " + dialog.name.Replace("(Clone)", "") + "]");
 			SelectionMenu menu = dialog as SelectionMenu;
 			foreach (UILabel label in Visible(dialog.GetComponentsInChildren<UILabel>())) {
@@ -63,10 +66,33 @@ static class Program {
 				Console.WriteLine((current ? "  > " : "    ") + label.text);
 				shown.Add(label);
 			}
+			Sprites("  sprites:", dialog);
 		}
 		foreach (UILabel label in Visible(UnityEngine.Object.FindObjectsOfType<UILabel>()).Except(shown))
 			Console.WriteLine("  " + label.text);
+		foreach (PlayerHUD hud in UnityEngine.Object.FindObjectsOfType<PlayerHUD>()) Sprites("[hud]", hud);
+		Player player = UnityEngine.Object.FindObjectOfType<Player>();
+		if (player != null) {
+			UISprite sprite = player.GetComponentInChildren<UISprite>();
+			Console.WriteLine("[player " + player.name + " at " + player.transform.position + (sprite != null ? " " + sprite.spriteName : "") + "]");
+		}
+		if (Camera.main != null) Console.WriteLine("[camera at " + Camera.main.transform.position + "]");
+		if (AudioManager.DoesSingletonExist()) {
+			AudioManager audio = AudioManager.GetInstance();
+			string[] clips = new[] { AudioId.MUSIC, AudioId.EFFECTS, AudioId.AMBIENCE }.SelectMany(t => audio.GetPlayingAudio(t)).Select(c => audio.GetAudioName(c)).ToArray();
+			if (clips.Length > 0) Console.WriteLine("[playing " + string.Join(", ", clips) + "]");
+		}
 	}
 
-	static IEnumerable<UILabel> Visible(IEnumerable<UILabel> labels) { return labels.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)); }
+	static void Sprites(string title, Component root) {
+		string[] names = Visible(root.GetComponentsInChildren<UISprite>()).Select(s => s.spriteName).Where(n => !string.IsNullOrEmpty(n)).ToArray();
+		if (names.Length > 0) Console.WriteLine(title + " " + string.Join(" ", names));
+	}
+
+	// Drawn as NGUI would: enabled, active in the hierarchy, shown, with alpha and its panel's above zero.
+	static IEnumerable<T> Visible<T>(IEnumerable<T> widgets) where T : UIWidget {
+		return widgets.Where(w => w.enabled && w.gameObject.activeInHierarchy && w.Visible && w.alpha > 0f
+			&& (w.GetComponentInParent<UIPanel>() == null || w.GetComponentInParent<UIPanel>().alpha > 0f)
+			&& (!(w is UILabel) || !string.IsNullOrEmpty((w as UILabel).text)));
+	}
 }
