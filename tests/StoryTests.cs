@@ -392,14 +392,35 @@ public class StoryTests {
 		}
 	}
 
-	// 34
-	[Fact]
-	public void TheCreditsPageThreeTimesThenTheSignUpFailsOfflineAndNoThanksCloses() {
+	// Beats the boss in a level started on the saved data as it stands; the credits come next.
+	static void BeatTheBoss() {
 		Boss boss = null;
-		Level.Content level = Level.Play(l => boss = Arena(1, "Boss Tally"));
+		Level.Content level = Level.Boot(l => boss = Arena(1, "Boss Tally"));
+		Assert.True(Level.Until(() => TestGame.Dialog<CharacterSelect>() != null));
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
 		Defeat(boss, level.player);
 		Assert.True(Level.Until(() => Chat() == "Fine. Take the tally."));
 		Next();
+	}
+
+	// Submit, then the form closes and the game is over.
+	static void Submit(CreditsMenu credits) {
+		Assert.Equal(credits.anchors[2].position, credits.selection.position);
+		TestGame.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => credits == null, 3f));
+		Assert.True(Level.Until(() => TestGame.Dialog<SelectionMenu>() != null && TestGame.Dialog<SelectionMenu>().name == "Gameover(Clone)"));
+		Assert.False(Playing("bonus_area"));
+	}
+
+	// 34: the sign-up list outlives the run, so the next run's credits find the address listed.
+	[Fact]
+	public void TheCreditsPageThreeTimesThenANewAddressSignsUpNoneFlashesAndAListedOneAlsoCloses() {
+		System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+		System.Action<LogType, string> logged = (type, text) => log.Add(text);
+		Debug.logged += logged;
+		TestGame.Reset();
+		BeatTheBoss();
 		Assert.True(Level.Until(() => TestGame.Dialog<CreditsMenu>() != null));
 		CreditsMenu credits = TestGame.Dialog<CreditsMenu>();
 		Host.Run(0.1f);
@@ -413,22 +434,31 @@ public class StoryTests {
 		TestGame.Press(KeyCode.Return);
 		Type("ANN LEE");
 		TestGame.Press(KeyCode.Return);
-		Type("ann@example.com");
+		Type("ann@ex.com");
 		TestGame.Press(KeyCode.Return);
-		Assert.Equal(new[] { "ANN LEE", "ANN@EXAMPLE.COM" }, credits.labels.Take(2).Select(l => l.text));
-		Assert.Equal(credits.anchors[2].position, credits.selection.position);
+		Assert.Equal(new[] { "ANN LEE", "ANN@EX.COM" }, credits.labels.Take(2).Select(l => l.text));
+		Submit(credits);
+		Assert.Contains("sign up success", log);
+
+		TestGame.NewRun();
+		BeatTheBoss();
+		credits = Credits();
+		TestGame.Press(KeyCode.Return);
+		TestGame.Press(KeyCode.Return);
+		TestGame.Press(KeyCode.Return);
+		Assert.Equal("E-MAIL", credits.labels[1].text);
 		TestGame.Press(KeyCode.Space);
 		Assert.NotNull(credits.labels[1].GetComponent<FlashingSprite>());
 		Assert.True(Playing("player_damage"));
 		Host.Run(2.5f);
 		Assert.Null(credits.labels[1].GetComponent<FlashingSprite>());
-		Assert.NotNull(credits);
-		TestGame.Press(KeyCode.RightArrow);
-		Assert.Equal(credits.anchors[3].position, credits.selection.position);
-		TestGame.Press(KeyCode.Space);
-		Assert.True(Level.Until(() => credits == null, 3f));
-		Assert.False(Playing("bonus_area"));
-		Assert.True(Level.Until(() => TestGame.Dialog<SelectionMenu>() != null && TestGame.Dialog<SelectionMenu>().name == "Gameover(Clone)"));
+		TestGame.Press(KeyCode.LeftArrow);
+		TestGame.Press(KeyCode.Return);
+		Type("ann@ex.com");
+		TestGame.Press(KeyCode.Return);
+		Submit(credits);
+		Assert.Contains("Already registered", log);
+		Debug.logged -= logged;
 		Assert.Empty(TestGame.errors);
 	}
 
