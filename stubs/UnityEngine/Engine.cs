@@ -1,6 +1,6 @@
 // Stand-in for Unity's Time, Application, Debug, PlayerPrefs and Input (no Unity code): frames come
-// from UnityEngine.Host; prefs are a real key store written to the file the host names; keys and
-// joystick state are set by the host.
+// from UnityEngine.Host; prefs are a real key store written to the file the host names; the
+// platform, keys, joystick state, fingers on the screen and mouse clicks are set by the host.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,7 +27,8 @@ namespace UnityEngine {
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isWebPlayer { get { return platform == RuntimePlatform.WindowsWebPlayer || platform == RuntimePlatform.OSXWebPlayer; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+		// A desktop player unless the host names another.
+		public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
 		public static string loadedLevelName { get; private set; } = "";
 		public static int loadedLevel { get; private set; }
 		public static bool isLoadingLevel { get { return Scene.pendingLevel != null; } }
@@ -50,7 +51,7 @@ namespace UnityEngine {
 				foreach (Component c in go._components.ToArray())
 					if (c is MonoBehaviour) Scene.Call(c, "OnLevelWasLoaded", loadedLevel);
 		}
-		internal static void Reset() { loadedLevelName = ""; loadedLevel = 0; quitRequested = false; }
+		internal static void Reset() { loadedLevelName = ""; loadedLevel = 0; quitRequested = false; platform = RuntimePlatform.LinuxPlayer; }
 		public static void Quit() {
 			if (quitRequested) return;
 			quitRequested = true;
@@ -125,9 +126,13 @@ namespace UnityEngine {
 		internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), previous = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> pressedOnce = new HashSet<KeyCode>();
 		public static Vector3 mousePosition;
-		public static int touchCount { get { return 0; } }
-		public static Touch[] touches { get { return new Touch[0]; } }
-		public static Touch GetTouch(int index) { throw new IndexOutOfRangeException(); }
+		// The fingers the host holds on the screen (by id, where each is now), where they were at the
+		// last frame, and the touches they make in this frame.
+		internal static readonly Dictionary<int, Vector2> fingers = new Dictionary<int, Vector2>(), lastFingers = new Dictionary<int, Vector2>();
+		static Touch[] _touches = new Touch[0];
+		public static int touchCount { get { return _touches.Length; } }
+		public static Touch[] touches { get { return (Touch[])_touches.Clone(); } }
+		public static Touch GetTouch(int index) { return _touches[index]; }
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return held.Contains(key) && !previous.Contains(key); }
@@ -154,6 +159,20 @@ namespace UnityEngine {
 
 		internal static void BeginFrame() {
 			foreach (KeyCode k in pressedOnce) held.Add(k);
+			// A finger new this frame began, one that moved since the last frame moved, one lifted ends.
+			List<Touch> now = new List<Touch>();
+			foreach (KeyValuePair<int, Vector2> f in fingers) {
+				Vector2 last;
+				bool was = lastFingers.TryGetValue(f.Key, out last);
+				Vector2 delta = was ? f.Value - last : Vector2.zero;
+				now.Add(new Touch { fingerId = f.Key, position = f.Value, deltaPosition = delta, deltaTime = Time.deltaTime,
+					phase = !was ? TouchPhase.Began : delta == Vector2.zero ? TouchPhase.Stationary : TouchPhase.Moved });
+			}
+			foreach (KeyValuePair<int, Vector2> f in lastFingers)
+				if (!fingers.ContainsKey(f.Key)) now.Add(new Touch { fingerId = f.Key, position = f.Value, deltaTime = Time.deltaTime, phase = TouchPhase.Ended });
+			_touches = now.OrderBy(t => t.fingerId).ToArray();
+			lastFingers.Clear();
+			foreach (KeyValuePair<int, Vector2> f in fingers) lastFingers.Add(f.Key, f.Value);
 		}
 		internal static void EndFrame() {
 			foreach (KeyCode k in pressedOnce) held.Remove(k);
@@ -162,7 +181,10 @@ namespace UnityEngine {
 			foreach (KeyCode k in held) previous.Add(k);
 			foreach (Gamepad j in Gamepad.all) j.EndFrame();
 		}
-		internal static void Reset() { held.Clear(); previous.Clear(); pressedOnce.Clear(); Gamepad.all.Clear(); }
+		internal static void Reset() {
+			held.Clear(); previous.Clear(); pressedOnce.Clear(); Gamepad.all.Clear();
+			fingers.Clear(); lastFingers.Clear(); _touches = new Touch[0]; mousePosition = Vector3.zero;
+		}
 	}
 
 	// A game pad as the host plugs it in: buttons and axes set by the host, read by Input and Rewired.

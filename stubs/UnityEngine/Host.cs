@@ -1,6 +1,7 @@
 // The host side of the engine stand-in (not a Unity API): what Unity's player would do around the
-// game's code. The start (example/) and the tests run frames, set keys and pads, name the prefs file
-// and the scenes folder, and reset everything between tests.
+// game's code. The start (example/) and the tests run frames, set keys and pads, name the platform,
+// put fingers on the screen and click the mouse, name the prefs file and the scenes folder, and reset
+// everything between tests.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -84,6 +85,15 @@ namespace UnityEngine {
 		public static void Release(KeyCode key) { Input.held.Remove(key); }
 		// Down for the next frame only.
 		public static void Press(KeyCode key) { Input.pressedOnce.Add(key); }
+
+		// A phone or a web player instead of the desktop player (set before the first scene loads).
+		public static RuntimePlatform platform { get { return Application.platform; } set { Application.platform = value; } }
+		// Screen points count from the bottom left, as Unity's do. A finger put down stays down, at the
+		// point it was last moved to, until it is lifted.
+		public static void Finger(int id, float x, float y) { Input.fingers[id] = new Vector2(x, y); }
+		public static void Lift(int id) { Input.fingers.Remove(id); }
+		// The left mouse button down at the point for the next frame only.
+		public static void Click(float x, float y) { Input.mousePosition = new Vector3(x, y, 0f); Press(KeyCode.Mouse0); }
 
 		public static Gamepad ConnectPad(string name = "Generic Gamepad") { return Gamepad.Connect(name); }
 		public static Gamepad Pad(int index = 0) { return Gamepad.all.Count > index ? Gamepad.all[index] : null; }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's rendering, screen and quality types (no Unity code): they hold their values
-// and report them back; nothing is drawn.
+// and report them back; nothing is drawn. GUI buttons answer the host's mouse clicks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -142,10 +142,11 @@ namespace UnityEngine {
 	public static class GUI {
 		public static Color backgroundColor = Color.white, color = Color.white;
 		public static int depth;
-		public static bool Button(Rect r, string text) { return false; }
-		public static bool Button(Rect r, Texture t) { return false; }
-		public static bool Button(Rect r, Texture t, GUIStyle style) { return false; }
-		public static bool Button(Rect r, string text, GUIStyle style) { return false; }
+		// True on the frame of a click inside the rect; GUI rects count from the top left.
+		public static bool Button(Rect r, string text) { return Input.GetMouseButtonDown(0) && r.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y)); }
+		public static bool Button(Rect r, Texture t) { return Button(r, ""); }
+		public static bool Button(Rect r, Texture t, GUIStyle style) { return Button(r, ""); }
+		public static bool Button(Rect r, string text, GUIStyle style) { return Button(r, text); }
 		public static void Label(Rect r, string text) {}
 		public static void DrawTexture(Rect r, Texture t) {}
 		public static void DrawTexture(Rect r, Texture t, ScaleMode mode) {}

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Resources and LayerMask (no Unity code): Resources.Load reads
 // Resources/<path>.* beside the build: text files give a TextAsset, .prefab files a GameObject
-// template (not in the scene), .wav/.ogg files an AudioClip, .png files a Texture2D.
+// template (not in the scene), .wav/.ogg files an AudioClip, .png files a Texture2D (its size read
+// from the file).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,10 +55,13 @@ namespace UnityEngine {
 				case ".prefab": return Prefab.Read(File.ReadAllText(file), name);
 				case ".wav": return new AudioClip { name = name, length = WavLength(file) };
 				case ".ogg": case ".mp3": return new AudioClip { name = name };
-				case ".png": case ".jpg": return new Texture2D(1, 1) { name = name };
+				case ".png": byte[] png = File.ReadAllBytes(file); return new Texture2D(BigEndian(png, 16), BigEndian(png, 20)) { name = name };
+				case ".jpg": return new Texture2D(1, 1) { name = name };
 				default: return new TextAsset { name = name, text = File.ReadAllText(file) };
 			}
 		}
+		// A PNG's width and height stand in its header at bytes 16 and 20.
+		static int BigEndian(byte[] b, int at) { return b.Length < at + 4 ? 1 : b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3]; }
 		static float WavLength(string file) {
 			byte[] b = File.ReadAllBytes(file);
 			if (b.Length < 44) return 0f;
