@@ -1,5 +1,6 @@
-// The start: plays Unity's part and no more. It names the prefs file, loads the scene "Game Start"
-// (from a folder of scene files when one is given), creates the Rennomex game object, then runs the
+// The start: plays Unity's part and no more. It names the prefs file and the platform (a desktop
+// player unless `--platform NAME` names another), loads the scene "Game Start" (from a folder of
+// scene files when one is given), creates the Rennomex game object, then runs the
 // commands read from standard input, one a line, until `quit` or the end of input. A press is down
 // for one frame and up for the next, so presses in a row each count.
 using System;
@@ -12,7 +13,9 @@ using UnityEngine;
 static class Program {
 	static int Main(string[] args) {
 		Host.Reset(Path.Combine(Environment.CurrentDirectory, "PlayerPrefs.txt"));
-		if (args.Length > 0) Host.scenesFolder = args[0];
+		for (int i = 0; i < args.Length; i++)
+			if (args[i] == "--platform" && i + 1 < args.Length) Host.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i], true);
+			else Host.scenesFolder = args[i];
 		Host.LoadFirstScene("Game Start");
 		new GameObject("Rennomex").AddComponent<Rennomex>();
 		Host.Frame();
@@ -23,7 +26,7 @@ static class Program {
 			try {
 				if (!Run(w)) break;
 			} catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
-				Console.WriteLine("? " + line + " (press KEY, hold KEY, release KEY, pad connect, pad press N, pad axis N VALUE, wait SECONDS, screen, quit)");
+				Console.WriteLine("? " + line + " (press KEY, hold KEY, release KEY, pad connect, pad press N, pad axis N VALUE, finger N X Y, lift N, click X Y, wait SECONDS, screen, quit)");
 			}
 		}
 		return 0;
@@ -37,6 +40,9 @@ static class Program {
 			case "release": Host.Release(Key(w[1])); break;
 			case "wait": Host.Run(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
 			case "screen": Screen(); break;
+			case "finger": Host.Finger(int.Parse(w[1]), Number(w[2]), Number(w[3])); Host.Frame(); break;
+			case "lift": Host.Lift(int.Parse(w[1])); Host.Frames(2); break;
+			case "click": Host.Click(Number(w[1]), Number(w[2])); Host.Frames(2); break;
 			case "pad":
 				if (w[1] == "connect") { Host.ConnectPad(); Host.Frame(); break; }
 				Gamepad pad = Host.Pad() ?? throw new ArgumentException("no pad");
@@ -50,6 +56,7 @@ static class Program {
 	}
 
 	static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
+	static float Number(string text) { return float.Parse(text, System.Globalization.CultureInfo.InvariantCulture); }
 
 	// The open dialogs with their labels (the highlighted option of a menu marked ">"), then the
 	// other visible labels.
@@ -66,6 +73,17 @@ static class Program {
 		}
 		foreach (UILabel label in Visible(UnityEngine.Object.FindObjectsOfType<UILabel>()).Except(shown))
 			Console.WriteLine("  " + label.text);
+		// A phone's touch controls with their screen areas (points from the bottom left); a web
+		// player's window or full screen.
+		TouchControllerExample touch = Rennomex.GetInstance().TouchInput;
+		if (touch != null) {
+			Console.WriteLine(touch.gameObject.activeInHierarchy ? "[touch controls]" : "[touch controls hidden]");
+			foreach (TouchControl c in touch.joysticks.Cast<TouchControl>().Concat(touch.buttons)) {
+				Rect a = c.screenArea;
+				Console.WriteLine("  " + c.name + ": x " + a.xMin + " to " + a.xMax + ", y " + a.yMin + " to " + a.yMax);
+			}
+		}
+		if (Application.isWebPlayer) Console.WriteLine(UnityEngine.Screen.fullScreen ? "[full screen]" : "[window]");
 	}
 
 	static IEnumerable<UILabel> Visible(IEnumerable<UILabel> labels) { return labels.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)); }
