@@ -1,9 +1,11 @@
+using Engine.Dialog;
 using Engine.Messaging;
 using Engine.Utility;
 using UnityEngine;
 using Xunit;
 
-// Jobs 10 and 12: pad remaps through JoystickManager and the Rewired stand-in, saved and applied again.
+// Jobs 10, 12 and 13: pad remaps through JoystickManager and the Rewired stand-in, saved and applied
+// again; the phone's touch controls and the web player's fullscreen toggle.
 public class InputTests {
 	const string JumpOnButton3 = "Button,Positive,Positive,3,0,2";
 
@@ -63,5 +65,41 @@ public class InputTests {
 		Assert.Equal(JoystickManager.OnAssignmentConflict, log.last);
 		Assert.True(JumpsWith(game, pad, 5));
 		Assert.False(JumpsWith(game, pad, 7));
+	}
+
+	static void Tap(int finger, Vector2 at) { Host.Finger(finger, at.x, at.y); Host.Frame(); Host.Lift(finger); Host.Run(0.5f); }
+
+	[Fact]
+	public void OnAPhoneTheTouchControlsDriveTheTitleMenuUntilAPadIsPluggedIn() {
+		TestGame.Reset();
+		Host.platform = RuntimePlatform.Android;
+		Rennomex game = TestGame.ToTitle(TestGame.Boot());
+		Assert.True(game.TouchInput.gameObject.activeInHierarchy);
+		Rect dpad = game.TouchInput.joysticks[0].screenArea;
+		Tap(0, new Vector2(dpad.center.x, dpad.yMin + 5f));
+		Assert.Equal(1, TestGame.Dialog<SelectionMenu>().CurrentSelection);
+		Tap(1, game.TouchInput.buttons[0].screenArea.center);
+		Host.Run(1f);
+		Assert.Contains("CONTROLS", TestGame.Menu());
+
+		Host.ConnectPad();
+		Host.Frame();
+		Assert.False(game.TouchInput.gameObject.activeInHierarchy);
+		Assert.Contains("GAMEPAD DETECTED", TestGame.Labels(TestGame.Dialog<StaticDialog>()));
+		Assert.Empty(TestGame.errors);
+	}
+
+	[Fact]
+	public void InAWebPlayerAClickOnTheCornerTogglesFullScreen() {
+		TestGame.Reset();
+		Host.platform = RuntimePlatform.WindowsWebPlayer;
+		TestGame.Boot();
+		Host.Click(Screen.width - 2, 2);
+		Host.Frame();
+		Assert.True(Screen.fullScreen);
+		Host.Click(Screen.width - 2, 2);
+		Host.Frame();
+		Assert.False(Screen.fullScreen);
+		Assert.Empty(TestGame.errors);
 	}
 }
