@@ -1,5 +1,6 @@
-// The start: plays Unity's part and no more. It names the prefs file, loads the scene "Game Start"
-// (from a folder of scene files when one is given), creates the Rennomex game object, then runs the
+// The start: plays Unity's part and no more. It names the prefs file and the platform (a desktop
+// player unless `--platform NAME` names another), loads the scene "Game Start" (from a folder of
+// scene files when one is given), creates the Rennomex game object, then runs the
 // commands read from standard input, one a line, until `quit` or the end of input. A press is down
 // for one frame and up for the next, so presses in a row each count.
 using System;
@@ -13,7 +14,9 @@ using UnityEngine;
 static class Program {
 	static int Main(string[] args) {
 		Host.Reset(Path.Combine(Environment.CurrentDirectory, "PlayerPrefs.txt"));
-		if (args.Length > 0) Host.scenesFolder = args[0];
+		for (int i = 0; i < args.Length; i++)
+			if (args[i] == "--platform" && i + 1 < args.Length) Host.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i], true);
+			else Host.scenesFolder = args[i];
 		Host.LoadFirstScene("Game Start");
 		new GameObject("Rennomex").AddComponent<Rennomex>();
 		Host.Frame();
@@ -24,7 +27,7 @@ static class Program {
 			try {
 				if (!Run(w)) break;
 			} catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
-				Console.WriteLine("? " + line + " (press KEY, hold KEY, release KEY, pad connect, pad press N, pad axis N VALUE, pad disconnect, wait SECONDS, screen, quit)");
+				Console.WriteLine("? " + line + " (press KEY, hold KEY, release KEY, pad connect, pad press N, pad axis N VALUE, pad disconnect, finger N X Y, lift N, click X Y, wait SECONDS, screen, quit)");
 			}
 		}
 		return 0;
@@ -38,6 +41,9 @@ static class Program {
 			case "release": Host.Release(Key(w[1])); break;
 			case "wait": Host.Run(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
 			case "screen": Screen(); break;
+			case "finger": Host.Finger(int.Parse(w[1]), Number(w[2]), Number(w[3])); Host.Frame(); break;
+			case "lift": Host.Lift(int.Parse(w[1])); Host.Frames(2); break;
+			case "click": Host.Click(Number(w[1]), Number(w[2])); Host.Frames(2); break;
 			case "pad":
 				if (w[1] == "connect") { Host.ConnectPad(); Host.Frame(); break; }
 				Gamepad pad = Host.Pad() ?? throw new ArgumentException("no pad");
@@ -52,6 +58,7 @@ static class Program {
 	}
 
 	static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
+	static float Number(string text) { return float.Parse(text, System.Globalization.CultureInfo.InvariantCulture); }
 
 	// The open dialogs with their labels (the highlighted option of a menu marked ">") and sprites, the
 	// other visible labels, the HUD's sprites, the player, the camera and the clips playing: only what
@@ -82,6 +89,17 @@ static class Program {
 			string[] clips = new[] { AudioId.MUSIC, AudioId.EFFECTS, AudioId.AMBIENCE }.SelectMany(t => audio.GetPlayingAudio(t)).Select(c => audio.GetAudioName(c)).ToArray();
 			if (clips.Length > 0) Console.WriteLine("[playing " + string.Join(", ", clips) + "]");
 		}
+		// A phone's touch controls with their screen areas (points from the bottom left); a web
+		// player's window or full screen.
+		TouchControllerExample touch = Rennomex.GetInstance().TouchInput;
+		if (touch != null) {
+			Console.WriteLine(touch.gameObject.activeInHierarchy ? "[touch controls]" : "[touch controls hidden]");
+			foreach (TouchControl c in touch.joysticks.Cast<TouchControl>().Concat(touch.buttons)) {
+				Rect a = c.screenArea;
+				Console.WriteLine("  " + c.name + ": x " + a.xMin + " to " + a.xMax + ", y " + a.yMin + " to " + a.yMax);
+			}
+		}
+		if (Application.isWebPlayer) Console.WriteLine(UnityEngine.Screen.fullScreen ? "[full screen]" : "[window]");
 	}
 
 	static void Sprites(string title, Component root) {
