@@ -432,7 +432,9 @@ public class WorldTests {
 		Assert.Null(GameObject.Find("StealthReactivateGO"));
 
 		var vent = Make("Steam Vent", Vector3.zero);
-		vent.AddComponent<MessageReceiverInterceptor>().SetReceiver(level.player.gameObject, Player.OnTakeDamage);
+		var interceptor = vent.AddComponent<MessageReceiverInterceptor>();
+		interceptor.receiver = level.player.gameObject;
+		interceptor.message = Player.OnTakeDamage;
 		var timer = vent.AddComponent<TweenTimedMessage>();
 		timer.receiver = vent;
 		timer.messages = new[] { "OnInterceptMessage" };

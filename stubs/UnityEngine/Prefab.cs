@@ -5,8 +5,10 @@
 //     "children": [ ... ] }
 // A scene file holds { "objects": [ ... ] }. A string given to a field of an Object type names a path
 // inside the file ("" is the root, "Labels/Start" a descendant) and gives that object or its
-// component of the field's type; "@Some/Path" loads it with Resources.Load. Children take their
-// parent's layer unless they name one.
+// component of the field's type; "@Some/Path" loads it with Resources.Load. An object given to a
+// field of an asset type (an Object neither GameObject nor Component: AnimationClip, Material, Mesh)
+// writes a new asset inline: { "name": "Launch", "length": 0.6, "events": [ { "time": 0.4,
+// "functionName": "_OnLaunch" } ] }. Children take their parent's layer unless they name one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -91,7 +93,7 @@ namespace UnityEngine {
 			if (type.IsEnum) return v.ValueKind == JsonValueKind.String ? Enum.Parse(type, v.GetString()) : Enum.ToObject(type, v.GetInt32());
 			if (type.IsPrimitive) return System.Convert.ChangeType(v.GetDouble(), type, CultureInfo.InvariantCulture);
 			if (type == typeof(LayerMask)) return (LayerMask)v.GetInt32();
-			if (typeof(Object).IsAssignableFrom(type)) return Reference(v.GetString(), type, root);
+			if (typeof(Object).IsAssignableFrom(type) && (v.ValueKind == JsonValueKind.String || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))) return Reference(v.GetString(), type, root);
 			if (type.IsValueType && v.ValueKind == JsonValueKind.Array) {
 				float[] n = v.EnumerateArray().Select(x => x.GetSingle()).ToArray();
 				float g(int i) { return i < n.Length ? n[i] : 0f; }
@@ -204,6 +206,7 @@ namespace UnityEngine {
 			return (f.IsPublic || f.IsDefined(typeof(SerializeField))) && SerializableType(f.FieldType);
 		}
 		static bool SerializableType(Type t) {
+			if (t == typeof(object)) return false;
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
 			if (t.IsArray) return SerializableType(t.GetElementType());
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return SerializableType(t.GetGenericArguments()[0]);

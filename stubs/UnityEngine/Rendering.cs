@@ -68,6 +68,7 @@ namespace UnityEngine {
 		public Texture mainTexture;
 		public Vector2 mainTextureOffset, mainTextureScale = Vector2.one;
 		readonly Dictionary<string, object> _props = new Dictionary<string, object>();
+		Material() {} // written inline in a prefab or scene file
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; mainTextureOffset = source.mainTextureOffset; mainTextureScale = source.mainTextureScale; }
 		public void SetFloat(string name, float f) { _props[name] = f; }
