@@ -8,6 +8,9 @@ using UnityEngine;
 // components (engine scenes are not written), and the start of the game in that scene.
 public static class Level {
 	public const string Name = "Level 1 - Who Cares";
+	// The folder the host names for the level: its own cinema scripts and prefabs under Resources/,
+	// and the ending's "Mockups" scene (the level's content is built here, not read from a scene).
+	public static readonly string Folder = System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Level");
 
 	public class Content {
 		public Player player;
@@ -27,6 +30,7 @@ public static class Level {
 	// first Awake that asks for Rennomex creates it, and its Start finds the Player and pushes
 	// GameState. (TestGame.Boot loads the scene again, which would destroy this content.)
 	public static Content Boot(Action<Content> more = null, params string[] spawns) {
+		Host.scenesFolder = Folder;
 		Host.LoadFirstScene(Name);
 		Content level = Build(spawns);
 		if (more != null) more(level);
@@ -77,7 +81,9 @@ public static class Level {
 	}
 
 	// The player as a level holds it: controller and input before Player, whose Awake and OnEnable
-	// use them; the sprite on a grandchild (animations zero its parent); the attack collider on a child.
+	// use them; the sprite on a grandchild (animations zero its parent); the attack collider on a child;
+	// its own collider a trigger on a kinematic body, so that it meets triggers and solid colliders
+	// alike (the rock, paper and scissors' spheres are solid).
 	public static Player Player(Vector3 at) {
 		GameObject go = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
 		go.transform.position = at;
@@ -93,7 +99,8 @@ public static class Level {
 		go.AddComponent<SimpleCharacterInput2>();
 		Health health = go.AddComponent<Health>();
 		health.health = health.maxHealth = 3;
-		go.AddComponent<CapsuleCollider>();
+		go.AddComponent<CapsuleCollider>().isTrigger = true;
+		go.AddComponent<Rigidbody>().isKinematic = true;
 		Player player = go.AddComponent<Player>();
 		player.attackCollider = swing;
 		return player;
@@ -134,7 +141,7 @@ public static class Level {
 		return go.AddComponent<GreenLittleBrother>();
 	}
 
-	// A jump pad whose platform launches (by its animation's event) to a node up and back in depth.
+	// A jump pad (a trigger) whose platform launches, at its clip's event, to a node up and back in depth.
 	public static JumpPad JumpPad(Vector3 at, Vector3 up) {
 		GameObject go = new GameObject("Jump Pad");
 		go.transform.position = at;
@@ -142,25 +149,33 @@ public static class Level {
 		Child(art, "Sprite").AddComponent<UISprite>();
 		Child(art, "Overlay").AddComponent<UISprite>();
 		Child(go, "Up").transform.localPosition = up;
-		go.AddComponent<Animation>().clip = new AnimationClip { name = "Launch" };
-		return go.AddComponent<JumpPad>();
+		go.AddComponent<Animation>().clip = new AnimationClip { name = "Launch", length = 0.6f, events = new[] { new AnimationEvent { time = 0.4f, functionName = "_OnLaunch" } } };
+		JumpPad pad = go.AddComponent<JumpPad>();
+		pad.GetComponent<BoxCollider>().isTrigger = true;
+		return pad;
 	}
 
-	// A conveyor that carries what it takes to its end node.
+	// A conveyor whose belt (its collider) runs to its end node, to the right, and carries what it takes there.
 	public static Engine.Utility.Conveyor Conveyor(Vector3 at, Vector3 end) {
 		GameObject go = new GameObject("Conveyor");
 		go.transform.position = at;
 		Child(go, "End").transform.localPosition = end;
-		go.AddComponent<BoxCollider>();
+		BoxCollider belt = go.AddComponent<BoxCollider>();
+		belt.center = end * 0.5f;
+		belt.size = end + Vector3.one;
 		return go.AddComponent<Engine.Utility.Conveyor>();
 	}
 
 	// The HUD's heart sprites, as the player sees them.
 	public static string[] Hearts(Content level) { return level.hud.hearts.Select(h => h.spriteName).ToArray(); }
 
-	// Delivers the trigger Unity would report when the player touches the object.
-	public static void Touch(Component thing, Player player) { thing.SendMessage("OnTriggerEnter", player.collider); }
-	public static void Leave(Component thing, Player player) { thing.SendMessage("OnTriggerExit", player.collider); }
+	// Moves the thing (the player, a kite) to the place and runs a frame: it enters the triggers it
+	// now overlaps and leaves those it no longer does.
+	public static void Move(Component thing, Vector3 to) {
+		thing.transform.position = to;
+		Host.Frame();
+	}
+	public static void Move(Component thing, Component into) { Move(thing, into.transform.position); }
 
 	static GameObject Child(GameObject parent, string name) {
 		GameObject go = new GameObject(name);

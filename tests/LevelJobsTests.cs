@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 // The jobs in a level 22 to 28 (damage, death, checkpoint, teleport, pause, quit, debug menu), on
-// level content from Level, driven by key presses and the triggers a collision would deliver.
+// level content from Level, driven by key presses and by moving the player into triggers.
 public class LevelJobsTests {
 	static Health Health(Level.Content level) { return level.player.GetComponent<Health>(); }
 	// The shade the screen fade lays over the picture (0 when there is none).
@@ -38,7 +38,13 @@ public class LevelJobsTests {
 		return level;
 	}
 
-	static InstaDeath Pit() { return new GameObject("Pit").AddComponent<InstaDeath>(); }
+	// A pit behind the start, its kill zone a trigger.
+	static InstaDeath Pit() {
+		GameObject go = new GameObject("Pit");
+		go.transform.position = new Vector3(-5f, 0f, 0f);
+		go.AddComponent<BoxCollider>().isTrigger = true;
+		return go.AddComponent<InstaDeath>();
+	}
 
 	// 22
 	[Fact]
@@ -47,25 +53,24 @@ public class LevelJobsTests {
 		InstaDeath pit = null;
 		Level.Content level = Level.Play(l => { brother = Level.GreenLittleBrother(new Vector3(6f, 0f, 0f)); pit = Pit(); });
 		UISprite sprite = level.player.GetComponentInChildren<UISprite>();
-		Level.Touch(brother, level.player);
+		Host.Run(1f);
+		Level.Move(level.player, brother);
 		Host.Run(0.1f);
 		Assert.Equal(2, Health(level).health);
 		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Level.Hearts(level));
 		Assert.Contains(AudioManager.GetInstance().GetPlayingAudio("player_damage"), a => a.IsPlaying);
 		bool blinked = false;
 		for (int i = 0; i < 60; i++) {
-			brother.SendMessage("OnTriggerStay", level.player.collider);
 			Host.Frame();
 			blinked |= !sprite.Visible;
 		}
 		Assert.True(blinked);
+		Host.Run(0.7f); // still standing on it: the flashing holds off more until it ends
 		Assert.Equal(2, Health(level).health);
-		Host.Run(1.1f);
-		Assert.True(sprite.Visible);
-		brother.SendMessage("OnTriggerStay", level.player.collider);
-		Assert.Equal(1, Health(level).health);
+		Assert.True(Level.Until(() => Health(level).health == 1, 0.3f));
+		Level.Move(level.player, new Vector3(2f, 0f, 0f)); // off the brother
 		Host.Run(2.1f);
-		Level.Touch(pit, level.player);
+		Level.Move(level.player, pit);
 		Assert.Equal(0, Health(level).health);
 		Assert.IsType<DeathState>(Level.Top());
 		Assert.Equal(new[] { "heart outline", "heart outline", "heart outline" }, Level.Hearts(level));
@@ -78,7 +83,8 @@ public class LevelJobsTests {
 	public void ADeathRingsTheLivesLeftDownByOneThenThePlayerRespawns() {
 		InstaDeath pit = null;
 		Level.Content level = Level.Play(l => pit = Pit());
-		Level.Touch(pit, level.player);
+		Host.Run(1f);
+		Level.Move(level.player, pit);
 		Assert.True(Level.Until(() => level.hud.centerLivesCamera.gameObject.activeSelf));
 		Assert.IsType<ShowLivesLeftState>(Level.Top());
 		Assert.Equal("05", level.hud.centerLives.text);
@@ -103,7 +109,8 @@ public class LevelJobsTests {
 		Host.Press(KeyCode.Space);
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.Equal("00", level.hud.lives.text);
-		Level.Touch(pit, level.player);
+		Host.Run(1f);
+		Level.Move(level.player, pit);
 		List<Type> states = new List<Type>();
 		Assert.True(Level.Until(() => { states.Add(Level.Top()?.GetType()); return Menu("GAME OVER") != null; }));
 		Assert.DoesNotContain(typeof(ShowLivesLeftState), states);
@@ -135,11 +142,12 @@ public class LevelJobsTests {
 
 	// 24: the checkpoint, its spawn, points and an extra life and an enemy on the way, as the level holds them.
 	static CheckPoint Checkpoint(Level.Content level) {
+		for (int i = 0; i < 3; i++) Level.Pickup<PlanetPoint>(new Vector3(3f + 2f * i, 0f, 0f));
+		Level.Pickup<ExtraLife>(new Vector3(9f, 0f, 0f));
+		Level.GreenLittleBrother(new Vector3(11f, 0f, 0f));
 		CheckPoint checkpoint = new GameObject("Checkpoint").AddComponent<CheckPoint>();
+		checkpoint.transform.position = new Vector3(13f, 0f, 0f);
 		checkpoint.spawn = level.Spawn("Checkpoint");
-		for (int i = 0; i < 3; i++) Level.Pickup<PlanetPoint>(new Vector3(2f + i, 0f, 0f));
-		Level.Pickup<ExtraLife>(new Vector3(5f, 0f, 0f));
-		Level.GreenLittleBrother(new Vector3(6f, 0f, 0f));
 		return checkpoint;
 	}
 
@@ -149,12 +157,13 @@ public class LevelJobsTests {
 		CheckPoint checkpoint = null;
 		Level.Content level = Level.Play(l => checkpoint = Checkpoint(l), "Start", "Checkpoint");
 		PlanetPoint[] points = UnityEngine.Object.FindObjectsOfType<PlanetPoint>();
-		Level.Touch(points[0], level.player);
-		Level.Touch(points[2], level.player);
-		Level.Touch(UnityEngine.Object.FindObjectOfType<ExtraLife>(), level.player);
-		Level.Touch(UnityEngine.Object.FindObjectOfType<GreenLittleBrother>(), level.player);
+		Host.Run(1f);
+		Level.Move(level.player, points[0]);
+		Level.Move(level.player, points[2]);
+		Level.Move(level.player, UnityEngine.Object.FindObjectOfType<ExtraLife>());
+		Level.Move(level.player, UnityEngine.Object.FindObjectOfType<GreenLittleBrother>());
 		Host.Run(0.1f);
-		Level.Touch(checkpoint, level.player);
+		Level.Move(level.player, checkpoint);
 		GameData saved = Rennomex.GetInstance().MyGameData;
 		Assert.True(saved.HasSavedGame());
 		Assert.Equal(new[] { 6, 2, 2 }, new[] { saved.SavedLives(), saved.SavedHealth(), saved.SavedPlanetPoints().Count });
@@ -188,10 +197,8 @@ public class LevelJobsTests {
 		}, "Start", "Forest 1");
 		Host.Run(1f);
 		Host.Hold(KeyCode.RightArrow);
-		Host.Run(0.2f);
-		Level.Touch(teleport, level.player);
+		Assert.True(Level.Until(() => Level.Top() is TeleportState, 1f));
 		Host.Release(KeyCode.RightArrow);
-		Assert.IsType<TeleportState>(Level.Top());
 		Assert.True(Level.Until(() => Shade() > 0.45f));
 		Assert.True(level.player.transform.position.x < 5f);
 		Assert.True(Level.Until(() => level.player.transform.position.x > 19f));
@@ -220,7 +227,7 @@ public class LevelJobsTests {
 		Level.Content level = Level.Play(l => { l.Spawn("Start").musicKey = "whocares_8bit"; brother = Level.GreenLittleBrother(new Vector3(6f, 0f, 0f)); });
 		AudioManager.GetInstance().PlayClip("cellphone_ring", true);
 		Host.Run(1f);
-		Level.Touch(brother, level.player);
+		Level.Move(level.player, brother);
 		Host.Run(1f);
 		TestGame.Press(KeyCode.Return);
 		Assert.Equal(new[] { "RESUME", "OPTIONS", "QUIT", "" }, PauseMenu(level));
@@ -245,11 +252,8 @@ public class LevelJobsTests {
 		Assert.Empty(PauseMenu(level));
 		Assert.False(level.camera.GetComponent<BlurEffect>().enabled);
 		Volumes(1f);
-		Level.Touch(brother, level.player);
 		Assert.Equal(2, Health(level).health);
-		Host.Run(1f);
-		Level.Touch(brother, level.player);
-		Assert.Equal(1, Health(level).health);
+		Assert.True(Level.Until(() => Health(level).health == 1, 1.1f));
 		Host.Hold(KeyCode.RightArrow);
 		Host.Run(0.5f);
 		Assert.True(level.player.transform.position.x > x + 1f);
@@ -267,7 +271,8 @@ public class LevelJobsTests {
 	public void QuitFromThePauseMenuSavesAndTheTitleOffersContinue() {
 		GreenLittleBrother brother = null;
 		Level.Content level = Level.Play(l => brother = Level.GreenLittleBrother(new Vector3(6f, 0f, 0f)));
-		Level.Touch(brother, level.player);
+		Host.Run(1f);
+		Level.Move(level.player, brother);
 		Host.Run(0.5f);
 		TestGame.Press(KeyCode.Return);
 		TestGame.Press(KeyCode.DownArrow);
@@ -312,7 +317,7 @@ public class LevelJobsTests {
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DebugMenu>());
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.InRange(level.player.transform.position.x, 19.5f, 23f);
-		Level.Touch(brother, level.player);
+		Level.Move(level.player, brother);
 		Assert.Equal(3, Health(level).health);
 		Assert.Empty(TestGame.errors);
 	}

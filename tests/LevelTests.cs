@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 // The jobs in a level (15-21 and a few more): level content from Level, driven from GameState by
-// messages, key presses and the triggers a collision would deliver.
+// messages, key presses and by moving the player into triggers.
 public class LevelTests {
 	static UISprite Sprite(Player player) { return player.GetComponentInChildren<UISprite>(); }
 
@@ -126,11 +126,16 @@ public class LevelTests {
 		InstaDeath pit = null;
 		Level.Content level = Level.Play(l => {
 			checkpoint = new GameObject("Checkpoint").AddComponent<CheckPoint>();
+			checkpoint.transform.position = new Vector3(4f, 0f, 0f);
 			checkpoint.spawn = l.Spawn("Checkpoint");
-			pit = new GameObject("Pit").AddComponent<InstaDeath>();
+			GameObject go = new GameObject("Pit");
+			go.transform.position = new Vector3(8f, 0f, 0f);
+			go.AddComponent<BoxCollider>().isTrigger = true;
+			pit = go.AddComponent<InstaDeath>();
 		}, "Start", "Checkpoint");
-		Level.Touch(checkpoint, level.player);
-		Level.Touch(pit, level.player);
+		Host.Run(1f);
+		Level.Move(level.player, checkpoint);
+		Level.Move(level.player, pit);
 		Assert.True(Level.Until(() => Level.Top() is CharacterSelectState && TestGame.Dialog<CharacterSelect>() != null));
 		Assert.Equal("04", level.hud.lives.text);
 		Host.Press(KeyCode.Space);
@@ -171,27 +176,27 @@ public class LevelTests {
 		Conveyor conveyor = null;
 		Level.Content level = Level.Play(l => {
 			pad = Level.JumpPad(new Vector3(3f, 0f, 0f), new Vector3(0f, 4f, 5f));
-			conveyor = Level.Conveyor(new Vector3(3f, 4f, 5f), new Vector3(6f, 0f, 0f));
+			conveyor = Level.Conveyor(new Vector3(6f, 4f, 5f), new Vector3(6f, 0f, 0f));
 		});
 		Player player = level.player;
 		SimpleCharacterInput2 input = player.GetComponent<SimpleCharacterInput2>();
 		Host.Run(1f);
-		Level.Touch(pad, player);
+		Level.Move(player, pad);
 		Host.Hold(KeyCode.UpArrow);
 		TestGame.Press(KeyCode.Space);
 		Host.Release(KeyCode.UpArrow);
 		Assert.False(input.EnableInput);
-		pad.SendMessage("_OnLaunch");
 		Assert.True(Level.Until(() => input.EnableInput));
 		Assert.Equal(new Vector3(3f, 4f, 5f), player.transform.position);
-		Level.Leave(pad, player);
-		Level.Touch(conveyor, player);
+		Host.Hold(KeyCode.RightArrow);
+		Assert.True(Level.Until(() => !input.EnableInput, 1f));
+		Host.Release(KeyCode.RightArrow);
 		Host.Hold(KeyCode.LeftArrow);
 		Host.Run(1.5f);
 		Assert.False(input.EnableInput);
-		Assert.Equal(9f, player.transform.position.x, 0.01f);
+		Assert.Equal(12f, player.transform.position.x, 0.01f);
 		Host.Release(KeyCode.LeftArrow);
-		Level.Leave(conveyor, player);
+		Level.Move(player, new Vector3(14f, 4f, 5f));
 		Assert.True(input.EnableInput);
 		Assert.Empty(TestGame.errors);
 	}
@@ -203,7 +208,7 @@ public class LevelTests {
 		LadderRB ladder = null;
 		Level.Content level = Level.Play(l => {
 			GameObject go = new GameObject("Ladder");
-			go.transform.position = new Vector3(2f, 3f, 1f);
+			go.transform.position = new Vector3(4f, 3f, 1f);
 			ladder = go.AddComponent<LadderRB>();
 			ladder.snapZDistance = 0.5f;
 			GameObject rungs = new GameObject("Rungs");
@@ -216,8 +221,7 @@ public class LevelTests {
 		Player player = level.player;
 		UISpriteAnimation animation = player.GetComponentInChildren<UISpriteAnimation>();
 		Host.Run(1f);
-		player.transform.position = new Vector3(2f, 0.5f, 0f);
-		Level.Touch(ladder, player);
+		Level.Move(player, new Vector3(4f, 0.5f, 0f));
 		Host.Hold(KeyCode.UpArrow);
 		Host.Run(0.5f);
 		Assert.Equal("player_a1_climb", animation.namePrefix);
@@ -228,7 +232,6 @@ public class LevelTests {
 		Host.Run(0.5f);
 		Assert.Equal(6f, player.transform.position.y, 0.1f);
 		Assert.Equal(0f, player.transform.position.z, 0.01f);
-		Level.Leave(ladder, player);
 		Assert.Empty(TestGame.errors);
 	}
 
@@ -253,8 +256,8 @@ public class LevelTests {
 		GreenLittleBrother brother = null;
 		Level.Content level = Level.Play(l => brother = Level.GreenLittleBrother(new Vector3(4f, 0f, 0f)));
 		Host.Run(1f);
+		Level.Move(level.player, new Vector3(2.8f, 0f, 0f));
 		TestGame.Press(KeyCode.RightControl);
-		brother.SendMessage("OnTriggerEnter", level.player.attackCollider);
 		Assert.False(brother.GetComponentInChildren<UISprite>().enabled);
 		Assert.NotNull(GameObject.Find("Spark particles(Clone)"));
 		Assert.Equal(3, level.player.GetComponent<Health>().health);
@@ -267,12 +270,13 @@ public class LevelTests {
 	[Fact]
 	public void PlanetPointsCountOnTheHudAndTheHundredthGivesALife() {
 		PlanetPoint[] points = null;
-		Level.Content level = Level.Play(l => points = Enumerable.Range(0, 100).Select(i => Level.Pickup<PlanetPoint>(new Vector3(i * 0.1f, 0f, 0f))).ToArray());
-		foreach (PlanetPoint point in points.Take(99)) Level.Touch(point, level.player);
+		Level.Content level = Level.Play(l => points = Enumerable.Range(0, 100).Select(i => Level.Pickup<PlanetPoint>(new Vector3(i < 99 ? 5f + i * 0.005f : 8f, 0f, 0f))).ToArray());
+		Host.Run(1f);
+		Level.Move(level.player, new Vector3(5.25f, 0f, 0f));
 		Host.Run(0.1f);
 		Assert.Equal("99", level.hud.ppAmount.text);
 		Assert.Equal("05", level.hud.lives.text);
-		Level.Touch(points[99], level.player);
+		Level.Move(level.player, points[99]);
 		Host.Run(0.1f);
 		Assert.Equal("100", level.hud.ppAmount.text);
 		Assert.True(level.hud.ppIcon3digit.gameObject.activeSelf);
@@ -289,17 +293,18 @@ public class LevelTests {
 		GreenLittleBrother brother = null;
 		Level.Content level = Level.Play(l => {
 			heart = Level.Pickup<Heart>(new Vector3(3f, 0f, 0f));
-			life = Level.Pickup<ExtraLife>(new Vector3(4f, 0f, 0f));
-			note = Level.Pickup<Note>(new Vector3(5f, 0f, 0f));
-			brother = Level.GreenLittleBrother(new Vector3(6f, 0f, 0f));
+			life = Level.Pickup<ExtraLife>(new Vector3(5f, 0f, 0f));
+			note = Level.Pickup<Note>(new Vector3(7f, 0f, 0f));
+			brother = Level.GreenLittleBrother(new Vector3(9f, 0f, 0f));
 		});
 		Player player = level.player;
-		Level.Touch(brother, player);
+		Host.Run(1f);
+		Level.Move(player, brother);
 		Host.Run(0.1f);
 		Assert.Equal(new[] { "heart", "heart", "heart outline" }, Level.Hearts(level));
-		Level.Touch(heart, player);
-		Level.Touch(life, player);
-		Level.Touch(note, player);
+		Level.Move(player, heart);
+		Level.Move(player, life);
+		Level.Move(player, note);
 		Host.Run(0.1f);
 		Assert.Equal(new[] { "heart", "heart", "heart" }, Level.Hearts(level));
 		Assert.Equal("06", level.hud.lives.text);
@@ -316,12 +321,12 @@ public class LevelTests {
 			PlayerSpawnOverride spawn = l.Spawn("Boss").gameObject.AddComponent<PlayerSpawnOverride>();
 			spawn.enableGodMode = true;
 			spawn.player = PlayerSpawnOverride.Character.Marc;
-			brother = Level.GreenLittleBrother(new Vector3(22f, 0f, 0f));
+			brother = Level.GreenLittleBrother(new Vector3(24f, 0f, 0f));
 		}, "Start", "Boss");
 		Assert.True(Level.Until(() => level.player.gameObject.activeSelf && Level.Top() == null));
 		Assert.Equal("Marc", level.player.name);
 		Assert.Equal(20f, level.player.transform.position.x, 0.5f);
-		Level.Touch(brother, level.player);
+		Level.Move(level.player, brother);
 		Assert.Equal(3, level.player.GetComponent<Health>().health);
 		Assert.Empty(TestGame.errors);
 	}
@@ -332,10 +337,13 @@ public class LevelTests {
 		Engine.Utility.CinemaTrigger trigger = null;
 		Level.Content level = Level.Play(l => {
 			trigger = new GameObject("Tip").AddComponent<Engine.Utility.CinemaTrigger>();
+			trigger.transform.position = new Vector3(4f, 0f, 0f);
+			trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 			trigger.cinemaKey = "Jump tip";
 		});
-		Level.Touch(trigger, level.player);
+		Host.Hold(KeyCode.RightArrow);
 		Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null && TestGame.Dialog<ChatDialog>().label.text == "Press SPACE to jump."));
+		Host.Release(KeyCode.RightArrow);
 		Assert.Empty(TestGame.errors);
 	}
 }

@@ -7,7 +7,8 @@ using UnityEngine;
 using Xunit;
 
 // The story jobs (29-35): cinema scripts, NPC chat, the wizard, the boss, the ending, the credits
-// and challenge mode, in level content from Level, driven by messages and key presses.
+// and challenge mode, in level content from Level (its own cinema scripts in Level.Folder), driven by
+// key presses and by moving the player into triggers.
 public class StoryTests {
 	static string Chat() { ChatDialog d = TestGame.Dialog<ChatDialog>(); return d == null ? null : d.label.text; }
 	// Jump once the line has ended (a line's end takes input after a second).
@@ -20,7 +21,8 @@ public class StoryTests {
 		GameObject g = null;
 		Level.Content level = Level.Play(l => {
 			t = new GameObject("Tour").AddComponent<CinemaTrigger>();
-			t.gameObject.AddComponent<BoxCollider>();
+			t.transform.position = new Vector3(4f, 0f, 0f);
+			t.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 			t.cinemaKey = "Gate Tour";
 			g = new GameObject("Gate");
 			g.AddComponent<GameObjectBookkeeping>();
@@ -31,7 +33,7 @@ public class StoryTests {
 		trigger = t;
 		gate = g;
 		Host.Run(1f);
-		Level.Touch(trigger, level.player);
+		Level.Move(level.player, trigger);
 		return level;
 	}
 
@@ -117,7 +119,10 @@ public class StoryTests {
 			npc.cinemaKey = "Neighbour Chat";
 			go.SetActive(true);
 			zone = new GameObject("Chat Zone").AddComponent<TriggerMessageDispatcher>();
-			zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			zone.transform.position = new Vector3(8f, 0f, 0f);
+			BoxCollider box = zone.gameObject.AddComponent<BoxCollider>();
+			box.size = new Vector3(6f, 1f, 1f);
+			box.isTrigger = true;
 			zone.actorMsgReceiver = npc;
 			zone.msgOnTriggerEnter = "ChattableNPC.OnEnterTrigger";
 			zone.msgOnTriggerExit = "ChattableNPC.OnExitTrigger";
@@ -126,7 +131,7 @@ public class StoryTests {
 		UISpriteAnimation mouth = npc.GetComponentInChildren<UISpriteAnimation>();
 		Host.Run(1f);
 		Assert.False(npc.alertBox.gameObject.activeSelf);
-		Level.Touch(zone, player);
+		Level.Move(player, zone);
 		Assert.True(npc.alertBox.gameObject.activeSelf);
 		Assert.False(mouth.enabled);
 		TestGame.Press(KeyCode.Space);
@@ -139,7 +144,7 @@ public class StoryTests {
 		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.False(mouth.enabled);
 		Assert.True(Walks(player));
-		Level.Leave(zone, player);
+		Level.Move(player, new Vector3(14f, 0f, 0f));
 		Assert.False(npc.alertBox.gameObject.activeSelf);
 		Assert.Empty(TestGame.errors);
 	}
@@ -177,8 +182,8 @@ public class StoryTests {
 		GreenLittleBrother brother = null;
 		Level.Content level = Level.Play(l => { spot = Wizard(l); brother = Level.GreenLittleBrother(new Vector3(30f, 0f, 0f)); });
 		Host.Run(1f);
-		Level.Touch(brother, level.player);
-		Level.Touch(spot, level.player);
+		Level.Move(level.player, brother);
+		Level.Move(level.player, spot);
 		Assert.IsType<WizardState>(Level.Top());
 		Assert.True(Level.Until(() => Chat() == "Take this heart, traveller."));
 		Assert.Equal(new Vector3(12f, 0f, 0f), spot.Wizard.transform.position);
@@ -191,7 +196,7 @@ public class StoryTests {
 		Assert.Null(spot.Wizard);
 		Assert.False(spot.gameObject.activeSelf);
 		Assert.Equal(new[] { "heart", "heart", "heart outline" }, level.hud.hearts.Select(h => h.spriteName));
-		Level.Touch(heart, level.player);
+		Level.Move(level.player, heart);
 		Host.Run(0.1f);
 		Assert.Equal(new[] { "heart", "heart", "heart" }, level.hud.hearts.Select(h => h.spriteName));
 		Assert.True(Walks(level.player));
@@ -222,14 +227,15 @@ public class StoryTests {
 		return go;
 	}
 
-	// The boss arena as a level holds it: Nate and his kite on a rope in one proximity group, the
-	// zone where he starts pacing, the boss trigger with its camera node, and the power lines.
+	// The boss arena as a level holds it: Nate (pacing in the background, behind the player's depth)
+	// and his kite on a rope in one proximity group, the zone where he starts pacing, the boss trigger
+	// with its camera node, and the power lines.
 	static Boss Arena(int kiteHealth, string postDeathKey) {
 		Boss b = new Boss();
 		GameObject group = new GameObject("Boss");
 		group.SetActive(false);
 		group.AddComponent<LoadByProximity>();
-		GameObject nate = Child(group, "Nate", new Vector3(30f, 0f, 0f));
+		GameObject nate = Child(group, "Nate", new Vector3(30f, 0f, 2f));
 		nate.AddComponent<BoxCollider>();
 		nate.AddComponent<BaseRaycastController>();
 		nate.AddComponent<RaycastCharacterController>();
@@ -254,10 +260,12 @@ public class StoryTests {
 		b.kite.rope.RopeNodes.Add(new UltimateRope.RopeNode { goNode = kite, fLength = 2f });
 		group.SetActive(true);
 		b.pacing = new GameObject("Pacing Zone").AddComponent<TriggerMessageDispatcher>();
+		b.pacing.transform.position = new Vector3(4f, 0f, 0f);
 		b.pacing.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 		b.pacing.actorMsgReceiver = b.nate;
 		b.pacing.msgOnTriggerEnter = Nate.OnTriggerPacing;
 		b.trigger = new GameObject("Boss Trigger").AddComponent<BossTrigger>();
+		b.trigger.transform.position = new Vector3(6f, 0f, 0f);
 		b.trigger.gameObject.AddComponent<BoxCollider>();
 		b.trigger.nate = b.nate;
 		b.trigger.cinemaKey = "Boss Intro";
@@ -277,10 +285,11 @@ public class StoryTests {
 		}
 	}
 
-	// Drives the kite into the power lines once it swoops low; it hangs shocked, then falls.
+	// Brings the power lines to the kite once it swoops low, flying, with the lines live again; it
+	// hangs shocked, then falls.
 	static void Shock(Boss boss) {
-		Assert.True(Level.Until(() => boss.kite.transform.position.y < 2f, 20f));
-		boss.lines.SendMessage("OnTriggerEnter", boss.kite.collider);
+		Assert.True(Level.Until(() => boss.kite.transform.position.y < 2f && boss.kite.collider.enabled && boss.lines.collider.enabled, 20f));
+		Level.Move(boss.lines, boss.kite);
 		Assert.True(boss.kite.hitSprite.enabled);
 		Assert.True(Playing("electrocute"));
 		Assert.NotNull(GameObject.Find("Spark particles(Clone)"));
@@ -290,7 +299,7 @@ public class StoryTests {
 
 	// The fight against a one-hit kite: the trigger, the intro line, one shock.
 	static void Defeat(Boss boss, Player player) {
-		Level.Touch(boss.trigger, player);
+		Level.Move(player, boss.trigger);
 		Assert.True(Level.Until(() => Chat() == "You made it this far? Meet my kite."));
 		Next();
 		Shock(boss);
@@ -304,13 +313,13 @@ public class StoryTests {
 		Transform nate = boss.nate.transform;
 		Health kite = boss.kite.GetComponent<Health>();
 		Host.Run(1f);
-		Level.Touch(boss.pacing, level.player);
+		Level.Move(level.player, boss.pacing);
 		Assert.True(Level.Until(() => nate.position.x < level.player.transform.position.x - 10f));
 		float turn = nate.position.x;
 		Host.Run(0.5f);
 		Assert.True(nate.position.x > turn);
 		Assert.Equal("move_1", boss.nate.sprite.spriteName);
-		Level.Touch(boss.trigger, level.player);
+		Level.Move(level.player, boss.trigger);
 		Assert.IsType<BossState>(Level.Top());
 		Assert.True(Level.Until(() => Chat() == "You made it this far? Meet my kite."));
 		Assert.False(Walks(level.player));
@@ -352,9 +361,9 @@ public class StoryTests {
 	public void TheEndingRunsTheMockupsUnlocksChallengeModeThenCreditsAndTheLastGameOver() {
 		Boss boss = null;
 		PlanetPoint point = null;
-		Level.Content level = Level.Play(l => { boss = Arena(1, "Boss Ending"); point = Level.Pickup<PlanetPoint>(new Vector3(4f, 0f, 0f)); });
-		Host.scenesFolder = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data", "Scenes");
-		Level.Touch(point, level.player);
+		Level.Content level = Level.Play(l => { boss = Arena(1, "Boss Ending"); point = Level.Pickup<PlanetPoint>(new Vector3(9f, 0f, 0f)); });
+		Host.Run(1f);
+		Level.Move(level.player, point);
 		Defeat(boss, level.player);
 		Assert.True(Level.Until(() => Chat() == "That kite was all I had."));
 		Next();
@@ -437,6 +446,7 @@ public class StoryTests {
 	static Level.Content Challenge(System.Action<Level.Content> more = null) {
 		TestGame.Reset();
 		SaveLoad.Save(GameData.CHALLENGE_MODE_UNLOCKED, true);
+		Host.scenesFolder = Level.Folder;
 		TestGame.Boot();
 		Host.Run(1.1f);
 		TestGame.Press(KeyCode.Space, 2f);
@@ -454,7 +464,11 @@ public class StoryTests {
 	[Fact]
 	public void TheChallengeCountdownRunsInFreePlayAndItsEndIsGameOverWithTryAgainAndNoSave() {
 		CheckPoint checkpoint = null;
-		Level.Content level = Challenge(l => { checkpoint = new GameObject("Checkpoint").AddComponent<CheckPoint>(); checkpoint.spawn = l.Spawn("Checkpoint"); });
+		Level.Content level = Challenge(l => {
+			checkpoint = new GameObject("Checkpoint").AddComponent<CheckPoint>();
+			checkpoint.transform.position = new Vector3(4f, 0f, 0f);
+			checkpoint.spawn = l.Spawn("Checkpoint");
+		});
 		UILabel countdown = level.hud.challengeCountdownText;
 		Host.Run(2f);
 		Assert.Equal("600", countdown.text);
@@ -468,7 +482,7 @@ public class StoryTests {
 		TestGame.Press(KeyCode.Return);
 		Host.Run(1f);
 		Assert.Equal("596", countdown.text);
-		Level.Touch(checkpoint, level.player);
+		Level.Move(level.player, checkpoint);
 		Assert.False(PlayerPrefs.HasKey(GameData.CURRENT_SPAWN));
 		Assert.True(Level.Until(() => countdown.text == "0", 600f));
 		Assert.True(Level.Until(() => Level.Top() is DeathState, 1f));

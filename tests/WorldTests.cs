@@ -8,7 +8,8 @@ using UnityEngine;
 using Xunit;
 
 // The world of a level (jobs 36-42): HUD, camera, proximity loading, enemies, hazards and props,
-// audio and lights, built from the game's own components and driven by messages and triggers.
+// audio and lights, built from the game's own components and driven by messages, keys and by moving
+// things into triggers.
 public class WorldTests {
 	static Vector3 V(float x, float y = 0f) { return new Vector3(x, y, 0f); }
 
@@ -20,30 +21,32 @@ public class WorldTests {
 		Note note = null;
 		CinemaTrigger tally = null;
 		Level.Content level = Level.Play(l => {
-			points = Enumerable.Range(0, 3).Select(i => Level.Pickup<PlanetPoint>(V(2f + i))).ToArray();
-			life = Level.Pickup<ExtraLife>(V(6f));
-			note = Level.Pickup<Note>(V(7f));
+			points = Enumerable.Range(0, 3).Select(i => Level.Pickup<PlanetPoint>(V(3f + 2f * i))).ToArray();
+			life = Level.Pickup<ExtraLife>(V(9f));
+			note = Level.Pickup<Note>(V(11f));
 			note.type = Note.NoteType.Note2;
-			tally = new GameObject("Tally").AddComponent<CinemaTrigger>();
+			tally = Make("Tally", V(14f)).AddComponent<CinemaTrigger>();
+			tally.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 			tally.cinemaKey = "Tally";
 		});
 		var hud = level.hud;
-		Level.Touch(life, level.player);
+		Host.Run(1f);
+		Level.Move(level.player, life);
 		Host.Run(1f);
 		Assert.True(hud.lives.enabled && hud.lives.GetComponent<FlashingSprite>().enabled);
 		Host.Run(1.5f);
 		Assert.True(hud.lives.enabled && !hud.lives.GetComponent<FlashingSprite>().enabled);
 		Host.Run(2f);
 		Assert.False(hud.lives.enabled || hud.playerHead.enabled);
-		Level.Touch(note, level.player);
+		Level.Move(level.player, note);
 		Host.Run(0.1f);
 		Assert.True(hud.notes[1].enabled && hud.unlockedText.enabled);
 		Assert.Equal(new[] { "note_empty", "note" }, hud.notes.Select(n => n.spriteName));
 		Host.Run(4f);
 		Assert.False(hud.notes[1].enabled || hud.unlockedText.enabled);
-		Level.Touch(points[0], level.player);
-		Level.Touch(points[1], level.player);
-		Level.Touch(tally, level.player);
+		Level.Move(level.player, points[0]);
+		Level.Move(level.player, points[1]);
+		Level.Move(level.player, tally);
 		Assert.True(Level.Until(() => hud.collectedNotesParent.gameObject.activeSelf));
 		Assert.Equal("1 / 2 MUSIC NOTES COLLECTED", hud.numCollectedNotesText.text);
 		Assert.Equal("00 / 3 PLANET POINTS COLLECTED", hud.numCollectedPPText.text);
@@ -78,14 +81,15 @@ public class WorldTests {
 		});
 		Transform camera = level.camera.transform, player = level.player.transform;
 		Host.Hold(KeyCode.RightArrow);
-		Assert.True(Level.Until(() => player.position.x > 9f));
+		Assert.True(Level.Until(() => player.position.x > 6.5f));
 		Host.Release(KeyCode.RightArrow);
 		Host.Run(5f);
 		Assert.Equal(6f, camera.position.x, 0.05f);
 		var before = camera.position;
-		Level.Leave(trigger, level.player);
+		Host.Hold(KeyCode.RightArrow);
+		Assert.True(Level.Until(() => level.camera.GetComponent<CameraVisitor>().currentNode == hall, 1f));
+		Host.Release(KeyCode.RightArrow);
 		Host.Run(0.5f);
-		Assert.Same(hall, level.camera.GetComponent<CameraVisitor>().currentNode);
 		Assert.True(camera.position.x > before.x + 0.5f && camera.position.x < hall.transform.position.x - 0.5f);
 		MessageSubscription.GetInstance().Dispatch(CameraVisitor.OnStopVisiting, true);
 		Host.Run(0.2f);
@@ -132,7 +136,9 @@ public class WorldTests {
 		return jump;
 	}
 
+	// A zone (its collider a trigger) that tells the actor when the player enters.
 	static void Dispatcher(GameObject go, Actor to, string message) {
+		(go.GetComponent<Collider>() ?? go.AddComponent<BoxCollider>()).isTrigger = true;
 		var trigger = go.AddComponent<TriggerMessageDispatcher>();
 		trigger.actorMsgReceiver = to;
 		trigger.msgOnTriggerEnter = message;
@@ -195,32 +201,31 @@ public class WorldTests {
 
 	static int Health(Level.Content level) { return level.player.GetComponent<Health>().health; }
 
-	// 38: a far group starts unloaded; the loader's sphere entering loads it (an enemy in it back at
-	// its start), leaving unloads it.
+	// 38: a far group starts unloaded; the loader's sphere (the camera's, on a kinematic body, following
+	// the player) entering loads it (an enemy in it back at its start), leaving unloads it.
 	[Fact]
 	public void AProximityGroupLoadsAsTheLoaderEntersAndUnloadsAsItLeaves() {
 		GameObject rock = null, moss = null;
 		PinkLittleBrother pink = null;
 		Level.Content level = Level.Play(l => {
+			l.camera.gameObject.AddComponent<Rigidbody>().isKinematic = true;
 			var go = Body("Pink", V(100f));
 			Jumps(go, 0.5f, V(100f), V(102f));
 			pink = Activate(go.AddComponent<PinkLittleBrother>());
 			rock = Make("Rock", V(96f), pink.transform.parent);
 			moss = Make("Moss", V(96f, 1f), rock.transform);
 		});
-		var group = pink.GetComponentInParent<LoadByProximity>();
-		var loader = level.camera.GetComponent<ProximityLoaderCollider>().collider;
 		Assert.False(rock.activeSelf || pink.gameObject.activeSelf);
-		group.SendMessage("OnTriggerEnter", loader);
-		Host.Frame();
-		Assert.True(rock.activeSelf && moss.activeInHierarchy && pink.gameObject.activeSelf);
+		Level.Move(level.player, V(60f));
+		Assert.True(Level.Until(() => rock.activeSelf, 5f));
+		Assert.True(moss.activeInHierarchy && pink.gameObject.activeSelf);
 		Assert.Equal(V(100f), pink.transform.position);
 		Assert.True(Level.Until(() => pink.transform.position.y > 0.3f, 2f));
-		group.SendMessage("OnTriggerExit", loader);
-		Host.Frame();
-		Assert.False(rock.activeSelf || pink.gameObject.activeSelf);
-		group.SendMessage("OnTriggerEnter", loader);
-		Host.Frame();
+		Level.Move(level.player, V(0f));
+		Assert.True(Level.Until(() => !rock.activeSelf, 5f));
+		Assert.False(pink.gameObject.activeSelf);
+		Level.Move(level.player, V(60f));
+		Assert.True(Level.Until(() => rock.activeSelf, 5f));
 		Assert.Equal(V(100f), pink.transform.position);
 		Assert.Empty(TestGame.errors);
 	}
@@ -265,21 +270,21 @@ public class WorldTests {
 			else Assert.Equal(11f, enemy.GetComponentInChildren<UISpriteAnimation>().framesPerSecond);
 			break;
 		case "Spyder":
-			Level.Touch(trigger, player);
+			Level.Move(player, trigger);
 			Host.Run(1.25f);
 			Assert.Equal(start.y - 2.5f, body.position.y, 0.1f);
 			Assert.True(GameObject.Find("Web").activeSelf);
 			break;
 		case "Fisheye":
 			Assert.True(Level.Until(() => body.position.y == -2f));
-			Level.Touch(trigger, player);
+			Level.Move(player, trigger);
 			Host.Run(0.8f);
 			Assert.True(body.position.y > -1.5f);
 			Assert.Equal(180f, body.localRotation.eulerAngles.z, 1f);
 			Assert.True(Level.Until(() => body.position.y == -2f));
 			break;
 		case "FlyingDelilah":
-			Level.Touch(trigger, player);
+			Level.Move(player, trigger);
 			Assert.True(TestGame.Playing("flying_delilah"));
 			Host.Run(1.9f);
 			Assert.True(body.position.x > start.x + 1f && body.position.y < start.y);
@@ -301,7 +306,8 @@ public class WorldTests {
 			touch = paper.GetComponent<TriggerMessageDispatcher>();
 			break;
 		}
-		Level.Touch(touch, player);
+		// The player steps into it from the left (a spyder then chases that way).
+		Level.Move(player, touch.transform.position + Vector3.left * 0.8f);
 		Host.Run(0.1f);
 		Assert.Equal(2, Health(level));
 		Assert.Equal("heart outline", level.hud.hearts[2].spriteName);
@@ -313,9 +319,8 @@ public class WorldTests {
 		}
 		if (kind == "BouncyBeachBall") {
 			// The swing knocks it away into the distance, its collider off for a second.
-			TestGame.Press(KeyCode.RightControl, 0f);
-			enemy.SendMessage("OnTriggerEnter", player.attackCollider);
 			float z = body.position.z;
+			TestGame.Press(KeyCode.RightControl, 0f);
 			Host.Run(0.5f);
 			Assert.True(body.position.z > z + 1f && !enemy.collider.enabled);
 			Host.Run(0.6f);
@@ -333,6 +338,7 @@ public class WorldTests {
 	static Kite MakeKite(Vector3 at) {
 		var go = Make("Kite", at);
 		go.AddComponent<SphereCollider>();
+		go.AddComponent<Rigidbody>().isKinematic = true;
 		return go.AddComponent<Kite>();
 	}
 
@@ -353,18 +359,20 @@ public class WorldTests {
 			rope = Make("Line", V(6f, 4f), go.transform).AddComponent<UltimateRope>();
 			rope.RopeNodes.Add(new UltimateRope.RopeNode { fLength = 2f });
 			lines.ropes = new List<UltimateRope> { rope };
-			go = Make("Water", V(2f, -1f));
-			go.AddComponent<BoxCollider>().size = new Vector3(10f, 2f, 1f);
+			go = Make("Water", V(20f, -1f));
+			var surface = go.AddComponent<BoxCollider>();
+			surface.size = new Vector3(10f, 2f, 1f);
+			surface.isTrigger = true;
 			water = go.AddComponent<WaterSplash>();
 			water.splashTemplate = Resources.Load("Prefabs/Splash") as GameObject;
-			pit = Make("Pit", V(30f, -5f)).AddComponent<InstaDeath>();
+			go = Make("Pit", V(30f, -5f));
+			go.AddComponent<BoxCollider>().isTrigger = true;
+			pit = go.AddComponent<InstaDeath>();
 		});
-		var kite = MakeKite(V(6f, 3f));
-		lines.SendMessage("OnTriggerEnter", level.player.attackCollider);
-		Host.Run(0.1f);
-		Assert.Equal(2f, rope.RopeNodes[0].fLength);
-		lines.SendMessage("OnTriggerEnter", kite.collider);
+		var kite = MakeKite(V(6f, 8f));
+		Level.Move(kite, lines);
 		Assert.Equal(new[] { PowerLines.OnHitPowerLines }, kite.heard);
+		Level.Move(kite, V(6f, 8f));
 		Host.Run(0.1f);
 		Assert.Equal(0.5f, rope.RopeNodes[0].fLength);
 		Assert.False(lines.collider.enabled);
@@ -376,8 +384,10 @@ public class WorldTests {
 		Host.Run(1.5f);
 		Assert.True(lines.collider.enabled);
 
-		water.SendMessage("OnTriggerEnter", Make("Sunk Rock", V(2f, -2f)).AddComponent<SphereCollider>());
-		Level.Touch(water, level.player);
+		var rock = Make("Sunk Rock", V(20f, -2f));
+		rock.AddComponent<SphereCollider>();
+		rock.AddComponent<Rigidbody>().isKinematic = true;
+		Level.Move(level.player, V(20f));
 		Host.Frame();
 		var splash = water.transform.Find("Splash(Clone)");
 		Assert.Equal(1, water.transform.childCount);
@@ -389,9 +399,9 @@ public class WorldTests {
 		Host.Run(0.3f);
 		Assert.Null(water.transform.Find("Splash(Clone)"));
 
-		pit.SendMessage("OnTriggerEnter", kite.collider);
+		Level.Move(kite, pit);
 		Assert.Equal(3, Health(level));
-		Level.Touch(pit, level.player);
+		Level.Move(level.player, pit);
 		Host.Run(0.1f);
 		Assert.Equal(0, Health(level));
 		Assert.True(TestGame.Playing("died"));
@@ -418,9 +428,9 @@ public class WorldTests {
 			room = Make("Secret Room", V(40f));
 			room.AddComponent<DisableOnAwake>();
 		});
-		toggle.SendMessage("OnTriggerEnter", MakeKite(V(7f)).collider);
+		Level.Move(MakeKite(V(7f, 8f)), toggle);
 		Assert.True(!door.activeSelf && wall.activeSelf);
-		Level.Touch(toggle, level.player);
+		Level.Move(level.player, toggle);
 		Assert.True(door.activeSelf && !wall.activeSelf);
 
 		Assert.False(room.activeSelf);

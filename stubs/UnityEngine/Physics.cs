@@ -1,6 +1,8 @@
 // Stand-in for Unity's physics, audio, animation and particle types (no Unity code): they hold their
-// values; no physics is simulated (raycasts hit nothing; triggers come from SendMessage), nothing is
-// heard or drawn. AudioSource.isPlaying is true from Play until the clip's length has passed.
+// values; nothing is heard or drawn. AudioSource.isPlaying is true from Play until the clip's length
+// has passed. Simulated: triggers, from the world bounds of colliders (Physics.Step, each frame after
+// LateUpdate), and Animation's time and clip events. Not simulated: no forces or gravity move a
+// Rigidbody, solid colliders never collide (no OnCollision messages), raycasts and sweeps hit nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,7 +32,18 @@ namespace UnityEngine {
 		public float radius = 0.5f;
 		public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.one * 2f * radius * transform.lossyScale.x); } }
 	}
-	public class CapsuleCollider : Collider { public Vector3 center; public float radius = 0.5f, height = 2f; public int direction = 1; }
+	public class CapsuleCollider : Collider {
+		public Vector3 center;
+		public float radius = 0.5f, height = 2f;
+		public int direction = 1;
+		public override Bounds bounds {
+			get {
+				Vector3 size = Vector3.one * 2f * radius;
+				size[direction] = Mathf.Max(height, 2f * radius);
+				return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
+			}
+		}
+	}
 	public class PhysicMaterial : Object {}
 
 	public class Rigidbody : Component {
@@ -68,6 +81,38 @@ namespace UnityEngine {
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask = -1) { hit = new RaycastHit(); return false; }
 		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = -1) { return false; }
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance = Mathf.Infinity, int layerMask = -1) { hit = new RaycastHit(); return false; }
+
+		// The pairs of colliders that overlapped at the last step.
+		static HashSet<Tuple<Collider, Collider>> _touching = new HashSet<Tuple<Collider, Collider>>();
+
+		// Pairs the enabled colliders of active objects where one is a trigger and one has a Rigidbody
+		// (not the same one), and sends OnTriggerEnter, Stay and Exit as their bounds start to
+		// overlap, go on overlapping and part. A pair that lost a collider is forgotten silently.
+		internal static void Step() {
+			Collider[] all = Scene.Live().Where(g => g.activeInHierarchy).SelectMany(g => g.Live().OfType<Collider>()).Where(c => c.enabled).ToArray();
+			Bounds[] bounds = all.Select(c => c.bounds).ToArray();
+			Rigidbody[] bodies = all.Select(c => c.attachedRigidbody).ToArray();
+			HashSet<Tuple<Collider, Collider>> now = new HashSet<Tuple<Collider, Collider>>();
+			for (int i = 0; i < all.Length; i++)
+				for (int j = i + 1; j < all.Length; j++)
+					if ((all[i].isTrigger || all[j].isTrigger) && (bodies[i] != null || bodies[j] != null) && bodies[i] != bodies[j] && bounds[i].Intersects(bounds[j]))
+						now.Add(Tuple.Create(all[i], all[j]));
+			HashSet<Collider> live = new HashSet<Collider>(all);
+			foreach (var pair in _touching.Where(p => !now.Contains(p) && live.Contains(p.Item1) && live.Contains(p.Item2)).ToArray()) Send(pair, "OnTriggerExit");
+			foreach (var pair in now) Send(pair, _touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+			_touching = now;
+		}
+		static void Send(Tuple<Collider, Collider> pair, string message) {
+			Send(pair.Item1, pair.Item2, message);
+			Send(pair.Item2, pair.Item1, message);
+		}
+		// To the collider's object, and to its Rigidbody's object where that is another one.
+		static void Send(Collider to, Collider other, string message) {
+			if (!to || !other || !to.enabled || !to.gameObject.activeInHierarchy) return;
+			to.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+			Rigidbody body = to.attachedRigidbody;
+			if (body != null && body.gameObject != to.gameObject) body.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+		}
 	}
 
 	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
@@ -106,6 +151,11 @@ namespace UnityEngine {
 	public class AnimationClip : Object {
 		public float length = 1f, frameRate = 60f;
 		public WrapMode wrapMode;
+		public AnimationEvent[] events = new AnimationEvent[0];
+	}
+	public class AnimationEvent {
+		public float time;
+		public string functionName;
 	}
 	public class AnimationState {
 		public AnimationClip clip;
@@ -118,7 +168,9 @@ namespace UnityEngine {
 		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
 	}
 
-	// Holds its clips and which one plays; time moves with Sample and is not driven by frames.
+	// Holds its clips and plays one in time while enabled (Step, each frame between Update and
+	// LateUpdate): the clip's events are sent as their time passes; at its end a clip that loops
+	// wraps, one that does not stops. Sample does nothing (nothing is drawn).
 	public class Animation : Behaviour, IEnumerable {
 		public AnimationClip clip;
 		public AnimationClip[] clips = new AnimationClip[0];
@@ -140,12 +192,23 @@ namespace UnityEngine {
 		public bool Play() { return clip != null && Play(clip.name); }
 		public bool Play(string name) { AnimationState s = State(name); if (s == null) return false; _playing = name; s.enabled = true; return true; }
 		public bool Play(string name, PlayMode mode) { return Play(name); }
-		public void Stop() { _playing = null; }
-		public void Stop(string name) { if (_playing == name) _playing = null; }
+		public void Stop() { if (_playing != null) Stop(_playing); }
+		public void Stop(string name) { if (_playing != name) return; _playing = null; State(name).time = 0f; }
 		public void Rewind() { foreach (AnimationState s in _states.Values) s.time = 0f; }
 		public void Rewind(string name) { AnimationState s = State(name); if (s != null) s.time = 0f; }
 		public void Sample() {}
 		public IEnumerator GetEnumerator() { return clips.Where(c => c != null).Select(c => State(c.name)).ToArray().GetEnumerator(); }
+
+		internal void Step() {
+			AnimationState s = _playing != null ? State(_playing) : null;
+			if (s == null) return;
+			float from = s.time, to = from + Time.deltaTime * s.speed;
+			bool ends = to >= s.length, loops = (s.wrapMode == WrapMode.Default ? wrapMode : s.wrapMode) == WrapMode.Loop;
+			s.time = !ends ? to : loops && s.length > 0f ? to - s.length : 0f;
+			if (ends && !loops) _playing = null;
+			foreach (AnimationEvent e in s.clip.events)
+				if (e.time >= from && (e.time < to || ends) || ends && loops && e.time < s.time) SendMessage(e.functionName);
+		}
 	}
 
 	public class ParticleSystem : Component {

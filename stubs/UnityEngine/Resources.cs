@@ -1,6 +1,8 @@
 // Stand-in for Unity's Resources and LayerMask (no Unity code): Resources.Load reads
-// Resources/<path>.* beside the build: text files give a TextAsset, .prefab files a GameObject
-// template (not in the scene), .wav/.ogg files an AudioClip, .png files a Texture2D.
+// Resources/<path>.* beside the build, else (for what the build lacks, such as a level's own cinema
+// scripts) from a Resources folder inside the scenes folder the host names: text files give a
+// TextAsset, .prefab files a GameObject template (not in the scene), .wav/.ogg files an AudioClip,
+// .png files a Texture2D.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,10 +20,12 @@ namespace UnityEngine {
 		public static Object Load(string path) {
 			Object found;
 			if (_cache.TryGetValue(path, out found)) return found;
-			string dir = Path.Combine(Host.resourcesFolder, Path.GetDirectoryName(path) ?? "");
-			string name = Path.GetFileName(path);
-			string file = Directory.Exists(dir) ? Directory.GetFiles(dir, name + ".*").OrderBy(f => f).FirstOrDefault() : null;
+			string file = Find(Host.resourcesFolder, path) ?? (Host.scenesFolder != null ? Find(Path.Combine(Host.scenesFolder, "Resources"), path) : null);
 			return _cache[path] = file == null ? null : LoadFile(file);
+		}
+		static string Find(string folder, string path) {
+			string dir = Path.Combine(folder, Path.GetDirectoryName(path) ?? "");
+			return Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault() : null;
 		}
 		public static T Load<T>(string path) where T : Object {
 			Object o = Load(path);

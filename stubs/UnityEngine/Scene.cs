@@ -134,14 +134,15 @@ namespace UnityEngine {
 		internal static void ScheduleInvoke(MonoBehaviour b, string name, float delay) { _invokes.Add(Tuple.Create(b, name, Time.time + delay)); }
 		internal static void CancelInvoke(MonoBehaviour b, string name) { _invokes.RemoveAll(i => i.Item1 == b && (name == null || i.Item2 == name)); }
 
-		static List<MonoBehaviour> Running() {
-			List<MonoBehaviour> list = new List<MonoBehaviour>();
+		static List<T> Running<T>() where T : Behaviour {
+			List<T> list = new List<T>();
 			foreach (GameObject go in objects.ToArray())
 				if (!go._destroyed && go.activeInHierarchy)
 					foreach (Component c in go._components.ToArray())
-						if (c is MonoBehaviour b && b._enabled && !b._destroyed) list.Add(b);
+						if (c is T b && b._enabled && !b._destroyed) list.Add(b);
 			return list;
 		}
+		static List<MonoBehaviour> Running() { return Running<MonoBehaviour>(); }
 
 		internal static void Frame() {
 			foreach (MonoBehaviour b in Running())
@@ -152,8 +153,10 @@ namespace UnityEngine {
 				_invokes.Remove(inv);
 				if (inv.Item1) Call(inv.Item1, inv.Item2, null);
 			}
+			foreach (Animation a in Running<Animation>()) if (a.isActiveAndEnabled) a.Step();
 			foreach (MonoBehaviour b in Running())
 				if (b._started && b.isActiveAndEnabled) Lifecycle(b, "LateUpdate");
+			Physics.Step();
 			foreach (var d in _pendingDestroys.Where(p => p.Value <= Time.time).ToArray()) {
 				_pendingDestroys.Remove(d);
 				DestroyNow(d.Key);
