@@ -109,8 +109,10 @@ static class Program {
 
 	// Drawn as NGUI would: enabled, active in the hierarchy, shown, with alpha and its panel's above zero.
 	static IEnumerable<T> Visible<T>(IEnumerable<T> widgets) where T : UIWidget {
-		return widgets.Where(w => w.enabled && w.gameObject.activeInHierarchy && w.Visible && w.alpha > 0f
-			&& (w.GetComponentInParent<UIPanel>() == null || w.GetComponentInParent<UIPanel>().alpha > 0f)
-			&& (!(w is UILabel) || !string.IsNullOrEmpty((w as UILabel).text)));
+		return widgets.Where(w => {
+			UIPanel panel = w.GetComponentInParent<UIPanel>();
+			return w.enabled && w.gameObject.activeInHierarchy && w.Visible && w.alpha > 0f && (panel == null || panel.alpha > 0f)
+				&& (!(w is UILabel) || !string.IsNullOrEmpty((w as UILabel).text));
+		});
 	}
 }
