@@ -277,14 +277,6 @@ public class StoryTests {
 		return b;
 	}
 
-	// The kite falls as gravity would take it, once its rigidbody lets gravity act.
-	static void Fall(NatesKite kite) {
-		for (float v = 0f; kite.rigidbody.useGravity; Host.Frame()) {
-			v += 9.8f * Time.deltaTime;
-			kite.transform.position += Vector3.down * v * Time.deltaTime;
-		}
-	}
-
 	// Brings the power lines to the kite once it swoops low, flying, with the lines live again; it
 	// hangs shocked, then falls.
 	static void Shock(Boss boss) {
@@ -294,7 +286,7 @@ public class StoryTests {
 		Assert.True(Playing("electrocute"));
 		Assert.NotNull(GameObject.Find("Spark particles(Clone)"));
 		Host.Run(1.6f);
-		Fall(boss.kite);
+		Assert.True(Level.Until(() => !boss.kite.rigidbody.useGravity));
 	}
 
 	// The fight against a one-hit kite: the trigger, the intro line, one shock.

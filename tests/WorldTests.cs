@@ -163,6 +163,7 @@ public class WorldTests {
 		case "Spyder":
 			go = Body(kind, V(14f, 6f));
 			Make("Web", V(14f, 6f), go.transform.parent);
+			go.AddComponent<Rigidbody>().isKinematic = true;
 			var spyder = go.AddComponent<Spyder>();
 			Dispatcher(Make("Drop Trigger", V(14f), go.transform.parent), spyder, "OnTriggered");
 			return Activate(spyder);

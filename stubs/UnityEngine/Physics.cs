@@ -1,8 +1,9 @@
 // Stand-in for Unity's physics, audio, animation and particle types (no Unity code): they hold their
 // values; nothing is heard or drawn. AudioSource.isPlaying is true from Play until the clip's length
 // has passed. Simulated: triggers, from the world bounds of colliders (Physics.Step, each frame after
-// LateUpdate), and Animation's time and clip events. Not simulated: no forces or gravity move a
-// Rigidbody, solid colliders never collide (no OnCollision messages), raycasts and sweeps hit nothing.
+// LateUpdate), the fall of a Rigidbody under gravity (Physics.Fall, just before), and Animation's time
+// and clip events. Not simulated: no other force moves a Rigidbody, solid colliders never collide (no
+// OnCollision messages), raycasts and sweeps hit nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -81,6 +82,18 @@ namespace UnityEngine {
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask = -1) { hit = new RaycastHit(); return false; }
 		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = -1) { return false; }
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance = Mathf.Infinity, int layerMask = -1) { hit = new RaycastHit(); return false; }
+
+		// Each active Rigidbody that is not kinematic and uses gravity gains gravity's velocity and is
+		// moved by its velocity, except along a position axis its constraints freeze.
+		internal static void Fall() {
+			foreach (Rigidbody body in Scene.Live().Where(g => g.activeInHierarchy).SelectMany(g => g.Live().OfType<Rigidbody>()).Where(b => b.useGravity && !b.isKinematic).ToArray()) {
+				Vector3 v = body.velocity + gravity * Time.deltaTime;
+				for (int axis = 0; axis < 3; axis++)
+					if (((int)body.constraints & (int)RigidbodyConstraints.FreezePositionX << axis) != 0) v[axis] = 0f;
+				body.velocity = v;
+				body.position += v * Time.deltaTime;
+			}
+		}
 
 		// The pairs of colliders that overlapped at the last step.
 		static HashSet<Tuple<Collider, Collider>> _touching = new HashSet<Tuple<Collider, Collider>>();

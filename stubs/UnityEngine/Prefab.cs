@@ -3,12 +3,15 @@
 //   { "name": "Menu", "layer": "Dialogs", "tag": "Untagged", "active": true, "position": [0,0,0],
 //     "components": [ { "type": "UILabel", "text": "HELLO", "enabled": true } ],
 //     "children": [ ... ] }
-// A scene file holds { "objects": [ ... ] }. A string given to a field of an Object type names a path
-// inside the file ("" is the root, "Labels/Start" a descendant) and gives that object or its
-// component of the field's type; "@Some/Path" loads it with Resources.Load. An object given to a
-// field of an asset type (an Object neither GameObject nor Component: AnimationClip, Material, Mesh)
-// writes a new asset inline: { "name": "Launch", "length": 0.6, "events": [ { "time": 0.4,
-// "functionName": "_OnLaunch" } ] }. Children take their parent's layer unless they name one.
+// A component whose class has a field named type names its class as "component" instead:
+// { "component": "Note", "type": "Note2" }. A scene file holds { "objects": [ ... ] }. A string given
+// to a field of an Object type names a path inside the file ("" is the root, "Labels/Start" a
+// descendant) and gives that object or its component of the field's type; in a scene file a path not
+// found there starts at a top-level object ("Main Camera", "Spawns/Start/Node"). "@Some/Path" loads it
+// with Resources.Load. An object given to a field of an asset type (an Object neither GameObject nor
+// Component: AnimationClip, Material, Mesh) writes a new asset inline: { "name": "Launch", "length":
+// 0.6, "events": [ { "time": 0.4, "functionName": "_OnLaunch" } ] }. Children take their parent's
+// layer unless they name one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,14 +36,17 @@ namespace UnityEngine {
 			}
 		}
 
+		// The top-level objects of the scene being built, where a path may also start.
+		static List<GameObject> _scene;
+
+		// Builds and links every top-level object before any of them wakes.
 		internal static void BuildScene(string json) {
 			using (JsonDocument doc = JsonDocument.Parse(json, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })) {
-				foreach (JsonElement e in doc.RootElement.GetProperty("objects").EnumerateArray()) {
-					List<Action> links = new List<Action>();
-					GameObject root = Build(e, null, 0, links, null);
-					foreach (Action link in links) link();
-					Activate(root);
-				}
+				List<Action> links = new List<Action>();
+				_scene = doc.RootElement.GetProperty("objects").EnumerateArray().Select(e => Build(e, null, 0, links, null)).ToList();
+				foreach (Action link in links) link();
+				Activate(_scene.ToArray());
+				_scene = null;
 			}
 		}
 
@@ -57,7 +63,7 @@ namespace UnityEngine {
 			if (e.TryGetProperty("scale", out v)) go.transform.localScale = (Vector3)Convert(v, typeof(Vector3), null, null);
 			if (e.TryGetProperty("components", out v))
 				foreach (JsonElement ce in v.EnumerateArray()) {
-					string typeName = Str(ce, "type");
+					string typeName = Str(ce, "component") ?? Str(ce, "type");
 					Type type = Scene.FindType(typeName);
 					if (type == null) { Debug.LogError("Prefab: no component type " + typeName); continue; }
 					Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
@@ -65,7 +71,7 @@ namespace UnityEngine {
 					GameObject r = root;
 					links.Add(() => {
 						foreach (JsonProperty p in fields.EnumerateObject())
-							if (p.Name != "type") Set(c, p.Name, p.Value, r);
+							if (p.Name != "component" && (p.Name != "type" || fields.TryGetProperty("component", out _))) Set(c, p.Name, p.Value, r);
 					});
 				}
 			if (e.TryGetProperty("children", out v))
@@ -123,12 +129,19 @@ namespace UnityEngine {
 
 		static Object Reference(string path, Type type, GameObject root) {
 			if (path.StartsWith("@")) return Resources.Load(path.Substring(1), type);
-			Transform t = path == "" || path == "." ? root.transform : root.transform.Find(path);
+			Transform t = path == "" || path == "." ? root.transform : root.transform.Find(path) ?? FromScene(path);
 			if (t == null) { Debug.LogError("Prefab: no object at " + path + " in " + root.name); return null; }
 			if (type == typeof(GameObject) || type == typeof(Object)) return t.gameObject;
 			Component c = t.gameObject.GetComponent(type);
 			if (c == null) Debug.LogError("Prefab: no " + type.Name + " at " + path + " in " + root.name);
 			return c;
+		}
+
+		static Transform FromScene(string path) {
+			if (_scene == null) return null;
+			string[] parts = path.Split(new[] { '/' }, 2);
+			GameObject top = _scene.FirstOrDefault(go => go.name == parts[0]);
+			return top == null ? null : parts.Length == 1 ? top.transform : top.transform.Find(parts[1]);
 		}
 
 		// ---- Instantiate ----
@@ -158,11 +171,11 @@ namespace UnityEngine {
 			return copy;
 		}
 
-		// Turns a tree built as a template into live scene objects: registers them, then runs Awake
-		// and OnEnable on the active ones, as Unity does once the whole tree exists.
-		static void Activate(GameObject root) {
+		// Turns trees built as templates into live scene objects: registers them, then runs Awake
+		// and OnEnable on the active ones, as Unity does once the whole trees exist.
+		static void Activate(params GameObject[] roots) {
 			List<GameObject> all = new List<GameObject>();
-			Collect(root, all);
+			foreach (GameObject root in roots) Collect(root, all);
 			foreach (GameObject go in all) { go._isTemplate = false; Scene.Register(go); }
 			foreach (GameObject go in all)
 				if (!go._destroyed && go.activeInHierarchy)

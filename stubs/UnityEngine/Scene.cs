@@ -156,6 +156,7 @@ namespace UnityEngine {
 			foreach (Animation a in Running<Animation>()) if (a.isActiveAndEnabled) a.Step();
 			foreach (MonoBehaviour b in Running())
 				if (b._started && b.isActiveAndEnabled) Lifecycle(b, "LateUpdate");
+			Physics.Fall();
 			Physics.Step();
 			foreach (var d in _pendingDestroys.Where(p => p.Value <= Time.time).ToArray()) {
 				_pendingDestroys.Remove(d);
