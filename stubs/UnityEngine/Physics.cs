@@ -86,7 +86,7 @@ namespace UnityEngine {
 		// Each active Rigidbody that is not kinematic and uses gravity gains gravity's velocity and is
 		// moved by its velocity, except along a position axis its constraints freeze.
 		internal static void Fall() {
-			foreach (Rigidbody body in Scene.Live().Where(g => g.activeInHierarchy).SelectMany(g => g.Live().OfType<Rigidbody>()).Where(b => b.useGravity && !b.isKinematic).ToArray()) {
+			foreach (Rigidbody body in Active<Rigidbody>().Where(b => b.useGravity && !b.isKinematic).ToArray()) {
 				Vector3 v = body.velocity + gravity * Time.deltaTime;
 				for (int axis = 0; axis < 3; axis++)
 					if (((int)body.constraints & (int)RigidbodyConstraints.FreezePositionX << axis) != 0) v[axis] = 0f;
@@ -95,6 +95,9 @@ namespace UnityEngine {
 			}
 		}
 
+		// The live components of a type on active objects.
+		static IEnumerable<T> Active<T>() where T : Component { return Scene.Live().Where(g => g.activeInHierarchy).SelectMany(g => g.Live().OfType<T>()); }
+
 		// The pairs of colliders that overlapped at the last step.
 		static HashSet<Tuple<Collider, Collider>> _touching = new HashSet<Tuple<Collider, Collider>>();
 
@@ -102,7 +105,7 @@ namespace UnityEngine {
 		// (not the same one), and sends OnTriggerEnter, Stay and Exit as their bounds start to
 		// overlap, go on overlapping and part. A pair that lost a collider is forgotten silently.
 		internal static void Step() {
-			Collider[] all = Scene.Live().Where(g => g.activeInHierarchy).SelectMany(g => g.Live().OfType<Collider>()).Where(c => c.enabled).ToArray();
+			Collider[] all = Active<Collider>().Where(c => c.enabled).ToArray();
 			Bounds[] bounds = all.Select(c => c.bounds).ToArray();
 			Rigidbody[] bodies = all.Select(c => c.attachedRigidbody).ToArray();
 			HashSet<Tuple<Collider, Collider>> now = new HashSet<Tuple<Collider, Collider>>();

@@ -63,7 +63,8 @@ namespace UnityEngine {
 			if (e.TryGetProperty("scale", out v)) go.transform.localScale = (Vector3)Convert(v, typeof(Vector3), null, null);
 			if (e.TryGetProperty("components", out v))
 				foreach (JsonElement ce in v.EnumerateArray()) {
-					string typeName = Str(ce, "component") ?? Str(ce, "type");
+					string key = ce.TryGetProperty("component", out _) ? "component" : "type";
+					string typeName = Str(ce, key);
 					Type type = Scene.FindType(typeName);
 					if (type == null) { Debug.LogError("Prefab: no component type " + typeName); continue; }
 					Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
@@ -71,7 +72,7 @@ namespace UnityEngine {
 					GameObject r = root;
 					links.Add(() => {
 						foreach (JsonProperty p in fields.EnumerateObject())
-							if (p.Name != "component" && (p.Name != "type" || fields.TryGetProperty("component", out _))) Set(c, p.Name, p.Value, r);
+							if (p.Name != key) Set(c, p.Name, p.Value, r);
 					});
 				}
 			if (e.TryGetProperty("children", out v))
