@@ -11,7 +11,7 @@ using Xunit;
 public class EngineTests {
 	class Log : IMessageReceiver {
 		public readonly List<string> lines = new List<string>();
-		public void OnMessage(string message, object data) { lines.Add(message); }
+		public void OnMessage(string message, object data) { lines.Add(data is List<string> ? message + ":" + string.Join(",", (List<string>)data) : message); }
 	}
 	class Recording : State {
 		readonly string _name; readonly Log _log;
@@ -48,6 +48,22 @@ public class EngineTests {
 		machine.Push(new Recording("C", log));
 		machine.Process();
 		Assert.Equal(new[] { "A.Enter", "C.Enter" }, log.lines);
+		// A push popped before the next Process is neither entered nor exited, and C runs on.
+		machine.Push(new Recording("D", log));
+		machine.Pop();
+		machine.Process();
+		Assert.Equal(new[] { "A.Enter", "C.Enter" }, log.lines);
+	}
+
+	// 9: the shadow warning's wait for Jump or Start hears only the button that went down.
+	[Fact]
+	public void AButtonPressStateReportsOnlyTheButtonThatWentDown() {
+		TestGame.Reset();
+		TestGame.Boot();
+		Log log = new Log();
+		StandAloneState.RunStandAloneState(new NotifyButtonPressState(log, new List<string> { "Jump", "Start" }), NotifyButtonPressState.OnButtonPressed);
+		TestGame.Press(KeyCode.Space);
+		Assert.Equal(new[] { NotifyButtonPressState.OnButtonPressed + ":Jump" }, log.lines);
 	}
 
 	[Fact]

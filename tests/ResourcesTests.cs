@@ -92,6 +92,20 @@ public class ResourcesTests {
 		Assert.True(failures.Count == 0, string.Join("\n", failures));
 	}
 
+	// 1: closing every dialog closes each one once; the cinema bars slide out first.
+	[Fact]
+	public void CloseAllDialogsClosesEachOpenDialog() {
+		TestGame.Reset();
+		TestGame.Boot();
+		DialogBase bars = DialogManager.GetInstance().OpenDialog((int)D.CinemaFrame, new Observer());
+		DialogBase box = DialogManager.GetInstance().OpenDialog((int)D.YesNo, new Observer());
+		Host.Frame();
+		DialogManager.GetInstance().CloseAllDialogs();
+		Host.Run(1f);
+		Assert.True(bars == null && box == null);
+		Assert.Empty(TestGame.errors);
+	}
+
 	[Fact]
 	public void SoundMenuSavesTheMusicVolumeWhenItsSliderMoves() {
 		TestGame.Reset();

@@ -65,7 +65,8 @@ public class WorldTests {
 	}
 
 	// 37: the spawn's node follows inside its limit; leaving a trigger on its blue side blends to a
-	// node whose path blends its offset; a stop cancels the blend and holds the camera until a start.
+	// node whose path blends its offset (by axis or by ratio); a stop cancels the blend and holds the
+	// camera until a start.
 	[Fact]
 	public void CameraNodesFollowInsideLimitsTriggersSwitchAndPathsBlend() {
 		CameraTrigger trigger = null;
@@ -104,6 +105,41 @@ public class WorldTests {
 		Assert.True(Near(hall.transform.position, camera.position, 0.05f));
 		Assert.Equal(player.position.x, camera.position.x, 0.2f);
 		Assert.Equal(player.position.y + 2f + 6f * (player.position.x - 10f) / 20f, camera.position.y, 0.2f);
+		// By the ratio of the distances to the ends, a straight path blends the same way.
+		hall.GetComponent<CameraNodePath>().useDiffAsAxis = false;
+		Host.Run(5f);
+		Assert.Equal(player.position.y + 2f + 6f * (player.position.x - 10f) / 20f, camera.position.y, 0.2f);
+		Assert.Empty(TestGame.errors);
+	}
+
+	// 37: a teleport during a slow blend to the destination's own node puts the camera there at
+	// once, and the camera follows the player on from there.
+	[Fact]
+	public void ATeleportDuringACameraBlendMovesTheCameraAtOnceAndItFollowsOn() {
+		Level.Content level = Level.Play(l => {
+			CameraTrigger trigger = new GameObject("Camera Trigger").AddComponent<CameraTrigger>();
+			trigger.transform.position = V(2f);
+			trigger.blueCameraNode = l.Spawn("Forest 1").cameraNode;
+			trigger.blueSwitchCameraTime = 10f;
+			Teleport teleport = new GameObject("Teleport").AddComponent<Teleport>();
+			teleport.transform.position = V(5f);
+			teleport.destination = l.Spawn("Forest 1");
+			teleport.directionToWalk = Vector3.right;
+		}, "Start", "Forest 1");
+		Transform camera = level.camera.transform, player = level.player.transform;
+		Host.Hold(KeyCode.RightArrow);
+		Assert.True(Level.Until(() => Level.Top() is TeleportState, 2f));
+		Host.Release(KeyCode.RightArrow);
+		Assert.True(Level.Until(() => player.position.x > 19f));
+		Host.Frame();
+		Assert.Equal(player.position.x, camera.position.x, 0.5f);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Host.Hold(KeyCode.RightArrow);
+		Host.Run(1f);
+		Host.Release(KeyCode.RightArrow);
+		Host.Run(5f);
+		Assert.True(player.position.x > 25f);
+		Assert.Equal(player.position.x, camera.position.x, 0.5f);
 		Assert.Empty(TestGame.errors);
 	}
 
@@ -547,6 +583,17 @@ public class WorldTests {
 		Host.Run(1.1f);
 		Assert.True(music == null);
 		Assert.Empty(audio.GetPlayingAudio(AudioId.MUSIC));
+
+		// Two of one effect stop with their type; a clip that is not playing is left alone.
+		AudioController one = audio.PlayClip("1up"), two = audio.PlayClip("1up");
+		audio.StopAudio(AudioId.EFFECTS);
+		Host.Frame();
+		Assert.True(one == null && two == null);
+		audio.PauseAudio("1up");
+		audio.ResumeAudio("1up");
+		audio.FadeOut("1up");
+		audio.SetVolume("1up", 1f);
+		audio.FadeIn("1up");
 		Assert.Empty(TestGame.errors);
 	}
 

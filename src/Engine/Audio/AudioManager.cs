@@ -72,7 +72,7 @@ namespace Engine.Audio {
 		}
 
 		public AudioController PlayClip(string audioName, bool loop) {
-			if(!_nameToAudioClip.ContainsKey(audioName)) {
+			if(!_nameToType.ContainsKey(audioName)) {
 				Debug.LogError(audioName + " does not exist in the audio list.");
 				return null;
 			}
@@ -120,8 +120,10 @@ namespace Engine.Audio {
 		}
 
 		public void PauseAudio(string audioName) {
-			foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-				controller.enabled = false;
+			if(_nameToPlayingClip.ContainsKey(audioName)) {
+				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
+					controller.enabled = false;
+				}
 			}
 		}
 
@@ -134,8 +136,10 @@ namespace Engine.Audio {
 		}
 
 		public void ResumeAudio(string audioName) {
-			foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-				controller.enabled = true;
+			if(_nameToPlayingClip.ContainsKey(audioName)) {
+				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
+					controller.enabled = true;
+				}
 			}
 		}
 
@@ -145,7 +149,10 @@ namespace Engine.Audio {
 				// loops.
 				List<AudioController> copy = new List<AudioController>(_typeToPlayingClip[type]);
 				foreach(AudioController controller in copy) {
-					StopAudio(_playingClips[controller]);
+					// A stop by name also removes the later controllers of that name.
+					if(_playingClips.ContainsKey(controller)) {
+						StopAudio(_playingClips[controller]);
+					}
 				}
 			}
 		}
@@ -182,12 +189,14 @@ namespace Engine.Audio {
 		}
 
 		public void SetVolume(string audioName, float volume) {
-			foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-                if(controller is IntroToLoopAudioController) {
-					controller.Volume = volume * _typeToMasterVolume[0];
-				}
-				else {
-					controller.Volume = volume * _typeToMasterVolume[_nameToType[audioName]];
+			if(_nameToPlayingClip.ContainsKey(audioName)) {
+				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
+					if(controller is IntroToLoopAudioController) {
+						controller.Volume = volume * _typeToMasterVolume[0];
+					}
+					else {
+						controller.Volume = volume * _typeToMasterVolume[_nameToType[audioName]];
+					}
 				}
 			}
 		}
@@ -207,11 +216,13 @@ namespace Engine.Audio {
 		}
 
 		public void FadeOut(string audioName, float delay = 1.0f, bool deleteWhenDone = false) {
-			foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-				controller.FadeOut(delay);
+			if(_nameToPlayingClip.ContainsKey(audioName)) {
+				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
+					controller.FadeOut(delay);
 
-				if(deleteWhenDone) {
-					Singleton<TimerManager>.GetInstance().StartTimer(delay, controller, AudioController.OnClipDone, true);
+					if(deleteWhenDone) {
+						Singleton<TimerManager>.GetInstance().StartTimer(delay, controller, AudioController.OnClipDone, true);
+					}
 				}
 			}
 		}
@@ -225,8 +236,10 @@ namespace Engine.Audio {
 		}
 
 		public void FadeIn(string audioName, float delay = 1.0f) {
-			foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-				controller.FadeIn(delay, _typeToVolume[_nameToType[audioName]] * _typeToMasterVolume[_nameToType[audioName]]);
+			if(_nameToPlayingClip.ContainsKey(audioName)) {
+				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
+					controller.FadeIn(delay, _typeToVolume[_nameToType[audioName]] * _typeToMasterVolume[_nameToType[audioName]]);
+				}
 			}
 		}
 
@@ -348,8 +361,8 @@ namespace Engine.Audio {
 				}
 
 				AudioClip clip = Resources.Load("Audio/" + filename) as AudioClip;
-				// The name is added even when the clip is missing, so PlayClip still finds it;
-				// since its type is then never recorded, looking that type up throws.
+				// The name is added even when the clip is missing, so GetClip answers null for it;
+				// its type is then never recorded, so PlayClip refuses it.
 				_nameToAudioClip.Add(name, clip);
 				if(clip == null) {
 					Debug.LogError("Couldn't find audio clip file: " + filename);

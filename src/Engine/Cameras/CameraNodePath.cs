@@ -108,8 +108,7 @@ namespace Engine.Cameras {
 			
 			int index = 0;
 			
-			// The last segment is never checked here.
-			for(int ind = 0; ind < path.Length - 2; ++ind) {
+			for(int ind = 0; ind < path.Length - 1; ++ind) {
 				CameraNode leftNode = path[ind];
 				CameraNode rightNode = path[ind + 1];
 				

@@ -36,13 +36,14 @@ namespace Engine.Cameras
 			}
 			
 			// Switching again to the node already being blended toward, or already current, does
-			// nothing, so repeated trigger exits don't restart the move.
-			if (cameraSwitch != null && cameraSwitch._destinationNode == destinationNode)
+			// nothing, so repeated trigger exits don't restart the move; an instant switch to the
+			// node being blended toward ends the blend at once.
+			if (cameraSwitch != null && cameraSwitch._destinationNode == destinationNode && switchTime > 0)
 			{
 				return;
 			}
 			
-			if (cameraVisit.currentNode == destinationNode)
+			if (cameraVisit.currentNode == destinationNode && (cameraSwitch == null || cameraSwitch._destinationNode != destinationNode))
 			{
 				return;
 			}
@@ -54,7 +55,7 @@ namespace Engine.Cameras
 				// destroyed as they are left.
 				cameraVisit.currentNode.IsActive = false;
 				
-				if (cameraVisit.currentNode.IsPhantomNode)
+				if (cameraVisit.currentNode.IsPhantomNode && destinationNode != null && destinationNode != cameraVisit.currentNode)
 				{
 					GameObject.Destroy(cameraVisit.currentNode.gameObject);
 				}
@@ -92,6 +93,12 @@ namespace Engine.Cameras
 				}
 				
 				cameraVisit.currentNode.OnMessage(CameraSwitch.OnReachedDestination);
+				
+				// A cancelled blend had stopped the visitor.
+				if (cameraSwitch != null)
+				{
+					MessageSubscription.GetInstance().Dispatch(CameraVisitor.OnStartVisiting);
+				}
 			}
 			else 
 			{

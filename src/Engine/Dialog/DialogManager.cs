@@ -104,6 +104,7 @@ namespace Engine.Dialog
 			}
 			else 
 			{
+				_uiCamera = transform.GetChild(0).camera;
 				_panel = transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<UIPanel>();
 			}
 		}
@@ -214,11 +215,11 @@ namespace Engine.Dialog
 		
 		public void CloseAllDialogs()
 		{
-			// Each Close must remove the first entry, or this loop never ends; CinemaFrame only
-			// removes after its animation.
-			while (_opennedDialogs.Count > 0)
+			// Iterates backward because Close may remove the entry from the list; CinemaFrame only
+			// removes itself after its animation.
+			for(int i = _opennedDialogs.Count-1; i >= 0; i--)
 			{
-				_opennedDialogs[0].Close();
+				_opennedDialogs[i].Close();
 			}
 		}
 		

@@ -17,12 +17,12 @@ namespace Engine.StateMachine {
 			List<string> pressed = new List<string>();
 			
 			foreach(string k in _buttons) {
-				// The names in _buttons are not checked; each name is added whenever jump or start
-				// is down, and added twice if both are.
-				if(Rennomex.GetInstance().JumpButtonDown)
+				// Jump and Start are the buttons the game reads; a name is added when its button
+				// went down.
+				if(k == "Jump" && Rennomex.GetInstance().JumpButtonDown)
 					pressed.Add(k);
 				
-				if(Rennomex.GetInstance().StartButtonDown)
+				if(k == "Start" && Rennomex.GetInstance().StartButtonDown)
 					pressed.Add(k);
 			}
 			

@@ -44,6 +44,13 @@ namespace Engine.StateMachine {
 				State state = _states.Pop();
 				
 				if(state != null) {
+					// A state popped before the next Process was never entered: it gets no Exit,
+					// and the entered state below runs on unless another push is pending.
+					if(_hasNewState && state != _currentState) {
+						_hasNewState = _states.Count > 0 && _states.Peek() != _currentState;
+						return;
+					}
+					
 					state.Exit();
 					
 					_currentState = null;
