@@ -95,6 +95,34 @@ public class StoryTests {
 		Assert.Empty(TestGame.errors);
 	}
 
+	// 29: a loosely written script (test data) still plays: the line before the box type is skipped
+	// with its error, the wait of no time goes on, the line after a closed box opens a new one, the
+	// sign turns in place and its bare flip clears; then Start ends it, no couch mark being left.
+	[Fact]
+	public void ALooselyWrittenScriptPlaysThroughAndItsCouchSkipWithNoMarkLeftEndsIt() {
+		UISprite sign = null;
+		Level.Content level = Level.Play(l => {
+			CinemaTrigger trigger = new GameObject("Sign Post").AddComponent<CinemaTrigger>();
+			trigger.transform.position = new Vector3(4f, 0f, 0f);
+			trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			trigger.cinemaKey = "Sign Turn";
+			sign = new GameObject("Sign").AddComponent<UISprite>();
+			sign.transform.position = new Vector3(30f, 0f, 0f);
+			sign.flip = UIBasicSprite.Flip.Horizontally;
+		});
+		Host.Run(1f);
+		Level.Move(level.player, new Vector3(4f, 0f, 0f));
+		Assert.True(Level.Until(() => Chat() == "The sign is about to turn."));
+		Next();
+		Assert.True(Level.Until(() => Chat() == "It has turned to the sea."));
+		Assert.Equal(new Vector3(30f, 0f, 0f), sign.transform.position);
+		Assert.Equal(90f, sign.transform.eulerAngles.y, 0.01f);
+		Assert.Equal(UIBasicSprite.Flip.Nothing, sign.flip);
+		TestGame.Press(KeyCode.Return);
+		Assert.True(Level.Until(() => Level.Top() == null, 3f));
+		Assert.StartsWith("No dialog type", Assert.Single(TestGame.errors));
+	}
+
 	// 30
 	[Fact]
 	public void JumpNearAnNpcWalksToTheChatPointPlaysTheChatThenGivesInputBack() {

@@ -207,9 +207,9 @@ namespace Engine.Utility {
                 if (_canCouchSkip && !_skippedCouchSkip) { // continue, just remove all but next event after couch
                     _skippedCouchSkip = true;
                     if (_events.Count > 0) {
-                        // There is no bounds check in this loop. If no "Couch" tag is left in the
-                        // queue, RemoveAt(0) runs on an empty list and throws.
-                        while (_events[0].tag != "Couch") {
+                        // The loop stops at the last event, so with no "Couch" tag left the whole
+                        // queue is dropped and the scene ends.
+                        while (_events.Count > 1 && _events[0].tag != "Couch") {
                             _events.RemoveAt(0);
                         }
                         _events.RemoveAt(0); // remove the Couch event
@@ -385,6 +385,7 @@ namespace Engine.Utility {
                 }
                 if (_defaultDialogType == -1) {
                     Debug.LogError("No dialog type specified - skipping chat event.  Solution: Add the 'dialog_type=int' attribute to the chat tag.");
+                    _readyForNextEvent = true;
                     return;
                 }
             }
@@ -408,8 +409,8 @@ namespace Engine.Utility {
             int id = 0;
             string rawId;
             // An id selects an existing box or opens a new one. Without an id, the current box is
-            // reused, or a box with id 0 is opened. A malformed id leaves the current box
-            // unchanged, which may be null.
+            // reused while it is open, or a box with id 0 is opened. A malformed id leaves the
+            // current box unchanged, which may be null.
             if (_FindAttribute(e, ChatAttributes.id.ToString(), out rawId)) {
                 if (!int.TryParse(rawId, out id)) {
                     Debug.LogWarning("There was a problem parsing the number in the dialog id; using default 0 instead.");
@@ -422,7 +423,7 @@ namespace Engine.Utility {
                     _currentDialog = _OpenDialog(dialogType, id);
                 }
             }
-            else if (_currentDialog == null) {
+            else if (_currentDialog == null || !_openDialogs.ContainsValue(_currentDialog)) {
                 _currentDialog = _OpenDialog(dialogType, id);
             }
             if (e.attributes.ContainsKey(ChatAttributes.close.ToString())) {
@@ -433,8 +434,8 @@ namespace Engine.Utility {
                         break;
                     }
                 }
-                // The closed dialog stays as the current dialog, so a later chat event without an
-                // id reuses the closed box.
+                // The closed dialog stays as the current dialog, until a later chat event without
+                // an id opens a new box in its place.
                 _currentDialog.Close();
                 _readyForNextEvent = true;
             }
@@ -634,8 +635,7 @@ namespace Engine.Utility {
                     gameObject.transform.localPosition = _ParseVector3(attribute.Value);
                 }
                 else if (attribute.Key == ObjectAttributes.rotation.ToString()) {
-                    // The rotation attribute writes to localPosition, not rotation.
-                    gameObject.transform.localPosition = _ParseVector3(attribute.Value);
+                    gameObject.transform.localEulerAngles = _ParseVector3(attribute.Value);
                 }
                 else if (attribute.Key == ObjectAttributes.scale.ToString()) {
                     gameObject.transform.localScale = _ParseVector3(attribute.Value);
@@ -667,8 +667,8 @@ namespace Engine.Utility {
                     }
                     if (spr != null) {
                         // Only the first character is checked, so "true" or "t" flips and anything
-                        // else clears the flip. An empty value throws.
-                        spr.flip = (attribute.Value.ToLower()[0] == 't') ? UIBasicSprite.Flip.Horizontally : UIBasicSprite.Flip.Nothing;
+                        // else, an empty value too, clears the flip.
+                        spr.flip = attribute.Value.ToLower().StartsWith("t") ? UIBasicSprite.Flip.Horizontally : UIBasicSprite.Flip.Nothing;
                     }
                 }
             }
@@ -782,7 +782,7 @@ namespace Engine.Utility {
                             }
                         }
                         if (spr != null) {
-                            spr.flip = (attribute.Value.ToLower()[0] == 't') ? UIBasicSprite.Flip.Horizontally : UIBasicSprite.Flip.Nothing;
+                            spr.flip = attribute.Value.ToLower().StartsWith("t") ? UIBasicSprite.Flip.Horizontally : UIBasicSprite.Flip.Nothing;
                         }
                     }
                 }
@@ -991,6 +991,9 @@ namespace Engine.Utility {
                     _waitTimer.Cancel();
                 }
                 _waitTimer = TimerManager.GetInstance().StartTimer(duration, this, OnWaitDone);
+            }
+            else if (!waitForInput) {
+                _readyForNextEvent = true;
             }
         }
 
@@ -1242,10 +1245,9 @@ namespace Engine.Utility {
             rawText = _HandleReplacePhrases(rawText, mapper);
             while (rawText.Length > 0) {
                 EventData e = new EventData();
-                // This requires at least two characters. A single leftover character makes
-                // Substring throw. A comment on the last line with no newline falls through and is
-                // parsed as chat text.
-                if (rawText.Substring(0, 2) == "//") { // skip comments
+                // A comment on the last line with no newline falls through and is parsed as chat
+                // text.
+                if (rawText.StartsWith("//")) { // skip comments
                     int nextLineIndex = rawText.IndexOf('\n');
                     if (nextLineIndex > 0) {
                         // An empty trim set removes whitespace, which drops the newline along with
@@ -1293,7 +1295,7 @@ namespace Engine.Utility {
                         if (key != "name" &&
                             key != ObjectAttributes.enable_script.ToString() &&
                             key != ObjectAttributes.disable_script.ToString() &&
-                            key != "location" &&
+                            key != LoadPrefabAttributes.file_location.ToString() &&
                             !(tag == TagType.load_prefab.ToString() && val == string.Empty)) {
                             if (key != "parent" && key != ChatAttributes.speak.ToString()) { // don't lower case the actual title of the object
                                 if (!(tag == TagType.switch_camera.ToString() && key == SwitchCameraAttributes.node.ToString())) { // or the node
