@@ -94,6 +94,10 @@ public class EngineTests {
 		Assert.True(parser.PeekIsWord());
 		Assert.Equal("next", parser.ParseLine());
 		Assert.True(parser.EOF);
+		parser = new TextParser("one two");
+		Assert.Equal("one", parser.ParseWord());
+		Assert.Equal("two", parser.ParseWord());
+		Assert.True(parser.EOF);
 	}
 
 	[Fact]

@@ -201,6 +201,27 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
+	// 19: a conveyor with no end node pushes what rests on it along its own direction, turned or not.
+	[Fact]
+	public void AConveyorWithoutAnEndNodePushesATurnedCrateAlongTheBelt() {
+		Conveyor belt = null;
+		Rigidbody crate = null;
+		Level.Play(l => {
+			belt = new GameObject("Belt").AddComponent<BoxCollider>().gameObject.AddComponent<Conveyor>();
+			belt.transform.position = new Vector3(12f, 0f, 0f);
+			belt.GetComponent<BoxCollider>().size = new Vector3(8f, 1f, 1f);
+			crate = new GameObject("Crate").AddComponent<BoxCollider>().gameObject.AddComponent<Rigidbody>();
+			crate.isKinematic = true;
+			crate.transform.position = new Vector3(30f, 0f, 0f);
+			crate.transform.eulerAngles = new Vector3(0f, 90f, 0f);
+		});
+		Level.Move(crate, new Vector3(10f, 0f, 0f));
+		Host.Run(0.5f);
+		Assert.Equal(12.5f, crate.transform.position.x, 0.2f);
+		Assert.Equal(0f, crate.transform.position.z, 0.01f);
+		Assert.Empty(TestGame.errors);
+	}
+
 	// 19: a ladder (LadderRB over its rungs) is climbed with Up, snaps the player to its depth, and
 	// climbing past its top lets go.
 	[Fact]
@@ -331,19 +352,23 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 29: [map_text:KEY] in a cinema script (test data) shows the text map's text, through GameState.
+	// 29: [map_text:KEY] in a cinema script (test data) shows the text map's text, through GameState,
+	// from the map GameState loads and from a mapper the scene holds that names the map.
 	[Fact]
 	public void ACinemaLineShowsTheTextTheTextMapGives() {
-		Engine.Utility.CinemaTrigger trigger = null;
-		Level.Content level = Level.Play(l => {
-			trigger = new GameObject("Tip").AddComponent<Engine.Utility.CinemaTrigger>();
-			trigger.transform.position = new Vector3(4f, 0f, 0f);
-			trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-			trigger.cinemaKey = "Jump tip";
-		});
-		Host.Hold(KeyCode.RightArrow);
-		Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null && TestGame.Dialog<ChatDialog>().label.text == "Press SPACE to jump."));
-		Host.Release(KeyCode.RightArrow);
-		Assert.Empty(TestGame.errors);
+		foreach (bool sceneMapper in new[] { false, true }) {
+			Engine.Utility.CinemaTrigger trigger = null;
+			Level.Content level = Level.Play(l => {
+				trigger = new GameObject("Tip").AddComponent<Engine.Utility.CinemaTrigger>();
+				trigger.transform.position = new Vector3(4f, 0f, 0f);
+				trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+				trigger.cinemaKey = "Jump tip";
+				if (sceneMapper) new GameObject("Text Map").AddComponent<TextReplaceMapper>().mappingFilename = "Cinema Events/text_map";
+			});
+			Host.Hold(KeyCode.RightArrow);
+			Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null && TestGame.Dialog<ChatDialog>().label.text == "Press SPACE to jump."));
+			Host.Release(KeyCode.RightArrow);
+			Assert.Empty(TestGame.errors);
+		}
 	}
 }

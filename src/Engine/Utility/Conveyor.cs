@@ -102,9 +102,8 @@ namespace Engine.Utility
 			if(endNode == null)
 			{
 				Vector3 translate = _cachedDirection * Time.deltaTime * speed;
-				// Translate works in the object's local space, so a rotated object moves along its
-				// own axis, not the world one.
-				other.transform.Translate(translate);
+				// Moved in world space, so a rotated object still moves along the conveyor's axis.
+				other.transform.Translate(translate, Space.World);
 			}
 		}
 		

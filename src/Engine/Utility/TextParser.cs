@@ -51,7 +51,7 @@ namespace Engine.Utility
 				// the space is consumed.
 				int index = _LowestIndex(wordSeparators);
 				str = text.Substring(0, index);
-				text = text.Substring(index+1);
+				text = text.Substring(Mathf.Min(index+1, text.Length));
 			}
 			text = text.TrimStart(wordSeparators);
 			return str;
@@ -106,7 +106,7 @@ namespace Engine.Utility
 					result = Mathf.Min(result, index);
 				}
 			}
-			if( result == int.MaxValue ) return 0;
+			if( result == int.MaxValue ) return text.Length;
 			return result;
 		}
 		

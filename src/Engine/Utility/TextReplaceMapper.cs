@@ -16,7 +16,7 @@ namespace Engine.Utility
 		
 		public void LoadMappingFile(string filename)
 		{
-			if( filename != string.Empty && mappingFilename != filename )
+			if( filename != string.Empty && (mappingFilename != filename || _keyToTextReplaceMap.Count == 0) )
 			{
 				mappingFilename = filename;
 				TextAsset textAsset = Resources.Load(filename) as TextAsset;
