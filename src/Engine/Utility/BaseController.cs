@@ -99,7 +99,7 @@ namespace Engine.Utility {
 					// if we've collided with a new object, then keep sweep testing
 					if(limit != moveAmount.magnitude) {
 						// translate the character transform to be pretty much against the colliding object
-						transform.Translate(moveAmount.normalized * (limit - 0.0001f));
+						transform.Translate(moveAmount.normalized * (limit - 0.0001f), Space.World);
 						
 						// adjust the move amount
 						moveAmount -= moveAmount.normalized * limit;
@@ -113,7 +113,7 @@ namespace Engine.Utility {
 						
 						// account for collision flags
 						// walls
-						if(Mathf.Abs(firstHit.normal.x) > 0.1f) {
+						if(Mathf.Abs(firstHit.normal.x) > 0.1f || Mathf.Abs(firstHit.normal.z) > 0.1f) {
 							flags |= CollisionFlags.Sides;
 						}
 						
@@ -135,13 +135,13 @@ namespace Engine.Utility {
 					}
 					else {
 						// no more collisions detected, just move the character and clear the move amount
-						transform.Translate(moveAmount);
+						transform.Translate(moveAmount, Space.World);
 						moveAmount = Vector3.zero;
 					}
 				}
 				else {
 					// no collisions, just move the object
-					transform.Translate(moveAmount);
+					transform.Translate(moveAmount, Space.World);
 					moveAmount = Vector3.zero;
 				}
 			}

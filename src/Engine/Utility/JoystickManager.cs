@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 using Engine.Messaging;
 using Rewired;
 using Engine.StateMachine;
@@ -233,7 +234,7 @@ namespace Engine.Utility
 			bool retValue = _controllerMap.ReplaceOrCreateElementMap(entry);
 			
 			// Refreshes the cached map list so ActionElementMap reflects the change.
-			_FindElementMappings(_joystickControllers[0]);
+			_FindElementMappings(_joystickControllers.Values.First());
 		}
 		
 		/// <summary>
@@ -248,7 +249,7 @@ namespace Engine.Utility
 				_processMachine.Pop(resultData.pollState);
 				// Only a completed reassignment refreshes cached mappings; a conflict left them
 				// unchanged.
-				_FindElementMappings(_joystickControllers[0]);
+				_FindElementMappings(_joystickControllers.Values.First());
 				
 				MessageSubscription.GetInstance().Dispatch(message, data);
 				
@@ -346,7 +347,7 @@ namespace Engine.Utility
 				_controllerMap = _player.controllers.maps.GetFirstMapInCategory(ControllerType.Joystick, 0, _inputMapCategory.id);
 				if(_controllerMap == null)
 				{
-					_player.controllers.maps.AddEmptyMap(_joystickControllers[0].rewiredJoystick.type, _joystickControllers[0].id, _inputMapCategory.id, 0);
+					_controllerMap = _player.controllers.maps.AddEmptyMap(_joystickControllers[0].rewiredJoystick.type, _joystickControllers[0].id, _inputMapCategory.id, 0);
 				}
 				
 				// An empty map is filled with generated defaults so every action has a binding.
@@ -377,8 +378,8 @@ namespace Engine.Utility
 			
 			// A joystick with an id already present replaces the old entry.
 			_AssignJoystickController(jdata.id, jdata);
-			// Mappings are always refreshed from the entry at key 0.
-			_FindElementMappings(_joystickControllers[0]);
+			// Mappings are refreshed with the joystick just connected, whatever its id.
+			_FindElementMappings(jdata);
 			
 			// Also let everyone else know they can use it
 			MessageSubscription.GetInstance().Dispatch(OnJoystickConnected, jdata);
@@ -478,7 +479,8 @@ namespace Engine.Utility
 			// Assign each Joystick Axis to an InputAction. Using an axis element automatically fills in the negative action range
 			int axisCounter = 0;
 			int buttonCounter = 0;
-			int secondaryCounter = 0;
+			// The axis actions' buttons come after those of the plain button actions.
+			int secondaryCounter = _actions.Count(a => a.type != InputActionType.Axis);
 			
 			foreach (Rewired.InputAction action in _actions)
 			{
@@ -496,11 +498,11 @@ namespace Engine.Utility
 					retValue = _controllerMap.ReplaceOrCreateElementMap(ea);
 					
 					// since we are setting up an axis we need the regular buttons to send events as well
-					ea = Rewired.ElementAssignment.ButtonAssignment(joystickData.rewiredJoystick.ButtonElementIdentifiers[_actions.Count + secondaryCounter++].id, action.id, Pole.Positive);
+					ea = Rewired.ElementAssignment.ButtonAssignment(joystickData.rewiredJoystick.ButtonElementIdentifiers[secondaryCounter++].id, action.id, Pole.Positive);
 					ea.axisRange = AxisRange.Full;
 					retValue = _controllerMap.ReplaceOrCreateElementMap(ea);
 					
-					ea = Rewired.ElementAssignment.ButtonAssignment(joystickData.rewiredJoystick.ButtonElementIdentifiers[_actions.Count + secondaryCounter++].id, action.id, Pole.Negative);
+					ea = Rewired.ElementAssignment.ButtonAssignment(joystickData.rewiredJoystick.ButtonElementIdentifiers[secondaryCounter++].id, action.id, Pole.Negative);
 					ea.axisRange = AxisRange.Full;
 					retValue = _controllerMap.ReplaceOrCreateElementMap(ea);
 				}

@@ -226,13 +226,14 @@ namespace Engine.Utility
 		}
 		
 		/// <summary>
-		/// The mean of all current touch positions on mobile, and zero on other platforms.
+		/// The mean of all current touch positions on mobile, and zero on other platforms or with no
+		/// touch.
 		/// </summary>
 		public static Vector2 CenterOfAllTouches
 		{
 		    get
 		    {
-		        if(IsMobile)
+		        if(IsMobile && GetTouchPositions.Count > 0)
 		        {
 		            Vector2 center = Vector2.zero;
 		            foreach(Vector2 pos in GetTouchPositions)
