@@ -737,16 +737,16 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 			if(SaveLoad.HasData(GameData.RESOLUTION_KEY)) {
 				SaveLoad.Load(GameData.RESOLUTION_KEY, out sResolution);
 			}
-			// The divisor scales the current resolution. For example, PERFORMANCE turns 1280x720
-			// into 2560x1440, and NORMAL turns it into about 1706x960. FULL, or any unknown value,
-			// leaves it unchanged.
+			// The factor scales the current resolution. For example, PERFORMANCE turns 1280x720
+			// into 640x360, and NORMAL turns it into 960x540. FULL, or any unknown value, leaves it
+			// unchanged.
 			Vector2 res = new Vector2(Screen.currentResolution.width, Screen.currentResolution.height);
 			switch((GameData.ResolutionType)sResolution) {
 			case GameData.ResolutionType.PERFORMANCE:
-				res /= 0.5f;
+				res *= 0.5f;
 				break;
 			case GameData.ResolutionType.NORMAL:
-				res /= 0.75f;
+				res *= 0.75f;
 				break;
 			default:
 				break;

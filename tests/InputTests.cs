@@ -89,6 +89,17 @@ public class InputTests {
 		Assert.Empty(TestGame.errors);
 	}
 
+	// 13, 42: on a phone the saved performance resolution halves the screen at boot.
+	[Fact]
+	public void OnAPhoneTheSavedPerformanceResolutionHalvesTheScreenAtBoot() {
+		TestGame.Reset();
+		Host.platform = RuntimePlatform.Android;
+		SaveLoad.Save(GameData.RESOLUTION_KEY, (int)GameData.ResolutionType.PERFORMANCE);
+		TestGame.Boot();
+		Assert.Equal(new[] { 960, 540 }, new[] { Screen.width, Screen.height });
+		Assert.Empty(TestGame.errors);
+	}
+
 	[Fact]
 	public void InAWebPlayerAClickOnTheCornerTogglesFullScreen() {
 		TestGame.Reset();
