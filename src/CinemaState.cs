@@ -237,13 +237,18 @@ public class CinemaState : State
 		}
 		
 		this._characterSpeaking = this._FindCharacter(characterName);
-		// When the named object has no Actor, the first Actor among its children speaks instead.
+		// When the named object has no Actor, the first Actor among its children speaks instead;
+		// with none there either, no one speaks.
 		if (this._characterSpeaking != null && this._characterSpeaking.GetComponent<Actor>() == null)
 		{
 			Actor actor = this._characterSpeaking.GetComponentInChildren<Actor>();
 			if (actor != null)
 			{
 				this._characterSpeaking = actor.gameObject;
+			}
+			else
+			{
+				this._characterSpeaking = null;
 			}
 		}
 		

@@ -26,6 +26,7 @@ public class StoryTests {
 			t.cinemaKey = "Gate Tour";
 			g = new GameObject("Gate");
 			g.AddComponent<GameObjectBookkeeping>();
+			new GameObject("Phone");            // 29: the first line's speaker, a prop with no Actor
 			CameraNode lookout = new GameObject("Lookout").AddComponent<CameraNode>();
 			lookout.transform.position = new Vector3(40f, 5f, -10f);
 			lookout.freezePosX = lookout.freezePosY = lookout.freezePosZ = true;
