@@ -210,12 +210,12 @@ class GameState : State, ITextReplaceMapper
                 _canPause = true;
             }
 
-            // While pausing is blocked, Jump skips the intro in the control room scene. This
-            // assumes the top state is a CinemaState. If it is not, the as-cast gives null and the
-            // call throws.
+            // While pausing is blocked, Jump skips the intro in the control room scene, once that
+            // intro's CinemaState is on top (not during the level title before it).
             if (Rennomex.GetInstance().JumpButtonDown && 
                 Misc.FindGameObjectExt("Control Room Scene") != null &&
-                Rennomex.GlobalData.watchedIntroAnimation)
+                Rennomex.GlobalData.watchedIntroAnimation &&
+                _stateMachine.Peek() is CinemaState)
             {
 
                 (_stateMachine.Peek() as CinemaState).SkipEntireEvent();
@@ -430,6 +430,10 @@ class GameState : State, ITextReplaceMapper
 				if (_lastSpawnLocation == null)
 				{
 					_lastSpawnLocation = _FindStartSpawn();
+					if (_lastSpawnLocation == null)
+					{
+						_lastSpawnLocation = _spawns[0];
+					}
 				}
 				_player.Revive();
 				if (!_HasIntroCinematic())
@@ -528,13 +532,15 @@ class GameState : State, ITextReplaceMapper
         }
         else if (message == CheckPoint.OnCheckPointTriggered)
         {
+            // A checkpoint without a spawn logs the error and keeps the last spawn for respawns.
             if ((data as CheckPoint).spawn == null)
             {
                 Debug.LogError("No spawn attached to checkpoint.");
             }
-            // This still assigns a null spawn after logging the error. A later respawn at that
-            // null spawn would fail.
-            _lastSpawnLocation = (data as CheckPoint).spawn;
+            else
+            {
+                _lastSpawnLocation = (data as CheckPoint).spawn;
+            }
             _QuickSaveGame();
         }
         else if (message == WizardController.OnWizardTriggered)

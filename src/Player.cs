@@ -699,8 +699,8 @@ public class Player : Actor
 		}
 		else if(key == PauseScreen.OnPaused)
 		{
-			// Pausing clears the conveyor count, so no Deactivate from before the pause can push
-			// it below zero later.
+			// Pausing clears the conveyor count: the pause switches off the conveyors' box
+			// colliders, and resuming enters and counts them again.
 			_numConveyors = 0;
 		}
 		else if(key == OnBlink)
@@ -737,8 +737,9 @@ public class Player : Actor
 		else if(key == Conveyor.OnDeactivate)
 		{
 			// Conveyors are counted, not flagged, so overlapping conveyors give input back only
-			// when the last one deactivates.
-			_numConveyors -= 1;
+			// when the last one deactivates. The count stops at zero: a conveyor whose collider
+			// stays on through a pause is left once more than it was counted.
+			_numConveyors = Mathf.Max(0, _numConveyors - 1);
 
 			if (_numConveyors <= 0)
 			{
@@ -1242,9 +1243,9 @@ public class Player : Actor
 		}
 		else
 		{
-			// The slope ends only when z is within 0.001 of zero. An angle near 360 does not match
-			// this test, so it keeps the slope state.
-			if(Misc.FloatEquals(euler.z, 0f, 0.001f))
+			// The slope ends when z is within 0.001 of zero, or of 360 (the same angle, reached
+			// from below).
+			if(Misc.FloatEquals(euler.z, 0f, 0.001f) || Misc.FloatEquals(euler.z, 360f, 0.001f))
 			{
 				//we've reached the top of the slope
 				_raycastController.movement.runSpeed /= 2.5f;

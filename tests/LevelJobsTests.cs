@@ -185,6 +185,34 @@ public class LevelJobsTests {
 		Assert.Empty(TestGame.errors);
 	}
 
+	// 18, 24: a save without a spawn in a level with no spawn named Start starts at its first spawn,
+	// and a checkpoint without a spawn (an error) keeps that spawn for the respawn.
+	[Fact]
+	public void WithNoStartSpawnAndACheckpointWithoutOneThePlayerStillRespawns() {
+		TestGame.Reset();
+		SaveLoad.Save(GameData.HAS_SAVE, true);
+		InstaDeath pit = null;
+		CheckPoint checkpoint = null;
+		Level.Content level = Level.Boot(l => {
+			pit = Pit();
+			checkpoint = new GameObject("Checkpoint").AddComponent<CheckPoint>();
+			checkpoint.transform.position = new Vector3(4f, 0f, 0f);
+		}, "Gate");
+		Assert.True(Level.Until(() => TestGame.Dialog<CharacterSelect>() != null));
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Assert.Same(level.Spawn("Gate"), Rennomex.GetInstance().GetLastPlayerSpawn());
+		Host.Run(1f);
+		Level.Move(level.player, checkpoint);
+		Level.Move(level.player, pit);
+		Assert.True(Level.Until(() => TestGame.Dialog<CharacterSelect>() != null));
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Assert.Same(level.Spawn("Gate"), Rennomex.GetInstance().GetLastPlayerSpawn());
+		Assert.Equal(0f, level.player.transform.position.x, 0.5f);
+		Assert.Equal(new[] { "No spawn attached to checkpoint." }, TestGame.errors);
+	}
+
 	// 25
 	[Fact]
 	public void ATeleportFadesOutRespawnsAtItsDestinationFadesInAndSaves() {

@@ -58,10 +58,13 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 16: once the title intro was watched, Jump skips the control room intro.
+	// 16: once the title intro was watched, Jump skips the control room intro (and does nothing
+	// during the level title before it).
 	[Fact]
 	public void JumpSkipsTheControlRoomIntroOnceTheTitleIntroWasWatched() {
 		Level.Start(l => { new GameObject("Control Room Scene"); Rennomex.GlobalData.watchedIntroAnimation = true; });
+		Assert.True(Level.Until(() => TestGame.Dialog<ChatDialog>() != null));
+		TestGame.Press(KeyCode.Space);
 		Assert.True(Level.Until(() => Level.Top() is CinemaState && TestGame.Dialog<ChatDialog>() != null && TestGame.Dialog<ChatDialog>().label.text.StartsWith("Sys")));
 		TestGame.Press(KeyCode.Space);
 		Assert.IsType<CharacterSelectState>(Level.Top());
@@ -198,6 +201,47 @@ public class LevelTests {
 		Host.Release(KeyCode.LeftArrow);
 		Level.Move(player, new Vector3(14f, 4f, 5f));
 		Assert.True(input.EnableInput);
+		Assert.Empty(TestGame.errors);
+	}
+
+	// 19: a conveyor whose collider a pause leaves on (the Environment layer's): after it, the next
+	// ride is counted again.
+	[Fact]
+	public void AConveyorRiddenThroughAPauseCountsTheNextRide() {
+		Conveyor conveyor = null;
+		Level.Content level = Level.Play(l => {
+			conveyor = Level.Conveyor(new Vector3(3f, 0f, 0f), new Vector3(6f, 0f, 0f));
+			conveyor.gameObject.layer = LayerMask.NameToLayer("Environment");
+		});
+		Player player = level.player;
+		Host.Run(1f);
+		Level.Move(player, conveyor);
+		TestGame.Press(KeyCode.Return);
+		TestGame.Press(KeyCode.Return);
+		Host.Run(2f);
+		Level.Move(player, new Vector3(14f, 0f, 0f));
+		Level.Move(player, conveyor);
+		Assert.True(player.IsOnConveyor);
+		Assert.Empty(TestGame.errors);
+	}
+
+	// 19: a slope (the player tilted past 10 degrees) speeds the run and takes the input; levelling
+	// out again, from either side, gives them back.
+	[Fact]
+	public void LevellingOutFromASlopeGivesTheInputBack() {
+		Level.Content level = Level.Play();
+		Player player = level.player;
+		SimpleCharacterInput2 input = player.GetComponent<SimpleCharacterInput2>();
+		float run = player.GetComponent<RaycastCharacterController>().movement.runSpeed;
+		Host.Run(1f);
+		player.transform.rotation = Quaternion.Euler(0f, 0f, 20f);
+		Host.Frame();
+		Assert.False(input.EnableInput);
+		Assert.Equal(run * 2.5f, player.GetComponent<RaycastCharacterController>().movement.runSpeed);
+		player.transform.rotation = Quaternion.Euler(0f, 0f, -0.0005f);
+		Host.Run(0.5f);
+		Assert.True(input.EnableInput);
+		Assert.Equal(run, player.GetComponent<RaycastCharacterController>().movement.runSpeed);
 		Assert.Empty(TestGame.errors);
 	}
 
