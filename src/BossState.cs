@@ -271,7 +271,7 @@ public class BossState : State
 		if (CinematicEvent.LoadEvent(this._trigger.postDeathCinemaKey, out rawText))
 		{
 			Singleton<MessageSubscription>.GetInstance().Dispatch(GameState.OnCanPause, false);
-			this._stateMachine.Push(new CinemaState(this, this._observer as GameState, this._trigger.cinemaKey, rawText, true));
+			this._stateMachine.Push(new CinemaState(this, this._observer as GameState, this._trigger.postDeathCinemaKey, rawText, true));
 		}
 	}
 	
