@@ -211,9 +211,9 @@ public class NateBattleState : State
         }
         else if (message == OnSwoopKite)
         {
-            _CheckSwoopKite();
-            // Cleared in case _CheckSwoopKite did not start a new timer.
+            // The timer has fired; cleared first so a retry started by _CheckSwoopKite is kept.
             _swoopTimer = null;
+            _CheckSwoopKite();
         }
         else if (message == NatesKiteSwoopState.OnDone)
         {

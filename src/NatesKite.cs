@@ -310,10 +310,12 @@ public class NatesKite : Enemy {
 		
 		_stateMachine.PopAll();
 		
-		// Pending attack timers are cancelled so they cannot restart an attack after the reset.
+		// Pending attack and fall timers are cancelled so they cannot restart an attack or drop the
+		// kite after the reset.
 		TimerManager.GetInstance().CancelTimersWithMessage(NatesKiteSwoopState.OnSwoopAtPlayer);
 		TimerManager.GetInstance().CancelTimersWithMessage(NatesKiteDiveState.OnDiveAtPlayer);
 		TimerManager.GetInstance().CancelTimersWithMessage(NateBattleState.OnSwoopKite);
+		TimerManager.GetInstance().CancelTimersWithMessage(OnFall);
 		
 		Destroy(GetComponent<TweenRotation>());
 		Destroy(GetComponent<TweenPositionAxis>());
@@ -423,6 +425,8 @@ public class NatesKite : Enemy {
 	
 	private void _GoToLingerState() {
 		_isLayingDown = false;		
+		// The lift is over, so drifting too far tugs the kite down again.
+		_canTugDown = true;
 		// Replaces the current top state rather than stacking linger on top of it.
 		_stateMachine.Pop();
 		_stateMachine.Push(new NatesKiteLingerState(this, this));

@@ -33,6 +33,8 @@ public class NatesKiteDiveState : State
 		// The collider stays off while the kite rises and comes back on at the top.
 		_kite.IsFlying = false;
 		_isRising = true;
+		_isAtTop = false;
+		_flyTime = 0.0f;
 		_kite.collider.enabled = false;
 	}
 	
@@ -82,6 +84,12 @@ public class NatesKiteDiveState : State
 	{
 		base.Exit ();
 		_kite.IsFlying = true;
+		// A dive left before the timer fires must not start it later.
+		if( _timer != null )
+		{
+			_timer.Cancel();
+			_timer = null;
+		}
 	}
 	
 	public override void OnMessage (string message, object data)

@@ -338,6 +338,48 @@ public class StoryTests {
 		Assert.Empty(TestGame.errors);
 	}
 
+	// 32: a shock ends what the kite and Nate had pending: shocked while it lifts, the next swoop
+	// still waits its 3 s after the last; shocked at the top of a dive, the far view holds until it
+	// lands; shocked just before the reset that follows the player's death, it stays put.
+	[Fact]
+	public void AShockOrAResetEndsWhatTheKiteHadPending() {
+		Boss boss = null;
+		GameObject pit = null;
+		Level.Content level = Level.Play(l => {
+			boss = Arena(4, "Boss Beaten");
+			pit = new GameObject("Pit");
+			pit.transform.position = new Vector3(-30f, 0f, 0f);
+			pit.AddComponent<BoxCollider>().isTrigger = true;
+			pit.AddComponent<InstaDeath>();
+		});
+		Transform kite = boss.kite.transform;
+		Host.Run(1f);
+		Level.Move(level.player, boss.trigger);
+		Assert.True(Level.Until(() => Chat() == "You made it this far? Meet my kite."));
+		Next();
+		Shock(boss);
+		// Lifted again, past Nate's first try at a swoop; the lines then go out of its way.
+		Assert.True(Level.Until(() => kite.position.y > 6f && boss.kite.collider.enabled && boss.lines.collider.enabled));
+		Level.Move(boss.lines, boss.kite);
+		Level.Move(boss.lines, new Vector3(25f, 40f, 0f));
+		Assert.True(Level.Until(() => kite.position.y > 10f) && Level.Until(() => kite.position.y < 2f) && Level.Until(() => kite.position.y > 10f));
+		Assert.False(Level.Until(() => kite.position.y < 8f, 3f));
+		Assert.True(Level.Until(() => kite.position.y > 17f && boss.kite.collider.enabled, 20f));
+		Level.Move(boss.lines, boss.kite);
+		Host.Run(2.6f);
+		Assert.Equal(-40f, boss.trigger.cameraNode.offsetPos.z);
+		Assert.True(Level.Until(() => boss.trigger.cameraNode.offsetPos.z == -20f));
+		Assert.True(Level.Until(() => boss.kite.collider.enabled && boss.lines.collider.enabled));
+		Level.Move(level.player, pit.transform.position);
+		Host.Run(2f);
+		Level.Move(boss.lines, boss.kite);
+		Assert.True(boss.kite.hitSprite.enabled);
+		Host.Run(3f);
+		Assert.Equal(new Vector3(30f, 2f, 0f), kite.position);
+		Assert.False(boss.kite.rigidbody.useGravity);
+		Assert.Empty(TestGame.errors);
+	}
+
 	static bool Saved(string key) { bool v; SaveLoad.Load(key, out v); return v; }
 
 	// Waits out the credits pages until the sign-up form shows.
