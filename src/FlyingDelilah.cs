@@ -23,6 +23,7 @@ public class FlyingDelilah : Enemy {
 
 	private bool _isFlying;
 	private bool _canTrigger;
+	private TimerManager.Timer _attackTimer;
 
 	private ProjectilePath _flyPath;
 	private float _currentTime;
@@ -69,6 +70,11 @@ public class FlyingDelilah : Enemy {
 
         _timeDirection = 1f;
         _currentTime = 0;
+        // A flight under way or an attack still pending ends here; she waits for the player again.
+        _isFlying = false;
+        _canTrigger = true;
+        if (_attackTimer != null)
+            _attackTimer.Cancel();
 
         if (_sprite != null)
             _sprite.flip = UIBasicSprite.Flip.Nothing;
@@ -105,7 +111,7 @@ public class FlyingDelilah : Enemy {
 			_canTrigger = false;
 			_PlaySound( );
 			// The attack is delayed; the timer sends OnAttack back through OnMessage.
-			TimerManager.GetInstance( ).StartTimer( flyDelayWhenTriggered, this, OnAttack );
+			_attackTimer = TimerManager.GetInstance( ).StartTimer( flyDelayWhenTriggered, this, OnAttack );
 		} else if (message == OnAttack) {
 			_Attack( );
 		}

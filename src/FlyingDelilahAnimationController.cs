@@ -10,6 +10,7 @@ public class FlyingDelilahAnimationController : MonoBehaviour, IMessageReceiver
 	private bool _resetRope;
 	private bool _makeShort;
 	private float _origLen;
+	private bool _isShort;
 	
 	public string zapSound = "electrocute";
 	public string landedSound = "player_land";
@@ -23,18 +24,22 @@ public class FlyingDelilahAnimationController : MonoBehaviour, IMessageReceiver
 			_resetRope = false;
 			
 			// A zap shortens the first segment to 1, and the timer message one second later
-			// restores the saved length.
+			// restores the saved length. A zap while still short keeps the length saved first.
 			if(_makeShort){
 				if(rope != null){
-					_origLen = rope.RopeNodes[0].fLength;
+					if(!_isShort){
+						_origLen = rope.RopeNodes[0].fLength;
+					}
 					rope.RopeNodes[0].fLength = 1f;
 				}
+				_isShort = true;
 				_makeShort = false;
 				Singleton<TimerManager>.GetInstance().StartTimer(1, this, OnResetRope);
 			}else{
 				if(rope != null){
  					rope.RopeNodes[0].fLength = _origLen;
 				}
+				_isShort = false;
 			}
 			
 			// Regenerate after either change so the rope rebuilds with the new length.

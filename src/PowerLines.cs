@@ -14,9 +14,9 @@ public class PowerLines : MonoBehaviour, IMessageReceiver
     public List<UltimateRope> ropes;
 	
 	/// <summary>
-	/// First-segment length to restore after the shake.
+	/// Each rope's first-segment length to restore after the shake.
 	/// </summary>
-	private float _origLen;
+	private Dictionary<UltimateRope, float> _origLen = new Dictionary<UltimateRope, float>();
 	
 	void Start()
 	{
@@ -57,7 +57,7 @@ public class PowerLines : MonoBehaviour, IMessageReceiver
 				}
 	 			// The first segment shrinks to 0.5 so the line jerks; Regenerate rebuilds the rope
 	 			// with the new length.
-	 			_origLen = rope.RopeNodes[0].fLength;
+	 			_origLen[rope] = rope.RopeNodes[0].fLength;
 				rope.RopeNodes[0].fLength = 0.5f;
 				
 				bool hasDynamicSegmentNodes = rope.HasDynamicSegmentNodes();
@@ -82,7 +82,7 @@ public class PowerLines : MonoBehaviour, IMessageReceiver
 				}
 				
 				// Runs 2 seconds after the hit, before the collider returns at 5.
-				rope.RopeNodes[0].fLength = _origLen;
+				rope.RopeNodes[0].fLength = _origLen[rope];
 				
 				bool hasDynamicSegmentNodes = rope.HasDynamicSegmentNodes();
 				rope.Regenerate(hasDynamicSegmentNodes);

@@ -330,6 +330,49 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
+	// 39: delilah's rope, zapped twice within a second, gets its own length back; set off just before
+	// the player dies, she waits on her wall after the respawn for the next touch. She stands outside
+	// a proximity group, so the game finds her at the start and resets her at a respawn; the camera's
+	// sphere, on a kinematic body, loads her.
+	[Fact]
+	public void FlyingDelilahsRopeComesBackAndARespawnEndsHerPendingFlight() {
+		FlyingDelilah delilah = null;
+		UltimateRope rope = null;
+		GameObject pit = null;
+		Level.Content level = Level.Play(l => {
+			l.camera.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+			delilah = (FlyingDelilah)MakeEnemy("FlyingDelilah");
+			delilah.transform.parent = null;
+			delilah.flyDelayWhenTriggered = 15f;
+			rope = Make("Rope", V(12f, 8f)).AddComponent<UltimateRope>();
+			rope.RopeNodes.Add(new UltimateRope.RopeNode { fLength = 4f });
+			GameObject art = delilah.GetComponentInChildren<UISprite>().gameObject;
+			art.AddComponent<FlyingDelilahAnimationController>().rope = rope;
+			art.AddComponent<Animation>().clip = new AnimationClip { name = "Zap", length = 0.6f, events = new[] { 0.1f, 0.5f }.Select(t => new AnimationEvent { time = t, functionName = "OnZap" }).ToArray() };
+			pit = Make("Pit", V(-5f));
+			pit.AddComponent<BoxCollider>().isTrigger = true;
+			pit.AddComponent<InstaDeath>();
+		});
+		delilah.GetComponentInChildren<Animation>().Play();
+		Host.Run(0.3f);
+		Assert.Equal(1f, rope.RopeNodes[0].fLength);
+		Host.Run(2f);
+		Assert.Equal(4f, rope.RopeNodes[0].fLength);
+
+		var trigger = Object.FindObjectsOfType<TriggerMessageDispatcher>().First(d => d.actorMsgReceiver == delilah);
+		Vector3 start = delilah.transform.position;
+		Level.Move(level.player, trigger);
+		Level.Move(level.player, pit.transform.position);
+		Assert.True(Level.Until(() => TestGame.Dialog<CharacterSelect>() != null));
+		Host.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Host.Run(15f);
+		Assert.Equal(start, delilah.transform.position);
+		Level.Move(level.player, trigger);
+		Assert.True(TestGame.Playing("flying_delilah"));
+		Assert.Empty(TestGame.errors);
+	}
+
 	// Something that is not the player touching a hazard: an actor that notes what it is told.
 	class Kite : Actor {
 		public readonly List<string> heard = new List<string>();
@@ -350,7 +393,7 @@ public class WorldTests {
 	[Fact]
 	public void PowerLinesShockAndSparkWaterSplashesAndAKillZoneTakesOnlyThePlayer() {
 		PowerLines lines = null;
-		UltimateRope rope = null;
+		UltimateRope rope = null, high = null;
 		WaterSplash water = null;
 		InstaDeath pit = null;
 		Level.Content level = Level.Play(l => {
@@ -359,7 +402,9 @@ public class WorldTests {
 			lines = go.AddComponent<PowerLines>();
 			rope = Make("Line", V(6f, 4f), go.transform).AddComponent<UltimateRope>();
 			rope.RopeNodes.Add(new UltimateRope.RopeNode { fLength = 2f });
-			lines.ropes = new List<UltimateRope> { rope };
+			high = Make("High Line", V(6f, 5f), go.transform).AddComponent<UltimateRope>();
+			high.RopeNodes.Add(new UltimateRope.RopeNode { fLength = 3f });
+			lines.ropes = new List<UltimateRope> { rope, high };
 			go = Make("Water", V(20f, -1f));
 			var surface = go.AddComponent<BoxCollider>();
 			surface.size = new Vector3(10f, 2f, 1f);
@@ -379,7 +424,9 @@ public class WorldTests {
 		Assert.False(lines.collider.enabled);
 		Assert.Equal(lines.transform.position, GameObject.Find("Spark particles(Clone)").transform.position);
 		Host.Run(2f);
+		// Each line gets its own length back.
 		Assert.Equal(2f, rope.RopeNodes[0].fLength);
+		Assert.Equal(3f, high.RopeNodes[0].fLength);
 		Host.Run(1.5f);
 		Assert.Null(GameObject.Find("Spark particles(Clone)"));
 		Host.Run(1.5f);
