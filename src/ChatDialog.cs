@@ -223,6 +223,7 @@ public class ChatDialog : DialogBase, IMessageReceiver {
 		if (_cachedText == " " || e.attributes.ContainsKey(CinematicEvent.ChatAttributes.snap_text.ToString()))
 		{
 			label.text += _cachedText;
+			_cachedText = string.Empty;
 			_ChatDone();
 		}
 		else
@@ -264,9 +265,10 @@ public class ChatDialog : DialogBase, IMessageReceiver {
 		set
 		{
 			_enableTypeWriting = value;
-			if(_enableTypeWriting)
+			// Typing the last character here finishes the chat, as it would in Update.
+			if(_enableTypeWriting && _cachedText.Length > 0 && !_NextCharacter())
 			{
-				_NextCharacter();
+				_ChatDone();
 			}
 		}
     }

@@ -16,14 +16,14 @@ public class StoryTests {
 	static bool Playing(string clip) { return new[] { 0, 1, 2 }.Any(t => AudioManager.GetInstance().GetPlayingAudio(t).Any(a => a.name == clip)); }
 
 	// A level with the gate tour: a cinema trigger, the gate it shuts and opens, the lookout node.
-	static Level.Content GateTour(out CinemaTrigger trigger, out GameObject gate) {
+	static Level.Content GateTour(out CinemaTrigger trigger, out GameObject gate, string key = "Gate Tour") {
 		CinemaTrigger t = null;
 		GameObject g = null;
 		Level.Content level = Level.Play(l => {
 			t = new GameObject("Tour").AddComponent<CinemaTrigger>();
 			t.transform.position = new Vector3(4f, 0f, 0f);
 			t.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-			t.cinemaKey = "Gate Tour";
+			t.cinemaKey = key;
 			g = new GameObject("Gate");
 			g.AddComponent<GameObjectBookkeeping>();
 			CameraNode lookout = new GameObject("Lookout").AddComponent<CameraNode>();
@@ -92,6 +92,21 @@ public class StoryTests {
 		Assert.Null(TestGame.Dialog<StaticDialog>());
 		Assert.False(gate.activeSelf);
 		Assert.True(Walks(level.player));
+		Assert.Empty(TestGame.errors);
+	}
+
+	// 29: a snap_text line shows whole at once, is not typed again and waits for Jump.
+	[Fact]
+	public void ASnapTextLineShowsWholeOnceAndWaitsForJump() {
+		CinemaTrigger trigger;
+		GameObject gate;
+		GateTour(out trigger, out gate, "Notice");
+		Assert.True(Level.Until(() => Chat() == "Shown at once.", 0.2f));
+		Host.Run(2f);
+		Assert.Equal("Shown at once.", Chat());
+		Assert.IsType<CinemaState>(Level.Top());
+		TestGame.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
 		Assert.Empty(TestGame.errors);
 	}
 
