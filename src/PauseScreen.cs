@@ -14,9 +14,10 @@ using CharacterController = Engine.Utility.CharacterController;
 public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
 {
     List<GameObject> _objects;
-    List<MonoBehaviour> _behaviors;
+    List<Behaviour> _behaviors;
     List<Collider> _objColliders;
     List<UltimateRope> _ropes;
+    List<Rigidbody> _bodies;
     bool _isQuitingGame = false;
     Vector3 _prevVelocity = Vector3.zero;
     public static string OnPaused = "Pause.OnPause";
@@ -64,10 +65,11 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
     void Start()
     {
         MessageSubscription.GetInstance().Subscribe(PlayerHUD.OnQuitGame, this);
-        _behaviors = new List<MonoBehaviour>();
+        _behaviors = new List<Behaviour>();
         _objColliders = new List<Collider>();
         _objects = new List<GameObject>();
         _ropes = new List<UltimateRope>();
+        _bodies = new List<Rigidbody>();
 
         // These lists are built once, in Start, so objects created during the pause are not
         // frozen.
@@ -79,8 +81,8 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         _AddBehaviors(FindObjectsOfType(typeof(BaseAI)) as MonoBehaviour[]);
         _AddBehaviors(FindObjectsOfType(typeof(UISpriteAnimation)) as MonoBehaviour[]);
 
-        _AddBehaviors(FindObjectsOfType(typeof(Animation)) as MonoBehaviour[]);
-        _AddBehaviors(FindObjectsOfType(typeof(Rigidbody)) as MonoBehaviour[]);
+        _AddBehaviors(FindObjectsOfType(typeof(Animation)) as Behaviour[]);
+        _AddBodies(FindObjectsOfType(typeof(Rigidbody)) as Rigidbody[]);
 
         _AddBehaviors(FindObjectsOfType(typeof(CameraNode)) as MonoBehaviour[]);
         _AddBehaviors(FindObjectsOfType(typeof(CameraSwitch)) as MonoBehaviour[]);
@@ -155,7 +157,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         }
     }
 
-    private void _AddBehaviors(MonoBehaviour[] monos)
+    private void _AddBehaviors(Behaviour[] monos)
     {
         if (monos != null)
         {
@@ -180,6 +182,21 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
                 if (monos[i].enabled && !monos[i].name.Contains("Kite Rope Collider") && monos[i].name != "dpad" && monos[i].name != "startbutton" && monos[i].gameObject.layer != LayerMask.NameToLayer("Environment"))
                 {
                     _objColliders.Add(monos[i]);
+                }
+            }
+        }
+    }
+
+    // A body has no enabled flag: one that physics moves is held as kinematic during the pause.
+    private void _AddBodies(Rigidbody[] bodies)
+    {
+        if (bodies != null)
+        {
+            for (int i = 0; i < bodies.Length; ++i)
+            {
+                if (!bodies[i].isKinematic)
+                {
+                    _bodies.Add(bodies[i]);
                 }
             }
         }
@@ -248,6 +265,14 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
                 {
                     _behaviors[i].enabled = flag;
                 }
+            }
+        }
+
+        for (int i = 0; i < _bodies.Count; ++i)
+        {
+            if (_bodies[i] != null)
+            {
+                _bodies[i].isKinematic = !flag;
             }
         }
 

@@ -59,8 +59,9 @@ public class ScreenFade : Singleton<ScreenFade>
 		float oldFade = _fade;
 		if(_fadeDirection != 0)
 		{
-			// The rate is 1/duration per second, so a duration of 2 moves the fade 0.5 per second.
-			_fade += _fadeDirection * Time.deltaTime * (1 / _fadeDuration);
+			// The rate is 1/duration per second, so a duration of 2 moves the fade 0.5 per second;
+			// no duration reaches the end at once, even while time is paused.
+			_fade += _fadeDirection * (_fadeDuration > 0 ? Time.deltaTime / _fadeDuration : 1);
 		}
 
 		_fade = Mathf.Clamp(_fade, 0, 1);
@@ -167,6 +168,7 @@ public class ScreenFade : Singleton<ScreenFade>
 		fade._fadeDirection = 0;
 		fade._fade = fadeValue;
 		fade.Update();
+		fade._SetMaterialAlpha(fade._fade);
 		return fade;
 	}
 

@@ -220,11 +220,24 @@ public class LevelJobsTests {
 		Assert.All(playing, a => Assert.Equal(share * audio.GetTypeMasterVolume(audio.GetAudioType(a)), a.Volume, 0.001f));
 	}
 
-	// 26, 41
+	// 26, 41; a pause during the fade-in shades at once; a falling, swaying crate holds still.
 	[Fact]
 	public void StartPausesTimeAudioAndActorsAndThePauseMenuOpensOptionsAndResumes() {
 		GreenLittleBrother brother = null;
-		Level.Content level = Level.Play(l => { l.Spawn("Start").musicKey = "whocares_8bit"; brother = Level.GreenLittleBrother(new Vector3(6f, 0f, 0f)); });
+		Animation sway = null;
+		Level.Content level = Level.Play(l => {
+			l.Spawn("Start").musicKey = "whocares_8bit";
+			brother = Level.GreenLittleBrother(new Vector3(6f, 0f, 0f));
+			sway = new GameObject("Crate").AddComponent<Animation>();
+			sway.transform.position = new Vector3(-20f, 100f, 0f);
+			sway.gameObject.AddComponent<Rigidbody>();
+			sway.clip = new AnimationClip { name = "Sway", length = 0.7f, wrapMode = WrapMode.Loop };
+			sway.Play();
+		});
+		Host.Run(0.3f);
+		TestGame.Press(KeyCode.Return);
+		Assert.Equal(0.25f, Shade());
+		TestGame.Press(KeyCode.Return);
 		AudioManager.GetInstance().PlayClip("cellphone_ring", true);
 		Host.Run(1f);
 		Level.Move(level.player, brother);
@@ -234,11 +247,12 @@ public class LevelJobsTests {
 		Assert.Equal(0.25f, Shade());
 		Assert.True(level.camera.GetComponent<BlurEffect>().enabled);
 		Volumes(0.5f);
-		float x = level.player.transform.position.x;
+		float x = level.player.transform.position.x, y = sway.transform.position.y, t = sway["Sway"].time;
 		Host.Hold(KeyCode.RightArrow);
 		Host.Run(2f);
 		Host.Release(KeyCode.RightArrow);
 		Assert.Equal(x, level.player.transform.position.x);
+		Assert.Equal(new[] { y, t }, new[] { sway.transform.position.y, sway["Sway"].time });
 
 		TestGame.Press(KeyCode.DownArrow);
 		TestGame.Press(KeyCode.Space, 0.5f);
@@ -257,6 +271,7 @@ public class LevelJobsTests {
 		Host.Hold(KeyCode.RightArrow);
 		Host.Run(0.5f);
 		Assert.True(level.player.transform.position.x > x + 1f);
+		Assert.True(sway.transform.position.y < y && sway["Sway"].time != t);
 		Host.Release(KeyCode.RightArrow);
 		TestGame.Press(KeyCode.Return);
 		Assert.NotEmpty(PauseMenu(level));
