@@ -79,15 +79,15 @@ public class DisplayMenu : MonoBehaviour, Engine.Messaging.IMessageReceiver {
   #region Public Methods
 
   public void OnMessage(string message, object data) {
-    // While the graphics-card popup is enabled, a selection only closes it and gives input back to
+    // While the graphics-card popup is enabled, a selection only hides it and gives input back to
     // the settings menu. Otherwise the selection is passed to the previous observer.
     if ( message == SelectionMenu.OnSelectOption ) {
 
       // Are we closing the menu?
       if ( _videoCardPopup != null && _videoCardPopup.enabled ) {
         // Go back to selection screen
-        _videoCardPopup.Close( );
-        _videoCardPopup = null;
+        _videoCardPopup.gameObject.SetActive( false );
+        _videoCardPopup.enabled = false;
         _menu.enabled = true;
       }
       // Nah, just browsing
@@ -165,11 +165,11 @@ public class DisplayMenu : MonoBehaviour, Engine.Messaging.IMessageReceiver {
     else if ( !Engine.Utility.Misc.IsMobile ) {
       List<Vector2> resolutions = new List<Vector2>( );
       if ( Screen.resolutions[0].height < Screen.resolutions[Screen.resolutions.Length - 1].height ) {
-        // Screen.resolutions is ascending here, so j walks from the front and takes at most the
-        // first seven entries (the break at Count > 6).
+        // Screen.resolutions is ascending here, so i walks from the back and takes at most the
+        // last seven entries (the break at Count > 6), each put in front to keep them ascending.
         for ( int i = Screen.resolutions.Length - 1; i >= Mathf.Max( 0, Screen.resolutions.Length - 8 ); --i ) {
-          int j = Screen.resolutions.Length - 1 - i;
-          resolutions.Add( new Vector2( Screen.resolutions[j].width, Screen.resolutions[j].height ) );
+          int j = i;
+          resolutions.Insert( 0, new Vector2( Screen.resolutions[j].width, Screen.resolutions[j].height ) );
         if( resolutions.Count > 6 ) break;
         }
       }
@@ -227,7 +227,7 @@ public class DisplayMenu : MonoBehaviour, Engine.Messaging.IMessageReceiver {
     //set up the container to display the error
     if ( !Engine.Utility.Misc.IsMobile ) {
       // The graphics-card hint is built once and kept inactive. _SetAntiAlias shows it and
-      // OnMessage closes it on the next selection.
+      // OnMessage hides it again on the next selection.
       _videoCardPopup = Engine.Utility.Singleton<Engine.Dialog.DialogManager>
         .GetInstance( ).OpenDialog( (int)Rennomex.CommonDialogs.GenericMenu3, this ) as SelectionMenu;
 

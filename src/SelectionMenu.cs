@@ -150,10 +150,10 @@ public class SelectionMenu : DialogBase {
 	public void SetLabelAsSelected(int option) {
 		if(useColors) {
 			foreach(UILabel label in labelList)
-				label.color = unselectColor;
+				if(label != null)
+					label.color = unselectColor;
 	
-			// Needs a non-null label at option, while the loop above also needs every entry
-			// non-null.
+			// Needs a non-null label at option; null entries elsewhere are skipped above.
 			labelList[option].color = selectColor;
 		}
 	}

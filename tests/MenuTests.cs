@@ -58,6 +58,23 @@ public class MenuTests {
 		Assert.Empty(TestGame.errors);
 	}
 
+	// 9: a display listing more modes than the menu holds offers its seven largest, smallest first.
+	[Fact]
+	public void TheDisplayMenuOffersTheLargestModesOfALongList() {
+		TestGame.Reset();
+		int[] w = { 640, 800, 1024, 1152, 1280, 1280, 1366, 1600, 1920 }, h = { 480, 600, 768, 864, 720, 800, 768, 900, 1080 };
+		Host.resolutions = w.Select((x, i) => new Resolution { width = x, height = h[i], refreshRate = 60 }).ToArray();
+		TestGame.ToTitle(TestGame.Boot());
+		Choose(1);                              // OPTIONS
+		Choose(0, 0.5f);                        // DISPLAY
+		Assert.Equal("1920x1080", TestGame.Dialog<DisplayMenu>().optionValues[1].text);
+		Assert.Equal(1920, Screen.width);
+		Step(KeyCode.DownArrow);
+		for (int i = 0; i < 7; i++) Step(KeyCode.LeftArrow);
+		Assert.Equal("1024x768", TestGame.Dialog<DisplayMenu>().optionValues[1].text);
+		Assert.Empty(TestGame.errors);
+	}
+
 	[Fact]
 	public void ControlsMenuBindsTheNextPadButtonSavesItAndItIsAppliedAgainOnTheNextRun() {
 		TestGame.Reset();

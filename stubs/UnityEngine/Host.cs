@@ -88,6 +88,8 @@ namespace UnityEngine {
 
 		// A phone or a web player instead of the desktop player (set before the first scene loads).
 		public static RuntimePlatform platform { get { return Application.platform; } set { Application.platform = value; } }
+		// The modes the display offers, as Screen.resolutions lists them (set before the first scene loads).
+		public static Resolution[] resolutions { get { return Screen.resolutions; } set { Screen.resolutions = value; } }
 		// Screen points count from the bottom left, as Unity's do. A finger put down stays down, at the
 		// point it was last moved to, until it is lifted.
 		public static void Finger(int id, float x, float y) { Input.fingers[id] = new Vector2(x, y); }

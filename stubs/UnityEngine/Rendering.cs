@@ -115,7 +115,7 @@ namespace UnityEngine {
 		public static bool fullScreen;
 		public static bool showCursor = true;
 		public static int sleepTimeout;
-		public static Resolution[] resolutions { get; private set; }
+		public static Resolution[] resolutions { get; internal set; }
 		public static Resolution currentResolution { get; private set; }
 		internal static void Reset() {
 			resolutions = new[] { R(800, 600), R(1024, 768), R(1280, 720), R(1600, 900), R(1920, 1080) };
