@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Engine.Messaging;
 using Engine.Utility;
 using Engine.Audio;
@@ -220,24 +221,28 @@ public class ControlConfigMenu : MonoBehaviour, IMessageReceiver {
 
 		int counter = 0;
 		// Label order is right, left, up, down, jump, start. Find returns null when no button is
-		// bound, and then the ToUpper call throws.
-		buttonLables[counter++].text = actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button && 
+		// bound (a direction on a stick axis only), and that label is left blank.
+		buttonLables[counter++].text = _ButtonName(actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button && 
 																aem.axisContribution == Pole.Positive && 
-																aem.actionId == (int)GameData.InputAction.HORIZONTAL).elementIdentifierName.ToUpper();
-		buttonLables[counter++].text = actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button && 
+																aem.actionId == (int)GameData.InputAction.HORIZONTAL));
+		buttonLables[counter++].text = _ButtonName(actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button && 
 																aem.axisContribution == Pole.Negative && 
-																aem.actionId == (int)GameData.InputAction.HORIZONTAL).elementIdentifierName.ToUpper();
-		buttonLables[counter++].text = actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button && 
+																aem.actionId == (int)GameData.InputAction.HORIZONTAL));
+		buttonLables[counter++].text = _ButtonName(actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button && 
 																aem.axisContribution == Pole.Positive && 
-																aem.actionId == (int)GameData.InputAction.VERTICAL).elementIdentifierName.ToUpper();
-		buttonLables[counter++].text = actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button && 
+																aem.actionId == (int)GameData.InputAction.VERTICAL));
+		buttonLables[counter++].text = _ButtonName(actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button && 
 																aem.axisContribution == Pole.Negative && 
-																aem.actionId == (int)GameData.InputAction.VERTICAL).elementIdentifierName.ToUpper();
-		buttonLables[counter++].text = actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button &&
-																aem.actionId == (int)GameData.InputAction.JUMP).elementIdentifierName.ToUpper();
-		buttonLables[counter++].text = actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button &&
-																aem.actionId == (int)GameData.InputAction.START).elementIdentifierName.ToUpper();
+																aem.actionId == (int)GameData.InputAction.VERTICAL));
+		buttonLables[counter++].text = _ButtonName(actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button &&
+																aem.actionId == (int)GameData.InputAction.JUMP));
+		buttonLables[counter++].text = _ButtonName(actionElementMap.Find(aem => aem.elementType == ControllerElementType.Button &&
+																aem.actionId == (int)GameData.InputAction.START));
 
+	}
+
+	string _ButtonName(ActionElementMap map) {
+		return map != null ? map.elementIdentifierName.ToUpper() : string.Empty;
 	}
 
 	void Awake() {
@@ -407,13 +412,12 @@ public class ControlConfigMenu : MonoBehaviour, IMessageReceiver {
 			_lastTouchPosition = centerOfAllTouches;
 			_MoveTouchedTexture(vec);
 			
-			// This uses the squared distance ratio. If the fingers go from 100px to 110px apart,
-			// the scale grows by 1.21, not 1.1, so pinching feels about twice as strong. If the
-			// previous two touches were at the same point, the division gives Infinity or NaN.
+			// The scale follows the distance ratio: fingers going from 100px to 110px apart grow it
+			// by 1.1. Two previous touches at the same point leave it as it is.
 			Vector2 a = _lastTouches[1] - _lastTouches[0];
 			_lastTouches = Misc.GetTouchPositions;
 			Vector2 b = _lastTouches[1] - _lastTouches[0];
-			float delta = b.sqrMagnitude / a.sqrMagnitude;
+			float delta = a.magnitude > 0f ? b.magnitude / a.magnitude : 1f;
 			
 			Vector3 scale = _touchedSprite.transform.localScale;
 			float scaleX = scale.x * delta;
@@ -546,16 +550,16 @@ public class ControlConfigMenu : MonoBehaviour, IMessageReceiver {
 	void _Done() {
 		UISprite sprite = Singleton<Rennomex>.GetInstance().TouchInput.joysticks[0].GetComponent<UISprite>();
 		// Saved as "x,y,scale"; only x scale is written, since pinching keeps x and y equal. The
-		// float formatting follows the current culture.
-		string save = sprite.transform.localPosition.x + "," + sprite.transform.localPosition.y + "," + sprite.transform.localScale.x;
+		// floats are written in the invariant culture, so a decimal comma cannot add fields.
+		string save = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", sprite.transform.localPosition.x, sprite.transform.localPosition.y, sprite.transform.localScale.x);
 		SaveLoad.Save(GameData.TOUCH_JOYSTICK,save);
 
 		sprite = Singleton<Rennomex>.GetInstance().TouchInput.buttons[0].GetComponent<UISprite>();
-		save = sprite.transform.localPosition.x + "," + sprite.transform.localPosition.y + "," + sprite.transform.localScale.x;
+		save = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", sprite.transform.localPosition.x, sprite.transform.localPosition.y, sprite.transform.localScale.x);
 		SaveLoad.Save(GameData.TOUCH_A,save);
 
 		sprite = Singleton<Rennomex>.GetInstance().TouchInput.buttons[1].GetComponent<UISprite>();
-		save = sprite.transform.localPosition.x + "," + sprite.transform.localPosition.y + "," + sprite.transform.localScale.x;
+		save = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", sprite.transform.localPosition.x, sprite.transform.localPosition.y, sprite.transform.localScale.x);
 		SaveLoad.Save(GameData.TOUCH_START,save);
 
 		enabled = false;

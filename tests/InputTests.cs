@@ -82,6 +82,30 @@ public class InputTests {
 		Host.Run(1f);
 		Assert.Contains("CONTROLS", TestGame.Menu());
 
+		// CONTROLS, TOUCH: the layout editor; a control dragged 10.5 points right is saved with a
+		// decimal point, even where the decimal separator is a comma.
+		Tap(0, new Vector2(dpad.center.x, dpad.yMin + 5f));
+		Tap(1, game.TouchInput.buttons[0].screenArea.center);
+		Host.Run(1f);
+		Tap(1, game.TouchInput.buttons[0].screenArea.center);
+		Host.Run(1f);
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try {
+			Host.Finger(0, dpad.center.x, dpad.center.y);
+			Host.Frame();
+			Host.Finger(0, dpad.center.x + 10.5f, dpad.center.y);
+			Host.Frame();
+			Host.Lift(0);
+			Host.Run(0.5f);
+			Tap(0, new Vector2(660f, 240f));        // DONE
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+		string saved;
+		SaveLoad.Load(GameData.TOUCH_JOYSTICK, out saved);
+		Assert.Equal("-499.5,-168,1", saved);
+
 		Host.ConnectPad();
 		Host.Frame();
 		Assert.False(game.TouchInput.gameObject.activeInHierarchy);
