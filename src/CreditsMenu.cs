@@ -252,6 +252,17 @@ public class CreditsMenu : DialogBase, IMessageReceiver
                     return;
                 }
             }
+            // KeyCode values 48..57 are the digit keys 0..9, taken like the letters unless Shift
+            // makes them a symbol such as "@" below.
+            for (int c = 48; c <= 57; ++c)
+            {
+                if (Input.GetKeyDown((KeyCode)c) && !Input.GetKey(KeyCode.RightShift) && !Input.GetKey(KeyCode.LeftShift))
+                {
+                    _canEnterText = false;
+                    _currentLabel.text = _currentLabel.text + (char)c;
+                    return;
+                }
+            }
             // "@" is caught as its own key or as Shift+2, which assumes a layout that puts it
             // there.
             if (Input.GetKeyDown(KeyCode.At) || ((Input.GetKey(KeyCode.RightShift) || Input.GetKey(KeyCode.LeftShift)) && Input.GetKeyDown(KeyCode.Alpha2)))
@@ -544,7 +555,8 @@ public class CreditsMenu : DialogBase, IMessageReceiver
     private void _SendMailChimp()
     {
         MailChimpCore mail = GetComponent<MailChimpCore>();
-        string fName = labels[0].text;
+        // A grey name is still its placeholder, so no name is sent.
+        string fName = labels[0].color.r < 1f ? string.Empty : labels[0].text;
         string lName = string.Empty;
         // Splits at the first space: "ANN LEE SMITH" gives "ANN" and "LEE SMITH". A leading space
         // (index 0) leaves the whole text as the first name.

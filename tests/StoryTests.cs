@@ -429,7 +429,8 @@ public class StoryTests {
 		Assert.False(Playing("bonus_area"));
 	}
 
-	// 34: the sign-up list outlives the run, so the next run's credits find the address listed.
+	// 34: an address with a digit signs up; the sign-up list outlives the run, so the next run's
+	// credits find the address listed.
 	[Fact]
 	public void TheCreditsPageThreeTimesThenANewAddressSignsUpNoneFlashesAndAListedOneAlsoCloses() {
 		System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
@@ -450,9 +451,9 @@ public class StoryTests {
 		TestGame.Press(KeyCode.Return);
 		Type("ANN LEE");
 		TestGame.Press(KeyCode.Return);
-		Type("ann@ex.com");
+		Type("ann7@ex.com");
 		TestGame.Press(KeyCode.Return);
-		Assert.Equal(new[] { "ANN LEE", "ANN@EX.COM" }, credits.labels.Take(2).Select(l => l.text));
+		Assert.Equal(new[] { "ANN LEE", "ANN7@EX.COM" }, credits.labels.Take(2).Select(l => l.text));
 		Submit(credits);
 		Assert.Contains("sign up success", log);
 
@@ -470,7 +471,7 @@ public class StoryTests {
 		Assert.Null(credits.labels[1].GetComponent<FlashingSprite>());
 		TestGame.Press(KeyCode.LeftArrow);
 		TestGame.Press(KeyCode.Return);
-		Type("ann@ex.com");
+		Type("ann7@ex.com");
 		TestGame.Press(KeyCode.Return);
 		Submit(credits);
 		Assert.Contains("Already registered", log);
