@@ -1,7 +1,7 @@
 // The host side of the engine stand-in (not a Unity API): what Unity's player would do around the
-// game's code. The start (example/) and the tests run frames, set keys and pads, name the platform,
-// put fingers on the screen and click the mouse, name the prefs file and the scenes folder, and reset
-// everything between tests.
+// game's code. The start (example/) and the tests run frames, set keys and pads, name the platform
+// (and the display's modes), put fingers on the screen and click the mouse, name the prefs file and
+// the scenes folder, and reset everything between tests.
 using System;
 using System.Collections;
 using System.Collections.Generic;
