@@ -16,14 +16,14 @@ public class StoryTests {
 	static bool Playing(string clip) { return new[] { 0, 1, 2 }.Any(t => AudioManager.GetInstance().GetPlayingAudio(t).Any(a => a.name == clip)); }
 
 	// A level with the gate tour: a cinema trigger, the gate it shuts and opens, the lookout node.
-	static Level.Content GateTour(out CinemaTrigger trigger, out GameObject gate) {
+	static Level.Content GateTour(out CinemaTrigger trigger, out GameObject gate, string key = "Gate Tour") {
 		CinemaTrigger t = null;
 		GameObject g = null;
 		Level.Content level = Level.Play(l => {
 			t = new GameObject("Tour").AddComponent<CinemaTrigger>();
 			t.transform.position = new Vector3(4f, 0f, 0f);
 			t.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-			t.cinemaKey = "Gate Tour";
+			t.cinemaKey = key;
 			g = new GameObject("Gate");
 			g.AddComponent<GameObjectBookkeeping>();
 			new GameObject("Phone");            // 29: the first line's speaker, a prop with no Actor
@@ -122,6 +122,21 @@ public class StoryTests {
 		TestGame.Press(KeyCode.Return);
 		Assert.True(Level.Until(() => Level.Top() == null, 3f));
 		Assert.StartsWith("No dialog type", Assert.Single(TestGame.errors));
+	}
+
+	// 29: a snap_text line shows whole at once, is not typed again and waits for Jump.
+	[Fact]
+	public void ASnapTextLineShowsWholeOnceAndWaitsForJump() {
+		CinemaTrigger trigger;
+		GameObject gate;
+		GateTour(out trigger, out gate, "Notice");
+		Assert.True(Level.Until(() => Chat() == "Shown at once.", 0.2f));
+		Host.Run(2f);
+		Assert.Equal("Shown at once.", Chat());
+		Assert.IsType<CinemaState>(Level.Top());
+		TestGame.Press(KeyCode.Space);
+		Assert.True(Level.Until(() => Level.Top() == null));
+		Assert.Empty(TestGame.errors);
 	}
 
 	// 30
@@ -485,7 +500,8 @@ public class StoryTests {
 		Assert.False(Playing("bonus_area"));
 	}
 
-	// 34: the sign-up list outlives the run, so the next run's credits find the address listed.
+	// 34: an address with a digit signs up; the sign-up list outlives the run, so the next run's
+	// credits find the address listed.
 	[Fact]
 	public void TheCreditsPageThreeTimesThenANewAddressSignsUpNoneFlashesAndAListedOneAlsoCloses() {
 		System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
@@ -506,9 +522,9 @@ public class StoryTests {
 		TestGame.Press(KeyCode.Return);
 		Type("ANN LEE");
 		TestGame.Press(KeyCode.Return);
-		Type("ann@ex.com");
+		Type("ann7@ex.com");
 		TestGame.Press(KeyCode.Return);
-		Assert.Equal(new[] { "ANN LEE", "ANN@EX.COM" }, credits.labels.Take(2).Select(l => l.text));
+		Assert.Equal(new[] { "ANN LEE", "ANN7@EX.COM" }, credits.labels.Take(2).Select(l => l.text));
 		Submit(credits);
 		Assert.Contains("sign up success", log);
 
@@ -526,7 +542,7 @@ public class StoryTests {
 		Assert.Null(credits.labels[1].GetComponent<FlashingSprite>());
 		TestGame.Press(KeyCode.LeftArrow);
 		TestGame.Press(KeyCode.Return);
-		Type("ann@ex.com");
+		Type("ann7@ex.com");
 		TestGame.Press(KeyCode.Return);
 		Submit(credits);
 		Assert.Contains("Already registered", log);

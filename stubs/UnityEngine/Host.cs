@@ -1,7 +1,7 @@
 // The host side of the engine stand-in (not a Unity API): what Unity's player would do around the
-// game's code. The start (example/) and the tests run frames, set keys and pads, name the platform,
-// put fingers on the screen and click the mouse, name the prefs file and the scenes folder, and reset
-// everything between tests.
+// game's code. The start (example/) and the tests run frames, set keys and pads, name the platform
+// (and the display's modes), put fingers on the screen and click the mouse, name the prefs file and
+// the scenes folder, and reset everything between tests.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -88,6 +88,8 @@ namespace UnityEngine {
 
 		// A phone or a web player instead of the desktop player (set before the first scene loads).
 		public static RuntimePlatform platform { get { return Application.platform; } set { Application.platform = value; } }
+		// The modes the display offers, as Screen.resolutions lists them (set before the first scene loads).
+		public static Resolution[] resolutions { get { return Screen.resolutions; } set { Screen.resolutions = value; } }
 		// Screen points count from the bottom left, as Unity's do. A finger put down stays down, at the
 		// point it was last moved to, until it is lifted.
 		public static void Finger(int id, float x, float y) { Input.fingers[id] = new Vector2(x, y); }
