@@ -41,7 +41,8 @@ public class GameData
 	public enum InputAction { HORIZONTAL = 0, VERTICAL = 1, JUMP = 2, START = 3 }
 	// Values stored under SHADOWS_KEY: -1 leaves the lights alone, 0 none, 1 hard, 2 soft.
 	public enum ShadowSettings { ALWAYS_ON = -1, OFF = 0, MEDIUM = 1, ON = 2 }
-	public enum ResolutionType { FULL, NORMAL, PERFORMANCE }
+	// Values stored under RESOLUTION_KEY on a phone: the display menu's 50%, 75% and 100% rows.
+	public enum ResolutionType { PERFORMANCE, NORMAL, FULL }
 
 	Database _database;
 	private List<string> _levels = new List<string>();

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using System.Globalization;
 using Engine.StateMachine;
 using Engine.Messaging;
 using Engine.Audio;
@@ -562,7 +563,7 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 			string srect = string.Empty;
 			SaveLoad.Load(GameData.TOUCH_JOYSTICK, out srect);
 			string[] srects = srect.Split(new char[]{','});
-			joypadRect = new Rect(float.Parse(srects[0]), float.Parse(srects[1]), float.Parse(srects[2]), float.Parse(srects[2]));
+			joypadRect = new Rect(float.Parse(srects[0], CultureInfo.InvariantCulture), float.Parse(srects[1], CultureInfo.InvariantCulture), float.Parse(srects[2], CultureInfo.InvariantCulture), float.Parse(srects[2], CultureInfo.InvariantCulture));
 			if(joypadRect.width > 5.0f || joypadRect.height > 5.0f) {
 				joypadRect.height = joypadRect.width = 1.0f;
 			}
@@ -593,7 +594,7 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 			string srect = string.Empty;
 			SaveLoad.Load(GameData.TOUCH_A, out srect);
 			string[] srects = srect.Split(new char[]{','});
-			joypadRect = new Rect(float.Parse(srects[0]), float.Parse(srects[1]), float.Parse(srects[2]), float.Parse(srects[2]));
+			joypadRect = new Rect(float.Parse(srects[0], CultureInfo.InvariantCulture), float.Parse(srects[1], CultureInfo.InvariantCulture), float.Parse(srects[2], CultureInfo.InvariantCulture), float.Parse(srects[2], CultureInfo.InvariantCulture));
 			if(joypadRect.width > 5.0f || joypadRect.height > 5.0f) {
 				joypadRect.height = joypadRect.width = 1.0f;
 			}
@@ -617,7 +618,7 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 			string srect = string.Empty;
 			SaveLoad.Load(GameData.TOUCH_START, out srect);
 			string[] srects = srect.Split(new char[]{','});
-			joypadRect = new Rect(float.Parse(srects[0]), float.Parse(srects[1]), float.Parse(srects[2]), float.Parse(srects[2]));
+			joypadRect = new Rect(float.Parse(srects[0], CultureInfo.InvariantCulture), float.Parse(srects[1], CultureInfo.InvariantCulture), float.Parse(srects[2], CultureInfo.InvariantCulture), float.Parse(srects[2], CultureInfo.InvariantCulture));
 			if(joypadRect.width > 5.0f || joypadRect.height > 5.0f) {
 				joypadRect.height = joypadRect.width = 1.0f;
 			}

@@ -111,14 +111,26 @@ public class InputTests {
 		Assert.False(game.TouchInput.gameObject.activeInHierarchy);
 		Assert.Contains("GAMEPAD DETECTED", TestGame.Labels(TestGame.Dialog<StaticDialog>()));
 		Assert.Empty(TestGame.errors);
+
+		// The next run, in the same culture, puts the control where it was dragged.
+		TestGame.NewRun();
+		Host.platform = RuntimePlatform.Android;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try {
+			game = TestGame.Boot();
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+		Assert.Equal(-499.5f, game.TouchInput.joysticks[0].transform.localPosition.x);
 	}
 
-	// 13, 42: on a phone the saved performance resolution halves the screen at boot.
+	// 13, 42: on a phone the saved performance resolution (the display menu's first row, 50%)
+	// halves the screen at boot.
 	[Fact]
 	public void OnAPhoneTheSavedPerformanceResolutionHalvesTheScreenAtBoot() {
 		TestGame.Reset();
 		Host.platform = RuntimePlatform.Android;
-		SaveLoad.Save(GameData.RESOLUTION_KEY, (int)GameData.ResolutionType.PERFORMANCE);
+		SaveLoad.Save(GameData.RESOLUTION_KEY, 0);
 		TestGame.Boot();
 		Assert.Equal(new[] { 960, 540 }, new[] { Screen.width, Screen.height });
 		Assert.Empty(TestGame.errors);
