@@ -252,6 +252,7 @@ public class CameraNode : MonoBehaviour, IMessageReceiver {
 			if(cur > 180) cur -= 360;
 			
 			float max = limitRotMax[ind];
+			if(max > 180) max -= 360;
 			if(max != 0 && cur > max) cur = max;
 			if(min != 0 && cur < min) cur = min;
 			

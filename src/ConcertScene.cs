@@ -151,9 +151,9 @@ public class ConcertScene : MonoBehaviour, IMessageReceiver
 			{
 				continue;
 			}
-			// Turns off the previous halo, e.g. with 3 halos and num 0 halo 2 goes off; each group
+			// Turns off the previous halo, e.g. with 3 colors and num 0 halo 2 goes off; each group
 			// needs at least as many halos as colors.
-			haloColorGroup.halos[(num - 1 + haloColorGroup.halos.Count) % haloColorGroup.halos.Count].SetActive(false);
+			haloColorGroup.halos[(num - 1 + concertSceneSequence.colorSequence.Count) % concertSceneSequence.colorSequence.Count].SetActive(false);
 			haloColorGroup.halos[num].SetActive(true);
 		}
 		foreach (MeshRenderer renderer in concertSceneSequence.renderers)

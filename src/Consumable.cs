@@ -100,7 +100,10 @@ public abstract class Consumable : Actor
     protected virtual void _OnConsume(Collider colliderObject)
     {
         //turn off proximity hiding
-        gameObject.AddComponent<LoadByProximityIgnore>();
+        if (GetComponent<LoadByProximityIgnore>() == null)
+        {
+            gameObject.AddComponent<LoadByProximityIgnore>();
+        }
 
         // An empty name skips the sound; ShortCircuitConsume relies on this.
         if (consumeSFXName != string.Empty)

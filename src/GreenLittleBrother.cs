@@ -78,7 +78,9 @@ public class GreenLittleBrother : Enemy {
         Sparks.PlaySmallExplosion( transform, transform.TransformPoint( Vector3.up * 7f ) );
 
         // stop walking along the path
-        _walkPath.enabled = false;
+        if (_walkPath != null) {
+            _walkPath.enabled = false;
+        }
 
         // start the timer so when we're done dying we can hide it
         _isDying = true;

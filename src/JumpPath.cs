@@ -138,8 +138,11 @@ public class JumpPath : BaseAI, IMessageReceiver {
 			for(int i = 0; i < cleanedPath.Count; i++) {
 				// Skips null entries so a half-edited path in the inspector can still be drawn;
 				// the end index wraps with modulo, so the last node arcs back to the first.
-				while(i <= cleanedPath.Count && cleanedPath[i] == null) {
+				while(i < cleanedPath.Count && cleanedPath[i] == null) {
 					i++;
+				}
+				if(i == cleanedPath.Count) {
+					break;
 				}
 
 				Vector3 start = cleanedPath[i].position;
@@ -240,7 +243,9 @@ public class JumpPath : BaseAI, IMessageReceiver {
 			// Mirrors _OnLanded: the object is placed on the editor node and the next node becomes
 			// the target.
 			currentNode = (currentNode + 1) % path.Length;
-			_timer = Singleton<TimerManager>.GetInstance().StartTimer(visitTime, this, OnJump);
+			if(visitTime >= 0) {
+				_timer = Singleton<TimerManager>.GetInstance().StartTimer(visitTime, this, OnJump);
+			}
 		}
 		else {
 			transform.position = _originOnAwake;
@@ -315,7 +320,7 @@ public class JumpPath : BaseAI, IMessageReceiver {
 
 				// A cached arc always runs from path[0] to path[1], so a jump back to path[0]
 				// reuses it in reverse and the endpoints are reset to the cached pair.
-				if(ai.path.Length > 0) {
+				if(ai.path.Length > 1) {
 					if(_destination == ai.path[0].position) {
 						_timeDirection = -1.0f;
 						_currentTime = _path.Time;
@@ -342,9 +347,9 @@ public class JumpPath : BaseAI, IMessageReceiver {
 
 			// Compares before and after this frame's step so OnMaxHeight fires once, on the frame
 			// the peak is crossed.
-			bool beforeMaxHeight = _currentTime < _path.TimeAtMaxHeight;
+			bool beforeMaxHeight = (_currentTime - _path.TimeAtMaxHeight) * _timeDirection < 0;
 			_currentTime += Time.deltaTime * _timeDirection;
-			bool afterMaxHeight = _currentTime >= _path.TimeAtMaxHeight;
+			bool afterMaxHeight = (_currentTime - _path.TimeAtMaxHeight) * _timeDirection >= 0;
 			if(beforeMaxHeight && afterMaxHeight) {
 				_ai.OnMessage(OnMaxHeight, null);
 			}

@@ -6,6 +6,10 @@ public class LoadByProximityIgnore : MonoBehaviour
 	{
 		// Removing the marker re-checks the distance so the formerly ignored child matches the
 		// current state.
-		NGUITools.FindInParents<LoadByProximity>(gameObject).Evaluate();
+		LoadByProximity loader = NGUITools.FindInParents<LoadByProximity>(gameObject);
+		if (loader != null)
+		{
+			loader.Evaluate();
+		}
 	}
 }

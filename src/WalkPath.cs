@@ -30,7 +30,9 @@ public class WalkPath : BaseAI {
             toNextNode.Normalize();
 
             if(distanceRemaining < distanceToTravel) {
-                lost = distanceToTravel - distanceRemaining;
+                // Standing on the node already carries nothing over, so a path whose nodes all sit
+                // on one spot ends the frame's walk instead of looping forever.
+                lost = distanceRemaining > 0 ? distanceToTravel - distanceRemaining : 0;
                 distanceToTravel = distanceRemaining;
 
                 // Switches target before moving; toNextNode still points at the node just reached,
@@ -38,7 +40,7 @@ public class WalkPath : BaseAI {
                 _WalkToNextNode(_currentNode + 1);
             }
 
-            transform.Translate(toNextNode * distanceToTravel);
+            transform.Translate(toNextNode * distanceToTravel, Space.World);
 
             distanceToTravel = lost;
         }

@@ -185,12 +185,13 @@ public class WizardController : MonoBehaviour
         {
             if (_item != null)
             {
-                Destroy(_item.GetComponent<JumpPath>());
+                Destroy(_item.transform.parent.GetComponent<JumpPath>());
             }
             Destroy(_wizard);
             if (_createdItemDestination)
             {
                 Destroy(_itemDestination.gameObject);
+                _createdItemDestination = false;
             }
             // Clearing _wizard lets the trigger spawn a new wizard.
             _wizard = null;

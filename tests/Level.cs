@@ -126,8 +126,9 @@ public static class Level {
 		return go.AddComponent<T>();
 	}
 
-	// A green little brother on a one-node walk path, in a proximity group as a level holds its enemies.
-	public static GreenLittleBrother GreenLittleBrother(Vector3 at) {
+	// A green little brother on a one-node walk path (or, with none, facing the player), in a proximity
+	// group as a level holds its enemies.
+	public static GreenLittleBrother GreenLittleBrother(Vector3 at, bool walks = true) {
 		GameObject group = new GameObject("Enemies");
 		group.AddComponent<LoadByProximity>();
 		GameObject go = Child(group, "Green Little Brother");
@@ -137,7 +138,8 @@ public static class Level {
 		sprite.AddComponent<UISpriteAnimation>();
 		go.AddComponent<BoxCollider>();
 		go.AddComponent<Animation>();
-		go.AddComponent<WalkPath>().path = new[] { go.transform };
+		if (walks) go.AddComponent<WalkPath>().path = new[] { go.transform };
+		else sprite.AddComponent<AlwaysFacePlayerViaXPosition>();
 		return go.AddComponent<GreenLittleBrother>();
 	}
 

@@ -250,19 +250,24 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 20, 39: the swing hits a green little brother.
+	// 20, 39: the swing hits a green little brother (one guarding its single node at a walking speed)
+	// and one with no walk path that faces the player.
 	[Fact]
 	public void TheSwingBlowsUpAGreenLittleBrother() {
-		GreenLittleBrother brother = null;
-		Level.Content level = Level.Play(l => brother = Level.GreenLittleBrother(new Vector3(4f, 0f, 0f)));
+		GreenLittleBrother brother = null, facing = null;
+		Level.Content level = Level.Play(l => {
+			brother = Level.GreenLittleBrother(new Vector3(4f, 0f, 0f));
+			brother.GetComponent<WalkPath>().speed = 2f;
+			facing = Level.GreenLittleBrother(new Vector3(4f, 0f, 0f), false);
+		});
 		Host.Run(1f);
 		Level.Move(level.player, new Vector3(2.8f, 0f, 0f));
 		TestGame.Press(KeyCode.RightControl);
-		Assert.False(brother.GetComponentInChildren<UISprite>().enabled);
+		Assert.False(brother.GetComponentInChildren<UISprite>().enabled || facing.GetComponentInChildren<UISprite>().enabled);
 		Assert.NotNull(GameObject.Find("Spark particles(Clone)"));
 		Assert.Equal(3, level.player.GetComponent<Health>().health);
 		Host.Run(1f);
-		Assert.False(brother.gameObject.activeSelf);
+		Assert.False(brother.gameObject.activeSelf || facing.gameObject.activeSelf);
 		Assert.Empty(TestGame.errors);
 	}
 

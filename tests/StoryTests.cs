@@ -194,6 +194,7 @@ public class StoryTests {
 		Heart heart = GameObject.Find("Items").GetComponentInChildren<Heart>();
 		Assert.Equal(level.player.transform.position.x + 5f, heart.transform.position.x, 0.5f);
 		Assert.Null(spot.Wizard);
+		Assert.Null(heart.transform.parent.GetComponent<JumpPath>());
 		Assert.False(spot.gameObject.activeSelf);
 		Assert.Equal(new[] { "heart", "heart", "heart outline" }, level.hud.hearts.Select(h => h.spriteName));
 		Level.Move(level.player, heart);

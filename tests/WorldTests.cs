@@ -151,6 +151,8 @@ public class WorldTests {
 		switch (kind) {
 		case "GreenLittleBrother":
 			var green = Level.GreenLittleBrother(V(8f));
+			// Turned about y, as a level may place it: it still walks its path.
+			green.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
 			green.GetComponent<WalkPath>().path = new[] { Make("Node", V(8f)).transform, Make("Node", V(12f)).transform };
 			green.GetComponent<WalkPath>().speed = 2f;
 			return green;
@@ -203,10 +205,11 @@ public class WorldTests {
 	static int Health(Level.Content level) { return level.player.GetComponent<Health>().health; }
 
 	// 38: a far group starts unloaded; the loader's sphere (the camera's, on a kinematic body, following
-	// the player) entering loads it (an enemy in it back at its start), leaving unloads it.
+	// the player) entering loads it (an enemy in it back at its start, a fish that leaps only at the
+	// player staying down), leaving unloads it.
 	[Fact]
 	public void AProximityGroupLoadsAsTheLoaderEntersAndUnloadsAsItLeaves() {
-		GameObject rock = null, moss = null;
+		GameObject rock = null, moss = null, fish = null;
 		PinkLittleBrother pink = null;
 		Level.Content level = Level.Play(l => {
 			l.camera.gameObject.AddComponent<Rigidbody>().isKinematic = true;
@@ -215,6 +218,10 @@ public class WorldTests {
 			pink = Activate(go.AddComponent<PinkLittleBrother>());
 			rock = Make("Rock", V(96f), pink.transform.parent);
 			moss = Make("Moss", V(96f, 1f), rock.transform);
+			fish = Make("Fish", V(98f, -2f), rock.transform.parent);
+			fish.AddComponent<BoxCollider>();
+			Jumps(fish, -1f, V(98f, -2f));
+			fish.AddComponent<Fisheye>();
 		});
 		Assert.False(rock.activeSelf || pink.gameObject.activeSelf);
 		Level.Move(level.player, V(60f));
@@ -228,6 +235,7 @@ public class WorldTests {
 		Level.Move(level.player, V(60f));
 		Assert.True(Level.Until(() => rock.activeSelf, 5f));
 		Assert.Equal(V(100f), pink.transform.position);
+		Assert.False(Level.Until(() => fish.transform.position.y > -2f, 1f));
 		Assert.Empty(TestGame.errors);
 	}
 
@@ -330,7 +338,25 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// Something that is not the player touching a hazard: an actor that notes what it is told.
+	// 39: jump paths that reuse their first arc (no recalculation): one between two nodes tells its
+	// actor of the peak on the way back too; one on a single node hops again in place.
+	[Fact]
+	public void JumpPathsReusingTheirArcPeakBothWaysAndHopAgainInPlace() {
+		Kite across = null, inPlace = null;
+		Level.Play(l => {
+			GameObject go;
+			Jumps(go = Body("Across", V(16f)), 0.5f, V(16f), V(18f)).recalculatePath = false;
+			across = Activate(go.AddComponent<Kite>());
+			Jumps(go = Body("In Place", V(24f)), 0.5f, V(24f)).recalculatePath = false;
+			inPlace = Activate(go.AddComponent<Kite>());
+		});
+		Assert.True(Level.Until(() => across.heard.Count(m => m == JumpPath.OnJump) == 3 && inPlace.heard.Count(m => m == JumpPath.OnJump) == 3));
+		Assert.Equal(2, across.heard.Count(m => m == JumpPath.OnMaxHeight));
+		Assert.Empty(TestGame.errors);
+	}
+
+	// Something that is not the player touching a hazard (or riding a jump path): an actor that notes
+	// what it is told.
 	class Kite : Actor {
 		public readonly List<string> heard = new List<string>();
 		public override void OnMessage(string message, object data) { heard.Add(message); }
