@@ -168,8 +168,7 @@ public class DisplayMenu : MonoBehaviour, Engine.Messaging.IMessageReceiver {
         // Screen.resolutions is ascending here, so i walks from the back and takes at most the
         // last seven entries (the break at Count > 6), each put in front to keep them ascending.
         for ( int i = Screen.resolutions.Length - 1; i >= Mathf.Max( 0, Screen.resolutions.Length - 8 ); --i ) {
-          int j = i;
-          resolutions.Insert( 0, new Vector2( Screen.resolutions[j].width, Screen.resolutions[j].height ) );
+          resolutions.Insert( 0, new Vector2( Screen.resolutions[i].width, Screen.resolutions[i].height ) );
         if( resolutions.Count > 6 ) break;
         }
       }

@@ -69,6 +69,17 @@ public class InputTests {
 
 	static void Tap(int finger, Vector2 at) { Host.Finger(finger, at.x, at.y); Host.Frame(); Host.Lift(finger); Host.Run(0.5f); }
 
+	// Runs the steps where the decimal separator is a comma, then puts the culture back.
+	static void InGerman(System.Action steps) {
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try {
+			steps();
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+	}
+
 	[Fact]
 	public void OnAPhoneTheTouchControlsDriveTheTitleMenuUntilAPadIsPluggedIn() {
 		TestGame.Reset();
@@ -89,9 +100,7 @@ public class InputTests {
 		Host.Run(1f);
 		Tap(1, game.TouchInput.buttons[0].screenArea.center);
 		Host.Run(1f);
-		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-		try {
+		InGerman(() => {
 			Host.Finger(0, dpad.center.x, dpad.center.y);
 			Host.Frame();
 			Host.Finger(0, dpad.center.x + 10.5f, dpad.center.y);
@@ -99,9 +108,7 @@ public class InputTests {
 			Host.Lift(0);
 			Host.Run(0.5f);
 			Tap(0, new Vector2(660f, 240f));        // DONE
-		} finally {
-			System.Globalization.CultureInfo.CurrentCulture = culture;
-		}
+		});
 		string saved;
 		SaveLoad.Load(GameData.TOUCH_JOYSTICK, out saved);
 		Assert.Equal("-499.5,-168,1", saved);
@@ -115,12 +122,7 @@ public class InputTests {
 		// The next run, in the same culture, puts the control where it was dragged.
 		TestGame.NewRun();
 		Host.platform = RuntimePlatform.Android;
-		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-		try {
-			game = TestGame.Boot();
-		} finally {
-			System.Globalization.CultureInfo.CurrentCulture = culture;
-		}
+		InGerman(() => { game = TestGame.Boot(); });
 		Assert.Equal(-499.5f, game.TouchInput.joysticks[0].transform.localPosition.x);
 	}
 

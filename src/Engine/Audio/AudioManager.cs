@@ -120,10 +120,8 @@ namespace Engine.Audio {
 		}
 
 		public void PauseAudio(string audioName) {
-			if(_nameToPlayingClip.ContainsKey(audioName)) {
-				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-					controller.enabled = false;
-				}
+			foreach(AudioController controller in GetPlayingAudio(audioName)) {
+				controller.enabled = false;
 			}
 		}
 
@@ -136,10 +134,8 @@ namespace Engine.Audio {
 		}
 
 		public void ResumeAudio(string audioName) {
-			if(_nameToPlayingClip.ContainsKey(audioName)) {
-				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-					controller.enabled = true;
-				}
+			foreach(AudioController controller in GetPlayingAudio(audioName)) {
+				controller.enabled = true;
 			}
 		}
 
@@ -189,14 +185,12 @@ namespace Engine.Audio {
 		}
 
 		public void SetVolume(string audioName, float volume) {
-			if(_nameToPlayingClip.ContainsKey(audioName)) {
-				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-					if(controller is IntroToLoopAudioController) {
-						controller.Volume = volume * _typeToMasterVolume[0];
-					}
-					else {
-						controller.Volume = volume * _typeToMasterVolume[_nameToType[audioName]];
-					}
+			foreach(AudioController controller in GetPlayingAudio(audioName)) {
+                if(controller is IntroToLoopAudioController) {
+					controller.Volume = volume * _typeToMasterVolume[0];
+				}
+				else {
+					controller.Volume = volume * _typeToMasterVolume[_nameToType[audioName]];
 				}
 			}
 		}
@@ -216,13 +210,11 @@ namespace Engine.Audio {
 		}
 
 		public void FadeOut(string audioName, float delay = 1.0f, bool deleteWhenDone = false) {
-			if(_nameToPlayingClip.ContainsKey(audioName)) {
-				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-					controller.FadeOut(delay);
+			foreach(AudioController controller in GetPlayingAudio(audioName)) {
+				controller.FadeOut(delay);
 
-					if(deleteWhenDone) {
-						Singleton<TimerManager>.GetInstance().StartTimer(delay, controller, AudioController.OnClipDone, true);
-					}
+				if(deleteWhenDone) {
+					Singleton<TimerManager>.GetInstance().StartTimer(delay, controller, AudioController.OnClipDone, true);
 				}
 			}
 		}
@@ -236,10 +228,8 @@ namespace Engine.Audio {
 		}
 
 		public void FadeIn(string audioName, float delay = 1.0f) {
-			if(_nameToPlayingClip.ContainsKey(audioName)) {
-				foreach(AudioController controller in _nameToPlayingClip[audioName]) {
-					controller.FadeIn(delay, _typeToVolume[_nameToType[audioName]] * _typeToMasterVolume[_nameToType[audioName]]);
-				}
+			foreach(AudioController controller in GetPlayingAudio(audioName)) {
+				controller.FadeIn(delay, _typeToVolume[_nameToType[audioName]] * _typeToMasterVolume[_nameToType[audioName]]);
 			}
 		}
 
