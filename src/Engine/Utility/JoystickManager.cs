@@ -73,12 +73,12 @@ namespace Engine.Utility
 				
 				Rewired.ActionElementMap mapToUse = null;
 				// Polls only joystick 0, whatever controller map was given.
-				Rewired.ControllerPollingInfo download = player.controllers.polling.PollControllerForFirstElementDown(ControllerType.Joystick, 0);
+				Rewired.ControllerPollingInfo pollingInfo = player.controllers.polling.PollControllerForFirstElementDown(ControllerType.Joystick, 0);
 				
 				// replace logic
-				if(download.success)
+				if(pollingInfo.success)
 				{
-					if(download.elementType == ControllerElementType.Axis)
+					if(pollingInfo.elementType == ControllerElementType.Axis)
 					{
 						// A pressed axis replaces the full-axis mapping; a button replaces the
 						// positive or negative one chosen by _isPositive.
@@ -104,17 +104,17 @@ namespace Engine.Utility
 				resultData.oldButton = mapToUse.elementIdentifierName;
 				resultData.map = mapToUse;
 				resultData.action = actionToReassign;
-				resultData.keyboardKey = download.keyboardKey;
-				resultData.elementIdentifierId = download.elementIdentifierId;
-				resultData.type = download.elementType;
+				resultData.keyboardKey = pollingInfo.keyboardKey;
+				resultData.elementIdentifierId = pollingInfo.elementIdentifierId;
+				resultData.type = pollingInfo.elementType;
 				resultData.axisRange = mapToUse.axisRange;
 				resultData.pole = mapToUse.axisContribution;
 				
 				// check for conflict
-				ElementAssignment assignment = new ElementAssignment(ControllerType.Joystick, download.elementType, download.elementIdentifierId, mapToUse.axisRange, 
-																     download.keyboardKey, ModifierKeyFlags.None, actionToReassign.id, mapToUse.axisContribution, false, mapToUse.id);
+				ElementAssignment assignment = new ElementAssignment(ControllerType.Joystick, pollingInfo.elementType, pollingInfo.elementIdentifierId, mapToUse.axisRange, 
+																     pollingInfo.keyboardKey, ModifierKeyFlags.None, actionToReassign.id, mapToUse.axisContribution, false, mapToUse.id);
 				ElementAssignmentConflictCheck conflictCheck = new ElementAssignmentConflictCheck(0, ControllerType.Joystick, 0, controllerMap.id, mapToUse.elementType, 
-																							      download.elementIdentifierId, mapToUse.axisRange, download.keyboardKey,
+																							      pollingInfo.elementIdentifierId, mapToUse.axisRange, pollingInfo.keyboardKey,
 									                                                              ModifierKeyFlags.None, actionToReassign.id, mapToUse.axisContribution, false);
 				
 				// On a conflict nothing is changed; the observer gets a failed result and is
@@ -128,7 +128,7 @@ namespace Engine.Utility
 				
 				// do the reassignment
 				resultData.success = controllerMap.ReplaceOrCreateElementMap(assignment);
-				resultData.newButton = download.elementIdentifierName;
+				resultData.newButton = pollingInfo.elementIdentifierName;
 					
 				_observer.OnMessage(OnReassigned, resultData);
 			}
