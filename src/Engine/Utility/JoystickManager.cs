@@ -231,7 +231,7 @@ namespace Engine.Utility
 			ElementAssignment entry = new ElementAssignment(ControllerType.Joystick, controllerElementType, elementIdentifierId, axisRange, (KeyCode)keyboardKey, ModifierKeyFlags.None, actionToReassignId, pole, false, actionElementMapId);
 			
 			//replace or create a new ElementAssignment in the ControllerMap - it will overwrite an conflicting assignments
-			bool retValue = _controllerMap.ReplaceOrCreateElementMap(entry);
+			_controllerMap.ReplaceOrCreateElementMap(entry);
 			
 			// Refreshes the cached map list so ActionElementMap reflects the change.
 			_FindElementMappings(_joystickControllers.Values.First());
@@ -488,30 +488,28 @@ namespace Engine.Utility
 				// This assumes every axis has a "full" axis, so will not work for "half-value input" axis which only send
 				// values between 0 -> 1
 				
-				bool retValue = false;
-				
 				if(action.type == InputActionType.Axis)
 				{
 					// Create a button element map to assign axis to action
 					ElementAssignment ea;
 					ea = Rewired.ElementAssignment.FullAxisAssignment(joystickData.rewiredJoystick.AxisElementIdentifiers[axisCounter++].id, action.id, false);
-					retValue = _controllerMap.ReplaceOrCreateElementMap(ea);
+					_controllerMap.ReplaceOrCreateElementMap(ea);
 					
 					// since we are setting up an axis we need the regular buttons to send events as well
 					ea = Rewired.ElementAssignment.ButtonAssignment(joystickData.rewiredJoystick.ButtonElementIdentifiers[secondaryCounter++].id, action.id, Pole.Positive);
 					ea.axisRange = AxisRange.Full;
-					retValue = _controllerMap.ReplaceOrCreateElementMap(ea);
+					_controllerMap.ReplaceOrCreateElementMap(ea);
 					
 					ea = Rewired.ElementAssignment.ButtonAssignment(joystickData.rewiredJoystick.ButtonElementIdentifiers[secondaryCounter++].id, action.id, Pole.Negative);
 					ea.axisRange = AxisRange.Full;
-					retValue = _controllerMap.ReplaceOrCreateElementMap(ea);
+					_controllerMap.ReplaceOrCreateElementMap(ea);
 				}
 				else
 				{
 					// Plain button actions take buttons in order from index 0.
 					Rewired.ElementAssignment ea = Rewired.ElementAssignment.ButtonAssignment(joystickData.rewiredJoystick.ButtonElementIdentifiers[buttonCounter++].id, action.id, Pole.Positive);
 					ea.axisRange = AxisRange.Full;
-					retValue = _controllerMap.ReplaceOrCreateElementMap(ea);              
+					_controllerMap.ReplaceOrCreateElementMap(ea);              
 				}
 			}
 		}

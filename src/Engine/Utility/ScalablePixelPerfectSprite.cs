@@ -37,7 +37,6 @@ namespace Engine.Utility
 		void LateUpdate()
 		{
 			float aspect = (float)Screen.width / (float)Screen.height;
-			float screenConvertFactor = (float)simScreenWidth / (float)Screen.width;
 			
 			Vector2 relativeSize = new Vector2((float)width / (float)simScreenWidth / aspect,
 												(float)height / (float)simScreenHeight);
