@@ -364,9 +364,7 @@ namespace Engine.Cameras {
 					// components do not blend independently.
 					var sphereRel = Quaternion.Slerp(Quaternion.Euler(leftValues), Quaternion.Euler(rightValues), t).eulerAngles;
 					
-					Vector3 wantedVal = sphereRel;
-					
-					result[ind] = wantedVal[ind] - fromNode[ind];
+					result[ind] = sphereRel[ind] - fromNode[ind];
 				}
 				else {
 					_cameraNode.SetFreezeRotFlag(ind,false);
