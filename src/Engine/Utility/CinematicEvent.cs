@@ -734,7 +734,7 @@ namespace Engine.Utility {
         }
         
         void _ProcessPlayer(EventData e) {
-            GameObject player = GameObject.FindGameObjectWithTag("Player") as GameObject;
+            GameObject player = GameObject.FindGameObjectWithTag("Player");
             if (player != null) {
                 foreach (KeyValuePair<string, string> attribute in e.attributes) {
                     if (attribute.Key == PlayerAttributes.move_right.ToString()) {
