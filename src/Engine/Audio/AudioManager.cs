@@ -102,9 +102,9 @@ namespace Engine.Audio {
 			controller.introNames = introNames;
 			controller.loopNames = loopNames;
 			controller.playOnStart = true;
-			controller.Volume = GetTypeVolume(0) * GetTypeMasterVolume(0);
+			controller.Volume = GetTypeVolume(AudioId.MUSIC) * GetTypeMasterVolume(AudioId.MUSIC);
 
-			_StoreAudioController(audioName, 0, controller);
+			_StoreAudioController(audioName, AudioId.MUSIC, controller);
 
 			return controller;
 		}
@@ -187,7 +187,7 @@ namespace Engine.Audio {
 		public void SetVolume(string audioName, float volume) {
 			foreach(AudioController controller in GetPlayingAudio(audioName)) {
                 if(controller is IntroToLoopAudioController) {
-					controller.Volume = volume * _typeToMasterVolume[0];
+					controller.Volume = volume * _typeToMasterVolume[AudioId.MUSIC];
 				}
 				else {
 					controller.Volume = volume * _typeToMasterVolume[_nameToType[audioName]];
