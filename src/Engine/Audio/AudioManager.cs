@@ -340,13 +340,13 @@ namespace Engine.Audio {
 				string name = lineParser.ParseWord();
 				// Each line is: name, integer type, then the file path; the rest of the line after
 				// the type is the path.
-				string stupidMonoType = lineParser.ParseWord();
+				string typeText = lineParser.ParseWord();
 				string filename = lineParser.ParseLine();
 				filename = _FormatAudioFilename(filename);
 
 				int type;
-				if(!int.TryParse(stupidMonoType, out type)) {
-					Debug.LogError("Couldn't parse type as an 'int': " + stupidMonoType);
+				if(!int.TryParse(typeText, out type)) {
+					Debug.LogError("Couldn't parse type as an 'int': " + typeText);
 					continue;
 				}
 
