@@ -20,12 +20,12 @@ public class BarrenPlanetScene : MonoBehaviour, IMessageReceiver
 		_hud = PlayerHUD.GetOrCreateHud();
 		_hud.SetToDiamonds();
 		// The HUD is filled in after a 0.1-second delay rather than in Start.
-		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, "BonusScene.OnSetHud");
+		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, OnSetHud);
 	}
 
 	public void OnMessage(string message, object data)
 	{
-		if (message == "BonusScene.OnSetHud")
+		if (message == OnSetHud)
 		{
 			_hud.gameObject.SetActive(true);
 			if (_hud != null)

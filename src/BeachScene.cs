@@ -37,14 +37,14 @@ public class BeachScene : MonoBehaviour, IMessageReceiver
 		player.ChangeCharacter(2);
 		player.GetComponent<BaseRaycastController>().SetInput(Vector2.right);
 		_hud = PlayerHUD.GetOrCreateHud();
-		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, "BonusScene.OnSetHud");
-		Singleton<TimerManager>.GetInstance().StartTimer(attackLilBroDelay, this, "BonusScene.OnAttack");
-		Singleton<TimerManager>.GetInstance().StartTimer(jumpDelay, this, "BonusScene.OnJump");
+		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, OnSetHud);
+		Singleton<TimerManager>.GetInstance().StartTimer(attackLilBroDelay, this, OnAttack);
+		Singleton<TimerManager>.GetInstance().StartTimer(jumpDelay, this, OnJump);
 		// Three attacks at attackDelay, +1 and +1.75 seconds, on top of the one at
 		// attackLilBroDelay.
-		Singleton<TimerManager>.GetInstance().StartTimer(attackDelay, this, "BonusScene.OnAttack");
-		Singleton<TimerManager>.GetInstance().StartTimer(attackDelay + 1f, this, "BonusScene.OnAttack");
-		Singleton<TimerManager>.GetInstance().StartTimer(attackDelay + 1.75f, this, "BonusScene.OnAttack");
+		Singleton<TimerManager>.GetInstance().StartTimer(attackDelay, this, OnAttack);
+		Singleton<TimerManager>.GetInstance().StartTimer(attackDelay + 1f, this, OnAttack);
+		Singleton<TimerManager>.GetInstance().StartTimer(attackDelay + 1.75f, this, OnAttack);
 		for (int i = 0; i < actors.Length; i++)
 		{
 			if (!(actors[i] == null))
@@ -75,7 +75,7 @@ public class BeachScene : MonoBehaviour, IMessageReceiver
 
 	public void OnMessage(string message, object data)
 	{
-		if (message == "BonusScene.OnSetHud")
+		if (message == OnSetHud)
 		{
 			player.GetComponent<BaseRaycastController>().SetInput(Vector2.right);
 			_hud.gameObject.SetActive(true);
@@ -86,11 +86,11 @@ public class BeachScene : MonoBehaviour, IMessageReceiver
 				_hud.OnMessage(PlanetPoint.OnConsumePlanetPoint, pp);
 			}
 		}
-		else if (message == "BonusScene.OnJump")
+		else if (message == OnJump)
 		{
 			player.GetComponent<BaseRaycastController>().Jump();
 		}
-		else if (message == "BonusScene.OnAttack")
+		else if (message == OnAttack)
 		{
 			player.Attack();
 		}

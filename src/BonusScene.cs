@@ -26,12 +26,12 @@ public class BonusScene : MonoBehaviour, IMessageReceiver
 		cameraVisitor.currentNode.SnapToPlayer();
 		raycastController.SetInput(Vector2.right);
 		_hud = PlayerHUD.GetOrCreateHud();
-		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, "BonusScene.OnSetHud");
+		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, OnSetHud);
 	}
 
 	public void OnMessage(string message, object data)
 	{
-		if (message == "BonusScene.OnSetHud")
+		if (message == OnSetHud)
 		{
 			// The HUD values are set 0.1 seconds after Start rather than in Start itself.
 			_hud.gameObject.SetActive(true);

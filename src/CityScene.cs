@@ -38,7 +38,7 @@ public class CityScene : MonoBehaviour, IMessageReceiver
 
 	public void OnMessage(string message, object data)
 	{
-		if (message == "CityScene.OnSetHud")
+		if (message == OnSetHud)
 		{
 			_hud.gameObject.SetActive(true);
 			if (_hud != null)
@@ -48,7 +48,7 @@ public class CityScene : MonoBehaviour, IMessageReceiver
 				_hud.OnMessage(PlanetPoint.OnConsumePlanetPoint, pp);
 			}
 		}
-		else if (message == "CityScene.OnMovePlayer")
+		else if (message == OnMovePlayer)
 		{
 			controller.SetInput(Vector2.right);
 		}
@@ -64,7 +64,7 @@ public class CityScene : MonoBehaviour, IMessageReceiver
 		_hud = PlayerHUD.GetOrCreateHud();
 		_sprAnim = skater.GetComponentInChildren<UISpriteAnimation>();
 		_sprAnim.loop = false;
-		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, "CityScene.OnSetHud");
+		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, OnSetHud);
 		for (int i = 0; i < actors.Length; i++)
 		{
 			if (!(actors[i] == null))
@@ -84,7 +84,7 @@ public class CityScene : MonoBehaviour, IMessageReceiver
 			}
 		}
 		// The player starts moving 0.1 seconds after Start.
-		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, "CityScene.OnMovePlayer");
+		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, OnMovePlayer);
 	}
 
 	private void Update()

@@ -43,7 +43,7 @@ public class ConcertScene : MonoBehaviour, IMessageReceiver
 
 	public void OnMessage(string message, object data)
 	{
-		if (message == "ConcertScene.OnNext")
+		if (message == OnNext)
 		{
 			// Here the timer data is the index of the sequence to advance.
 			_Increment((int)data);

@@ -41,7 +41,7 @@ public class EstablishedNewsScene : MonoBehaviour, IMessageReceiver
 			eventData.attributes.Add(CinematicEvent.ChatAttributes.snap_open.ToString(), "true");
 			_chatDialog.ProcessChatDialog(eventData);
 			// The second line shows showSecondTextTime seconds after the first.
-			Singleton<TimerManager>.GetInstance().StartTimer(showSecondTextTime, this, "EstablishedNewsScene.OnShowSecondString");
+			Singleton<TimerManager>.GetInstance().StartTimer(showSecondTextTime, this, OnShowSecondString);
 		}
 	}
 
@@ -64,7 +64,7 @@ public class EstablishedNewsScene : MonoBehaviour, IMessageReceiver
 
 	public void OnMessage(string message, object data)
 	{
-		if (message == "EstablishedNewsScene.OnShowSecondString")
+		if (message == OnShowSecondString)
 		{
 			CinematicEvent.EventData eventData = new CinematicEvent.EventData();
 			eventData.tag = CinematicEvent.TagType.chat.ToString();

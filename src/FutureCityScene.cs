@@ -23,7 +23,7 @@ public class FutureCityScene : MonoBehaviour, IMessageReceiver
 	{
 		controller.GetComponent<Player>().ChangeCharacter(2);
 		_hud = PlayerHUD.GetOrCreateHud();
-		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, "BonusScene.OnSetHud");
+		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, OnSetHud);
 		// The controller is disabled so only scripted input moves the player.
 		controller.enabled = false;
 		controller.SetInput(Vector2.right);
@@ -42,7 +42,7 @@ public class FutureCityScene : MonoBehaviour, IMessageReceiver
 
 	public void OnMessage(string message, object data)
 	{
-		if (message == "BonusScene.OnSetHud")
+		if (message == OnSetHud)
 		{
 			controller.SetInput(Vector2.right);
 			_hud.gameObject.SetActive(true);
