@@ -195,7 +195,7 @@ public class BossState : State
 	{
 		// Manual trigger skips the intro and the one-second delay of _PrepareForBattle.
 		this._nate.kite.OnMessage(NatesKite.OnResetRope, 13.05122f);
-		Singleton<AudioManager>.GetInstance().FadeOut(0, 1f, true);
+		Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1f, true);
 		this._StartBattle();
 	}
 	
@@ -224,7 +224,7 @@ public class BossState : State
 		
 		// Music fades over 1 second and the battle starts on the timer after it, so boss music
 		// begins on silence.
-		Singleton<AudioManager>.GetInstance().FadeOut(0, 1f, true);
+		Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1f, true);
 		Singleton<TimerManager>.GetInstance().StartTimer(1f, this, OnStartBattle);
 	}
 	
@@ -262,7 +262,7 @@ public class BossState : State
 	// post death scene
 	private void _PostDeathScene()
 	{
-		Singleton<AudioManager>.GetInstance().FadeOut(0, 1f, true);
+		Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1f, true);
 		
 		// Set before loading so the later cinema-done message schedules OnDone instead of another
 		// battle.

@@ -605,7 +605,7 @@ public class CreditsMenu : DialogBase, IMessageReceiver
         // The result message goes to Observer after 1 second, while the screen fades out and
         // closes itself.
         Singleton<TimerManager>.GetInstance().StartTimer(1f, Observer, message, this);
-        Singleton<AudioManager>.GetInstance().FadeOut(0, 1f, true);
+        Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1f, true);
         ScreenFade.FadeOut(this, OnClose, null, 1f, 99);
     }
 

@@ -32,7 +32,7 @@ public class EstablishedNewsScene : MonoBehaviour, IMessageReceiver
 		UnityEngine.Object.Destroy(PlayerHUD.GetOrCreateHud().gameObject);
 		if (useChat)
 		{
-			_chatDialog = Singleton<DialogManager>.GetInstance().OpenDialog(4, this) as ChatDialog;
+			_chatDialog = Singleton<DialogManager>.GetInstance().OpenDialog((int)Rennomex.CommonDialogs.Chat, this) as ChatDialog;
 			CinematicEvent.EventData eventData = new CinematicEvent.EventData();
 			eventData.tag = CinematicEvent.TagType.chat.ToString();
 			eventData.attributes.Add(CinematicEvent.ChatAttributes.text.ToString(), chrisText);

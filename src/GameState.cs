@@ -375,7 +375,7 @@ class GameState : State, ITextReplaceMapper
             {
                 GameObject.DestroyImmediate(gob);
                 GameObject.DestroyImmediate(Misc.FindGameObjectExt("HUD"));
-                AudioManager.GetInstance().StopAudio(0);
+                AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
                 if (!_HasIntroCinematic())
                 {
                     _GotoCharacterSelect();
@@ -412,12 +412,12 @@ class GameState : State, ITextReplaceMapper
 				_SpawnPlayer(spawn);
 				_gameHUD.gameObject.SetActive(true);
                 ScreenFade.FadeIn(null, 1f);
-                AudioManager.GetInstance().FadeIn(2, 1f);
+                AudioManager.GetInstance().FadeIn(AudioId.AMBIENCE, 1f);
 
                 return;
         	}
 
-            AudioManager.GetInstance().FadeOut(2, 0f, false);
+            AudioManager.GetInstance().FadeOut(AudioId.AMBIENCE, 0f, false);
 
 			// A save at a non-start spawn goes straight to character select with no intro.
 			// Otherwise the player starts at the Start spawn and any intro cinematic plays first.
@@ -685,7 +685,7 @@ class GameState : State, ITextReplaceMapper
             string text = string.Empty;
             if (CinematicEvent.LoadEvent("Intro", out text))
             {
-                AudioManager.GetInstance().FadeIn(2, 1f);
+                AudioManager.GetInstance().FadeIn(AudioId.AMBIENCE, 1f);
                 _canPause = false;
                 CinemaState c = new CinemaState(this, null, "Intro", text, false, false);
                 _stateMachine.Push(c);
