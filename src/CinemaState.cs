@@ -37,7 +37,7 @@ public class CinemaState : State
 		
 		// All character inputs are collected and disabled so players cannot move during the
 		// cutscene; Exit turns them back on.
-		SimpleCharacterInput2[] controllerList = GameObject.FindObjectsOfType<SimpleCharacterInput2>() as SimpleCharacterInput2[];
+		SimpleCharacterInput2[] controllerList = GameObject.FindObjectsOfType<SimpleCharacterInput2>();
 		this._controllers.AddRange(controllerList);
 		this._EnableControllers(false);
 	}

@@ -34,7 +34,7 @@ public class DeathState : State
 		Singleton<TimerManager>.GetInstance().StartTimer(4f, this, OnDone);
 		Singleton<TimerManager>.GetInstance().StartTimer(2f, this, OnFadeOut);
 		
-		this._lbpList = GameObject.FindObjectsOfType<LoadByProximity>() as LoadByProximity[];
+		this._lbpList = GameObject.FindObjectsOfType<LoadByProximity>();
 		// Proximity loading is paused while dead and resumed in Exit.
 		this._EnableLoadByProximity(false);
 	}

@@ -151,7 +151,7 @@ public class FlyingDelilah : Enemy {
             ProjectilePath path = new ProjectilePath(start, end, maxHeight, gravity);
 
             // Draws about 21 spheres along the arc the same way Update places her.
-            float increment = (float)(path.Time / 20f);
+            float increment = path.Time / 20f;
             for (float i = 0; i <= path.Time; i += increment) {
                 Vector2 position = path.ProjectilePosition(i);
                 Vector3 worldPosition = new Vector3(start.x, end.y, start.z);

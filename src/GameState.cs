@@ -662,7 +662,7 @@ class GameState : State, ITextReplaceMapper
         }
         if (_textReplaceMapper == null)
         {
-           _textReplaceMapper = Rennomex.GetInstance().gameObject.AddComponent<TextReplaceMapper>() as TextReplaceMapper;
+           _textReplaceMapper = Rennomex.GetInstance().gameObject.AddComponent<TextReplaceMapper>();
             _textReplaceMapper.LoadMappingFile("Cinema Events/text_map");    
         }
         else 
