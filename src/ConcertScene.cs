@@ -61,8 +61,7 @@ public class ConcertScene : MonoBehaviour, IMessageReceiver
 			_timeoutList.Add(colorSequences[i].delay);
 			_currIndexList.Add(0);
 		}
-		ConcertSceneSequence[] array = colorSequences;
-		foreach (ConcertSceneSequence concertSceneSequence in array)
+		foreach (ConcertSceneSequence concertSceneSequence in colorSequences)
 		{
 			foreach (HaloListContainer haloColorGroup in concertSceneSequence.haloColorGroups)
 			{

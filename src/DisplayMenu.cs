@@ -176,8 +176,7 @@ public class DisplayMenu : MonoBehaviour, Engine.Messaging.IMessageReceiver {
         // The list is descending, so the first entries are taken as they come, again capped at
         // seven.
         for ( int i = 0; i < Mathf.Min( 8, Screen.resolutions.Length ); ++i ) {
-          int j = i;
-          resolutions.Add( new Vector2( Screen.resolutions[j].width, Screen.resolutions[j].height ) );
+          resolutions.Add( new Vector2( Screen.resolutions[i].width, Screen.resolutions[i].height ) );
           if( resolutions.Count > 6 ) break;
         }
       }

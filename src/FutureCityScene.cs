@@ -27,8 +27,7 @@ public class FutureCityScene : MonoBehaviour, IMessageReceiver
 		// The controller is disabled so only scripted input moves the player.
 		controller.enabled = false;
 		controller.SetInput(Vector2.right);
-		BaseRaycastController[] array = scientists;
-		foreach (BaseRaycastController baseRaycastController in array)
+		foreach (BaseRaycastController baseRaycastController in scientists)
 		{
 			baseRaycastController.SetInput(-Vector2.right);
 		}

@@ -628,7 +628,6 @@ class GameState : State, ITextReplaceMapper
         }
         else if (message == CreditsMenu.OnSubmit)
         {
-            CreditsMenu menu = (data as CreditsMenu);
             // Credits end the run without calling GameOver(). The save is reset to the level 1
             // defaults with 3 lives instead.
             _GoToGameOver(false);
@@ -721,8 +720,7 @@ class GameState : State, ITextReplaceMapper
 
     private void _FindGameHUD()
     {
-        PlayerHUD hud = PlayerHUD.GetOrCreateHud();
-        _gameHUD = hud;
+        _gameHUD = PlayerHUD.GetOrCreateHud();
     }
 
     private void _FindExtraLives()
@@ -784,14 +782,12 @@ class GameState : State, ITextReplaceMapper
 
     private void _FindSpawns()
     {
-        PlayerSpawn[] results = Misc.FindObjectsOfType<PlayerSpawn>().ToArray();
-        _spawns = new List<PlayerSpawn>(results);
+        _spawns = Misc.FindObjectsOfType<PlayerSpawn>();
     }
 
     private void _FindLights()
     {
-        Light[] results = Misc.FindObjectsOfType<Light>().ToArray();
-        _lights = new List<Light>(results);
+        _lights = Misc.FindObjectsOfType<Light>();
     }
 
     private PlayerSpawn _FindStartSpawn()

@@ -32,8 +32,6 @@ public class GameoverState : State
     {
         base.Enter();
 
-        Camera camera = Camera.main;
-
         // Checkpoint and new-high-score dialogs are destroyed first so they cannot stay on screen
         // alongside the game-over prompt.
         var dialogs = DialogManager.GetInstance().GetDialogsById((int)Rennomex.CommonDialogs.Checkpoint);

@@ -58,7 +58,6 @@ public class GreenLittleBrother : Enemy {
             return;
         }
 
-        var tempScale = transform.localScale;
         // A zero x direction keeps the current flip.
         if (direction.x != 0) {
             direction.x /= Mathf.Abs(direction.x);
