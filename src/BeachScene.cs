@@ -49,12 +49,12 @@ public class BeachScene : MonoBehaviour, IMessageReceiver
 		{
 			if (!(actors[i] == null))
 			{
-				UISprite componentInChildren = actors[i].GetComponentInChildren<UISprite>();
-				if (componentInChildren != null)
+				UISprite sprite = actors[i].GetComponentInChildren<UISprite>();
+				if (sprite != null)
 				{
 					// Actors walk the way their sprite faces: a horizontally flipped sprite goes
 					// left.
-					if (componentInChildren.flip == UIBasicSprite.Flip.Horizontally)
+					if (sprite.flip == UIBasicSprite.Flip.Horizontally)
 					{
 						actors[i].SetInput(-Vector2.right);
 					}

@@ -291,10 +291,10 @@ public class ChatDialog : DialogBase, IMessageReceiver {
 				// A speed attribute is ignored while sped up so it doesn't override the boost.
 				if (!_isSpeedingUp)
 				{
-					float num = 0;
-					if (float.TryParse(curAttr.Value, out num))
+					float speed = 0;
+					if (float.TryParse(curAttr.Value, out speed))
 					{
-						_ChangeSpeed(num);
+						_ChangeSpeed(speed);
 					}
 					else
 					{

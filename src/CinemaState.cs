@@ -210,9 +210,9 @@ public class CinemaState : State
 		{
 			// The first playthrough saves the event name and blocks skipping; later plays may
 			// skip.
-			bool isSpawnLevel = SaveLoad.HasData(this._event.name);
+			bool wasPlayedBefore = SaveLoad.HasData(this._event.name);
 			
-			if (isSpawnLevel)
+			if (wasPlayedBefore)
 			{
 				this._event.CanSkipEntireEvent = true;
 			}

@@ -69,10 +69,10 @@ public class CityScene : MonoBehaviour, IMessageReceiver
 		{
 			if (!(actors[i] == null))
 			{
-				UISprite componentInChildren = actors[i].GetComponentInChildren<UISprite>();
-				if (componentInChildren != null)
+				UISprite sprite = actors[i].GetComponentInChildren<UISprite>();
+				if (sprite != null)
 				{
-					if (componentInChildren.flip == UIBasicSprite.Flip.Horizontally)
+					if (sprite.flip == UIBasicSprite.Flip.Horizontally)
 					{
 						actors[i].SetInput(-Vector2.right);
 					}

@@ -117,8 +117,8 @@ public class ConcertScene : MonoBehaviour, IMessageReceiver
 		ConcertSceneSequence concertSceneSequence = colorSequences[index];
 		// Color index wraps; a sequence with an empty colorSequence cannot be advanced.
 		_currIndexList[index] = (_currIndexList[index] + 1) % concertSceneSequence.colorSequence.Count;
-		int num = _currIndexList[index];
-		Color color = concertSceneSequence.colorSequence[num];
+		int colorIndex = _currIndexList[index];
+		Color color = concertSceneSequence.colorSequence[colorIndex];
 		foreach (Light light in concertSceneSequence.lights)
 		{
 			if (light != null)
@@ -134,15 +134,15 @@ public class ConcertScene : MonoBehaviour, IMessageReceiver
 			}
 			// Particles that already exist are recolored by copying them out, setting the color
 			// and writing them back.
-			ParticleSystem.Particle[] array = new ParticleSystem.Particle[particleSystem.particleCount];
-			particleSystem.GetParticles(array);
-			for (int i = 0; i < array.Length; i++)
+			ParticleSystem.Particle[] particles = new ParticleSystem.Particle[particleSystem.particleCount];
+			particleSystem.GetParticles(particles);
+			for (int i = 0; i < particles.Length; i++)
 			{
-				ParticleSystem.Particle particle = array[i];
+				ParticleSystem.Particle particle = particles[i];
 				particle.color = color;
-				array[i] = particle;
+				particles[i] = particle;
 			}
-			particleSystem.SetParticles(array, array.Length);
+			particleSystem.SetParticles(particles, particles.Length);
 		}
 		foreach (HaloListContainer haloColorGroup in concertSceneSequence.haloColorGroups)
 		{
@@ -150,10 +150,10 @@ public class ConcertScene : MonoBehaviour, IMessageReceiver
 			{
 				continue;
 			}
-			// Turns off the previous halo, e.g. with 3 colors and num 0 halo 2 goes off; each group
-			// needs at least as many halos as colors.
-			haloColorGroup.halos[(num - 1 + concertSceneSequence.colorSequence.Count) % concertSceneSequence.colorSequence.Count].SetActive(false);
-			haloColorGroup.halos[num].SetActive(true);
+			// Turns off the previous halo, e.g. with 3 colors and colorIndex 0 halo 2 goes off; each
+			// group needs at least as many halos as colors.
+			haloColorGroup.halos[(colorIndex - 1 + concertSceneSequence.colorSequence.Count) % concertSceneSequence.colorSequence.Count].SetActive(false);
+			haloColorGroup.halos[colorIndex].SetActive(true);
 		}
 		foreach (MeshRenderer renderer in concertSceneSequence.renderers)
 		{

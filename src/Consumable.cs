@@ -63,9 +63,9 @@ public abstract class Consumable : Actor
 
         _isConsumed = false;
 
-        foreach (UISprite spit in _sprites)
+        foreach (UISprite sprite in _sprites)
         {
-            spit.enabled = true;
+            sprite.enabled = true;
         }
 
         if (animation != null)
@@ -110,9 +110,9 @@ public abstract class Consumable : Actor
         {
             AudioManager.GetInstance().PlayClip(consumeSFXName);
         }
-        foreach (UISprite spit in _sprites)
+        foreach (UISprite sprite in _sprites)
         {
-            spit.enabled = false;
+            sprite.enabled = false;
         }
 
         if (animation != null)

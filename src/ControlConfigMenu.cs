@@ -146,21 +146,21 @@ public class ControlConfigMenu : MonoBehaviour, IMessageReceiver {
 		_menu.enabled = false;
 
 		// Passed on as isPositive: false picks the action's negative button.
-		bool withKeyboard = true;
+		bool isPositive = true;
 		switch(option) {
 			case 0:
 				option = 1;
 				break;
 			case 1:
 				option = 1;
-				withKeyboard = false;
+				isPositive = false;
 				break;
 			case 2:
 				option = 0;
 				break;
 			case 3:
 				option = 0;
-				withKeyboard = false;
+				isPositive = false;
 				break;
 			case 4:
 				option = 3;
@@ -172,7 +172,7 @@ public class ControlConfigMenu : MonoBehaviour, IMessageReceiver {
 
 		List<InputAction> actions = Singleton<JoystickManager>.GetInstance().Actions;
 		InputAction action = actions[option];
-		Singleton<JoystickManager>.GetInstance().ReassignButtonAndWaitForInput(action.name,withKeyboard);
+		Singleton<JoystickManager>.GetInstance().ReassignButtonAndWaitForInput(action.name,isPositive);
 
 		buttonLables[_menu.CurrentSelection].text = "WAITING...";
 		Singleton<AudioManager>.GetInstance().PlayClip("activate");

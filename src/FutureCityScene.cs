@@ -27,9 +27,9 @@ public class FutureCityScene : MonoBehaviour, IMessageReceiver
 		// The controller is disabled so only scripted input moves the player.
 		controller.enabled = false;
 		controller.SetInput(Vector2.right);
-		foreach (BaseRaycastController baseRaycastController in scientists)
+		foreach (BaseRaycastController scientist in scientists)
 		{
-			baseRaycastController.SetInput(-Vector2.right);
+			scientist.SetInput(-Vector2.right);
 		}
 	}
 
