@@ -64,7 +64,7 @@ public class CreditsMenu : DialogBase, IMessageReceiver
     /// Makes the submit slot take two presses of Tab/Return: the first only leaves text entry, the
     /// second moves on to slot 3.
     /// </summary>
-    private bool _tempFlag = false;
+    private bool _submitPressedOnce = false;
 
     public void OnMessage(string message, object data)
     {
@@ -234,7 +234,7 @@ public class CreditsMenu : DialogBase, IMessageReceiver
             // next slot, so from e-mail the selection lands on submit.
             if (Input.GetKeyDown(KeyCode.Tab) || (Misc.IsMobile && Singleton<Rennomex>.GetInstance().JumpButtonDown && !Input.GetKeyDown(KeyCode.Space)) || Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
             {
-                _tempFlag = false;
+                _submitPressedOnce = false;
                 ++_currentSelection;
                 return;
             }
@@ -363,15 +363,15 @@ public class CreditsMenu : DialogBase, IMessageReceiver
                     {
                         break;
                     }
-                    if (_tempFlag)
+                    if (_submitPressedOnce)
                     {
                         // Second press on submit moves on to no-thanks; 2+1 wraps mod 4 to 3.
                         _currentSelection = (_currentSelection+1)%4;
-                        _tempFlag = false;
+                        _submitPressedOnce = false;
                     }
                     else
                     {
-                        _tempFlag = true;
+                        _submitPressedOnce = true;
                         _SetLabel(null);
                     }
                     break;
