@@ -90,7 +90,7 @@ public class GameData
 		SaveLoad.DeleteData(VISITED_WIZARD);
 	}
 
-	public bool HasCollectdNote(string lvlName, string note)
+	public bool HasCollectedNote(string lvlName, string note)
 	{
 		bool getNoteState = false;
 		if (SaveLoad.HasData(lvlName + note))

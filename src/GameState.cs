@@ -753,7 +753,7 @@ class GameState : State, ITextReplaceMapper
         List<Note> toRemove = new List<Note>(_notes);
         foreach (Note n in toRemove)
         {
-            if (Rennomex.GetInstance().MyGameData.HasCollectdNote(Application.loadedLevelName, n.type.ToString()))
+            if (Rennomex.GetInstance().MyGameData.HasCollectedNote(Application.loadedLevelName, n.type.ToString()))
             {
                 _notes.Remove(n);
                 GameObject.Destroy(n.gameObject);

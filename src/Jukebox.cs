@@ -33,8 +33,8 @@ public class Jukebox : MonoBehaviour, Engine.Messaging.IMessageReceiver {
 		Engine.Utility.Singleton<Engine.Audio.AudioManager>.GetInstance( ).StopAudio( 0 );
 		
     _hasNote = new bool[] {
-      Engine.Utility.Singleton<Rennomex>.GetInstance().MyGameData.HasCollectdNote(Rennomex.GlobalData.level1WhoCares, GameData.NOTE1),
-      Engine.Utility.Singleton<Rennomex>.GetInstance().MyGameData.HasCollectdNote(Rennomex.GlobalData.level1WhoCares, GameData.NOTE2)
+      Engine.Utility.Singleton<Rennomex>.GetInstance().MyGameData.HasCollectedNote(Rennomex.GlobalData.level1WhoCares, GameData.NOTE1),
+      Engine.Utility.Singleton<Rennomex>.GetInstance().MyGameData.HasCollectedNote(Rennomex.GlobalData.level1WhoCares, GameData.NOTE2)
     };
 
     // Entries 0 and 1 of notes and musicLabels correspond to NOTE1 and NOTE2.

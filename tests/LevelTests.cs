@@ -379,7 +379,7 @@ public class LevelTests {
 		Assert.Equal(new[] { "heart", "heart", "heart" }, Level.Hearts(level));
 		Assert.Equal("06", level.hud.lives.text);
 		Assert.Equal("note", level.hud.notes[0].spriteName);
-		Assert.True(Rennomex.GetInstance().MyGameData.HasCollectdNote(Level.Name, "Note1"));
+		Assert.True(Rennomex.GetInstance().MyGameData.HasCollectedNote(Level.Name, "Note1"));
 		Assert.Empty(TestGame.errors);
 	}
 
