@@ -47,7 +47,7 @@ public class BeachScene : MonoBehaviour, IMessageReceiver
 		Singleton<TimerManager>.GetInstance().StartTimer(attackDelay + 1.75f, this, OnAttack);
 		for (int i = 0; i < actors.Length; i++)
 		{
-			if (!(actors[i] == null))
+			if (actors[i] != null)
 			{
 				UISprite sprite = actors[i].GetComponentInChildren<UISprite>();
 				if (sprite != null)

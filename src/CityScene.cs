@@ -67,7 +67,7 @@ public class CityScene : MonoBehaviour, IMessageReceiver
 		Singleton<TimerManager>.GetInstance().StartTimer(0.1f, this, OnSetHud);
 		for (int i = 0; i < actors.Length; i++)
 		{
-			if (!(actors[i] == null))
+			if (actors[i] != null)
 			{
 				UISprite sprite = actors[i].GetComponentInChildren<UISprite>();
 				if (sprite != null)

@@ -128,7 +128,7 @@ public class ConcertScene : MonoBehaviour, IMessageReceiver
 		}
 		foreach (ParticleSystem particleSystem in concertSceneSequence.particleSystems)
 		{
-			if (!(particleSystem != null))
+			if (particleSystem == null)
 			{
 				continue;
 			}
