@@ -37,7 +37,7 @@ public class CinemaState : State
 		
 		// All character inputs are collected and disabled so players cannot move during the
 		// cutscene; Exit turns them back on.
-		SimpleCharacterInput2[] controllerList = GameObject.FindObjectsOfType<SimpleCharacterInput2>() as SimpleCharacterInput2[];
+		SimpleCharacterInput2[] controllerList = GameObject.FindObjectsOfType<SimpleCharacterInput2>();
 		this._controllers.AddRange(controllerList);
 		this._EnableControllers(false);
 	}
@@ -210,9 +210,9 @@ public class CinemaState : State
 		{
 			// The first playthrough saves the event name and blocks skipping; later plays may
 			// skip.
-			bool isSpawnLevel = SaveLoad.HasData(this._event.name);
+			bool wasPlayedBefore = SaveLoad.HasData(this._event.name);
 			
-			if (isSpawnLevel)
+			if (wasPlayedBefore)
 			{
 				this._event.CanSkipEntireEvent = true;
 			}

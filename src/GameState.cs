@@ -375,7 +375,7 @@ class GameState : State, ITextReplaceMapper
             {
                 GameObject.DestroyImmediate(gob);
                 GameObject.DestroyImmediate(Misc.FindGameObjectExt("HUD"));
-                AudioManager.GetInstance().StopAudio(0);
+                AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
                 if (!_HasIntroCinematic())
                 {
                     _GotoCharacterSelect();
@@ -412,12 +412,12 @@ class GameState : State, ITextReplaceMapper
 				_SpawnPlayer(spawn);
 				_gameHUD.gameObject.SetActive(true);
                 ScreenFade.FadeIn(null, 1f);
-                AudioManager.GetInstance().FadeIn(2, 1f);
+                AudioManager.GetInstance().FadeIn(AudioId.AMBIENCE, 1f);
 
                 return;
         	}
 
-            AudioManager.GetInstance().FadeOut(2, 0f, false);
+            AudioManager.GetInstance().FadeOut(AudioId.AMBIENCE, 0f, false);
 
 			// A save at a non-start spawn goes straight to character select with no intro.
 			// Otherwise the player starts at the Start spawn and any intro cinematic plays first.
@@ -628,7 +628,6 @@ class GameState : State, ITextReplaceMapper
         }
         else if (message == CreditsMenu.OnSubmit)
         {
-            CreditsMenu menu = (data as CreditsMenu);
             // Credits end the run without calling GameOver(). The save is reset to the level 1
             // defaults with 3 lives instead.
             _GoToGameOver(false);
@@ -662,7 +661,7 @@ class GameState : State, ITextReplaceMapper
         }
         if (_textReplaceMapper == null)
         {
-           _textReplaceMapper = Rennomex.GetInstance().gameObject.AddComponent<TextReplaceMapper>() as TextReplaceMapper;
+           _textReplaceMapper = Rennomex.GetInstance().gameObject.AddComponent<TextReplaceMapper>();
             _textReplaceMapper.LoadMappingFile("Cinema Events/text_map");    
         }
         else 
@@ -685,7 +684,7 @@ class GameState : State, ITextReplaceMapper
             string text = string.Empty;
             if (CinematicEvent.LoadEvent("Intro", out text))
             {
-                AudioManager.GetInstance().FadeIn(2, 1f);
+                AudioManager.GetInstance().FadeIn(AudioId.AMBIENCE, 1f);
                 _canPause = false;
                 CinemaState c = new CinemaState(this, null, "Intro", text, false, false);
                 _stateMachine.Push(c);
@@ -721,8 +720,7 @@ class GameState : State, ITextReplaceMapper
 
     private void _FindGameHUD()
     {
-        PlayerHUD hud = PlayerHUD.GetOrCreateHud();
-        _gameHUD = hud;
+        _gameHUD = PlayerHUD.GetOrCreateHud();
     }
 
     private void _FindExtraLives()
@@ -755,7 +753,7 @@ class GameState : State, ITextReplaceMapper
         List<Note> toRemove = new List<Note>(_notes);
         foreach (Note n in toRemove)
         {
-            if (Rennomex.GetInstance().MyGameData.HasCollectdNote(Application.loadedLevelName, n.type.ToString()))
+            if (Rennomex.GetInstance().MyGameData.HasCollectedNote(Application.loadedLevelName, n.type.ToString()))
             {
                 _notes.Remove(n);
                 GameObject.Destroy(n.gameObject);
@@ -784,14 +782,12 @@ class GameState : State, ITextReplaceMapper
 
     private void _FindSpawns()
     {
-        PlayerSpawn[] results = Misc.FindObjectsOfType<PlayerSpawn>().ToArray();
-        _spawns = new List<PlayerSpawn>(results);
+        _spawns = Misc.FindObjectsOfType<PlayerSpawn>();
     }
 
     private void _FindLights()
     {
-        Light[] results = Misc.FindObjectsOfType<Light>().ToArray();
-        _lights = new List<Light>(results);
+        _lights = Misc.FindObjectsOfType<Light>();
     }
 
     private PlayerSpawn _FindStartSpawn()
