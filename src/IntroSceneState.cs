@@ -62,7 +62,7 @@ public class IntroSceneState : State
                 })
         };
 
-        AudioManager.GetInstance().StopAudio(0);
+        AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
 
         //Start the Intro Cinematic if one exists:
         ScreenFade.FadeOut(null, 0f, 99);
@@ -135,7 +135,7 @@ public class IntroSceneState : State
         if(message == CinematicEvent.OnSkippedEntireEvent)
         {
             _skippedEntireEvent = true;
-            AudioManager.GetInstance().FadeOut(0, 1f, false);
+            AudioManager.GetInstance().FadeOut(AudioId.MUSIC, 1f, false);
         }
         else if (message == CinematicEvent.OnDone)
         {

@@ -29,8 +29,8 @@ public class Jukebox : MonoBehaviour, Engine.Messaging.IMessageReceiver {
   // Use this for initialization
   void Start () {
 
-		// Stops the audio at index 0 so the jukebox tracks don't play over it.
-		Engine.Utility.Singleton<Engine.Audio.AudioManager>.GetInstance( ).StopAudio( 0 );
+		// Stops the music so the jukebox tracks don't play over it.
+		Engine.Utility.Singleton<Engine.Audio.AudioManager>.GetInstance( ).StopAudio( Engine.Audio.AudioId.MUSIC );
 		
     _hasNote = new bool[] {
       Engine.Utility.Singleton<Rennomex>.GetInstance().MyGameData.HasCollectdNote(Rennomex.GlobalData.level1WhoCares, GameData.NOTE1),
@@ -95,7 +95,7 @@ public class Jukebox : MonoBehaviour, Engine.Messaging.IMessageReceiver {
     else if(((GetComponent<SelectionMenu>().CurrentSelection == 0) && 
         Engine.Utility.Singleton<Rennomex>.GetInstance().JumpButtonDown) ||
         (Engine.Utility.Singleton<Rennomex>.GetInstance().StartButtonDown)) {
-      Engine.Utility.Singleton<Engine.Audio.AudioManager>.GetInstance().StopAudio(0);
+      Engine.Utility.Singleton<Engine.Audio.AudioManager>.GetInstance().StopAudio(Engine.Audio.AudioId.MUSIC);
       Engine.Utility.Singleton<Engine.Audio.AudioManager>.GetInstance().PlayClip("activate");
       enabled = false;
     }

@@ -271,7 +271,7 @@ public class MainMenuState : State
     {
         _CloseTopMenu();
 
-        AudioManager.GetInstance().StopAudio(0);
+        AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
         AudioManager.GetInstance().PlayClip("gamestart_loop", true);
     }
 
@@ -307,7 +307,7 @@ public class MainMenuState : State
 			case 1:
 			case 2:
                 TimerManager.GetInstance().StartTimer(1f, this, OnOpenDelayedMainMenu, option);
-                AudioManager.GetInstance().StopAudio(0);
+                AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
                 // Disabling the menu during the delay stops a second selection from starting
                 // another timer.
                 _dialogStack.Peek().enabled = false;
@@ -344,7 +344,7 @@ public class MainMenuState : State
         if (optionSelected == "CONTINUE")
         {
             ScreenFade.FadeOut(_observer, OnContinue, null, 1f, 50);
-            AudioManager.GetInstance().StopAudio(0);
+            AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
         }
         else if (optionSelected == "NEW GAME")
         {
@@ -357,19 +357,19 @@ public class MainMenuState : State
             else
             {
                 ScreenFade.FadeOut(_observer, OnNewGame, null, 1f, 50);
-                AudioManager.GetInstance().StopAudio(0);
+                AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
             }
         }
         else if (optionSelected == "CHALLENGE")
         {
             ScreenFade.FadeOut(_observer, OnChallenge, null, 1f, 50);
-            AudioManager.GetInstance().StopAudio(0);
+            AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
         }
         else
         {
             //Must be back, go back to the Title menu
             TimerManager.GetInstance().StartTimer(1f, this, OnOpenTitleMenu);
-            AudioManager.GetInstance().StopAudio(0);
+            AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
         }
     }
     
@@ -378,7 +378,7 @@ public class MainMenuState : State
         switch (option)
         {
             case 0://yes
-                AudioManager.GetInstance().StopAudio(0);
+                AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
                 ScreenFade.FadeOut(_observer, OnNewGame, null, 1f, 50);
                 break;
             case 1://no
@@ -426,7 +426,7 @@ public class MainMenuState : State
                 else
                 {
                     _dialogStack.Peek().enabled = false;
-                    AudioManager.GetInstance().StopAudio(0);
+                    AudioManager.GetInstance().StopAudio(AudioId.MUSIC);
                     TimerManager.GetInstance().StartTimer(1f, this, OnOpenTitleMenu);
                 }
                 break;

@@ -19,8 +19,8 @@ public class Note : Consumable {
 		
 		base._OnConsume(colliderObject);
 		_ForwardToPlayer(colliderObject, OnConsumeNote, type);
-		// Channel 0 is muted for the length of the note clip, then restored by OnDone.
-		AudioManager.GetInstance().SetVolume(0, 0.0f);
+		// The music is muted for the length of the note clip, then restored by OnDone.
+		AudioManager.GetInstance().SetVolume(AudioId.MUSIC, 0.0f);
 		TimerManager.GetInstance().StartTimer(AudioManager.GetInstance().GetClip("music_note").length, this, OnDone);
 		// Marked consumed after the base call and forwarding.
 		_isConsumed = true;
@@ -31,7 +31,7 @@ public class Note : Consumable {
 		base.OnMessage (message, data);
 		
 		if (message == OnDone) {
-			AudioManager.GetInstance().SetVolume(0, 1.0f);
+			AudioManager.GetInstance().SetVolume(AudioId.MUSIC, 1.0f);
 		}
 	}
 	
