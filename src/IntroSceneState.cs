@@ -171,8 +171,8 @@ public class IntroSceneState : State
 
     private void _SetLightsFromSave()
     {
-        // The default of 1 means Hard shadows when nothing is saved.
-        int settings = 1;
+        // The MEDIUM default means Hard shadows when nothing is saved.
+        int settings = (int)GameData.ShadowSettings.MEDIUM;
         LightShadows lightSettings = LightShadows.Hard;
 
         if (SaveLoad.HasData(GameData.SHADOWS_KEY))
@@ -182,13 +182,13 @@ public class IntroSceneState : State
             // A saved value outside 0 to 2 leaves the Hard default in place.
             switch (settings)
             {
-                case 0:
+                case (int)GameData.ShadowSettings.OFF:
                     lightSettings = LightShadows.None;
                     break;
-                case 1:
+                case (int)GameData.ShadowSettings.MEDIUM:
                     lightSettings = LightShadows.Hard;
                     break;
-                case 2:
+                case (int)GameData.ShadowSettings.ON:
                     lightSettings = LightShadows.Soft;
                     break;
             }
@@ -196,9 +196,9 @@ public class IntroSceneState : State
 
         foreach (var light in _lights)
         {
-            // A saved -1 leaves every light's shadows untouched, and lights tagged
+            // A saved ALWAYS_ON leaves every light's shadows untouched, and lights tagged
             // IgnoreSettingShadow are always skipped.
-            if (settings != -1 && light.GetComponent<IgnoreSettingShadow>() == null)
+            if (settings != (int)GameData.ShadowSettings.ALWAYS_ON && light.GetComponent<IgnoreSettingShadow>() == null)
             {
                 light.shadows = lightSettings;
             }
