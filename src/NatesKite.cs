@@ -197,10 +197,10 @@ public class NatesKite : Enemy {
 				Vector3 midpoint = _GetRopeMidPoint();
 				ropeSprite.transform.parent.position = midpoint;
 			
-				// Angle of the rope in radians; 57.2957795 converts to degrees, and the 90 offset
+				// Angle of the rope in radians; Mathf.Rad2Deg converts to degrees, and the 90 offset
 				// turns the sprite's vertical axis onto the rope.
 				float z = Mathf.Atan2(_ropeEnd.transform.position.y - _ropeStart.transform.position.y, _ropeEnd.transform.position.x - _ropeStart.transform.position.x);
-				ropeSprite.transform.parent.rotation = Quaternion.Euler(0.0f, 0.0f, 90.0f + 57.2957795f * z);
+				ropeSprite.transform.parent.rotation = Quaternion.Euler(0.0f, 0.0f, 90.0f + Mathf.Rad2Deg * z);
 				
 				// The sprite is scaled to the anchor distance d, so its unscaled height is taken
 				// as one unit.
@@ -229,7 +229,7 @@ public class NatesKite : Enemy {
 				
 					float y = Mathf.Atan2(_ropeEnd.transform.position.z - _ropeStart.transform.position.z, _ropeEnd.transform.position.x - _ropeStart.transform.position.x);
 					float z = Mathf.Atan2(_ropeEnd.transform.position.y - _ropeStart.transform.position.y, _ropeEnd.transform.position.x - _ropeStart.transform.position.x);
-					ropeSprite.transform.parent.rotation = Quaternion.Euler(0.0f, -(57.2957795f * y), 90.0f + 57.2957795f * z);
+					ropeSprite.transform.parent.rotation = Quaternion.Euler(0.0f, -(Mathf.Rad2Deg * y), 90.0f + Mathf.Rad2Deg * z);
 					
 					ropeSprite.transform.localScale = new Vector3(0.05f, d, 1.0f);
 				}
