@@ -61,14 +61,14 @@ public class LoadByProximity : MonoBehaviour
 
 		// Child world positions are captured before this transform is moved, then restored, so
 		// children stay where they are while the parent re-centres on them.
-		Dictionary<Transform, Vector3> transformByPosition = new Dictionary<Transform, Vector3>();
-		foreach(Transform t in transform) { transformByPosition.Add(t, t.position); }
+		Dictionary<Transform, Vector3> positionByTransform = new Dictionary<Transform, Vector3>();
+		foreach(Transform t in transform) { positionByTransform.Add(t, t.position); }
 		Vector3 averagePosition = Vector3.zero;
-		foreach(KeyValuePair<Transform, Vector3> kvp in transformByPosition) { averagePosition += kvp.Value; }
-		averagePosition /= transformByPosition.Count;
+		foreach(KeyValuePair<Transform, Vector3> kvp in positionByTransform) { averagePosition += kvp.Value; }
+		averagePosition /= positionByTransform.Count;
 
 		float maxSqrMagnitude = 0;
-		foreach(KeyValuePair<Transform, Vector3> kvp in transformByPosition)
+		foreach(KeyValuePair<Transform, Vector3> kvp in positionByTransform)
 		{
 			float sqrMagnitude = (averagePosition - kvp.Value).sqrMagnitude;
 			if(sqrMagnitude > maxSqrMagnitude)
@@ -91,7 +91,7 @@ public class LoadByProximity : MonoBehaviour
 		}
 		transform.position = averagePosition;
 
-		foreach(KeyValuePair<Transform, Vector3> kvp in transformByPosition)
+		foreach(KeyValuePair<Transform, Vector3> kvp in positionByTransform)
 		{
 			kvp.Key.position = kvp.Value;
 		}
