@@ -31,8 +31,8 @@ public class NatesKiteLiftState : State
 		TweenRotation tRot = TweenRotation.Begin(_kite.gameObject, 3, Quaternion.identity );
 		tRot.quaternionLerp = true;
 		
-		var _nateZ = _kite.nate.transform.position.z;
-		TweenPositionAxis.Begin(_kite.gameObject, 4, _nateZ, TweenPositionAxis.Axis.Z, false );
+		var nateZ = _kite.nate.transform.position.z;
+		TweenPositionAxis.Begin(_kite.gameObject, 4, nateZ, TweenPositionAxis.Axis.Z, false );
 	}
 	
 	public override void Process ()

@@ -133,14 +133,14 @@ public class NatesKiteSwoopState : State
 		p.y = _kite.GroundOrigin.y + 1.0f;
 		
 		// The target x is held within half the linger distance either side of Nate.
-		var _maxLingerDistance2 = _kite.maxLingerDistance * 0.5f;
-		if( p.x < _nate.transform.position.x - _maxLingerDistance2 )
+		var halfLingerDistance = _kite.maxLingerDistance * 0.5f;
+		if( p.x < _nate.transform.position.x - halfLingerDistance )
 		{
-			p.x = _nate.transform.position.x - _maxLingerDistance2;
+			p.x = _nate.transform.position.x - halfLingerDistance;
 		}
-		else if( p.x > _nate.transform.position.x + _maxLingerDistance2 )
+		else if( p.x > _nate.transform.position.x + halfLingerDistance )
 		{
-			p.x = _nate.transform.position.x + _maxLingerDistance2;
+			p.x = _nate.transform.position.x + halfLingerDistance;
 		}
 		
 		var t = p - _start;
