@@ -79,11 +79,11 @@ public class MainMenuState : State
         }
         else if (_isDebugMenu)
         {
-            SelectionMenu debugMenu = _OpenMenu((int)Rennomex.CommonDialogs.DebugMenu);
+            _OpenMenu((int)Rennomex.CommonDialogs.DebugMenu);
         }
         else
         {
-            SelectionMenu mainMenu = _OpenMenu((int)Rennomex.CommonDialogs.MainMenu);
+            _OpenMenu((int)Rennomex.CommonDialogs.MainMenu);
 
             if (_playMusic)
             {
