@@ -32,7 +32,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         MessageSubscription.GetInstance().Dispatch(OnPaused, null);
         ScreenFade.StaticFade(.5f, ScreenFadeLayer.Pause);
         AudioManager.GetInstance().SetVolume(AudioId.ALL, .5f);
-        ((BlurEffect)Camera.main.GetComponent<BlurEffect>()).enabled = true;
+        Camera.main.GetComponent<BlurEffect>().enabled = true;
         AudioManager.GetInstance().PlayClip("pause");
     }
 
@@ -128,7 +128,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         _EnableObjects(true);
 
         if (Camera.main != null)
-            ((BlurEffect)Camera.main.GetComponent<BlurEffect>()).enabled = false;
+            Camera.main.GetComponent<BlurEffect>().enabled = false;
 
         // The input is restored through SimpleCharacterInput2, so the player's characterInput must
         // be of that type.

@@ -68,9 +68,9 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 		_ColorOption(0);
 		// Quality picks the last member of each enum, so a new higher level appended to an enum
 		// becomes the quality preset without changes here.
-		_SetAntiAlias((int)Enum.GetNames(typeof(SettingsMenu.AntiAlias)).Length - 1);
-		_SetAnisotropic((int)Enum.GetNames(typeof(SettingsMenu.Anisotropic)).Length - 1);
-		_SetShadows((int)Enum.GetNames(typeof(SettingsMenu.Shadows)).Length - 1);
+		_SetAntiAlias(Enum.GetNames(typeof(SettingsMenu.AntiAlias)).Length - 1);
+		_SetAnisotropic(Enum.GetNames(typeof(SettingsMenu.Anisotropic)).Length - 1);
+		_SetShadows(Enum.GetNames(typeof(SettingsMenu.Shadows)).Length - 1);
 	}
 
 	public void SetForPerformance()
@@ -199,7 +199,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 					num = _antiAliasSetting + (int)horizontal;
 					// Out-of-range steps keep the current value instead of wrapping, e.g. stepping
 					// right from AA8X stays at AA8X.
-					if (num < 0 || num >= (int)Enum.GetNames(typeof(SettingsMenu.AntiAlias)).Length)
+					if (num < 0 || num >= Enum.GetNames(typeof(SettingsMenu.AntiAlias)).Length)
 					{
 						num = _antiAliasSetting;
 					}
@@ -207,7 +207,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 					break;
 				case 1:
 					num = _anisotropicSetting + (int)horizontal;
-					if (num < 0 || num >= (int)Enum.GetNames(typeof(SettingsMenu.Anisotropic)).Length)
+					if (num < 0 || num >= Enum.GetNames(typeof(SettingsMenu.Anisotropic)).Length)
 					{
 						num = _anisotropicSetting;
 					}
@@ -215,7 +215,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 					break;
 				case 2:
 					num = _shadowsSetting + (int)horizontal;
-					if (num < 0 || num >= (int)Enum.GetNames(typeof(SettingsMenu.Shadows)).Length)
+					if (num < 0 || num >= Enum.GetNames(typeof(SettingsMenu.Shadows)).Length)
 					{
 						num = _shadowsSetting;
 					}
