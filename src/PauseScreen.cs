@@ -208,8 +208,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         {
             for (int i = 0; i < ropes.Length; ++i)
             {
-                UltimateRope rope = ropes[i];
-                _ropes.Add(rope);
+                _ropes.Add(ropes[i]);
                 
             }
         }

@@ -1493,6 +1493,6 @@ public class Player : Actor
 		// faces.
 		Vector3 point = transform.TransformPoint(Vector3.up * 0.3f + Vector3.right * 1f * facing);
 
-		RaygunRay ray = RaygunRay.ShootRay(point, facing);
+		RaygunRay.ShootRay(point, facing);
 	}
 }

@@ -452,14 +452,12 @@ public class PlayerHUD : MonoBehaviour, IMessageReceiver
                         child.gameObject.SetActive(false);
                     }
                 }
-                string text = _CountNumNotesCollected().ToString() + " / 2 MUSIC NOTES COLLECTED";
-                numCollectedNotesText.text = text;
+                numCollectedNotesText.text = _CountNumNotesCollected().ToString() + " / 2 MUSIC NOTES COLLECTED";
                 // The collected count is read back from the on-screen amount label.
                 _ppCollected = _CountNumPPCollected();
                 _currentPPCounter = 0f;
                 int totalPoints = Singleton<Rennomex>.GetInstance().TotalNumberPlanetPointsInScene();
-                text = "00 / " + totalPoints.ToString() + " PLANET POINTS COLLECTED";
-                numCollectedPPText.text = text;
+                numCollectedPPText.text = "00 / " + totalPoints.ToString() + " PLANET POINTS COLLECTED";
                 numCollectedPPPointsText.text = "00";
                 // A running challenge timer means this run was a challenge, so finishing it saves
                 // the unlock flag.

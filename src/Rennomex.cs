@@ -168,8 +168,7 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 		// Scenes whose name contains "ockup" run without a GameState on the stack, so the player
 		// is searched for in the scene.
 		if(Application.loadedLevelName.Contains("ockup")) {
-			Player p = FindObjectOfType(typeof(Player)) as Player;
-			return p;
+			return FindObjectOfType(typeof(Player)) as Player;
 		}
 		if(state != null) {
 			GameState gameState = state as GameState;
@@ -606,7 +605,6 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 		abobj.transform.localPosition = new Vector3(joypadRect.x, joypadRect.y, 0.0f);
 		abobj.transform.localScale = new Vector3(joypadRect.width, joypadRect.width, 1.0f);
 
-		UISprite absprite = abobj.GetComponent<UISprite>();
 		TouchButton jabutton = abobj.GetComponent<TouchButton>();
 
 		// start button
@@ -630,7 +628,6 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 		sbobj.transform.localPosition = new Vector3(joypadRect.x, joypadRect.y, 0.0f);
 		sbobj.transform.localScale = new Vector3(joypadRect.width, joypadRect.width, 1.0f);
 		
-		UISprite startsprite = sbobj.GetComponent<UISprite>();
 		TouchButton jstartbutton = sbobj.GetComponent<TouchButton>();
 
 		// Index order matters. The Jump getters read buttons[0], the Start getters read
@@ -727,8 +724,7 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 		// If no enum name matches the saved string, _deviceType keeps the value set in Awake.
 		foreach(DeviceType type in System.Enum.GetValues(typeof(DeviceType))) {
 			if(type.ToString() == savedType) {
-				DeviceType dType = type;
-				_deviceType = dType;
+				_deviceType = type;
 				break;
 			}
 		}

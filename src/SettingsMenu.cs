@@ -294,8 +294,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 
 	private void _StopAllPulsing()
 	{
-		Transform[] array = optionArrows;
-		foreach (Transform transform in array)
+		foreach (Transform transform in optionArrows)
 		{
 			transform.FindChild("left").localScale = Vector3.one;
 			transform.FindChild("right").localScale = Vector3.one;

@@ -29,10 +29,8 @@ public class SoundMenu : MonoBehaviour
 		// Both pairs of arrows are scaled from the music-left arrow's size, so all arrows should
 		// share one size.
 		_originalArrowSize = musicLeft.transform.localScale;
-		float typeMasterVolume = Singleton<AudioManager>.GetInstance().GetTypeMasterVolume(0);
-		sliderMusic.value = typeMasterVolume;
-		typeMasterVolume = Singleton<AudioManager>.GetInstance().GetTypeMasterVolume(1);
-		sliderSFX.value = typeMasterVolume;
+		sliderMusic.value = Singleton<AudioManager>.GetInstance().GetTypeMasterVolume(0);
+		sliderSFX.value = Singleton<AudioManager>.GetInstance().GetTypeMasterVolume(1);
 	}
 
 	private void Update()
