@@ -766,7 +766,7 @@ public class PlayerHUD : MonoBehaviour, IMessageReceiver
                 Singleton<MessageSubscription>.GetInstance().Dispatch(GameState.OnCanPause, false);
                 break;
             case 2:
-                Singleton<AudioManager>.GetInstance().FadeOut(0, 1f, true);
+                Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1f, true);
                 if (_currentDialog != null)
                 {
                     _currentDialog.Close();

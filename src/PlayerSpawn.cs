@@ -37,7 +37,7 @@ public class PlayerSpawn : MonoBehaviour
         // is left alone so it does not restart.
         if (musicKey != string.Empty)
         {
-            List<AudioController> playing = Singleton<AudioManager>.GetInstance().GetPlayingAudio(0);
+            List<AudioController> playing = Singleton<AudioManager>.GetInstance().GetPlayingAudio(AudioId.MUSIC);
             bool alreadyPlaying = false;
             foreach (AudioController controller in playing)
             {
@@ -48,13 +48,13 @@ public class PlayerSpawn : MonoBehaviour
             }
             if (!alreadyPlaying)
             {
-                Singleton<AudioManager>.GetInstance().StopAudio(0);
+                Singleton<AudioManager>.GetInstance().StopAudio(AudioId.MUSIC);
                 Singleton<AudioManager>.GetInstance().PlayClip(musicKey, true);
             }
         }
         else
         {
-            Singleton<AudioManager>.GetInstance().FadeOut(0, 1f, true);
+            Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1f, true);
         }
     }
 

@@ -208,7 +208,7 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 		} else if(message == MainMenuState.OnBackOutOfMainMenu) {
 			_stateMachine.Pop();
 			ScreenFade.FadeOut(this, OnCloseOutGame, null, 1.0f, 99);
-			Singleton<AudioManager>.GetInstance().FadeOut(0, 1.0f, false);
+			Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1.0f, false);
 		} else if(message == GameState.OnGameExit) {
 			_stateMachine.Pop(); // gamestate
 			_SetDPad4Dir();
@@ -702,11 +702,11 @@ public class Rennomex : Engine.GameManager<Rennomex> {
 		// effects key is read only when the music key exists.
 		if(SaveLoad.HasData(GameData.AUDIO_MUSIC_KEY)) {
 			SaveLoad.Load(GameData.AUDIO_MUSIC_KEY, out savedVolume);
-			Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(0, savedVolume);
-			Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(2, savedVolume);
+			Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(AudioId.MUSIC, savedVolume);
+			Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(AudioId.AMBIENCE, savedVolume);
 
 			SaveLoad.Load(GameData.AUDIO_SFX_KEY, out savedVolume);
-			Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(1, savedVolume);
+			Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(AudioId.EFFECTS, savedVolume);
 		}
 
 		if(!SaveLoad.HasData(GameData.DEVICE_TYPE)) {

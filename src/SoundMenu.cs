@@ -29,8 +29,8 @@ public class SoundMenu : MonoBehaviour
 		// Both pairs of arrows are scaled from the music-left arrow's size, so all arrows should
 		// share one size.
 		_originalArrowSize = musicLeft.transform.localScale;
-		sliderMusic.value = Singleton<AudioManager>.GetInstance().GetTypeMasterVolume(0);
-		sliderSFX.value = Singleton<AudioManager>.GetInstance().GetTypeMasterVolume(1);
+		sliderMusic.value = Singleton<AudioManager>.GetInstance().GetTypeMasterVolume(AudioId.MUSIC);
+		sliderSFX.value = Singleton<AudioManager>.GetInstance().GetTypeMasterVolume(AudioId.EFFECTS);
 	}
 
 	private void Update()
@@ -82,16 +82,16 @@ public class SoundMenu : MonoBehaviour
 
 	public void AdjustMusic()
 	{
-		Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(0, sliderMusic.value);
+		Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(AudioId.MUSIC, sliderMusic.value);
 		// Music volume also sets volume type 2, so the music slider controls both types.
-		Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(2, sliderMusic.value);
+		Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(AudioId.AMBIENCE, sliderMusic.value);
 		sliderMusic.foregroundWidget.GetComponent<UISprite>().fillAmount = sliderMusic.value;
 		SaveLoad.Save(GameData.AUDIO_MUSIC_KEY, sliderMusic.value);
 	}
 
 	public void AdjustSFX()
 	{
-		Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(1, sliderSFX.value);
+		Singleton<AudioManager>.GetInstance().SetTypeMasterVolume(AudioId.EFFECTS, sliderSFX.value);
 		sliderSFX.foregroundWidget.GetComponent<UISprite>().fillAmount = sliderSFX.value;
 		SaveLoad.Save(GameData.AUDIO_SFX_KEY, sliderSFX.value);
 	}

@@ -56,8 +56,8 @@ public class WizardState : Engine.StateMachine.State
         }
         ScreenFade.FadeOut(this, 1f, 99);
         // Requires at least one clip playing on channel 0, or the index throws.
-        _prevMusic = Singleton<AudioManager>.GetInstance().GetPlayingAudio(0)[0].name;
-        Singleton<AudioManager>.GetInstance().FadeOut(0, 1f, false);
+        _prevMusic = Singleton<AudioManager>.GetInstance().GetPlayingAudio(AudioId.MUSIC)[0].name;
+        Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1f, false);
         _player = Singleton<Rennomex>.GetInstance().GetPlayer();
         Singleton<Rennomex>.GetInstance().MyGameData.VisitedWizard();
     }
@@ -168,7 +168,7 @@ public class WizardState : Engine.StateMachine.State
         }
         else if (message == CinematicEvent.OnDone)
         {
-            Singleton<AudioManager>.GetInstance().FadeOut(0, 1f, false);
+            Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1f, false);
             // Drops any pending event timer so it cannot prompt the cinema after it is done.
             if (_timer != null)
             {
@@ -199,7 +199,7 @@ public class WizardState : Engine.StateMachine.State
         else if (message == OnWizardMusicFadeOutDone)
         {
             Singleton<AudioManager>.GetInstance().StopAudio("wizard_talking_music");
-            Singleton<AudioManager>.GetInstance().FadeIn(0, 1f);
+            Singleton<AudioManager>.GetInstance().FadeIn(AudioId.MUSIC, 1f);
             _observer.OnMessage(OnDone, null);
         }
         else if (message == OnNextEvent)
