@@ -561,7 +561,7 @@ public class Player : Actor
 	{
 		base.OnMessage(key, data);
 
-		if(key == "OnJump")
+		if(key == JumpPath.OnJump)
 		{
 			_OnJumpAnim();
 		}

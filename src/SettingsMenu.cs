@@ -114,7 +114,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 				EnableCustomMenu(false);
 			}
 		}
-		else if (message == "SettingsMenu.OnPulseDone")
+		else if (message == OnPulseDone)
 		{
 			(data as TweenScale).transform.localScale = Vector3.one;
 			// Called once a pulse timer expires; the scale is reset first so the arrow does not
@@ -172,7 +172,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 			_scaleTimers[key] = timer;
 			if (timer <= 0f)
 			{
-				OnMessage("SettingsMenu.OnPulseDone", key);
+				OnMessage(OnPulseDone, key);
 				_scaleTimers.Remove(key);
 			}
 		}
