@@ -125,9 +125,9 @@ public class Player : Actor
 	private RaycastCharacterController _raycastController;
 
 	/// <summary>
-	/// The character controller.
+	/// The character input.
 	/// </summary>
-	private RaycastCharacterInput _characterController;
+	private RaycastCharacterInput _characterInput;
 
 	/// <summary>
 	/// The _health.
@@ -267,7 +267,7 @@ public class Player : Actor
 
 		_notes = new List<Note.NoteType>();
 		_raycastController = GetComponent<RaycastCharacterController>();
-		_characterController = GetComponent<RaycastCharacterInput>();
+		_characterInput = GetComponent<RaycastCharacterInput>();
 	}
 
 	/// <summary>
@@ -591,9 +591,9 @@ public class Player : Actor
 			// then only re-enabled once the jump button is released.
 			if(key == JumpPath.OnLanded)
 			{
-				(_characterController as SimpleCharacterInput2).EnableInput = true;
+				(_characterInput as SimpleCharacterInput2).EnableInput = true;
 				_raycastController.enabled = true;
-				_characterController.CancelJump();
+				_characterInput.CancelJump();
 				_raycastController.CancelJump();
 				
 				SafeEnableJump();
@@ -721,8 +721,8 @@ public class Player : Actor
 		else if(key == Conveyor.OnActivate)
 		{
 			_numConveyors++;
-			(_characterController as SimpleCharacterInput2).SetInput(Vector2.zero);
-			(_characterController as SimpleCharacterInput2).EnableInput = false;
+			(_characterInput as SimpleCharacterInput2).SetInput(Vector2.zero);
+			(_characterInput as SimpleCharacterInput2).EnableInput = false;
 			_sprAnim.enabled = false;
 
 			// Only the first overlapping conveyor restarts the drowning cycle; a second one raises
@@ -743,7 +743,7 @@ public class Player : Actor
 
 			if (_numConveyors <= 0)
 			{
-				(_characterController as SimpleCharacterInput2).EnableInput = true;	
+				(_characterInput as SimpleCharacterInput2).EnableInput = true;	
 
 				Conveyor convey = data as Conveyor;
 				if (convey != null && convey.endNode != null)
@@ -798,7 +798,7 @@ public class Player : Actor
 			}
 			else
 			{
-				_characterController.enabled = true;
+				_characterInput.enabled = true;
 			}
 		}
 		else if(key == OnDoneAttacking || key == OnDoneShooting)
@@ -810,7 +810,7 @@ public class Player : Actor
 			
 			if (_raycastController.IsGrounded())
 			{
-				if (_characterController.x == 0)
+				if (_characterInput.x == 0)
 				{
 					_OnIdleAnim();
 				}
@@ -910,7 +910,7 @@ public class Player : Actor
 		_health.AddHealth(3);
 		MessageSubscription.GetInstance().Dispatch(Health.OnHealthChanged, _health.health);
 		
-		(_characterController as SimpleCharacterInput2).EnableInput = true;
+		(_characterInput as SimpleCharacterInput2).EnableInput = true;
 		_raycastController.enabled = true;
 		_sprAnim.enabled = true;
 		_OnIdleAnim();
@@ -922,7 +922,7 @@ public class Player : Actor
 	/// <param name="flag">If set to <c>true</c>.</param>
 	public void EnableInput(bool flag = true)
 	{
-		(_characterController as SimpleCharacterInput2).EnableInput = flag;
+		(_characterInput as SimpleCharacterInput2).EnableInput = flag;
 	}
 
 	/// <summary>
@@ -930,7 +930,7 @@ public class Player : Actor
 	/// </summary>
 	public void StopMoving()
 	{
-		(_characterController as SimpleCharacterInput2).SetInput(Vector2.zero);
+		(_characterInput as SimpleCharacterInput2).SetInput(Vector2.zero);
 	}
 
 	/// <summary>
@@ -953,7 +953,7 @@ public class Player : Actor
 			_OnJumpAnim();
 		}
 		
-		(_characterController as SimpleCharacterInput2).SetInput(Vector2.zero);
+		(_characterInput as SimpleCharacterInput2).SetInput(Vector2.zero);
 		_raycastController.Velocity = Vector2.zero;
 
 		// Velocity, input and last position are reset after teleporting, so the controller does
@@ -1013,15 +1013,15 @@ public class Player : Actor
 	/// </summary>
 	private void OnEnable()
 	{
-		if (_characterController != null)
+		if (_characterInput != null)
 		{
-			if (_characterController as SimpleCharacterInput2 != null)
+			if (_characterInput as SimpleCharacterInput2 != null)
 			{
-				(_characterController as SimpleCharacterInput2).SetInput(Vector2.zero);
+				(_characterInput as SimpleCharacterInput2).SetInput(Vector2.zero);
 			}
-			else if (_characterController as BaseRaycastController != null)
+			else if (_characterInput as BaseRaycastController != null)
 			{
-				(_characterController as BaseRaycastController).SetInput(Vector2.zero);
+				(_characterInput as BaseRaycastController).SetInput(Vector2.zero);
 			}
 			_raycastController.Velocity = Vector2.zero;
 		}
@@ -1131,7 +1131,7 @@ public class Player : Actor
 				if((v > 0.5f && _standingJumpPad.endNodeUp != null) || 
 				   (v < -0.5f && _standingJumpPad.endNodeDown != null))
 				{
-					(_characterController as SimpleCharacterInput2).EnableInput = false;
+					(_characterInput as SimpleCharacterInput2).EnableInput = false;
 					_raycastController.enabled = false;
 					
 					_standingJumpPad.Launch(v > 0 ? JumpPad.JumpDirection.Up : JumpPad.JumpDirection.Down, this, transform);
@@ -1145,7 +1145,7 @@ public class Player : Actor
 	/// </summary>
 	private void _CheckIfStoppedTryingToClimb()
 	{
-		if (_characterController != null && _characterController.y == 0)
+		if (_characterInput != null && _characterInput.y == 0)
 		{
 			_raycastController.climbing.allowClimbing = true;
 		}
@@ -1227,17 +1227,17 @@ public class Player : Actor
 				_sprAnim.framesPerSecond *= 2.5f;
 
 				_isOnSlope = true;
-				(_characterController as SimpleCharacterInput2).EnableInput = false;
+				(_characterInput as SimpleCharacterInput2).EnableInput = false;
 				
 				// A z angle between 0 and 180 pushes the player left, any other angle pushes
 				// right, and the input is locked while on the slope.
 				if(euler.z > 0f && euler.z < 180f)
 				{
-					(_characterController as SimpleCharacterInput2).SetInput(-Vector2.right);
+					(_characterInput as SimpleCharacterInput2).SetInput(-Vector2.right);
 				}
 				else
 				{
-					(_characterController as SimpleCharacterInput2).SetInput(Vector2.right);
+					(_characterInput as SimpleCharacterInput2).SetInput(Vector2.right);
 				}
 			}
 		}
@@ -1267,7 +1267,7 @@ public class Player : Actor
 	/// </summary>
 	private void _CheckChatWithNPC()
 	{
-		if (_characterController.enabled && _chattableActors.Count > 0 && !_isTalkingWithNPC)
+		if (_characterInput.enabled && _chattableActors.Count > 0 && !_isTalkingWithNPC)
 		{
 			// Chat shares the jump button. The closest actor is chosen, and the player walks to
 			// its nearest chat point after a 0.5 second delay.
@@ -1293,7 +1293,7 @@ public class Player : Actor
 						}
 					}
 					nav.actor = this;
-					nav.input = _characterController as SimpleCharacterInput2;
+					nav.input = _characterInput as SimpleCharacterInput2;
 					nav.characterController = _raycastController;
 					nav.delay = 0.5f;
 				}
@@ -1345,7 +1345,7 @@ public class Player : Actor
 	/// </summary>
 	private void _EnableInput()
 	{
-		(_characterController as SimpleCharacterInput2).EnableInput = true;
+		(_characterInput as SimpleCharacterInput2).EnableInput = true;
 	}
 
 	/// <summary>
@@ -1425,8 +1425,8 @@ public class Player : Actor
 			// and UI updates are all sent here.
 			_health.health = 0;
 			
-			(_characterController as SimpleCharacterInput2).SetInput(Vector2.zero);
-			(_characterController as SimpleCharacterInput2).EnableInput = false;
+			(_characterInput as SimpleCharacterInput2).SetInput(Vector2.zero);
+			(_characterInput as SimpleCharacterInput2).EnableInput = false;
 			
 			AudioManager.GetInstance().PlayClip("died");
 			
@@ -1442,9 +1442,9 @@ public class Player : Actor
 	/// </summary>
 	private void _Death()
 	{
-		(_characterController as SimpleCharacterInput2).SetInput(Vector2.zero);
-		(_characterController as SimpleCharacterInput2).EnableInput = false;
-		(_characterController as SimpleCharacterInput2).CancelJump();
+		(_characterInput as SimpleCharacterInput2).SetInput(Vector2.zero);
+		(_characterInput as SimpleCharacterInput2).EnableInput = false;
+		(_characterInput as SimpleCharacterInput2).CancelJump();
 		_raycastController.CancelJump();
 		_sprAnim.enabled = false;
 		_sprite.spriteName = "player_a1_dead";
