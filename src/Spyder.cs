@@ -30,7 +30,7 @@ public class Spyder : Enemy
     private bool _isHiding;
     private GameObject _web;
     private UISprite _sprite;
-    private UISpriteAnimation _sprAim;
+    private UISpriteAnimation _sprAnim;
     private BaseRaycastController _controller;
     private RaycastCharacterController _rayController;
     private AlwaysFacePlayerViaXPosition _facePlayer;
@@ -46,7 +46,7 @@ public class Spyder : Enemy
         _web = _FindWeb();
         _webOrigin = _web.transform.position;
         _sprite = GetComponentInChildren<UISprite>();
-        _sprAim = GetComponentInChildren<UISpriteAnimation>();
+        _sprAnim = GetComponentInChildren<UISpriteAnimation>();
         _stateMachine = new StateMachine();
         _controller = GetComponent<BaseRaycastController>();
         _rayController = GetComponent<RaycastCharacterController>();
@@ -240,7 +240,7 @@ public class Spyder : Enemy
             // Idle hangs upside down, turned 180 degrees on z.
             rotation.eulerAngles = new Vector3(0.0f, 0.0f, 180.0f);
             _spyder.transform.localRotation = rotation;
-            _spyder._sprAim.enabled = false;
+            _spyder._sprAnim.enabled = false;
             _spyder._sprite.spriteName = "spyder_anim_1";
             _spyder._sprite.MakePixelPerfect();
             if (_spyder._facePlayer != null)
@@ -291,7 +291,7 @@ public class Spyder : Enemy
             TweenPosition.Begin(_spyder.gameObject, time, toPos);
             _spyder._sprite.spriteName = "spyder_anim_0";
             _spyder._sprite.MakePixelPerfect();
-            _spyder._sprAim.enabled = false;
+            _spyder._sprAnim.enabled = false;
             if (_timer != null)
             {
                 _timer.Cancel();
@@ -331,8 +331,8 @@ public class Spyder : Enemy
         {
             base.Enter();
             _spyder.transform.localRotation = Quaternion.identity;
-            _spyder._sprAim.enabled = true;
-            _spyder._sprAim.framesPerSecond = 4.0f;
+            _spyder._sprAnim.enabled = true;
+            _spyder._sprAnim.framesPerSecond = 4.0f;
             // At the default 0.5 speed a 5 unit climb takes 10 s.
             float time = _spyder.dropDistance / _spyder.climbSpeed;
             Vector3 toPos = _spyder.transform.localPosition + Vector3.up * _spyder.dropDistance;
@@ -484,8 +484,8 @@ public class Spyder : Enemy
                 _spyder._controller.SetInput(_lastDirection * -1.0f);
             }
             _UISprite.flip = _spyder._controller.x > 0.0f ? UIBasicSprite.Flip.Horizontally : UIBasicSprite.Flip.Nothing;
-            _spyder._sprAim.enabled = true;
-            _spyder._sprAim.framesPerSecond = 10.0f;
+            _spyder._sprAnim.enabled = true;
+            _spyder._sprAnim.framesPerSecond = 10.0f;
         }
 
         private void _HitWall()
@@ -499,7 +499,7 @@ public class Spyder : Enemy
             // Stores the blocked direction so the next chase reverses it after the wait.
             _lastDirection = Vector2.right * _spyder._controller.x;
             _spyder._controller.SetInput(Vector2.zero);
-            _spyder._sprAim.enabled = false;
+            _spyder._sprAnim.enabled = false;
             _spyder._sprite.spriteName = "spyder_anim_0";
             _spyder._sprite.MakePixelPerfect();
             _timer = TimerManager.GetInstance().StartTimer(_spyder.waitTimeBeforeChase, this, OnChase);
