@@ -19,7 +19,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
     List<UltimateRope> _ropes;
     List<Rigidbody> _bodies;
     bool _isQuitingGame = false;
-    Vector3 _prevVelocity = Vector3.zero;
+    Vector3 _prevInput = Vector3.zero;
     public static string OnPaused = "Pause.OnPause";
     public static string OnUnpaused = "Pause.OnUnpause";
 
@@ -116,7 +116,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
 
         // The player's input is stored here and handed back in OnDestroy so movement resumes as it
         // was.
-        _prevVelocity = new Vector2(player.characterInput.x, player.characterInput.y);
+        _prevInput = new Vector2(player.characterInput.x, player.characterInput.y);
        
         _EnableObjects(false);
 
@@ -139,7 +139,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
             RaycastCharacterController rayPlayer = player.GetComponent<RaycastCharacterController>();
 
             SimpleCharacterInput2 simpleInput = rayPlayer.characterInput as SimpleCharacterInput2;
-            simpleInput.SetInput(_prevVelocity);
+            simpleInput.SetInput(_prevInput);
         }
     }
 
