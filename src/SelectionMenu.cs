@@ -65,7 +65,7 @@ public class SelectionMenu : DialogBase {
 				// Up on the stick (v > 0) gives dir -1, which moves toward a lower index, the top
 				// of the list.
 				int dir = -(int)(v / Mathf.Abs(v));
-				int currediff = _currSelection;
+				int startSelection = _currSelection;
 				bool wasWrapped = false;
 				
 				// this do while loop will stop when we have selected a valid item (non-blank strings)
@@ -75,7 +75,7 @@ public class SelectionMenu : DialogBase {
 					// ends instead of looping forever.
 					if(++numchecks > labelList.Count) {
 						Debug.LogError("SelectionMenu: Safe exit while searching for non-empty text.");
-						_currSelection = currediff;
+						_currSelection = startSelection;
 						break;
 					}
 					
@@ -91,7 +91,7 @@ public class SelectionMenu : DialogBase {
 						_currSelection = Mathf.Clamp(_currSelection + dir, 0, anchorPoints.Count - 1);
 					}
 
-					if(canLoopSelection && _currSelection < currediff) { wasWrapped = true; }
+					if(canLoopSelection && _currSelection < startSelection) { wasWrapped = true; }
 				}
 				while(labelList[_currSelection] == null || labelList[_currSelection].text == string.Empty);
 

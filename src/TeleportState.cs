@@ -49,11 +49,11 @@ public class TeleportState : Engine.StateMachine.State
         _player.isGod = true;
         if (_distanceToWalk > 0f)
         {
-            RaycastCharacterController player = _player.GetComponent<RaycastCharacterController>();
-            player.Velocity = _directionToWalk.normalized * 0.5f;
+            RaycastCharacterController controller = _player.GetComponent<RaycastCharacterController>();
+            controller.Velocity = _directionToWalk.normalized * 0.5f;
             // Walk-in time is distance over half the run speed, e.g. distance 3 and runSpeed 6
             // give a 1 second walk before the fade.
-            Singleton<TimerManager>.GetInstance().StartTimer(_distanceToWalk / (0.5f * player.movement.runSpeed), this, OnFadeOut);
+            Singleton<TimerManager>.GetInstance().StartTimer(_distanceToWalk / (0.5f * controller.movement.runSpeed), this, OnFadeOut);
         }
         else
         {
@@ -118,9 +118,9 @@ public class TeleportState : Engine.StateMachine.State
         // timer ends.
         if (_destination.cinemaKey == string.Empty)
         {
-            RaycastCharacterController player = _player.GetComponent<RaycastCharacterController>();
-            player.Velocity = _destination.directionToWalk.normalized * 0.5f;
-            Singleton<TimerManager>.GetInstance().StartTimer(_destination.distanceToWalk / (0.5f * player.movement.runSpeed), this, OnDone);
+            RaycastCharacterController controller = _player.GetComponent<RaycastCharacterController>();
+            controller.Velocity = _destination.directionToWalk.normalized * 0.5f;
+            Singleton<TimerManager>.GetInstance().StartTimer(_destination.distanceToWalk / (0.5f * controller.movement.runSpeed), this, OnDone);
         }
         _FadeIn();
     }

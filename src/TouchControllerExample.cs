@@ -43,9 +43,9 @@ public class TouchControllerExample : MonoBehaviour
 		
 		if( buttons != null )
 		{
-			foreach(TouchButton touchJoy in buttons)
+			foreach(TouchButton touchButton in buttons)
 			{
-				touchJoy.enabled = flag;
+				touchButton.enabled = flag;
 			}
 		}
 	}
