@@ -26,11 +26,11 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 
 	private SelectionMenu _menu;
 
-	private SettingsMenu.AntiAlias antiAliasValue;
+	private AntiAlias antiAliasValue;
 
-	private SettingsMenu.Anisotropic anisotropicValue;
+	private Anisotropic anisotropicValue;
 
-	private SettingsMenu.Shadows shadowValue;
+	private Shadows shadowValue;
 
 	private bool _isInCustomMenu;
 
@@ -68,9 +68,9 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 		_ColorOption(0);
 		// Quality picks the last member of each enum, so a new higher level appended to an enum
 		// becomes the quality preset without changes here.
-		_SetAntiAlias(Enum.GetNames(typeof(SettingsMenu.AntiAlias)).Length - 1);
-		_SetAnisotropic(Enum.GetNames(typeof(SettingsMenu.Anisotropic)).Length - 1);
-		_SetShadows(Enum.GetNames(typeof(SettingsMenu.Shadows)).Length - 1);
+		_SetAntiAlias(Enum.GetNames(typeof(AntiAlias)).Length - 1);
+		_SetAnisotropic(Enum.GetNames(typeof(Anisotropic)).Length - 1);
+		_SetShadows(Enum.GetNames(typeof(Shadows)).Length - 1);
 	}
 
 	public void SetForPerformance()
@@ -89,7 +89,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 		}
 		// The custom submenu and the main dialog take input in turn, so enabling one disables the
 		// other.
-		base.GetComponent<DialogBase>().enabled = !flag;
+		GetComponent<DialogBase>().enabled = !flag;
 		customMenu.enabled = flag;
 		_isInCustomMenu = flag;
 		if (_isInCustomMenu)
@@ -98,7 +98,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 		}
 		else
 		{
-			base.GetComponent<SelectionMenu>().HighlightOption(base.GetComponent<SelectionMenu>().CurrentSelection);
+			GetComponent<SelectionMenu>().HighlightOption(GetComponent<SelectionMenu>().CurrentSelection);
 		}
 	}
 
@@ -129,11 +129,11 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 
 	private void Start()
 	{
-		_menu = base.GetComponent<SelectionMenu>();
+		_menu = GetComponent<SelectionMenu>();
 		customMenu.Observer = this;
 		// Highlighting option 0 before EnableCustomMenu(false) gives it a valid CurrentSelection
 		// to re-highlight.
-		base.GetComponent<SelectionMenu>().HighlightOption(0);
+		GetComponent<SelectionMenu>().HighlightOption(0);
 		EnableCustomMenu(false);
 		int data;
 		// Each saved value is applied only if present, so a first run keeps the scene's defaults;
@@ -199,7 +199,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 					num = _antiAliasSetting + (int)horizontal;
 					// Out-of-range steps keep the current value instead of wrapping, e.g. stepping
 					// right from AA8X stays at AA8X.
-					if (num < 0 || num >= Enum.GetNames(typeof(SettingsMenu.AntiAlias)).Length)
+					if (num < 0 || num >= Enum.GetNames(typeof(AntiAlias)).Length)
 					{
 						num = _antiAliasSetting;
 					}
@@ -207,7 +207,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 					break;
 				case 1:
 					num = _anisotropicSetting + (int)horizontal;
-					if (num < 0 || num >= Enum.GetNames(typeof(SettingsMenu.Anisotropic)).Length)
+					if (num < 0 || num >= Enum.GetNames(typeof(Anisotropic)).Length)
 					{
 						num = _anisotropicSetting;
 					}
@@ -215,7 +215,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 					break;
 				case 2:
 					num = _shadowsSetting + (int)horizontal;
-					if (num < 0 || num >= Enum.GetNames(typeof(SettingsMenu.Shadows)).Length)
+					if (num < 0 || num >= Enum.GetNames(typeof(Shadows)).Length)
 					{
 						num = _shadowsSetting;
 					}
@@ -230,8 +230,8 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 	{
 		_antiAliasSetting = option;
 		// Drops the two-letter prefix of the enum name, so AA4X shows as "4X" and AAOFF as "OFF".
-		optionValues[0].text = ((SettingsMenu.AntiAlias)_antiAliasSetting).ToString().Substring(2);
-		if (!Engine.Utility.Misc.IsMobile)
+		optionValues[0].text = ((AntiAlias)_antiAliasSetting).ToString().Substring(2);
+		if (!Misc.IsMobile)
 		{
 			// Index maps to sample count by doubling: 0, 2, 4, 6, 8.
 			QualitySettings.antiAliasing = _antiAliasSetting * 2;
@@ -242,7 +242,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 	private void _SetAnisotropic(int option)
 	{
 		_anisotropicSetting = option;
-		optionValues[1].text = ((SettingsMenu.Anisotropic)_anisotropicSetting).ToString();
+		optionValues[1].text = ((Anisotropic)_anisotropicSetting).ToString();
 		switch (_anisotropicSetting)
 		{
 		case 0:
@@ -258,11 +258,11 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 	private void _SetShadows(int option)
 	{
 		_shadowsSetting = option;
-		optionValues[2].text = ((SettingsMenu.Shadows)_shadowsSetting).ToString();
+		optionValues[2].text = ((Shadows)_shadowsSetting).ToString();
 		SaveLoad.Save(GameData.SHADOWS_KEY, _shadowsSetting);
 		// Shadows are not applied here; listeners of OnSetShadows read the saved value and act on
 		// it.
-		Singleton<MessageSubscription>.GetInstance().Dispatch(SettingsMenu.OnSetShadows, null);
+		Singleton<MessageSubscription>.GetInstance().Dispatch(OnSetShadows, null);
 	}
 
 	private void _PulseArrow(int arrowIndex, float direction)
@@ -306,7 +306,7 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 
 	private void _ColorOption(int option)
 	{
-		SelectionMenu component = base.GetComponent<SelectionMenu>();
+		SelectionMenu component = GetComponent<SelectionMenu>();
 		foreach (UILabel label in component.labelList)
 		{
 			label.color = Color.white;
