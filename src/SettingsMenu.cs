@@ -267,24 +267,24 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 
 	private void _PulseArrow(int arrowIndex, float direction)
 	{
-		UISprite component = null;
+		UISprite arrow = null;
 		if (direction > 0f)
 		{
-			component = optionArrows[arrowIndex].FindChild("right").GetComponent<UISprite>();
+			arrow = optionArrows[arrowIndex].FindChild("right").GetComponent<UISprite>();
 		}
 		else
 		{
-			component = optionArrows[arrowIndex].FindChild("left").GetComponent<UISprite>();
+			arrow = optionArrows[arrowIndex].FindChild("left").GetComponent<UISprite>();
 		}
-		if (component != null)
+		if (arrow != null)
 		{
-			component.transform.localScale = Vector3.one;
+			arrow.transform.localScale = Vector3.one;
 			// The immediate destroy lets TweenScale.Begin add a fresh tween on the same object
 			// this frame.
-			UnityEngine.Object.DestroyImmediate(component.GetComponent<TweenScale>());
+			UnityEngine.Object.DestroyImmediate(arrow.GetComponent<TweenScale>());
 			// Only one arrow pulses at a time, so older timers are dropped.
 			_scaleTimers.Clear();
-			TweenScale tweenScale = TweenScale.Begin(component.gameObject, 0.1f, Vector3.one * 1.5f);
+			TweenScale tweenScale = TweenScale.Begin(arrow.gameObject, 0.1f, Vector3.one * 1.5f);
 			tweenScale.style = UITweener.Style.PingPong;
 			// 0.2 seconds covers one ping-pong cycle of two 0.1-second halves, after which the
 			// tween is removed.
@@ -294,26 +294,26 @@ public class SettingsMenu : MonoBehaviour, IMessageReceiver
 
 	private void _StopAllPulsing()
 	{
-		foreach (Transform transform in optionArrows)
+		foreach (Transform arrows in optionArrows)
 		{
-			transform.FindChild("left").localScale = Vector3.one;
-			transform.FindChild("right").localScale = Vector3.one;
-			UnityEngine.Object.Destroy(transform.FindChild("left").GetComponent<TweenScale>());
-			UnityEngine.Object.Destroy(transform.FindChild("right").GetComponent<TweenScale>());
+			arrows.FindChild("left").localScale = Vector3.one;
+			arrows.FindChild("right").localScale = Vector3.one;
+			UnityEngine.Object.Destroy(arrows.FindChild("left").GetComponent<TweenScale>());
+			UnityEngine.Object.Destroy(arrows.FindChild("right").GetComponent<TweenScale>());
 			_scaleTimers.Clear();
 		}
 	}
 
 	private void _ColorOption(int option)
 	{
-		SelectionMenu component = GetComponent<SelectionMenu>();
-		foreach (UILabel label in component.labelList)
+		SelectionMenu menu = GetComponent<SelectionMenu>();
+		foreach (UILabel label in menu.labelList)
 		{
 			label.color = Color.white;
 		}
 		// The chosen preset label is red and the rest white; option must be a valid index into
 		// labelList.
-		component.labelList[option].color = Color.red;
+		menu.labelList[option].color = Color.red;
 		SaveLoad.Save(GameData.SETTINGS_MENU_SELECTION, option);
 	}
 }
