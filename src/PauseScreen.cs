@@ -19,7 +19,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
     List<UltimateRope> _ropes;
     List<Rigidbody> _bodies;
     bool _isQuitingGame = false;
-    Vector3 _prevVelocity = Vector3.zero;
+    Vector3 _prevInput = Vector3.zero;
     public static string OnPaused = "Pause.OnPause";
     public static string OnUnpaused = "Pause.OnUnpause";
 
@@ -32,7 +32,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         MessageSubscription.GetInstance().Dispatch(OnPaused, null);
         ScreenFade.StaticFade(.5f, ScreenFadeLayer.Pause);
         AudioManager.GetInstance().SetVolume(AudioId.ALL, .5f);
-        ((BlurEffect)Camera.main.GetComponent<BlurEffect>()).enabled = true;
+        Camera.main.GetComponent<BlurEffect>().enabled = true;
         AudioManager.GetInstance().PlayClip("pause");
     }
 
@@ -116,7 +116,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
 
         // The player's input is stored here and handed back in OnDestroy so movement resumes as it
         // was.
-        _prevVelocity = new Vector2(player.characterInput.x, player.characterInput.y);
+        _prevInput = new Vector2(player.characterInput.x, player.characterInput.y);
        
         _EnableObjects(false);
 
@@ -128,7 +128,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         _EnableObjects(true);
 
         if (Camera.main != null)
-            ((BlurEffect)Camera.main.GetComponent<BlurEffect>()).enabled = false;
+            Camera.main.GetComponent<BlurEffect>().enabled = false;
 
         // The input is restored through SimpleCharacterInput2, so the player's characterInput must
         // be of that type.
@@ -139,7 +139,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
             RaycastCharacterController rayPlayer = player.GetComponent<RaycastCharacterController>();
 
             SimpleCharacterInput2 simpleInput = rayPlayer.characterInput as SimpleCharacterInput2;
-            simpleInput.SetInput(_prevVelocity);
+            simpleInput.SetInput(_prevInput);
         }
     }
 
@@ -208,8 +208,7 @@ public class PauseScreen : Singleton<PauseScreen>, IMessageReceiver
         {
             for (int i = 0; i < ropes.Length; ++i)
             {
-                UltimateRope rope = ropes[i];
-                _ropes.Add(rope);
+                _ropes.Add(ropes[i]);
                 
             }
         }

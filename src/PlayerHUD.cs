@@ -452,14 +452,12 @@ public class PlayerHUD : MonoBehaviour, IMessageReceiver
                         child.gameObject.SetActive(false);
                     }
                 }
-                string text = _CountNumNotesCollected().ToString() + " / 2 MUSIC NOTES COLLECTED";
-                numCollectedNotesText.text = text;
+                numCollectedNotesText.text = _CountNumNotesCollected().ToString() + " / 2 MUSIC NOTES COLLECTED";
                 // The collected count is read back from the on-screen amount label.
                 _ppCollected = _CountNumPPCollected();
                 _currentPPCounter = 0f;
                 int totalPoints = Singleton<Rennomex>.GetInstance().TotalNumberPlanetPointsInScene();
-                text = "00 / " + totalPoints.ToString() + " PLANET POINTS COLLECTED";
-                numCollectedPPText.text = text;
+                numCollectedPPText.text = "00 / " + totalPoints.ToString() + " PLANET POINTS COLLECTED";
                 numCollectedPPPointsText.text = "00";
                 // A running challenge timer means this run was a challenge, so finishing it saves
                 // the unlock flag.
@@ -768,7 +766,7 @@ public class PlayerHUD : MonoBehaviour, IMessageReceiver
                 Singleton<MessageSubscription>.GetInstance().Dispatch(GameState.OnCanPause, false);
                 break;
             case 2:
-                Singleton<AudioManager>.GetInstance().FadeOut(0, 1f, true);
+                Singleton<AudioManager>.GetInstance().FadeOut(AudioId.MUSIC, 1f, true);
                 if (_currentDialog != null)
                 {
                     _currentDialog.Close();
