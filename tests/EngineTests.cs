@@ -55,7 +55,7 @@ public class EngineTests {
 		Assert.Equal(new[] { "A.Enter", "C.Enter" }, log.lines);
 	}
 
-	// 9: the shadow warning's wait for Jump or Start hears only the button that went down.
+	// The shadow warning's wait for Jump or Start hears only the button that went down.
 	[Fact]
 	public void AButtonPressStateReportsOnlyTheButtonThatWentDown() {
 		TestGame.Reset();

@@ -5,7 +5,7 @@ using Engine.Utility;
 using UnityEngine;
 using Xunit;
 
-// Front-end jobs 1 to 7 of the scene "Game Start", driven by keys as a player would.
+// The front end of the scene "Game Start", driven by keys as a player would.
 public class FrontEndTests {
 	static Rennomex ToTitle() {
 		TestGame.Reset();

@@ -4,7 +4,7 @@ using Engine.Utility;
 using UnityEngine;
 using Xunit;
 
-// Jobs 10, 12 and 13: pad remaps through JoystickManager and the Rewired stand-in, saved and applied
+// Pad remaps through JoystickManager and the Rewired stand-in, saved and applied
 // again; the phone's touch controls and the web player's fullscreen toggle.
 public class InputTests {
 	const string JumpOnButton3 = "Button,Positive,Positive,3,0,2";
@@ -126,7 +126,7 @@ public class InputTests {
 		Assert.Equal(-499.5f, game.TouchInput.joysticks[0].transform.localPosition.x);
 	}
 
-	// 13, 42: on a phone the saved performance resolution (the display menu's first row, 50%)
+	// On a phone the saved performance resolution (the display menu's first row, 50%)
 	// halves the screen at boot.
 	[Fact]
 	public void OnAPhoneTheSavedPerformanceResolutionHalvesTheScreenAtBoot() {

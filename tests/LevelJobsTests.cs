@@ -7,7 +7,7 @@ using Engine.Utility;
 using UnityEngine;
 using Xunit;
 
-// The jobs in a level 22 to 28 (damage, death, checkpoint, teleport, pause, quit, debug menu), on
+// The jobs in a level (damage, death, checkpoint, teleport, pause, quit, debug menu), on
 // level content from Level, driven by key presses and by moving the player into triggers.
 public class LevelJobsTests {
 	static Health Health(Level.Content level) { return level.player.GetComponent<Health>(); }
@@ -46,7 +46,6 @@ public class LevelJobsTests {
 		return go.AddComponent<InstaDeath>();
 	}
 
-	// 22
 	[Fact]
 	public void AnEnemyTakesOneHeartThenTheFlashingHoldsOffMoreAndAPitKillsAtOnce() {
 		GreenLittleBrother brother = null;
@@ -78,7 +77,7 @@ public class LevelJobsTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 23: lives left.
+	// Lives left.
 	[Fact]
 	public void ADeathRingsTheLivesLeftDownByOneThenThePlayerRespawns() {
 		InstaDeath pit = null;
@@ -120,7 +119,7 @@ public class LevelJobsTests {
 		return level;
 	}
 
-	// 23: game over.
+	// Game over.
 	[Fact]
 	public void AfterGameOverContinueReloadsTheLevelAndQuitGoesToTheTitle() {
 		GameOver();
@@ -140,7 +139,7 @@ public class LevelJobsTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 24: the checkpoint, its spawn, points and an extra life and an enemy on the way, as the level holds them.
+	// The checkpoint, its spawn, points and an extra life and an enemy on the way, as the level holds them.
 	static CheckPoint Checkpoint(Level.Content level) {
 		for (int i = 0; i < 3; i++) Level.Pickup<PlanetPoint>(new Vector3(3f + 2f * i, 0f, 0f));
 		Level.Pickup<ExtraLife>(new Vector3(9f, 0f, 0f));
@@ -151,7 +150,6 @@ public class LevelJobsTests {
 		return checkpoint;
 	}
 
-	// 24
 	[Fact]
 	public void ACheckpointSavesTheRunAndContinueFromTheTitleResumesThere() {
 		CheckPoint checkpoint = null;
@@ -185,7 +183,7 @@ public class LevelJobsTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 18, 24: a save without a spawn in a level with no spawn named Start starts at its first spawn,
+	// A save without a spawn in a level with no spawn named Start starts at its first spawn,
 	// and a checkpoint without a spawn (an error) keeps that spawn for the respawn.
 	[Fact]
 	public void WithNoStartSpawnAndACheckpointWithoutOneThePlayerStillRespawns() {
@@ -213,7 +211,6 @@ public class LevelJobsTests {
 		Assert.Equal(new[] { "No spawn attached to checkpoint." }, TestGame.errors);
 	}
 
-	// 25
 	[Fact]
 	public void ATeleportFadesOutRespawnsAtItsDestinationFadesInAndSaves() {
 		Teleport teleport = null;
@@ -248,7 +245,7 @@ public class LevelJobsTests {
 		Assert.All(playing, a => Assert.Equal(share * audio.GetTypeMasterVolume(audio.GetAudioType(a)), a.Volume, 0.001f));
 	}
 
-	// 26, 41; a pause during the fade-in shades at once; a falling, swaying crate holds still.
+	// A pause during the fade-in shades at once; a falling, swaying crate holds still.
 	[Fact]
 	public void StartPausesTimeAudioAndActorsAndThePauseMenuOpensOptionsAndResumes() {
 		GreenLittleBrother brother = null;
@@ -309,7 +306,7 @@ public class LevelJobsTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 27: with the debug menu locked, Down past QUIT stays on QUIT (not on the blank DEBUG row)
+	// With the debug menu locked, Down past QUIT stays on QUIT (not on the blank DEBUG row)
 	[Fact]
 	public void QuitFromThePauseMenuSavesAndTheTitleOffersContinue() {
 		GreenLittleBrother brother = null;
@@ -332,7 +329,6 @@ public class LevelJobsTests {
 		Assert.Equal(new[] { "SelectionMenu: Safe exit while searching for non-empty text." }, TestGame.errors);
 	}
 
-	// 28
 	[Fact]
 	public void TheDebugMenuChangesTheHeroTurnsOnGodModeAndTeleportsToANamedSpawn() {
 		GreenLittleBrother brother = null;

@@ -4,12 +4,12 @@ using Engine.Utility;
 using UnityEngine;
 using Xunit;
 
-// The jobs in a level (15-21 and a few more): level content from Level, driven from GameState by
+// The jobs in a level up to the pickups: level content from Level, driven from GameState by
 // messages, key presses and by moving the player into triggers.
 public class LevelTests {
 	static UISprite Sprite(Player player) { return player.GetComponentInChildren<UISprite>(); }
 
-	// 15: no save.
+	// No save.
 	[Fact]
 	public void WithoutASaveTheTitleTypesOutThenTheGameInits() {
 		Level.Start();
@@ -23,7 +23,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 15: a checkpoint's save.
+	// A checkpoint's save.
 	[Fact]
 	public void ASaveBringsBackLivesHealthPlanetPointsAndItsSpawn() {
 		TestGame.Reset();
@@ -46,7 +46,6 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 16
 	[Fact]
 	public void TheControlRoomIntroPlaysThenCharacterSelectOpens() {
 		Level.Start(l => { new GameObject("Control Room Scene"); new GameObject("HUD"); });
@@ -58,7 +57,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 16: once the title intro was watched, Jump skips the control room intro (and does nothing
+	// Once the title intro was watched, Jump skips the control room intro (and does nothing
 	// during the level title before it).
 	[Fact]
 	public void JumpSkipsTheControlRoomIntroOnceTheTitleIntroWasWatched() {
@@ -71,7 +70,6 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 17
 	[Fact]
 	public void CharacterSelectPicksAHeroSwapsItsAtlasAndStartsPlay() {
 		Level.Content level = Level.Start();
@@ -88,7 +86,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 18: spawn.
+	// Spawn.
 	[Fact]
 	public void ASpawnLightsItsAreaTakesTheCameraPlaysItsMusicAndWalksThePlayerIn() {
 		Light lamp = null;
@@ -122,7 +120,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 18: respawn after a death, at the spawn the last checkpoint named.
+	// Respawn after a death, at the spawn the last checkpoint named.
 	[Fact]
 	public void AfterADeathThePlayerRespawnsAtTheCheckpointsSpawn() {
 		CheckPoint checkpoint = null;
@@ -148,7 +146,6 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 19
 	[Fact]
 	public void RunningJumpingAndLandingSwitchTheAnimations() {
 		Level.Content level = Level.Play();
@@ -172,7 +169,6 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 19
 	[Fact]
 	public void AJumpPadAndAConveyorTakeTheInputAndGiveItBack() {
 		JumpPad pad = null;
@@ -204,7 +200,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 19: a conveyor with no end node pushes what rests on it along its own direction, turned or not.
+	// A conveyor with no end node pushes what rests on it along its own direction, turned or not.
 	[Fact]
 	public void AConveyorWithoutAnEndNodePushesATurnedCrateAlongTheBelt() {
 		Conveyor belt = null;
@@ -225,7 +221,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 19: a conveyor whose collider a pause leaves on (the Environment layer's): after it, the next
+	// A conveyor whose collider a pause leaves on (the Environment layer's): after it, the next
 	// ride is counted again.
 	[Fact]
 	public void AConveyorRiddenThroughAPauseCountsTheNextRide() {
@@ -246,7 +242,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 19: a slope (the player tilted past 10 degrees) speeds the run and takes the input; levelling
+	// A slope (the player tilted past 10 degrees) speeds the run and takes the input; levelling
 	// out again, from either side, gives them back.
 	[Fact]
 	public void LevellingOutFromASlopeGivesTheInputBack() {
@@ -266,7 +262,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 19: a ladder (LadderRB over its rungs) is climbed with Up, snaps the player to its depth, and
+	// A ladder (LadderRB over its rungs) is climbed with Up, snaps the player to its depth, and
 	// climbing past its top lets go.
 	[Fact]
 	public void UpClimbsALadderAtItsDepthAndTheTopLetsGo() {
@@ -300,7 +296,6 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 20
 	[Fact]
 	public void RightControlSwingsTheGuitarWithTheAttackColliderOnForTheSwing() {
 		Level.Content level = Level.Play();
@@ -315,7 +310,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 20, 39: the swing hits a green little brother (one guarding its single node at a walking speed)
+	// The swing hits a green little brother (one guarding its single node at a walking speed)
 	// and one with no walk path that faces the player.
 	[Fact]
 	public void TheSwingBlowsUpAGreenLittleBrother() {
@@ -336,7 +331,6 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 21
 	[Fact]
 	public void PlanetPointsCountOnTheHudAndTheHundredthGivesALife() {
 		PlanetPoint[] points = null;
@@ -354,7 +348,6 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 21
 	[Fact]
 	public void AHeartHealsAnExtraLifeCountsAndANoteIsSavedForTheLevel() {
 		Heart heart = null;
@@ -401,7 +394,7 @@ public class LevelTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 29: [map_text:KEY] in a cinema script (test data) shows the text map's text, through GameState,
+	// [map_text:KEY] in a cinema script (test data) shows the text map's text, through GameState,
 	// from the map GameState loads and from a mapper the scene holds that names the map.
 	[Fact]
 	public void ACinemaLineShowsTheTextTheTextMapGives() {

@@ -4,7 +4,7 @@ using Engine.Utility;
 using UnityEngine;
 using Xunit;
 
-// Jobs 9 to 11: the display, controls and jukebox menus, reached from the title menu by key presses.
+// The display, controls and jukebox menus, reached from the title menu by key presses.
 public class MenuTests {
 	// Moves down the open menu by rows, selects, and waits for what opens (sub-menus open after 1 s).
 	static void Choose(int rows, float wait = 1.5f) {
@@ -58,7 +58,7 @@ public class MenuTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 9: a display listing more modes than the menu holds offers its seven largest, smallest first.
+	// A display listing more modes than the menu holds offers its seven largest, smallest first.
 	[Fact]
 	public void TheDisplayMenuOffersTheLargestModesOfALongList() {
 		TestGame.Reset();

@@ -92,7 +92,7 @@ public class ResourcesTests {
 		Assert.True(failures.Count == 0, string.Join("\n", failures));
 	}
 
-	// 1: closing every dialog closes each one once; the cinema bars slide out first.
+	// Closing every dialog closes each one once; the cinema bars slide out first.
 	[Fact]
 	public void CloseAllDialogsClosesEachOpenDialog() {
 		TestGame.Reset();

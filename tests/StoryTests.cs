@@ -6,7 +6,7 @@ using Engine.Utility;
 using UnityEngine;
 using Xunit;
 
-// The story jobs (29-35): cinema scripts, NPC chat, the wizard, the boss, the ending, the credits
+// The story jobs: cinema scripts, NPC chat, the wizard, the boss, the ending, the credits
 // and challenge mode, in level content from Level (its own cinema scripts in Level.Folder), driven by
 // key presses and by moving the player into triggers.
 public class StoryTests {
@@ -26,7 +26,7 @@ public class StoryTests {
 			t.cinemaKey = key;
 			g = new GameObject("Gate");
 			g.AddComponent<GameObjectBookkeeping>();
-			new GameObject("Phone");            // 29: the first line's speaker, a prop with no Actor
+			new GameObject("Phone");            // the first line's speaker, a prop with no Actor
 			CameraNode lookout = new GameObject("Lookout").AddComponent<CameraNode>();
 			lookout.transform.position = new Vector3(40f, 5f, -10f);
 			lookout.freezePosX = lookout.freezePosY = lookout.freezePosZ = true;
@@ -47,7 +47,6 @@ public class StoryTests {
 		return player.transform.position.x > x + 1f;
 	}
 
-	// 29
 	[Fact]
 	public void ACinemaScriptTypesItsLinesSwitchesObjectsPlaysSoundMovesTheCameraThenGivesControlBack() {
 		CinemaTrigger trigger;
@@ -80,7 +79,6 @@ public class StoryTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 29
 	[Fact]
 	public void StartSkipsTheRestOfASkippableScript() {
 		CinemaTrigger trigger;
@@ -96,7 +94,7 @@ public class StoryTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 29: a loosely written script (test data) still plays: the line before the box type is skipped
+	// A loosely written script (test data) still plays: the line before the box type is skipped
 	// with its error, the wait of no time goes on, the line after a closed box opens a new one, the
 	// sign turns in place and its bare flip clears; then Start ends it, no couch mark being left.
 	[Fact]
@@ -124,7 +122,7 @@ public class StoryTests {
 		Assert.StartsWith("No dialog type", Assert.Single(TestGame.errors));
 	}
 
-	// 29: a snap_text line shows whole at once, is not typed again and waits for Jump.
+	// A snap_text line shows whole at once, is not typed again and waits for Jump.
 	[Fact]
 	public void ASnapTextLineShowsWholeOnceAndWaitsForJump() {
 		CinemaTrigger trigger;
@@ -139,7 +137,6 @@ public class StoryTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 30
 	[Fact]
 	public void JumpNearAnNpcWalksToTheChatPointPlaysTheChatThenGivesInputBack() {
 		ChattableNPC npc = null;
@@ -219,7 +216,6 @@ public class StoryTests {
 		return controller;
 	}
 
-	// 31
 	[Fact]
 	public void TheWizardComesDownGivesAHeartOnceAndFliesAway() {
 		WizardController spot = null;
@@ -342,7 +338,6 @@ public class StoryTests {
 		Shock(boss);
 	}
 
-	// 32
 	[Fact]
 	public void NatePacesThenHisKiteSwoopsAndThreeShocksFromThePowerLinesBeatHim() {
 		Boss boss = null;
@@ -383,7 +378,7 @@ public class StoryTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 32: a shock ends what the kite and Nate had pending: shocked while it lifts, the next swoop
+	// A shock ends what the kite and Nate had pending: shocked while it lifts, the next swoop
 	// still waits its 3 s after the last; shocked at the top of a dive, the far view holds until it
 	// lands; shocked just before the reset that follows the player's death, it stays put.
 	[Fact]
@@ -435,7 +430,6 @@ public class StoryTests {
 		return credits;
 	}
 
-	// 33
 	[Fact]
 	public void TheEndingRunsTheMockupsUnlocksChallengeModeThenCreditsAndTheLastGameOver() {
 		Boss boss = null;
@@ -501,7 +495,7 @@ public class StoryTests {
 		Assert.False(Playing("bonus_area"));
 	}
 
-	// 34: an address with a digit signs up; the sign-up list outlives the run, so the next run's
+	// An address with a digit signs up; the sign-up list outlives the run, so the next run's
 	// credits find the address listed.
 	[Fact]
 	public void TheCreditsPageThreeTimesThenANewAddressSignsUpNoneFlashesAndAListedOneAlsoCloses() {
@@ -570,7 +564,7 @@ public class StoryTests {
 		return level;
 	}
 
-	// 35: the countdown, its end, no saves.
+	// The countdown, its end, no saves.
 	[Fact]
 	public void TheChallengeCountdownRunsInFreePlayAndItsEndIsGameOverWithTryAgainAndNoSave() {
 		CheckPoint checkpoint = null;
@@ -602,7 +596,7 @@ public class StoryTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 35: finishing.
+	// Finishing.
 	[Fact]
 	public void FinishingTheChallengeUnlocksTheDebugMenu() {
 		Boss boss = null;

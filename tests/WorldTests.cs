@@ -7,13 +7,12 @@ using Engine.Utility;
 using UnityEngine;
 using Xunit;
 
-// The world of a level (jobs 36-42): HUD, camera, proximity loading, enemies, hazards and props,
+// The world of a level: HUD, camera, proximity loading, enemies, hazards and props,
 // audio and lights, built from the game's own components and driven by messages, keys and by moving
 // things into triggers.
 public class WorldTests {
 	static Vector3 V(float x, float y = 0f) { return new Vector3(x, y, 0f); }
 
-	// 36
 	[Fact]
 	public void TheHudFlashesThenHidesLivesAndNotesAndTheTallyCountsUp() {
 		PlanetPoint[] points = null;
@@ -64,7 +63,7 @@ public class WorldTests {
 		return node;
 	}
 
-	// 37: the spawn's node follows inside its limit; leaving a trigger on its blue side blends to a
+	// The spawn's node follows inside its limit; leaving a trigger on its blue side blends to a
 	// node whose path blends its offset (by axis or by ratio); a stop cancels the blend and holds the
 	// camera until a start.
 	[Fact]
@@ -112,7 +111,7 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 37: a teleport during a slow blend to the destination's own node puts the camera there at
+	// A teleport during a slow blend to the destination's own node puts the camera there at
 	// once, and the camera follows the player on from there.
 	[Fact]
 	public void ATeleportDuringACameraBlendMovesTheCameraAtOnceAndItFollowsOn() {
@@ -240,7 +239,7 @@ public class WorldTests {
 
 	static int Health(Level.Content level) { return level.player.GetComponent<Health>().health; }
 
-	// 38: a far group starts unloaded; the loader's sphere (the camera's, on a kinematic body, following
+	// A far group starts unloaded; the loader's sphere (the camera's, on a kinematic body, following
 	// the player) entering loads it (an enemy in it back at its start, a fish that leaps only at the
 	// player staying down), leaving unloads it.
 	[Fact]
@@ -275,7 +274,7 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 39: each enemy does its move, then its touch costs the player a heart; the swing hits the ball.
+	// Each enemy does its move, then its touch costs the player a heart; the swing hits the ball.
 	[Theory]
 	[InlineData("GreenLittleBrother")]
 	[InlineData("BlueLittleBrother")]
@@ -374,7 +373,7 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 39: delilah's rope, zapped twice within a second, gets its own length back; set off just before
+	// Delilah's rope, zapped twice within a second, gets its own length back; set off just before
 	// the player dies, she waits on her wall after the respawn for the next touch. She stands outside
 	// a proximity group, so the game finds her at the start and resets her at a respawn; the camera's
 	// sphere, on a kinematic body, loads her.
@@ -417,7 +416,7 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 39: jump paths that reuse their first arc (no recalculation): one between two nodes tells its
+	// Jump paths that reuse their first arc (no recalculation): one between two nodes tells its
 	// actor of the peak on the way back too; one on a single node hops again in place.
 	[Fact]
 	public void JumpPathsReusingTheirArcPeakBothWaysAndHopAgainInPlace() {
@@ -450,7 +449,7 @@ public class WorldTests {
 
 	static bool Near(Vector3 a, Vector3 b, float by = 0.01f) { return (a - b).magnitude < by; }
 
-	// 40: power lines shock an actor and spark, then rest; water splashes what falls in from above;
+	// Power lines shock an actor and spark, then rest; water splashes what falls in from above;
 	// a kill zone passes anything but the player, whom it kills.
 	[Fact]
 	public void PowerLinesShockAndSparkWaterSplashesAndAKillZoneTakesOnlyThePlayer() {
@@ -519,7 +518,7 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 40: a switch opens a door and closes a wall for the player only; a room that disables itself on
+	// A switch opens a door and closes a wall for the player only; a room that disables itself on
 	// waking stays findable and comes back by stealth; a timed message through an interceptor hurts
 	// the player every delay.
 	[Fact]
@@ -568,7 +567,7 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 40: a scrolling material wraps and is reset when it goes; signs face the camera; children's
+	// A scrolling material wraps and is reset when it goes; signs face the camera; children's
 	// meshes are combined, one mesh per material.
 	[Fact]
 	public void ScrollingBillboardsAndCombinedMeshesLookRight() {
@@ -607,7 +606,7 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 41: the list names each clip with its type; an effect plays once, music loops; volumes follow
+	// The list names each clip with its type; an effect plays once, music loops; volumes follow
 	// the type; a type pauses and resumes; intro then loop; fades out and in, and out for good.
 	[Fact]
 	public void TheAudioListPlaysLoopsSetsVolumesPausesAndFades() {
@@ -670,7 +669,7 @@ public class WorldTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 42: the saved setting turns every light's shadows off but the one that ignores it; switching
+	// The saved setting turns every light's shadows off but the one that ignores it; switching
 	// shadows on in the display menu (pause, options) reaches the game, which gives them hard shadows.
 	[Fact]
 	public void TheSavedShadowSettingReachesTheLightsAndTheDisplayMenuChangesIt() {
