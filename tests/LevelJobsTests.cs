@@ -239,7 +239,7 @@ public class LevelJobsTests {
 	// Every clip playing but the pause sound, at the given share of its type's volume.
 	static void Volumes(float share) {
 		AudioManager audio = AudioManager.GetInstance();
-		List<AudioController> playing = new[] { 0, 1, 2 }.SelectMany(t => audio.GetPlayingAudio(t)).Where(a => a.name != "pause").ToList();
+		List<AudioController> playing = new[] { AudioId.MUSIC, AudioId.EFFECTS, AudioId.AMBIENCE }.SelectMany(t => audio.GetPlayingAudio(t)).Where(a => a.name != "pause").ToList();
 		Assert.Contains(playing, a => a.name == "whocares_8bit");
 		Assert.Contains(playing, a => a.name == "cellphone_ring");
 		Assert.All(playing, a => Assert.Equal(share * audio.GetTypeMasterVolume(audio.GetAudioType(a)), a.Volume, 0.001f));

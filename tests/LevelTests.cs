@@ -107,7 +107,7 @@ public class LevelTests {
 		SimpleCharacterInput2 input = level.player.GetComponent<SimpleCharacterInput2>();
 		Assert.True(lamp.enabled && area.activeSelf && !gate.activeSelf);
 		Assert.Same(spawn.cameraNode, level.camera.GetComponent<CameraVisitor>().currentNode);
-		Assert.Contains(AudioManager.GetInstance().GetPlayingAudio(0), a => a.name == "whocares_8bit");
+		Assert.Contains(AudioManager.GetInstance().GetPlayingAudio(AudioId.MUSIC), a => a.name == "whocares_8bit");
 		Host.Hold(KeyCode.LeftArrow);
 		Host.Run(0.5f);
 		Assert.False(input.EnableInput);

@@ -132,7 +132,7 @@ public class ResourcesTests {
 
 		// The next run starts with the saved music volume and the effects volume untouched.
 		TestGame.Restart();
-		Assert.Equal(saved, AudioManager.GetInstance().GetTypeMasterVolume(0));
-		Assert.Equal(1f, AudioManager.GetInstance().GetTypeMasterVolume(1));
+		Assert.Equal(saved, AudioManager.GetInstance().GetTypeMasterVolume(AudioId.MUSIC));
+		Assert.Equal(1f, AudioManager.GetInstance().GetTypeMasterVolume(AudioId.EFFECTS));
 	}
 }

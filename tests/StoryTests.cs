@@ -13,7 +13,7 @@ public class StoryTests {
 	static string Chat() { ChatDialog d = TestGame.Dialog<ChatDialog>(); return d == null ? null : d.label.text; }
 	// Jump once the line has ended (a line's end takes input after a second).
 	static void Next() { Host.Run(1.5f); TestGame.Press(KeyCode.Space); }
-	static bool Playing(string clip) { return new[] { 0, 1, 2 }.Any(t => AudioManager.GetInstance().GetPlayingAudio(t).Any(a => a.name == clip)); }
+	static bool Playing(string clip) { return new[] { AudioId.MUSIC, AudioId.EFFECTS, AudioId.AMBIENCE }.Any(t => AudioManager.GetInstance().GetPlayingAudio(t).Any(a => a.name == clip)); }
 
 	// A level with the gate tour: a cinema trigger, the gate it shuts and opens, the lookout node.
 	static Level.Content GateTour(out CinemaTrigger trigger, out GameObject gate, string key = "Gate Tour") {
