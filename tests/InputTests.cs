@@ -132,7 +132,7 @@ public class InputTests {
 	public void OnAPhoneTheSavedPerformanceResolutionHalvesTheScreenAtBoot() {
 		TestGame.Reset();
 		Host.platform = RuntimePlatform.Android;
-		SaveLoad.Save(GameData.RESOLUTION_KEY, 0);
+		SaveLoad.Save(GameData.RESOLUTION_KEY, (int)GameData.ResolutionType.PERFORMANCE);
 		TestGame.Boot();
 		Assert.Equal(new[] { 960, 540 }, new[] { Screen.width, Screen.height });
 		Assert.Empty(TestGame.errors);

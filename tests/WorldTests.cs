@@ -675,7 +675,7 @@ public class WorldTests {
 	public void TheSavedShadowSettingReachesTheLightsAndTheDisplayMenuChangesIt() {
 		Light afternoon = null, cookie = null;
 		Level.Content level = Level.Play(l => {
-			SaveLoad.Save(GameData.SHADOWS_KEY, 0);
+			SaveLoad.Save(GameData.SHADOWS_KEY, (int)GameData.ShadowSettings.OFF);
 			afternoon = Make("Afternoon", Vector3.zero).AddComponent<Light>();
 			cookie = Make("Cookie", Vector3.zero).AddComponent<Light>();
 			cookie.gameObject.AddComponent<IgnoreSettingShadow>();
