@@ -15,13 +15,13 @@ public class LevelJobsTests {
 	static float Shade() { return ScreenFade.DoesSingletonExist() ? ScreenFade.GetInstance().guiTexture.color.a : 0f; }
 	static string[] PauseMenu(Level.Content level) { return level.hud.menu.labelList.Where(l => l.enabled).Select(l => l.text).ToArray(); }
 	static SelectionMenu Menu(string title) { return UnityEngine.Object.FindObjectsOfType<SelectionMenu>().LastOrDefault(m => m.title != null && m.title.text == title); }
-	static object Title() { return TestGame.TopState(Rennomex.GetInstance()); }
+	static object TopState() { return TestGame.TopState(Rennomex.GetInstance()); }
 
 	// Runs frames until the condition holds, noting each state that comes on top of Rennomex's stack.
 	static List<Type> Follow(Func<bool> until) {
 		List<Type> seen = new List<Type>();
 		Level.Until(() => {
-			object top = Title();
+			object top = TopState();
 			if (top != null && (seen.Count == 0 || seen[seen.Count - 1] != top.GetType())) seen.Add(top.GetType());
 			return until();
 		});
@@ -133,7 +133,7 @@ public class LevelJobsTests {
 		Host.scenesFolder = Path.Combine(AppContext.BaseDirectory, "Data", "Scenes");
 		TestGame.Press(KeyCode.DownArrow);
 		Host.Press(KeyCode.Space);
-		List<Type> states = Follow(() => Title() is IntroSceneState);
+		List<Type> states = Follow(() => TopState() is IntroSceneState);
 		Assert.Equal(new[] { typeof(GameState), typeof(LoadLevelState), typeof(IntroSceneState) }, states);
 		Assert.Equal("Game Start", Application.loadedLevelName);
 		Assert.Empty(TestGame.errors);
@@ -318,7 +318,7 @@ public class LevelJobsTests {
 		for (int i = 0; i < 3; i++) TestGame.Press(KeyCode.DownArrow);
 		Assert.Equal(2, level.hud.menu.CurrentSelection);
 		Host.Press(KeyCode.Space);
-		List<Type> states = Follow(() => Title() is MainMenuState && Shade() == 0f);
+		List<Type> states = Follow(() => TopState() is MainMenuState && Shade() == 0f);
 		Assert.Equal(new[] { typeof(GameState), typeof(LoadLevelState), typeof(MainMenuState) }, states);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DebugMenu>());
 		Assert.Equal("Game Start", Application.loadedLevelName);
