@@ -22,10 +22,10 @@ static class Program {
 		Host.Frame();
 		string line;
 		while (!Host.quitRequested && (line = Console.ReadLine()) != null) {
-			string[] w = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-			if (w.Length == 0) continue;
+			string[] words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) continue;
 			try {
-				if (!Run(w)) break;
+				if (!Run(words)) break;
 			} catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
 				Console.WriteLine("? " + line + " (press KEY, hold KEY, release KEY, pad connect, pad press N, pad axis N VALUE, pad disconnect, finger N X Y, lift N, click X Y, wait SECONDS, screen, quit)");
 			}
@@ -33,26 +33,26 @@ static class Program {
 		return 0;
 	}
 
-	static bool Run(string[] w) {
-		switch (w[0]) {
+	static bool Run(string[] words) {
+		switch (words[0]) {
 			case "quit": return false;
-			case "press": Host.Press(Key(w[1])); Host.Frames(2); break;
-			case "hold": Host.Hold(Key(w[1])); break;
-			case "release": Host.Release(Key(w[1])); break;
-			case "wait": Host.Run(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+			case "press": Host.Press(Key(words[1])); Host.Frames(2); break;
+			case "hold": Host.Hold(Key(words[1])); break;
+			case "release": Host.Release(Key(words[1])); break;
+			case "wait": Host.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
 			case "screen": Screen(); break;
-			case "finger": Host.Finger(int.Parse(w[1]), Number(w[2]), Number(w[3])); Host.Frame(); break;
-			case "lift": Host.Lift(int.Parse(w[1])); Host.Frames(2); break;
-			case "click": Host.Click(Number(w[1]), Number(w[2])); Host.Frames(2); break;
+			case "finger": Host.Finger(int.Parse(words[1]), Number(words[2]), Number(words[3])); Host.Frame(); break;
+			case "lift": Host.Lift(int.Parse(words[1])); Host.Frames(2); break;
+			case "click": Host.Click(Number(words[1]), Number(words[2])); Host.Frames(2); break;
 			case "pad":
-				if (w[1] == "connect") { Host.ConnectPad(); Host.Frame(); break; }
+				if (words[1] == "connect") { Host.ConnectPad(); Host.Frame(); break; }
 				Gamepad pad = Host.Pad() ?? throw new ArgumentException("no pad");
-				if (w[1] == "disconnect") { pad.Disconnect(); Host.Frame(); }
-				else if (w[1] == "press") { pad.Press(int.Parse(w[2])); Host.Frames(2); }
-				else if (w[1] == "axis") pad.axes[int.Parse(w[2])] = float.Parse(w[3], System.Globalization.CultureInfo.InvariantCulture);
-				else throw new ArgumentException(w[1]);
+				if (words[1] == "disconnect") { pad.Disconnect(); Host.Frame(); }
+				else if (words[1] == "press") { pad.Press(int.Parse(words[2])); Host.Frames(2); }
+				else if (words[1] == "axis") pad.axes[int.Parse(words[2])] = float.Parse(words[3], System.Globalization.CultureInfo.InvariantCulture);
+				else throw new ArgumentException(words[1]);
 				break;
-			default: throw new ArgumentException(w[0]);
+			default: throw new ArgumentException(words[0]);
 		}
 		return true;
 	}
