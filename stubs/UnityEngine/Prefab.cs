@@ -103,13 +103,13 @@ namespace UnityEngine {
 			if (typeof(Object).IsAssignableFrom(type) && (v.ValueKind == JsonValueKind.String || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))) return Reference(v.GetString(), type, root);
 			if (type.IsValueType && v.ValueKind == JsonValueKind.Array) {
 				float[] n = v.EnumerateArray().Select(x => x.GetSingle()).ToArray();
-				float g(int i) { return i < n.Length ? n[i] : 0f; }
-				if (type == typeof(Vector2)) return new Vector2(g(0), g(1));
-				if (type == typeof(Vector3)) return new Vector3(g(0), g(1), g(2));
-				if (type == typeof(Vector4)) return new Vector4(g(0), g(1), g(2), g(3));
-				if (type == typeof(Color)) return new Color(g(0), g(1), g(2), n.Length > 3 ? n[3] : 1f);
-				if (type == typeof(Rect)) return new Rect(g(0), g(1), g(2), g(3));
-				if (type == typeof(Quaternion)) return n.Length == 4 ? new Quaternion(n[0], n[1], n[2], n[3]) : Quaternion.Euler(g(0), g(1), g(2));
+				float At(int i) { return i < n.Length ? n[i] : 0f; }
+				if (type == typeof(Vector2)) return new Vector2(At(0), At(1));
+				if (type == typeof(Vector3)) return new Vector3(At(0), At(1), At(2));
+				if (type == typeof(Vector4)) return new Vector4(At(0), At(1), At(2), At(3));
+				if (type == typeof(Color)) return new Color(At(0), At(1), At(2), n.Length > 3 ? n[3] : 1f);
+				if (type == typeof(Rect)) return new Rect(At(0), At(1), At(2), At(3));
+				if (type == typeof(Quaternion)) return n.Length == 4 ? new Quaternion(n[0], n[1], n[2], n[3]) : Quaternion.Euler(At(0), At(1), At(2));
 			}
 			if (type.IsArray) {
 				Type et = type.GetElementType();
