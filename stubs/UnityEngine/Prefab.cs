@@ -68,11 +68,9 @@ namespace UnityEngine {
 					Type type = Scene.FindType(typeName);
 					if (type == null) { Debug.LogError("Prefab: no component type " + typeName); continue; }
 					Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-					JsonElement fields = ce;
-					GameObject r = root;
 					links.Add(() => {
-						foreach (JsonProperty p in fields.EnumerateObject())
-							if (p.Name != key) Set(c, p.Name, p.Value, r);
+						foreach (JsonProperty p in ce.EnumerateObject())
+							if (p.Name != key) Set(c, p.Name, p.Value, root);
 					});
 				}
 			if (e.TryGetProperty("children", out v))
