@@ -58,7 +58,7 @@ namespace UnityEngine {
 
 		public Matrix4x4 inverse {
 			get {
-				double[] c = Cofactors(this);
+				double[] c = Adjugate(this);
 				double det = m00 * c[0] + m01 * c[1] + m02 * c[2] + m03 * c[3];
 				if (det == 0.0 || double.IsNaN(det)) return zero;
 				Matrix4x4 inv = new Matrix4x4();
@@ -69,7 +69,7 @@ namespace UnityEngine {
 		}
 		public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
 		// Returns the adjugate (transposed cofactor matrix) in column-major order, in double precision.
-		static double[] Cofactors(Matrix4x4 m) {
+		static double[] Adjugate(Matrix4x4 m) {
 			double[] a = new double[16];
 			for (int i = 0; i < 16; i++) a[i] = m[i];
 			double[] adj = new double[16];
