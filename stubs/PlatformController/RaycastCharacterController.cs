@@ -38,8 +38,8 @@ public class ClimbDetails {
 }
 
 public class RaycastCharacterController : MonoBehaviour {
-	// A message name the real asset used when it put the character on a ladder; this stand-in never sends it.
 	const float ClimbSpeed = 4f;
+	// A message name the real asset used when it put the character on a ladder; this stand-in never sends it.
 	public const string OnSetClimbingLadder = "RaycastCharacterController.OnSetClimbingLadder";
 
 	const float JumpSpeed = 10f;
