@@ -51,8 +51,8 @@ public static class Level {
 	// The state on top of GameState's own stack (character select, cinema, death...); null in free play.
 	public static object Top() {
 		object game = TestGame.TopState(Rennomex.GetInstance());
-		FieldInfo machine = game.GetType().GetField("_stateMachine", BindingFlags.NonPublic | BindingFlags.Instance);
-		return ((Engine.StateMachine.StateMachine)machine.GetValue(game)).Peek();
+		FieldInfo field = game.GetType().GetField("_stateMachine", BindingFlags.NonPublic | BindingFlags.Instance);
+		return ((Engine.StateMachine.StateMachine)field.GetValue(game)).Peek();
 	}
 
 	// Runs frames until the condition holds (true) or the seconds run out (false).
