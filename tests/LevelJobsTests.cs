@@ -7,7 +7,7 @@ using Engine.Utility;
 using UnityEngine;
 using Xunit;
 
-// The jobs in a level 22 to 28 (damage, death, checkpoint, teleport, pause, quit, debug menu), on
+// The jobs in a level (damage, death, checkpoint, teleport, pause, quit, debug menu), on
 // level content from Level, driven by key presses and by moving the player into triggers.
 public class LevelJobsTests {
 	static Health Health(Level.Content level) { return level.player.GetComponent<Health>(); }
@@ -15,13 +15,13 @@ public class LevelJobsTests {
 	static float Shade() { return ScreenFade.DoesSingletonExist() ? ScreenFade.GetInstance().guiTexture.color.a : 0f; }
 	static string[] PauseMenu(Level.Content level) { return level.hud.menu.labelList.Where(l => l.enabled).Select(l => l.text).ToArray(); }
 	static SelectionMenu Menu(string title) { return UnityEngine.Object.FindObjectsOfType<SelectionMenu>().LastOrDefault(m => m.title != null && m.title.text == title); }
-	static object Title() { return TestGame.TopState(Rennomex.GetInstance()); }
+	static object TopState() { return TestGame.TopState(Rennomex.GetInstance()); }
 
 	// Runs frames until the condition holds, noting each state that comes on top of Rennomex's stack.
 	static List<Type> Follow(Func<bool> until) {
 		List<Type> seen = new List<Type>();
 		Level.Until(() => {
-			object top = Title();
+			object top = TopState();
 			if (top != null && (seen.Count == 0 || seen[seen.Count - 1] != top.GetType())) seen.Add(top.GetType());
 			return until();
 		});
@@ -46,7 +46,6 @@ public class LevelJobsTests {
 		return go.AddComponent<InstaDeath>();
 	}
 
-	// 22
 	[Fact]
 	public void AnEnemyTakesOneHeartThenTheFlashingHoldsOffMoreAndAPitKillsAtOnce() {
 		GreenLittleBrother brother = null;
@@ -78,7 +77,7 @@ public class LevelJobsTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 23: lives left.
+	// Lives left.
 	[Fact]
 	public void ADeathRingsTheLivesLeftDownByOneThenThePlayerRespawns() {
 		InstaDeath pit = null;
@@ -120,7 +119,7 @@ public class LevelJobsTests {
 		return level;
 	}
 
-	// 23: game over.
+	// Game over.
 	[Fact]
 	public void AfterGameOverContinueReloadsTheLevelAndQuitGoesToTheTitle() {
 		GameOver();
@@ -134,13 +133,13 @@ public class LevelJobsTests {
 		Host.scenesFolder = Path.Combine(AppContext.BaseDirectory, "Data", "Scenes");
 		TestGame.Press(KeyCode.DownArrow);
 		Host.Press(KeyCode.Space);
-		List<Type> states = Follow(() => Title() is IntroSceneState);
+		List<Type> states = Follow(() => TopState() is IntroSceneState);
 		Assert.Equal(new[] { typeof(GameState), typeof(LoadLevelState), typeof(IntroSceneState) }, states);
 		Assert.Equal("Game Start", Application.loadedLevelName);
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 24: the checkpoint, its spawn, points and an extra life and an enemy on the way, as the level holds them.
+	// The checkpoint, its spawn, points and an extra life and an enemy on the way, as the level holds them.
 	static CheckPoint Checkpoint(Level.Content level) {
 		for (int i = 0; i < 3; i++) Level.Pickup<PlanetPoint>(new Vector3(3f + 2f * i, 0f, 0f));
 		Level.Pickup<ExtraLife>(new Vector3(9f, 0f, 0f));
@@ -151,7 +150,6 @@ public class LevelJobsTests {
 		return checkpoint;
 	}
 
-	// 24
 	[Fact]
 	public void ACheckpointSavesTheRunAndContinueFromTheTitleResumesThere() {
 		CheckPoint checkpoint = null;
@@ -185,7 +183,7 @@ public class LevelJobsTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 18, 24: a save without a spawn in a level with no spawn named Start starts at its first spawn,
+	// A save without a spawn in a level with no spawn named Start starts at its first spawn,
 	// and a checkpoint without a spawn (an error) keeps that spawn for the respawn.
 	[Fact]
 	public void WithNoStartSpawnAndACheckpointWithoutOneThePlayerStillRespawns() {
@@ -213,7 +211,6 @@ public class LevelJobsTests {
 		Assert.Equal(new[] { "No spawn attached to checkpoint." }, TestGame.errors);
 	}
 
-	// 25
 	[Fact]
 	public void ATeleportFadesOutRespawnsAtItsDestinationFadesInAndSaves() {
 		Teleport teleport = null;
@@ -242,13 +239,13 @@ public class LevelJobsTests {
 	// Every clip playing but the pause sound, at the given share of its type's volume.
 	static void Volumes(float share) {
 		AudioManager audio = AudioManager.GetInstance();
-		List<AudioController> playing = new[] { 0, 1, 2 }.SelectMany(t => audio.GetPlayingAudio(t)).Where(a => a.name != "pause").ToList();
+		List<AudioController> playing = new[] { AudioId.MUSIC, AudioId.EFFECTS, AudioId.AMBIENCE }.SelectMany(t => audio.GetPlayingAudio(t)).Where(a => a.name != "pause").ToList();
 		Assert.Contains(playing, a => a.name == "whocares_8bit");
 		Assert.Contains(playing, a => a.name == "cellphone_ring");
 		Assert.All(playing, a => Assert.Equal(share * audio.GetTypeMasterVolume(audio.GetAudioType(a)), a.Volume, 0.001f));
 	}
 
-	// 26, 41; a pause during the fade-in shades at once; a falling, swaying crate holds still.
+	// A pause during the fade-in shades at once; a falling, swaying crate holds still.
 	[Fact]
 	public void StartPausesTimeAudioAndActorsAndThePauseMenuOpensOptionsAndResumes() {
 		GreenLittleBrother brother = null;
@@ -309,7 +306,7 @@ public class LevelJobsTests {
 		Assert.Empty(TestGame.errors);
 	}
 
-	// 27: with the debug menu locked, Down past QUIT stays on QUIT (not on the blank DEBUG row)
+	// With the debug menu locked, Down past QUIT stays on QUIT (not on the blank DEBUG row)
 	[Fact]
 	public void QuitFromThePauseMenuSavesAndTheTitleOffersContinue() {
 		GreenLittleBrother brother = null;
@@ -321,7 +318,7 @@ public class LevelJobsTests {
 		for (int i = 0; i < 3; i++) TestGame.Press(KeyCode.DownArrow);
 		Assert.Equal(2, level.hud.menu.CurrentSelection);
 		Host.Press(KeyCode.Space);
-		List<Type> states = Follow(() => Title() is MainMenuState && Shade() == 0f);
+		List<Type> states = Follow(() => TopState() is MainMenuState && Shade() == 0f);
 		Assert.Equal(new[] { typeof(GameState), typeof(LoadLevelState), typeof(MainMenuState) }, states);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DebugMenu>());
 		Assert.Equal("Game Start", Application.loadedLevelName);
@@ -332,7 +329,6 @@ public class LevelJobsTests {
 		Assert.Equal(new[] { "SelectionMenu: Safe exit while searching for non-empty text." }, TestGame.errors);
 	}
 
-	// 28
 	[Fact]
 	public void TheDebugMenuChangesTheHeroTurnsOnGodModeAndTeleportsToANamedSpawn() {
 		GreenLittleBrother brother = null;
