@@ -1000,22 +1000,22 @@ class GameState : State, ITextReplaceMapper
 
     private void _SetLightsFromSave()
     {
-        // Key 1 and any unknown key both mean hard shadows. Key -1 still goes through the
+        // MEDIUM and any unknown key both mean hard shadows. ALWAYS_ON still goes through the
         // quality-settings step and is saved back, but leaves each light's shadow mode alone.
-        int shadowKey = 1;
+        int shadowKey = (int)GameData.ShadowSettings.MEDIUM;
         LightShadows shadowValue = LightShadows.Hard; // Default
         if (SaveLoad.HasData(GameData.SHADOWS_KEY))
         {
             SaveLoad.Load(GameData.SHADOWS_KEY, out shadowKey);
             switch (shadowKey)
             {
-                case 0:
+                case (int)GameData.ShadowSettings.OFF:
                     shadowValue = LightShadows.None;
                     break;
-                case 1:
+                case (int)GameData.ShadowSettings.MEDIUM:
                     shadowValue = LightShadows.Hard;
                     break;
-                case 2:
+                case (int)GameData.ShadowSettings.ON:
                     shadowValue = LightShadows.Soft;
                     break;
                 default:
@@ -1024,7 +1024,7 @@ class GameState : State, ITextReplaceMapper
         }
         foreach (Light light in _lights)
         {
-            if (shadowKey != -1 && light.GetComponent<IgnoreSettingShadow>() == null)
+            if (shadowKey != (int)GameData.ShadowSettings.ALWAYS_ON && light.GetComponent<IgnoreSettingShadow>() == null)
             {
                 light.shadows = shadowValue;
             }
